@@ -1,0 +1,3 @@
+namespace PclPdf_Net64.My
+{
+}
