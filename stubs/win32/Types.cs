@@ -24,3 +24,134 @@ public struct tagSIZE
     public int cx;
     public int cy;
 }
+
+// Handle types (DECLARE_HANDLE): opaque, passed by pointer only.
+[StructLayout(LayoutKind.Sequential)]
+public struct HWND__
+{
+    public int unused;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct HINSTANCE__
+{
+    public int unused;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct HKEY__
+{
+    public int unused;
+}
+
+// The CRT's FILE; the code only passes the pointer that fopen returns.
+[StructLayout(LayoutKind.Sequential)]
+public struct _iobuf
+{
+    public int _ptr;
+    public int _cnt;
+    public int _base;
+    public int _flag;
+    public int _file;
+    public int _charbuf;
+    public int _bufsiz;
+    public int _tmpfname;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _SECURITY_ATTRIBUTES
+{
+    public uint nLength;
+    public int lpSecurityDescriptor;
+    public int bInheritHandle;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _ACL
+{
+    public byte AclRevision;
+    public byte Sbz1;
+    public ushort AclSize;
+    public ushort AceCount;
+    public ushort Sbz2;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _OVERLAPPED
+{
+    public uint Internal;
+    public uint InternalHigh;
+    public uint Offset;
+    public uint OffsetHigh;
+    public int hEvent;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _SYSTEMTIME
+{
+    public ushort wYear;
+    public ushort wMonth;
+    public ushort wDayOfWeek;
+    public ushort wDay;
+    public ushort wHour;
+    public ushort wMinute;
+    public ushort wSecond;
+    public ushort wMilliseconds;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _FILETIME
+{
+    public uint dwLowDateTime;
+    public uint dwHighDateTime;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _SID_IDENTIFIER_AUTHORITY
+{
+    public fixed byte Value[6];
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _NETRESOURCEA
+{
+    public uint dwScope;
+    public uint dwType;
+    public uint dwDisplayType;
+    public uint dwUsage;
+    public int lpLocalName;
+    public int lpRemoteName;
+    public int lpComment;
+    public int lpProvider;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _TRUSTEE_A
+{
+    public int pMultipleTrustee;
+    public int MultipleTrusteeOperation;
+    public int TrusteeForm;
+    public int TrusteeType;
+    public int ptstrName;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _EXPLICIT_ACCESS_A
+{
+    public uint grfAccessPermissions;
+    public int grfAccessMode;
+    public uint grfInheritance;
+    public _TRUSTEE_A Trustee;
+}
+
+[StructLayout(LayoutKind.Sequential, Pack = 2)]
+public struct DLGTEMPLATE
+{
+    public uint style;
+    public uint dwExtendedStyle;
+    public ushort cdit;
+    public short x;
+    public short y;
+    public short cx;
+    public short cy;
+}
