@@ -155,3 +155,58 @@ public struct DLGTEMPLATE
     public short cx;
     public short cy;
 }
+
+[StructLayout(LayoutKind.Sequential)]
+public struct tm
+{
+    public int tm_sec;
+    public int tm_min;
+    public int tm_hour;
+    public int tm_mday;
+    public int tm_mon;
+    public int tm_year;
+    public int tm_wday;
+    public int tm_yday;
+    public int tm_isdst;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _OFSTRUCT
+{
+    public byte cBytes;
+    public byte fFixedDisk;
+    public ushort nErrCode;
+    public ushort Reserved1;
+    public ushort Reserved2;
+    public fixed byte szPathName[128];
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _EXCEPTION_POINTERS
+{
+    public int ExceptionRecord;
+    public int ContextRecord;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct tagBITMAPINFOHEADER
+{
+    public uint biSize;
+    public int biWidth;
+    public int biHeight;
+    public ushort biPlanes;
+    public ushort biBitCount;
+    public uint biCompression;
+    public uint biSizeImage;
+    public int biXPelsPerMeter;
+    public int biYPelsPerMeter;
+    public uint biClrUsed;
+    public uint biClrImportant;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct tagBITMAPINFO
+{
+    public tagBITMAPINFOHEADER bmiHeader;
+    public uint bmiColors;
+}
