@@ -47,610 +47,610 @@ unsafe internal partial class Module1
 [SuppressUnmanagedCodeSecurityAttribute()]
 public static extern uint _WinMainCRTStartup();
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="MoveToEx", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int MoveToEx(HDC__ * p0, int p1, int p2, tagPOINT * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="LineTo", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int LineTo(HDC__ * p0, int p1, int p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="DrawTextA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int DrawTextA(HDC__ * p0, sbyte * p1, int p2, tagRECT * p3, uint p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="CreateFontIndirectA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern HFONT__ * CreateFontIndirectA(tagLOGFONTA * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="DeleteObject", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int DeleteObject(void * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="SelectObject", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void * SelectObject(HDC__ * p0, void * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="OffsetRect", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int OffsetRect(tagRECT * p0, int p1, int p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="SetRect", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int SetRect(tagRECT * p0, int p1, int p2, int p3, int p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="SetMapMode", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int SetMapMode(HDC__ * p0, int p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="Rectangle", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int Rectangle(HDC__ * p0, int p1, int p2, int p3, int p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="GetTextAlign", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint GetTextAlign(HDC__ * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="SetTextAlign", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint SetTextAlign(HDC__ * p0, uint p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="GetStockObject", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void * GetStockObject(int p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="ExtTextOutA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int ExtTextOutA(HDC__ * p0, int p1, int p2, uint p3, tagRECT * p4, sbyte * p5, uint p6, int * p7);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="atoi", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int atoi(sbyte * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="strchr", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern sbyte * ali(sbyte * p0, int p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_findfirst64i32", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int _findfirst64i32(sbyte * p0, _finddata64i32_t * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_findclose", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int _findclose(int p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_findnext64i32", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int _findnext64i32(int p0, _finddata64i32_t * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="lstrcpyA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern sbyte * lstrcpyA(sbyte * p0, sbyte * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="fclose", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int fclose(_iobuf * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="strrchr", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern sbyte * alj(sbyte * p0, int p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GetLocalTime", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void GetLocalTime(_SYSTEMTIME * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GetPrivateProfileStringA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint GetPrivateProfileStringA(sbyte * p0, sbyte * p1, sbyte * p2, sbyte * p3, uint p4, sbyte * p5);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="lstrcmpiA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int lstrcmpiA(sbyte * p0, sbyte * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="lstrcatA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern sbyte * lstrcatA(sbyte * p0, sbyte * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="fopen", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern _iobuf * fopen(sbyte * p0, sbyte * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="MessageBoxA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int MessageBoxA(HWND__ * p0, sbyte * p1, sbyte * p2, uint p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GetPrivateProfileIntA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint GetPrivateProfileIntA(sbyte * p0, sbyte * p1, int p2, sbyte * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="fread", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint fread(void * p0, uint p1, uint p2, _iobuf * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="malloc", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void * malloc(uint p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="free", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void free(void * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GetModuleFileNameA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint GetModuleFileNameA(HINSTANCE__ * p0, sbyte * p1, uint p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="LoadLibraryA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern HINSTANCE__ * LoadLibraryA(sbyte * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="FreeLibrary", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int FreeLibrary(HINSTANCE__ * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("advapi32.dll", EntryPoint="RegCloseKey", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int RegCloseKey(HKEY__ * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GlobalFree", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void * GlobalFree(void * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("advapi32.dll", EntryPoint="RegOpenKeyExA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int RegOpenKeyExA(HKEY__ * p0, sbyte * p1, uint p2, uint p3, HKEY__ ** p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("advapi32.dll", EntryPoint="RegCreateKeyExA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int RegCreateKeyExA(HKEY__ * p0, sbyte * p1, uint p2, sbyte * p3, uint p4, uint p5, _SECURITY_ATTRIBUTES * p6, HKEY__ ** p7, uint * p8);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GlobalAlloc", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void *GlobalAlloc(uint p0, uint p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("advapi32.dll", EntryPoint="RegQueryValueExA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int RegQueryValueExA(HKEY__ * p0, sbyte * p1, uint * p2, uint * p3, byte * p4, uint * p5);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("advapi32.dll", EntryPoint="RegSetValueExA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int RegSetValueExA(HKEY__ * p0, sbyte * p1, uint p2, uint p3, byte * p4, uint p5);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="lstrlenA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int lstrlenA(sbyte * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("winspool.drv", EntryPoint="EnumPrintersA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int EnumPrintersA(uint p0, sbyte * p1, uint p2, byte * p3, uint p4, uint * p5, uint * p6);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="exit", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void exit(int p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="SetWindowOrgEx", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int SetWindowOrgEx(HDC__ * p0, int p1, int p2, tagPOINT * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="EndPage", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int EndPage(HDC__ * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="WinExec", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint WinExec(sbyte * p0, uint p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="fseek", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int fseek(_iobuf * p0, int p1, int p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="SetViewportOrgEx", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int SetViewportOrgEx(HDC__ * p0, int p1, int p2, tagPOINT * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="ftell", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int ftell(_iobuf * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="SetWindowExtEx", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int SetWindowExtEx(HDC__ * p0, int p1, int p2, tagSIZE * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GetProfileStringA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint GetProfileStringA(sbyte * p0, sbyte * p1, sbyte * p2, sbyte * p3, uint p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="StartPage", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int StartPage(HDC__ * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="DeleteDC", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int DeleteDC(HDC__ * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="GetDeviceCaps", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int GetDeviceCaps(HDC__ * p0, int p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="isdigit", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int isdigit(int p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="CreateDCA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern HDC__ * CreateDCA(sbyte * p0, sbyte * p1, sbyte * p2, _devicemodeA * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GetLastError", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint GetLastError();
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="SetBkMode", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int SetBkMode(HDC__ * p0, int p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="strtok", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern sbyte * strtok(sbyte * p0, sbyte * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="fgets", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern sbyte * fgets(sbyte * p0, int p1, _iobuf * p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="MulDiv", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int MulDiv(int p0, int p1, int p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="StartDocA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int StartDocA(HDC__ * p0, _DOCINFOA * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="remove", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int remove(sbyte * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("winspool.drv", EntryPoint="OpenPrinterA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int OpenPrinterA(sbyte * p0, void ** p1, _PRINTER_DEFAULTSA * p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("winspool.drv", EntryPoint="ClosePrinter", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int ClosePrinter(void * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="strstr", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern sbyte * strstr(sbyte * p0, sbyte * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("winspool.drv", EntryPoint="DocumentPropertiesA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int DocumentPropertiesA(HWND__ * p0, void * p1, sbyte * p2, _devicemodeA * p3, _devicemodeA * p4, uint p5);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="Escape", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int Escape(HDC__ * p0, int p1, int p2, sbyte * p3, void * p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="SetViewportExtEx", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int SetViewportExtEx(HDC__ * p0, int p1, int p2, tagSIZE * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="EndDoc", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int EndDoc(HDC__ * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_stricmp", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int _stricmp(sbyte * p0, sbyte * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="TextOutA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int TextOutA(HDC__ * p0, int p1, int p2, sbyte * p3, int p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="WritePrivateProfileStringA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int WritePrivateProfileStringA(sbyte * p0, sbyte * p1, sbyte * p2, sbyte * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="DestroyWindow", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int DestroyWindow(HWND__ * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="GetWindowRect", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int GetWindowRect(HWND__ * p0, tagRECT * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="SendMessageA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int SendMessageA(HWND__ * p0, uint p1, uint p2, int p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="IsDialogMessageA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int IsDialogMessageA(HWND__ * p0, tagMSG * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="TranslateMessage", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int TranslateMessage(tagMSG * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="InvalidateRect", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int InvalidateRect(HWND__ * p0, tagRECT * p1, int p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="PeekMessageA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int PeekMessageA(tagMSG* p0, HWND__ * p1, uint p2, uint p3, uint p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="GetDlgItem", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern HWND__ * GetDlgItem(HWND__ * p0, int p1);
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="ShowWindow", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int ShowWindow(HWND__ * p0, int p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="DispatchMessageA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int DispatchMessageA(tagMSG * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="GetSystemMetrics", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int GetSystemMetrics(int p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="IsWindowVisible", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int IsWindowVisible(HWND__ * p0);
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="SetDlgItemTextA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int SetDlgItemTextA(HWND__ * p0, int p1, sbyte * p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="MoveWindow", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int MoveWindow(HWND__ * p0, int p1, int p2, int p3, int p4, int p5);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("gdi32.dll", EntryPoint="CreateSolidBrush", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern HBRUSH__ * CreateSolidBrush(uint p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("shell32.dll", EntryPoint="SHGetFolderPathA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int SHGetFolderPathA(HWND__ * p0, int p1, void * p2, uint p3, sbyte * p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GetLongPathNameA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint GetLongPathNameA(sbyte * p0, sbyte * p1, uint p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("mpr.dll", EntryPoint="WNetOpenEnumA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint WNetOpenEnumA(uint p0, uint p1, uint p2, _NETRESOURCEA * p3, void ** p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("mpr.dll", EntryPoint="WNetEnumResourceA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint WNetEnumResourceA(void * p0, uint * p1, void * p2, uint * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_strnicmp", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int _strnicmp(sbyte * p0, sbyte * p1, uint p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GetComputerNameA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int GetComputerNameA(sbyte * p0, uint * p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("mpr.dll", EntryPoint="WNetCloseEnum", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint WNetCloseEnum(void * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="CloseHandle", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int CloseHandle(void * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="CreateMutexA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void * CreateMutexA(_SECURITY_ATTRIBUTES * p0, int p1, sbyte * p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_unlink", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int _unlink(sbyte * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="fwrite", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint fwrite(void * p0, uint p1, uint p2, _iobuf * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("advapi32.dll", EntryPoint="RegEnumKeyExA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int RegEnumKeyExA(HKEY__ * p0, uint p1, sbyte * p2, uint * p3, uint * p4, sbyte * p5, uint * p6, _FILETIME * p7);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_access", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int _access(sbyte * p0, int p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("mpr.dll", EntryPoint="WNetGetUniversalNameA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint WNetGetUniversalNameA(sbyte * p0, uint p1, void * p2, uint * p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="ReadFile", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int ReadFile(void * p0, void * p1, uint p2, uint * p3, _OVERLAPPED * p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="WriteFile", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int WriteFile(void * p0, void * p1, uint p2, uint * p3, _OVERLAPPED * p4);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="WaitNamedPipeA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int WaitNamedPipeA(sbyte * p0, uint p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="CreateFileA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void * CreateFileA(sbyte * p0, uint p1, uint p2, _SECURITY_ATTRIBUTES * p3, uint p4, uint p5, void * p6);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GetFullPathNameA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint GetFullPathNameA(sbyte * p0, uint p1, sbyte * p2, sbyte ** p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="LocalFree", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void *LocalFree(void * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("advapi32.dll", EntryPoint="FreeSid", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void * FreeSid(void * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="LocalAlloc", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void *LocalAlloc(uint p0, uint p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("advapi32.dll", EntryPoint="AllocateAndInitializeSid", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int AllocateAndInitializeSid(_SID_IDENTIFIER_AUTHORITY * p0, byte p1, uint p2, uint p3, uint p4, uint p5, uint p6, uint p7, uint p8, uint p9, void ** p10);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("advapi32.dll", EntryPoint="SetSecurityDescriptorDacl", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int SetSecurityDescriptorDacl(void * p0, int p1, _ACL * p2, int p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("advapi32.dll", EntryPoint="InitializeSecurityDescriptor", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int InitializeSecurityDescriptor(void * p0, uint p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("advapi32.dll", EntryPoint="SetEntriesInAclA", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint SetEntriesInAclA(uint p0, _EXPLICIT_ACCESS_A * p1, _ACL * p2, _ACL** p3);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GlobalReAlloc", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void *GlobalReAlloc(void * p0, uint p1, uint p2);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GlobalUnlock", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int GlobalUnlock(void * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="MultiByteToWideChar", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int MultiByteToWideChar(uint p0, uint p1, sbyte * p2, int p3, char * p4, int p5);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="EndDialog", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int EndDialog(HWND__ * p0, int p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("user32.dll", EntryPoint="IsDlgButtonChecked", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern uint IsDlgButtonChecked(HWND__ * p0, int p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="GlobalLock", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void * GlobalLock(void * p0);
@@ -658,7 +658,7 @@ public static extern void * GlobalLock(void * p0);
 [SuppressUnmanagedCodeSecurityAttribute()]
 public static extern void* _getFiberPtrId();
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_amsg_exit", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void _amsg_exit(int p0);
@@ -667,57 +667,57 @@ public static extern void _amsg_exit(int p0);
 [SuppressUnmanagedCodeSecurityAttribute()]
 public static extern void __security_init_cookie();
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
+[DllImportAttribute("kernel32.dll", EntryPoint="Sleep", CallingConvention=CallingConvention.StdCall, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void Sleep(uint p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcm90.dll", EntryPoint="ThrowModuleLoadException", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void ald (string p0, System.Exception p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcm90.dll", EntryPoint="ThrowModuleLoadException", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void ald (string p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcm90.dll", EntryPoint="DoDllLanguageSupportValidation", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void ale ();
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcm90.dll", EntryPoint="ThrowNestedModuleLoadException", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void alf (System.Exception p0, System.Exception p1);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcm90.dll", EntryPoint="RegisterModuleUninitializer", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void alg (System.EventHandler p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_cexit", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void _cexit();
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_encode_pointer", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void * _encode_pointer (void * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_decode_pointer", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void * _decode_pointer (void * p0);
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="_encoded_null", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern void * _encoded_null ();
 
-[DllImportAttribute("", EntryPoint="", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
+[DllImportAttribute("msvcrt.dll", EntryPoint="__FrameUnwindFilter", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
 public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
@@ -1421,7 +1421,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     
     internal static short TermInstance()
     {
-        Module1.pclDeinitLibrary();
+        PclEngine.pclDeinitLibrary();
         return 1;
     }
     

@@ -210,3 +210,155 @@ public struct tagBITMAPINFO
     public tagBITMAPINFOHEADER bmiHeader;
     public uint bmiColors;
 }
+
+[StructLayout(LayoutKind.Sequential)]
+public struct HDC__
+{
+    public int unused;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct HFONT__
+{
+    public int unused;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct HBRUSH__
+{
+    public int unused;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct tagMSG
+{
+    public int hwnd;
+    public uint message;
+    public uint wParam;
+    public int lParam;
+    public uint time;
+    public tagPOINT pt;
+}
+
+// DEVMODEA, 156 bytes; passed by pointer only.
+[StructLayout(LayoutKind.Sequential, Size = 156)]
+public unsafe struct _devicemodeA
+{
+    public fixed byte dmDeviceName[32];
+    public ushort dmSpecVersion;
+    public ushort dmDriverVersion;
+    public ushort dmSize;
+    public ushort dmDriverExtra;
+    public uint dmFields;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct tagLOGFONTA
+{
+    public int lfHeight;
+    public int lfWidth;
+    public int lfEscapement;
+    public int lfOrientation;
+    public int lfWeight;
+    public byte lfItalic;
+    public byte lfUnderline;
+    public byte lfStrikeOut;
+    public byte lfCharSet;
+    public byte lfOutPrecision;
+    public byte lfClipPrecision;
+    public byte lfQuality;
+    public byte lfPitchAndFamily;
+    public fixed byte lfFaceName[32];
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _PRINTER_DEFAULTSA
+{
+    public int pDatatype;
+    public int pDevMode;
+    public uint DesiredAccess;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _DOCINFOA
+{
+    public int cbSize;
+    public int lpszDocName;
+    public int lpszOutput;
+    public int lpszDatatype;
+    public uint fwType;
+}
+
+// The CRT's _finddata64i32_t (296 bytes).
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct _finddata64i32_t
+{
+    public uint attrib;
+    public long time_create;
+    public long time_access;
+    public long time_write;
+    public uint size;
+    public fixed byte name[260];
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct HMENU__
+{
+    public int unused;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct HMETAFILE__
+{
+    public int unused;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct HENHMETAFILE__
+{
+    public int unused;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct tagCREATESTRUCTA
+{
+    public int lpCreateParams;
+    public int hInstance;
+    public int hMenu;
+    public int hwndParent;
+    public int cy;
+    public int cx;
+    public int y;
+    public int x;
+    public int style;
+    public int lpszName;
+    public int lpszClass;
+    public uint dwExStyle;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct HPALETTE__
+{
+    public int unused;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct tagXFORM
+{
+    public float eM11;
+    public float eM12;
+    public float eM21;
+    public float eM22;
+    public float eDx;
+    public float eDy;
+}
+
+// ENHMETAHEADER, 108 bytes; passed by pointer only.
+[StructLayout(LayoutKind.Sequential, Size = 108)]
+public struct tagENHMETAHEADER
+{
+    public uint iType;
+    public uint nSize;
+    public tagRECT rclBounds;
+    public tagRECT rclFrame;
+}

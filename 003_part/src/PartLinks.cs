@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("Part004")]
+[assembly: InternalsVisibleTo("Tests")]
