@@ -422,7 +422,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe void InsertStringSorted(txHeadR* ph, txoStrR* p)
     {
-        txoStrR* next = *(txoStrR**)((byte*)ph + 4);
+        txoStrR* next = (txoStrR*)*(int*)((byte*)ph + 4);
         txoStrR* prev = null;
         int y = 0;
         if (null != next)
@@ -451,14 +451,14 @@ internal unsafe partial class Module1
                 }
 
                 prev = next;
-                next = *(txoStrR**)next;
+                next = (txoStrR*)*(int*)next;
             }
             while (null != next);
         }
 
         if (null == prev)
         {
-            *(txoStrR**)((byte*)ph + 4) = p;
+            *(int*)((byte*)ph + 4) = (int)p;
         }
         else
         {
@@ -478,15 +478,15 @@ internal unsafe partial class Module1
             // must not touch p after this call.
             if (0 != *(int*)((byte*)ph + 16) && (0 != xt(prev, p, *(int*)((byte*)ph + 12)) || 0 != xt(next, p, *(int*)((byte*)ph + 12))))
             {
-                free(*(void**)((byte*)p + 32));
+                free((void*)*(int*)((byte*)p + 32));
                 free(p);
                 return;
             }
 
-            *(txoStrR**)prev = p;
+            *(int*)prev = (int)p;
         }
 
-        *(txoStrR**)p = next;
+        *(int*)p = (int)next;
     }
 
     /// <summary>
@@ -517,7 +517,7 @@ internal unsafe partial class Module1
         if (null != str)
         {
             sbyte* text = (sbyte*)malloc((uint)(length + 1));
-            *(sbyte**)((byte*)str + 32) = text;
+            *(int*)((byte*)str + 32) = (int)text;
             if (null != text)
             {
                 *(int*)((byte*)str + 4) = x;
@@ -568,7 +568,7 @@ internal unsafe partial class Module1
         int minX = 0;
         int minY = 0;
 
-        txoStrR* head = *(txoStrR**)((byte*)ph + 4);
+        txoStrR* head = (txoStrR*)*(int*)((byte*)ph + 4);
         txoStrR* str = head;
         int count = 0;
 
@@ -600,7 +600,7 @@ internal unsafe partial class Module1
                     maxBottom = bottom;
                 }
 
-                str = *(txoStrR**)str;
+                str = (txoStrR*)*(int*)str;
                 ++count;
             }
             while (null != str);
@@ -643,7 +643,7 @@ internal unsafe partial class Module1
                     *(int*)((byte*)str + 8) -= minY;
                 }
 
-                str = *(txoStrR**)str;
+                str = (txoStrR*)*(int*)str;
             }
         }
 
@@ -655,7 +655,7 @@ internal unsafe partial class Module1
             int turns = nccw;
             do
             {
-                str = *(txoStrR**)((byte*)ph + 4);
+                str = (txoStrR*)*(int*)((byte*)ph + 4);
                 while (null != str)
                 {
                     int width = *(int*)((byte*)str + 16);
@@ -665,7 +665,7 @@ internal unsafe partial class Module1
                     *(int*)((byte*)str + 16) = *(int*)((byte*)str + 20);
                     *(int*)((byte*)str + 20) = width;
                     *(int*)((byte*)str + 28) = (*(int*)((byte*)str + 28) + 1) % 4;
-                    str = *(txoStrR**)str;
+                    str = (txoStrR*)*(int*)str;
                 }
 
                 // The page extents swap too, so the next turn measures against the rotated width.
@@ -678,17 +678,17 @@ internal unsafe partial class Module1
 
             // Rotation breaks the row ordering, so every node is detached and reinserted. This can
             // snap y values again or, with debold on, free duplicates.
-            str = *(txoStrR**)((byte*)ph + 4);
-            *(txoStrR**)((byte*)ph + 4) = null;
+            str = (txoStrR*)*(int*)((byte*)ph + 4);
+            *(int*)((byte*)ph + 4) = 0;
             while (null != str)
             {
-                txoStrR* next = *(txoStrR**)str;
+                txoStrR* next = (txoStrR*)*(int*)str;
                 InsertStringSorted(ph, str);
                 str = next;
             }
         }
 
-        txoStrR* cur = *(txoStrR**)((byte*)ph + 4);
+        txoStrR* cur = (txoStrR*)*(int*)((byte*)ph + 4);
         txoLineR* lastLine = null;
         while (null != cur)
         {
@@ -701,16 +701,16 @@ internal unsafe partial class Module1
                 return 0;
             }
 
-            *(txoLineR**)line = null;
-            *(txoStrR**)((byte*)line + 8) = cur;
+            *(int*)line = 0;
+            *(int*)((byte*)line + 8) = (int)cur;
             *(int*)((byte*)line + 4) = *(int*)((byte*)cur + 8);
             if (null != lastLine)
             {
-                *(txoLineR**)lastLine = line;
+                *(int*)lastLine = (int)line;
             }
             else
             {
-                *(txoLineR**)((byte*)ph + 8) = line;
+                *(int*)((byte*)ph + 8) = (int)line;
             }
 
             lastLine = line;
@@ -727,7 +727,7 @@ internal unsafe partial class Module1
                     if (null != merged)
                     {
                         sbyte* dst = merged;
-                        sbyte* src = *(sbyte**)((byte*)prev + 32);
+                        sbyte* src = (sbyte*)*(int*)((byte*)prev + 32);
                         int left = *(int*)((byte*)prev + 12);
                         while (0 != left)
                         {
@@ -737,7 +737,7 @@ internal unsafe partial class Module1
                             ++src;
                         }
 
-                        src = *(sbyte**)((byte*)cur + 32);
+                        src = (sbyte*)*(int*)((byte*)cur + 32);
                         left = *(int*)((byte*)cur + 12);
                         while (0 != left)
                         {
@@ -748,12 +748,12 @@ internal unsafe partial class Module1
                         }
 
                         *dst = 0;
-                        free(*(void**)((byte*)prev + 32));
-                        free(*(void**)((byte*)cur + 32));
-                        *(sbyte**)((byte*)prev + 32) = merged;
+                        free((void*)*(int*)((byte*)prev + 32));
+                        free((void*)*(int*)((byte*)cur + 32));
+                        *(int*)((byte*)prev + 32) = (int)merged;
                         *(int*)((byte*)prev + 12) = *(int*)((byte*)prev + 12) + *(int*)((byte*)cur + 12);
                         *(int*)((byte*)prev + 16) = *(int*)((byte*)cur + 16) - *(int*)((byte*)prev + 4) + *(int*)((byte*)cur + 4);
-                        *(txoStrR**)prev = *(txoStrR**)cur;
+                        *(int*)prev = *(int*)cur;
                         free(cur);
                         // Stepping back to prev lets the following piece be compared with the
                         // merged result, so a run of pieces collapses into one. If the merge
@@ -763,7 +763,7 @@ internal unsafe partial class Module1
                 }
 
                 prev = cur;
-                cur = *(txoStrR**)cur;
+                cur = (txoStrR*)*(int*)cur;
             }
         }
 
@@ -776,14 +776,14 @@ internal unsafe partial class Module1
     internal static unsafe int tnxobjlistClear(txHeadR* ph)
     {
         tnxobjlistFreePages(ph);
-        txoStrR* str = *(txoStrR**)((byte*)ph + 4);
+        txoStrR* str = (txoStrR*)*(int*)((byte*)ph + 4);
         if (null != str)
         {
             txoStrR* next;
             do
             {
-                next = *(txoStrR**)str;
-                free(*(void**)((byte*)str + 32));
+                next = (txoStrR*)*(int*)str;
+                free((void*)*(int*)((byte*)str + 32));
                 free(str);
                 str = next;
             }
@@ -960,13 +960,13 @@ internal unsafe partial class Module1
 
     internal static unsafe void tnxobjlistFreePages(txHeadR* ph)
     {
-        txoLineR* line = *(txoLineR**)((byte*)ph + 8);
+        txoLineR* line = (txoLineR*)*(int*)((byte*)ph + 8);
         if (null != line)
         {
             txoLineR* next;
             do
             {
-                next = *(txoLineR**)line;
+                next = (txoLineR*)*(int*)line;
                 free(line);
                 line = next;
             }
@@ -1533,25 +1533,25 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe void* FreeSecurityAccess(sa_accR* psacc)
     {
-        void* firstSid = *(void**)psacc;
+        void* firstSid = (void*)*(int*)psacc;
         if (null != firstSid)
         {
             FreeSid(firstSid);
         }
 
-        void* secondSid = *(void**)((byte*)psacc + 4);
+        void* secondSid = (void*)*(int*)((byte*)psacc + 4);
         if (null != secondSid)
         {
             FreeSid(secondSid);
         }
 
-        void* firstBlock = *(void**)((byte*)psacc + 8);
+        void* firstBlock = (void*)*(int*)((byte*)psacc + 8);
         if (null != firstBlock)
         {
             LocalFree(firstBlock);
         }
 
-        void* secondBlock = *(void**)((byte*)psacc + 12);
+        void* secondBlock = (void*)*(int*)((byte*)psacc + 12);
         if (null != secondBlock)
         {
             LocalFree(secondBlock);
@@ -1751,7 +1751,7 @@ internal unsafe partial class Module1
             // The zero-initialising flag supplies the title's terminating word, since only
             // titleLength characters are converted.
             void* memory = GlobalAlloc(66u, (uint)capacity);
-            *(void**)dlg = memory;
+            *(int*)dlg = (int)memory;
             if (null != memory)
             {
                 DLGTEMPLATE* template = (DLGTEMPLATE*)LockTemplate(dlg);
@@ -1786,7 +1786,7 @@ internal unsafe partial class Module1
         if (null != pHandle)
         {
             UnlockTemplate((privR*)pHandle);
-            GlobalFree(*(void**)pHandle);
+            GlobalFree((void*)*(int*)pHandle);
             GlobalFree(pHandle);
         }
     }
@@ -1818,20 +1818,20 @@ internal unsafe partial class Module1
             return null;
         }
 
-        if (null == *(void**)((byte*)pv + 4))
+        if (null == (void*)*(int*)((byte*)pv + 4))
         {
-            *(void**)((byte*)pv + 4) = GlobalLock(*(void**)pv);
+            *(int*)((byte*)pv + 4) = (int)GlobalLock((void*)*(int*)pv);
         }
 
-        return *(void**)((byte*)pv + 4);
+        return (void*)*(int*)((byte*)pv + 4);
     }
 
     internal static unsafe void UnlockTemplate(privR* pv)
     {
-        if (pv != null && null != *(void**)((byte*)pv + 4))
+        if (pv != null && null != (void*)*(int*)((byte*)pv + 4))
         {
-            GlobalUnlock(*(void**)pv);
-            *(void**)((byte*)pv + 4) = null;
+            GlobalUnlock((void*)*(int*)pv);
+            *(int*)((byte*)pv + 4) = 0;
         }
     }
 
@@ -1852,8 +1852,8 @@ internal unsafe partial class Module1
             UnlockTemplate(pv);
             int capacity = nneed + *(int*)((byte*)pv + 12) + 1024;
             *(int*)((byte*)pv + 8) = capacity;
-            void* memory = GlobalReAlloc(*(void**)pv, (uint)capacity, 66u);
-            *(void**)pv = memory;
+            void* memory = GlobalReAlloc((void*)*(int*)pv, (uint)capacity, 66u);
+            *(int*)pv = (int)memory;
             if (null == memory)
             {
                 return null;
