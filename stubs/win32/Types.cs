@@ -362,3 +362,30 @@ public struct tagENHMETAHEADER
     public tagRECT rclBounds;
     public tagRECT rclFrame;
 }
+
+[StructLayout(LayoutKind.Sequential)]
+public struct _HANDLE
+{
+    public int unused;
+}
+
+// CRITICAL_SECTION, 24 bytes as on 32-bit.
+[StructLayout(LayoutKind.Sequential)]
+public struct _RTL_CRITICAL_SECTION
+{
+    public int DebugInfo;
+    public int LockCount;
+    public int RecursionCount;
+    public int OwningThread;
+    public int LockSemaphore;
+    public uint SpinCount;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+public struct tagRGBQUAD
+{
+    public byte rgbBlue;
+    public byte rgbGreen;
+    public byte rgbRed;
+    public byte rgbReserved;
+}
