@@ -1424,7 +1424,7 @@ internal unsafe partial class Module1
         int result;
         if (*(int*)((nint)writer + 352396) != 0 && *(int*)((nint)writer + 352400) >= 0)
         {
-            result = bsw(writer, desc, *(int*)((nint)writer + 352400), *(int*)((nint)writer + 352404));
+            result = outlineAddLeaf(writer, desc, *(int*)((nint)writer + 352400), *(int*)((nint)writer + 352404));
         }
         else if (*(int*)((nint)writer + 352388) != 0)
         {
@@ -1552,7 +1552,7 @@ internal unsafe partial class Module1
             }
             return failWithLastError(writer);
         }
-        if (bxx(writer, p, nBytes) == 0)
+        if (writeRaw(writer, p, nBytes) == 0)
         {
             return failWithLastError(writer);
         }
@@ -2034,7 +2034,7 @@ internal unsafe partial class Module1
         {
             end++;
         }
-        return bxx(writer, p, (int)(end - p)) != 0 && bzo(writer) != 0 ? 1 : 0;
+        return writeRaw(writer, p, (int)(end - p)) != 0 && bzo(writer) != 0 ? 1 : 0;
     }
 
     internal static unsafe int allocObjectId(CPdfWrite* writer, int* rId)
