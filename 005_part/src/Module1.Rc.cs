@@ -12,6 +12,35 @@ internal unsafe partial class Module1
     internal static void* ub = (void*)(-1);
     internal static ushort um;
 
+    // The pipe request and the checksum stand in 007's CRunCode form of this library, whose putByte
+    // and checksumFlush fill them: the request buffer (+2768) and its length, the checksum state, seed,
+    // 6-character group (+3810) and its count.
+    internal static CRunCode* rcRunCode = (CRunCode*)malloc(3820u);
+
+    internal static int tr
+    {
+        get { return *(int*)((byte*)rcRunCode + 3792); }
+        set { *(int*)((byte*)rcRunCode + 3792) = value; }
+    }
+
+    internal static uint uq
+    {
+        get { return *(uint*)((byte*)rcRunCode + 3804); }
+        set { *(uint*)((byte*)rcRunCode + 3804) = value; }
+    }
+
+    internal static ushort uo
+    {
+        get { return *(ushort*)((byte*)rcRunCode + 3808); }
+        set { *(ushort*)((byte*)rcRunCode + 3808) = value; }
+    }
+
+    internal static int up
+    {
+        get { return *(int*)((byte*)rcRunCode + 3816); }
+        set { *(int*)((byte*)rcRunCode + 3816) = value; }
+    }
+
     internal static uint abf(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
         return AppDataFileName(hModule, lpFilename, nSize, 0x23);

@@ -1468,7 +1468,7 @@ internal unsafe partial class Module1
         if (tv >= 0)
         {
             tr = 0;
-            aay(22);
+            putByte(rcRunCode, 22);
             SendWord(tv);
             aaw(tr, 1);
             tv = -1;
@@ -1493,7 +1493,7 @@ internal unsafe partial class Module1
         {
             do
             {
-                aay((byte)ch);
+                putByte(rcRunCode, (byte)ch);
                 ++pszStr;
                 ch = *pszStr;
             }
@@ -1501,14 +1501,14 @@ internal unsafe partial class Module1
         }
 
         // The terminating zero is sent too, so the receiver can find the end of the string.
-        aay(0);
+        putByte(rcRunCode, 0);
     }
 
     internal static void SendWord(int val)
     {
         // Sends the low 16 bits only, high byte first.
-        aay((byte)(val >> 8));
-        aay((byte)val);
+        putByte(rcRunCode, (byte)(val >> 8));
+        putByte(rcRunCode, (byte)val);
     }
 
     internal static unsafe int ReadBigEndian16(byte* ps)
@@ -1716,7 +1716,7 @@ internal unsafe partial class Module1
         // Bytes still pending are flushed before the value is read.
         if (up > 0)
         {
-            abn();
+            checksumFlush(rcRunCode);
         }
 
         *rval = uq;
