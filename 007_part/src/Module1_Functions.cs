@@ -247,7 +247,7 @@ internal unsafe partial class Module1
     /// constructor throws, the finally block frees the raw memory. A null allocation leaves the
     /// pointer null, and the method then returns 0.
     /// </summary>
-    internal static unsafe int initWriter()
+    internal static unsafe int pdfwInit()
     {
         PTC* ptcMemory = (PTC*)@new(12u);
         PTC* ptc = null;
@@ -293,7 +293,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Every pdfw* entry point returns 0, null, or nothing when initWriter has not produced a
+    /// Every pdfw* entry point returns 0, null, or nothing when pdfwInit has not produced a
     /// writer.
     /// </summary>
     internal static unsafe int pdfwOpenNewDoc(sbyte* fname)
