@@ -562,9 +562,15 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Draws a closed image with its lower left corner at (x, y), hundredths of a point, turned
-    /// degCCW about that corner, and lists it in the page's resources.
+    /// degCCW about that corner, sized by the resolution set with buo (else its own), and lists it
+    /// in the page's resources.
     /// </summary>
     internal static unsafe int bup(CPdfWrite* writer, int id, int ptX100, int ptY100, int degCCW)
+    {
+        return placeImage(writer, id, ptX100, ptY100, degCCW, *(int*)((nint)writer + 44), *(int*)((nint)writer + 48));
+    }
+
+    internal static unsafe int placeImage(CPdfWrite* writer, int id, int ptX100, int ptY100, int degCCW, int xres, int yres)
     {
         int* rec = imageRecord(writer, id);
         if (pageOpen(writer) == 0 || rec == null || rec[1] == 0)
@@ -580,8 +586,8 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        double w = rec[1] * 72.0 / rec[3];
-        double h = rec[2] * 72.0 / rec[4];
+        double w = rec[1] * 72.0 / (xres > 0 ? xres : rec[3]);
+        double h = rec[2] * 72.0 / (yres > 0 ? yres : xres > 0 ? xres : rec[4]);
         double radians = degCCW * Math.PI / 180.0;
         double cos = Math.Round(Math.Cos(radians), 6);
         double sin = Math.Round(Math.Sin(radians), 6);
@@ -623,7 +629,7 @@ internal unsafe partial class Module1
         {
             return failWithLastError(writer);
         }
-        return bup(writer, id, ptX100, ptY100, 0);
+        return placeImage(writer, id, ptX100, ptY100, 0, resw, resh);
     }
 
     internal static unsafe int buc(CPdfWrite* writer, int width, int height, int ptX100, int ptY100, int resw, int resh, int* rObjId)
@@ -634,7 +640,7 @@ internal unsafe partial class Module1
             return failWithLastError(writer);
         }
         *rObjId = id;
-        return bup(writer, id, ptX100, ptY100, 0);
+        return placeImage(writer, id, ptX100, ptY100, 0, resw, resh);
     }
 
     internal static unsafe int bud(CPdfWrite* writer, int objId, void* p, int nBytes)

@@ -298,7 +298,6 @@ internal unsafe partial class Module1
             setError(writer, "cannot open " + cString(fname));
             return failWithLastError(writer);
         }
-        writerReset(writer, null);
         outputBegin(writer, f);
         *(int*)((nint)writer + 394768) = 0;
         *(int*)((nint)writer + 352084) = 0;
@@ -312,7 +311,7 @@ internal unsafe partial class Module1
             *(int*)((nint)writer + i * 16 + 1840) = 0;
         }
         outlineReset(writer);
-        int version = *(int*)((nint)writer + 352392);
+        int version = *(int*)((nint)writer + 352392) != 0 ? *(int*)((nint)writer + 352392) : 14;
         byte[] header = Encoding.GetEncoding(28591).GetBytes("%PDF-" + version / 10 + "." + version % 10 + "\n%\u00e2\u00e3\u00cf\u00d3\n");
         if (writeBytes(writer, header) != 0 && allocObjectId(writer, (int*)((nint)writer + 24)) != 0 && allocObjectId(writer, (int*)((nint)writer + 28)) != 0 && allocObjectId(writer, (int*)((nint)writer + 32)) != 0 && allocObjectId(writer, (int*)((nint)writer + 84)) != 0 && allocObjectId(writer, (int*)((nint)writer + 108)) != 0)
         {
@@ -356,7 +355,8 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Finishes the document: any open page, the fonts, patterns, outlines, page tree, catalog and
-    /// info, then the cross-reference table and trailer, and closes the file.
+    /// info, then the cross-reference table and trailer, and closes the file. The settings then
+    /// go back to their defaults for the next document.
     /// </summary>
     internal static unsafe int btq(CPdfWrite* writer)
     {
@@ -430,6 +430,7 @@ internal unsafe partial class Module1
         _iobuf* f = (_iobuf*)*(int*)((nint)writer + 355848);
         *(int*)((nint)writer + 355848) = 0;
         *(int*)((nint)writer + 352068) = 0;
+        writerReset(writer, null);
         if (fclose(f) != 0)
         {
             setError(writer, "cannot close the PDF file");
