@@ -20,22 +20,22 @@ unsafe internal partial class Module1
     {
         // Every navigation helper calls ckt with the operation; the index argument is used only by
         // GoTo and is 0 here.
-        ckt(view, CSearchFileSet.eSrchOp.First, 0);
+        ckt(view, CSearchFileSet.eSrchOp.eBeg, 0);
     }
 
     internal static void SearchNext(CTestMF3SrchView* view)
     {
-        ckt(view, CSearchFileSet.eSrchOp.Next, 0);
+        ckt(view, CSearchFileSet.eSrchOp.eNextMatch, 0);
     }
 
     internal static void SearchPrevious(CTestMF3SrchView* view)
     {
-        ckt(view, CSearchFileSet.eSrchOp.Previous, 0);
+        ckt(view, CSearchFileSet.eSrchOp.ePrevMatch, 0);
     }
 
     internal static void SearchLast(CTestMF3SrchView* view)
     {
-        ckt(view, CSearchFileSet.eSrchOp.Last, 0);
+        ckt(view, CSearchFileSet.eSrchOp.eEnd, 0);
     }
 
     internal static void SearchViewClose(CTestMF3SrchView* view)
@@ -58,7 +58,7 @@ unsafe internal partial class Module1
 
     internal static void SearchGoTo(CTestMF3SrchView* view, int inx)
     {
-        ckt(view, CSearchFileSet.eSrchOp.GoTo, inx);
+        ckt(view, CSearchFileSet.eSrchOp.eRandom, inx);
     }
 
     internal static uint TestViewGetPageMask(CTestMF3View* view)
@@ -198,7 +198,7 @@ unsafe internal partial class Module1
 
     internal static void ViewPrefsOnHelp(CViewPrefs* prefs)
     {
-        ptcinstShowHelp(0, 1016);
+        ptcinstShowHelp(null, 1016);
     }
 
     internal static int ViewPrefsOnInitDialog(CViewPrefs* prefs)

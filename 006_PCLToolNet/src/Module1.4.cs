@@ -535,7 +535,7 @@ internal partial class Module1
 
 		if (5 == fields[8])
 		{
-			LZWCloseContext(fields[46]);
+			LZWCloseContext((tagLZWCONTEXT*)fields[46]);
 			fields[46] = LZWOpenContext(9, 1, fields[5], fields[36], 1);
 		}
 		GlobalUnlock(hFile);
@@ -596,7 +596,7 @@ internal partial class Module1
 
 		if (5 == fields[8])
 		{
-			LZWCloseContext(fields[46]);
+			LZWCloseContext((tagLZWCONTEXT*)fields[46]);
 			fields[46] = 0;
 		}
 		GlobalUnlock(hFile);

@@ -165,7 +165,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe int bxt(CDialog* self, uint nIDTemplate, CWnd* pParentWnd) {
-        return bxt(self, (ushort)nIDTemplate, pParentWnd);
+        return CDialogCreate(self, (sbyte*)(ushort)nIDTemplate, pParentWnd);
     }
 
     internal static unsafe void bxv(CWnd* self) {

@@ -166,7 +166,7 @@ internal partial class Module1
         bool cqy_ctor_ok = false;
         try {
             if (pPTV != null) {
-                cqy_result = cqy(pPTV);
+                cqy_result = PtvConstruct(pPTV);
                 cqy_ctor_ok = true;
             } else {
                 cqy_result = null;
@@ -281,7 +281,7 @@ internal partial class Module1
             rv = cqs(pPTV, pImg);
             if (null != pCount)
             {
-                i = cqw(pPTV, pImg);
+                i = GetImageDataValue(pPTV, pImg);
                 pI = getPtcInst();
                 // A non-zero page limit at offset 5404 caps the count, but only when it is
                 // smaller. Zero means no limit.
@@ -296,7 +296,7 @@ internal partial class Module1
             if (null != pData)
                 *pData = pImg;
             else
-                cqo(pPTV, pImg);
+                ProcessImageData(pPTV, pImg);
         }
         else if (null != pData)
         {
@@ -570,7 +570,7 @@ internal partial class Module1
             if (0 != (nint)pA->pPTV)
             {
                 pPTV = pA->pPTV;
-                cqz(pPTV);
+                PtvDestruct(pPTV);
                 delete(pPTV);
                 pA->pPTV = null;
             }
@@ -1016,7 +1016,7 @@ internal partial class Module1
 
     internal static unsafe  void cev(CSetPage* _)
     {
-        ptcinstShowHelp(0, 1053);
+        ptcinstShowHelp(null, 1053);
     }
 
     internal static unsafe  CRuntimeClass* cew()
@@ -1035,7 +1035,7 @@ internal partial class Module1
 
     internal static unsafe  void cfd(CSetZoomPct* _)
     {
-        ptcinstShowHelp(0, 1025);
+        ptcinstShowHelp(null, 1025);
     }
 
     internal static unsafe  CRuntimeClass* cfe()
@@ -1203,7 +1203,7 @@ internal partial class Module1
             uint whichInstance=*(uint*)((nint)pApp + 168);
             if (0 != whichInstance)
             {
-                ptcinstShowHelp(whichInstance, 0);
+                ptcinstShowHelp((ptcInstR*)whichInstance, 0);
             }
         }
 
@@ -1355,7 +1355,7 @@ internal partial class Module1
 
             internal static unsafe  void cjt(CTestMF3PclView*pView, CDC* pDC, CPrintInfo*pInfo)
             {
-                cmj((CTestMF3View *) pView, pDC, pInfo);
+                TestViewOnPrepareDC((CTestMF3View *) pView, pDC, pInfo);
                 // When both the DC field at 12 and the view flag at 636 are set, the field at 16
                 // of pInfo is cleared.
                 if ((0 != *(int*)((nint)pDC + 12)) && (0 != *(int*)((nint)pView + 636)))
@@ -1365,13 +1365,13 @@ internal partial class Module1
             internal static unsafe  void cjw(CTestMF3PclView*pView)
             {
                 *(int*)((nint)pView + 636) = 0;
-                cnk((CTestMF3View *) pView);
+                TestViewRefresh((CTestMF3View *) pView);
             }
 
             internal static unsafe  void cjx(CTestMF3PclView*pView)
             {
                 *(int*)((nint)pView + 636) = 1;
-                cnk((CTestMF3View *) pView);
+                TestViewRefresh((CTestMF3View *) pView);
             }
 
         internal static unsafe void*cjy(CTestMF3PclView*_, void* pDoc, void* pLastView, viewPageR* pPg, int* rErr)
@@ -1423,7 +1423,7 @@ internal partial class Module1
 
         internal static unsafe  void cko(CTestMF3SrchView*pView, CDC* pDC, CPrintInfo*pInfo)
         {
-            cmj((CTestMF3View *) pView, pDC, pInfo);
+            TestViewOnPrepareDC((CTestMF3View *) pView, pDC, pInfo);
             if ((0 != *(int*)((nint)pDC + 12)) && (0 != *(int*)((nint)pView + 636)))
                 *(int*)((nint)pInfo + 16) = 0;
         }

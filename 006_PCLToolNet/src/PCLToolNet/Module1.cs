@@ -1,7 +1,4 @@
-using Microsoft.VisualC; 
 
-namespace PCLToolNet 
-{ 
     partial class Module1
     {
         internal static unsafe int cwa(CTifDil* dil, tagFileStruct* fs, byte* lpBuf) {
@@ -31,15 +28,15 @@ namespace PCLToolNet
             row = (int)((uint)*(int*)((byte*)fs + 176) % (uint)*(int*)((byte*)fs + 48));
             oldptr = _llseek(*(int*)((byte*)fs + 4), 0, 1);
 
-            res = cvy((uint)rows_per_plane, fs);
+            res = TifDILStripOffset((uint)rows_per_plane, fs);
             _llseek(*(int*)((byte*)fs + 4), *(int*)((byte*)fs + 20) * row + res, 0);
             _lread(*(int*)((byte*)fs + 4), buf_ptr, (uint)size);
 
-            res = cvy((uint)(*(int*)((byte*)fs + 36) + rows_per_plane), fs);
+            res = TifDILStripOffset((uint)(*(int*)((byte*)fs + 36) + rows_per_plane), fs);
             _llseek(*(int*)((byte*)fs + 4), *(int*)((byte*)fs + 20) * row + res, 0);
             _lread(*(int*)((byte*)fs + 4), buf_ptr + size, (uint)size);
 
-            res = cvy((uint)(*(int*)((byte*)fs + 36) * 2 + rows_per_plane), fs);
+            res = TifDILStripOffset((uint)(*(int*)((byte*)fs + 36) * 2 + rows_per_plane), fs);
             _llseek(*(int*)((byte*)fs + 4), *(int*)((byte*)fs + 20) * row + res, 0);
             _lread(*(int*)((byte*)fs + 4), buf_ptr + size * 2, (uint)size);
 
@@ -926,4 +923,3 @@ namespace PCLToolNet
             return (code);
         }
     }
-}

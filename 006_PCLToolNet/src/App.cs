@@ -1,0 +1,310 @@
+// The members of the viewer's own MFC classes (app, frames, documents, views, dialogs, lists) that
+// the code calls and that had no body, written from their callers.
+using System.Runtime.InteropServices;
+using System.Security;
+
+internal static unsafe partial class Module1
+{
+    [DllImport("gdi32.dll"), SuppressUnmanagedCodeSecurity]
+    internal static extern int GetTextExtentPoint32A(HDC__* hdc, sbyte* lpString, int c, tagSIZE* psizl);
+    [DllImport("user32.dll"), SuppressUnmanagedCodeSecurity]
+    internal static extern int PeekMessageA(tagMSG* lpMsg, HWND__* hWnd, uint wMsgFilterMin, uint wMsgFilterMax, uint wRemoveMsg);
+    [DllImport("user32.dll"), SuppressUnmanagedCodeSecurity]
+    internal static extern int TranslateMessage(tagMSG* lpMsg);
+    [DllImport("user32.dll"), SuppressUnmanagedCodeSecurity]
+    internal static extern int DispatchMessageA(tagMSG* lpMsg);
+
+    /// <summary>theApp (made on first use; its destructor is registered by cfy).</summary>
+    internal static CTestMF3App* getApp()
+    {
+        if (null == theApp)
+        {
+            theApp = (CTestMF3App*)@new((uint)sizeof(CTestMF3App));
+            cfy();
+        }
+        return theApp;
+    }
+
+    /// <summary>The destructor of theApp that cfy registers (CWinApp::~CWinApp: the block goes).</summary>
+    internal static void cfz()
+    {
+        if (null != theApp)
+        {
+            delete(theApp);
+            theApp = null;
+        }
+    }
+
+    /// <summary>CTestMF3App::InitInstance: starts the PCL library through ptcBeginApp and keeps the
+    /// instance at +168 (ExitInstance, cgi, disposes it). 0 when the library does not start.</summary>
+    internal static int TestAppInitInstance(CTestMF3App* pApp)
+    {
+        int err;
+        void* pPriv = ptcBeginApp(&err);
+        if (null == pPriv)
+        {
+            return 0;
+        }
+        ptcInstR* pI = (ptcInstR*)@new((uint)sizeof(ptcInstR));
+        *(int*)pI = (int)pPriv;
+        *(int*)((nint)pApp + 168) = (int)pI;
+        cdu(pI);
+        return 1;
+    }
+
+    /// <summary>The main frame's window (CWinThread::m_pMainWnd at +28 of the app, its m_hWnd at +32).</summary>
+    internal static HWND__* getMainFrameWindow()
+    {
+        int frame = *(int*)((nint)getApp() + 28);
+        return (0 != frame) ? (HWND__*)(nint)(*(int*)((nint)frame + 32)) : null;
+    }
+
+    /// <summary>The app's library instance.</summary>
+    internal static ptcInstR* getPtcInst()
+    {
+        return (ptcInstR*)(nint)(*(int*)((nint)getApp() + 168));
+    }
+
+    // Message maps: each class's map is its base class's map; the entry tables (command id to
+    // handler) are not in the files, so each map holds only the end marker.
+    private static int mmSearchDlg, mmIndexDlg, mmMainFrame, mmPdfPrefs, mmStatusDlg, mmApp, mmPclView, mmSrchView, mmView, mmViewPrefs;
+
+    private static AFX_MSGMAP* messageMap(ref int slot)
+    {
+        if (0 == slot)
+        {
+            slot = (int)@new(8u + 24u);
+            *(int*)((nint)slot + 4) = slot + 8;
+        }
+        return (AFX_MSGMAP*)slot;
+    }
+
+    internal static AFX_MSGMAP* byx() { return messageMap(ref mmSearchDlg); }
+    internal static AFX_MSGMAP* cax() { return messageMap(ref mmIndexDlg); }
+    internal static AFX_MSGMAP* cbl() { return messageMap(ref mmMainFrame); }
+    internal static AFX_MSGMAP* ccp() { return messageMap(ref mmPdfPrefs); }
+    internal static AFX_MSGMAP* cfl() { return messageMap(ref mmStatusDlg); }
+    internal static AFX_MSGMAP* cgb() { return messageMap(ref mmApp); }
+    internal static AFX_MSGMAP* cjp() { return messageMap(ref mmPclView); }
+    internal static AFX_MSGMAP* ckj() { return messageMap(ref mmSrchView); }
+    internal static AFX_MSGMAP* clq() { return messageMap(ref mmView); }
+    internal static AFX_MSGMAP* cnw() { return messageMap(ref mmViewPrefs); }
+
+    private static int rcTestView;
+
+    /// <summary>CTestMF3View::GetThisClass (the base of the Img, Pcl and Srch views).</summary>
+    internal static CRuntimeClass* cln() { return runtimeClass(ref rcTestView, "CTestMF3View", 664); }
+
+    /// <summary>CTestMF3Doc constructor: the PTC document (+84) is opened later, by cic.</summary>
+    internal static CTestMF3Doc* chx(CTestMF3Doc* pDoc)
+    {
+        *(int*)((nint)pDoc + 72) = 0;
+        *(int*)((nint)pDoc + 84) = 0;
+        return pDoc;
+    }
+
+    internal static CTestMF3ImgDoc* cio(CTestMF3ImgDoc* pDoc)
+    {
+        *(int*)((nint)pDoc + 72) = 0;
+        *(int*)((nint)pDoc + 84) = 0;
+        return pDoc;
+    }
+
+    /// <summary>Before CDocument::OnOpenDocument: the PCL file must have pages (or JIT be on); the
+    /// PTC document (name, pages not yet known) is kept at +84.</summary>
+    internal static int cic(CTestMF3Doc* pDoc, sbyte* lpszPathName)
+    {
+        if (0 == ptcPclFileHasPages(lpszPathName))
+        {
+            return 0;
+        }
+        int n = lstrlenA(lpszPathName);
+        privDocR* pD = (privDocR*)@new((uint)sizeof(privDocR));
+        sbyte* name = (sbyte*)@new((uint)n + 1u);
+        memmove(name, lpszPathName, (uint)n + 1u);
+        *(int*)pD = (int)name;
+        *(int*)((nint)pD + 28) = 1;
+        *(int*)((nint)pDoc + 84) = (int)pD;
+        return 1;
+    }
+
+    /// <summary>CTestMF3View constructor: no print view yet, 300 dpi, normal (not search) mode.</summary>
+    internal static CTestMF3View* clr(CTestMF3View* view)
+    {
+        *(int*)((nint)view + 296) = 0;
+        *(int*)((nint)view + 300) = 0;
+        *(int*)((nint)view + 304) = 300;
+        *(int*)((nint)view + 308) = 300;
+        *(int*)((nint)view + 312) = 0;
+        *(int*)((nint)view + 316) = 0;
+        *(int*)((nint)view + 636) = 0;
+        return view;
+    }
+
+    /// <summary>OnActivateView: the activated view sets the main frame's toolbar to its page mask.</summary>
+    internal static void clw(CTestMF3View* view, int bActivate, CView* pActivateView, CView* pDeactiveView)
+    {
+        int frame = *(int*)((nint)getApp() + 28);
+        if (0 != bActivate && (CView*)view == pActivateView && 0 != frame)
+        {
+            cbr((CMainFrame*)frame, TestViewGetPageMask(view));
+        }
+    }
+
+    /// <summary>After the page count for printing: printing starts at the first page again.</summary>
+    internal static void cly(CTestMF3View* view)
+    {
+        *(int*)((nint)view + 300) = 0;
+        *(int*)((nint)view + 316) = 0;
+    }
+
+    /// <summary>OnUpdate command UI: a page command is enabled while the view has a print DC or a view.</summary>
+    internal static void cnb(CTestMF3View* view, CCmdUI* pCmdUI)
+    {
+        CCmdUIEnable(pCmdUI, (0 != *(int*)((nint)view + 296) || 0 == *(int*)((nint)view + 636)) ? 1 : 0);
+    }
+
+    /// <summary>Toolbar update: each button's option flags (its TBBUTTON dwData) are tested against the
+    /// state mask with opt_incl, and the button is enabled accordingly (TB_ENABLEBUTTON).</summary>
+    internal static void cbr(CMainFrame* self, CToolBar* pBar, uint dwStateMask)
+    {
+        int hBar = *(int*)((nint)pBar + 32);
+        int n = SendMessageA(hBar, 1048u, 0u, 0);
+        int* button = stackalloc int[5];
+        for (int i = 0; i < n; i++)
+        {
+            if (0 != SendMessageA(hBar, 1047u, (uint)i, (int)button) && 0 != (uint)button[3])
+            {
+                SendMessageA(hBar, 1025u, (uint)button[1], opt_incl((uint)button[3], dwStateMask));
+            }
+        }
+    }
+
+    /// <summary>Width in pixels of the first n characters of pStr on the DC.</summary>
+    internal static int cao(sbyte* pStr, int n, CDC* pDC)
+    {
+        tagSIZE size;
+        GetTextExtentPoint32A((HDC__*)(nint)(*(int*)((nint)pDC + 4)), pStr, n, &size);
+        return size.cx;
+    }
+
+    private static void pumpMessages()
+    {
+        tagMSG msg;
+        while (0 != PeekMessageA(&msg, null, 0u, 0u, 1u))
+        {
+            TranslateMessage(&msg);
+            DispatchMessageA(&msg);
+        }
+    }
+
+    /// <summary>Index dialog: lets the dialog's buttons be pressed while indexing runs.</summary>
+    internal static void cbd(CIndexDlg* self)
+    {
+        pumpMessages();
+    }
+
+    /// <summary>Status dialog: shows the values set while it was hidden (+116), then lets it paint.</summary>
+    internal static void cfp(CStatusDlg* pDlg)
+    {
+        if (0 != *(int*)((nint)pDlg + 116) && 0 != *(int*)((nint)pDlg + 120))
+        {
+            dfj((CWnd*)pDlg, 0);
+            *(int*)((nint)pDlg + 116) = 0;
+        }
+        pumpMessages();
+    }
+
+    /// <summary>The app's File Open, run by cgs with the open filter at +248.</summary>
+    internal static void cgt(CTestMF3App* pApp)
+    {
+        CWinAppOnFileOpen((CWinApp*)pApp);
+    }
+
+    /// <summary>The hit list tells the search view (its notify target) which hit was chosen.</summary>
+    internal static void clj(int target, int sel)
+    {
+        if (0 <= sel)
+        {
+            SearchGoTo((CTestMF3SrchView*)target, sel);
+        }
+    }
+
+    /// <summary>Finds a free (zeroed) slot of the lock list, growing it by its step when all are used.</summary>
+    internal static int bye(CLckList* self, int* rInx)
+    {
+        int n = *(int*)((nint)self + 4);
+        int* block = (int*)(nint)(*(int*)self);
+        for (int i = 0; i < n; i++)
+        {
+            if (0 == block[i * 3])
+            {
+                *rInx = i;
+                return 1;
+            }
+        }
+        int grow = *(int*)((nint)self + 8);
+        int* bigger = (int*)@new((uint)((n + grow) * 12));
+        if (null == bigger)
+        {
+            return 0;
+        }
+        memmove(bigger, block, (uint)(n * 12));
+        delete(block);
+        *(int*)self = (int)bigger;
+        *(int*)((nint)self + 4) = n + grow;
+        *rInx = n;
+        return 1;
+    }
+
+    /// <summary>The search dialog's file list: every path the dialog returned goes into the list.</summary>
+    internal static void bzl(CSearchDialog* self, CStringList* pList)
+    {
+        __POSITION* pos = (__POSITION*)(nint)(*(int*)((nint)dgn((CFileDialog*)self) + 28));
+        int s = 0;
+        while (null != pos && 0 != bzt(self, &pos, (ATL.az*)&s))
+        {
+            CStringListAddTail(pList, (ATL.az*)&s);
+            s = 0;
+        }
+    }
+
+    /// <summary>GetNextPathName: the OPENFILENAME buffer holds one full path, or a folder and then
+    /// names, each 0-ended, with an empty one at the end. Gives the next full path and moves on
+    /// (pos becomes null after the last one).</summary>
+    internal static int bzt(CSearchDialog* self, __POSITION** pos, ATL.az* CStr)
+    {
+        sbyte* buf = (sbyte*)(nint)(*(int*)((nint)dgn((CFileDialog*)self) + 28));
+        sbyte* p = (sbyte*)(nint)(*(int*)pos);
+        if (null == p || null == buf || 0 == *p)
+        {
+            *(int*)pos = 0;
+            return 0;
+        }
+        int dirLen = lstrlenA(buf);
+        int n = lstrlenA(p);
+        sbyte* path;
+        if (0 == buf[dirLen + 1])
+        {
+            path = (sbyte*)@new((uint)n + 1u);
+            memmove(path, p, (uint)n + 1u);
+        }
+        else
+        {
+            if (p == buf)
+            {
+                p = buf + dirLen + 1;
+                n = lstrlenA(p);
+            }
+            path = (sbyte*)@new((uint)(dirLen + n + 2));
+            memmove(path, buf, (uint)dirLen);
+            path[dirLen] = 92;
+            memmove(path + dirLen + 1, p, (uint)n + 1u);
+        }
+        dfx(CStr);
+        *(int*)CStr = (int)path;
+        p = p + n + 1;
+        *(int*)pos = (0 != *p && 0 != buf[dirLen + 1]) ? (int)p : 0;
+        return 1;
+    }
+}

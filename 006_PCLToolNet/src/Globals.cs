@@ -1,0 +1,19 @@
+// The viewer's globals (the code reads them; what sets them is noted beside each).
+internal static unsafe partial class Module1
+{
+    /// <summary>HtmlHelp entry point once linked (PtcHasHtmlHelp); nothing in the program links it.</summary>
+    internal static void* aeg;
+    /// <summary>Calls of the cdt format callback.</summary>
+    internal static int alj;
+    /// <summary>Set while a run-code monitor job is active (rcsvcJobsCancel).</summary>
+    internal static int bgu;
+    /// <summary>The run-code state block (+64 company, +192 run code, +320 short code, +900 serial,
+    /// +944 retries, +948 last code, +964 count limit); the run-code service sets it up.</summary>
+    internal static byte* bgz;
+    /// <summary>Metafile text recording: scale numerators/denominators, its DC and the font selected into it.</summary>
+    internal static int vg, vh, vi, vk;
+    internal static HDC__* vj;
+    internal static HFONT__* vl;
+    /// <summary>theApp, the program's CTestMF3App block (getApp makes it; cfy registers its destructor cfz).</summary>
+    internal static CTestMF3App* theApp;
+}
