@@ -180,11 +180,11 @@ public static extern void * GetProcAddress(HINSTANCE__ * p0, sbyte * p1);
     }
 
     /// <summary>
-    /// A request of reqLen bytes to the run-code service and its reply: no service answers here (0).
+    /// A request of reqLen bytes to the run-code service and its reply: 007's pipe transaction.
     /// </summary>
     internal static int aiy(int reqLen, int replyLen)
     {
-        return 0;
+        return cem(rcb, reqLen, replyLen);
     }
 
     /// <summary>
