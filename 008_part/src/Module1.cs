@@ -1912,7 +1912,7 @@ internal unsafe partial class Module1
             }
             byte* sample = scratch + 1;
             int count2 = *(int*)((byte*)fs + 144) - 1;
-            if (*(int*)((byte*)fs + 28) == 24)
+            if (*(int*)((byte*)fs + 128) * *(int*)((byte*)fs + 28) == 24)
             {
                 sample += 2;
                 count2 -= 2;

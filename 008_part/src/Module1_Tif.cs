@@ -200,10 +200,14 @@ internal unsafe partial class Module1
             }
             int type = *(ushort*)((byte*)&ds + 2);
             uint num = *(uint*)((byte*)&ds + 4);
-            uint value = (type == 3) ? *(ushort*)((byte*)&ds + 8) : *(uint*)((byte*)&ds + 8);
-            if (type == 3 && num == 2u && order == 19789)
+            uint value = *(uint*)((byte*)&ds + 8);
+            if (type == 3 && num == 1u)
             {
-                value >>= 16;
+                value = *(ushort*)((byte*)&ds + 8);
+            }
+            else if (type == 3 && num == 2u)
+            {
+                value = (order == 19789) ? value >> 16 : value & 65535u;
             }
             switch (*(ushort*)&ds)
             {
