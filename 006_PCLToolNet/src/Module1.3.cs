@@ -1008,12 +1008,12 @@ unsafe internal partial class Module1
             case 1296450643U:
             case 1162232915U:
             case 1111835972U:
-                return cqt(ptv, hData);
+                return tz(ptv, hData);
         }
 
         if ((signature == 1112360019U))
         {
-            return cqv(ptv, hData);
+            return ud(ptv, hData);
         }
 
         return 0;
@@ -1071,7 +1071,7 @@ unsafe internal partial class Module1
         {
             if ((memory != null))
             {
-                imgMan = (CImgMan*)cua(memory);
+                imgMan = (CImgMan*)xr(memory);
             }
             else
             {
@@ -1110,7 +1110,7 @@ unsafe internal partial class Module1
             // before crk checks it. The result is 1 only if pages 1 to frompage-1 all pass;
             // frompage of 1 or less gives 1.
             sprintf(pnum, szFmt, page);
-            if ((crk(szName) == 0))
+            if ((vb(szName) == 0))
             {
                 return 0;
             }
@@ -1131,7 +1131,7 @@ unsafe internal partial class Module1
             do
             {
                 sprintf(pnum, szFmt, page);
-                if ((crk(szName) == 0))
+                if ((vb(szName) == 0))
                 {
                     break;
                 }
@@ -1367,7 +1367,7 @@ unsafe internal partial class Module1
 
     internal static int ImgManGetPageCount(CImgMan* imgMan, void* handle, int* pageCount)
     {
-        tagINTERNALINFO* info = cty(imgMan, handle);
+        tagINTERNALINFO* info = xp(imgMan, handle);
         if ((info == null))
         {
             return 0;
@@ -1383,7 +1383,7 @@ unsafe internal partial class Module1
 
     internal static int ImgManSelectPage(CImgMan* imgMan, void* handle, int page)
     {
-        tagINTERNALINFO* info = cty(imgMan, handle);
+        tagINTERNALINFO* info = xp(imgMan, handle);
         if ((info == null))
         {
             return 0;
@@ -1394,25 +1394,25 @@ unsafe internal partial class Module1
         // current page unchanged.
         if (((page >= 0) && (page < *(int*)((nint)info + 76))))
         {
-            status = cto(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), *(int*)((nint)info + 60));
+            status = xf(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), *(int*)((nint)info + 60));
             if ((status == 1))
             {
-                status = ctv(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), page);
+                status = xm(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), page);
                 if ((status == 1))
                 {
-                    csz(imgMan, handle, 1, 1, 1);
-                    cts(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), info);
+                    wq(imgMan, handle, 1, 1, 1);
+                    xj(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), info);
                 }
 
                 // Runs whenever cto succeeded, even if ctv failed. The page index is recorded in
                 // either case.
-                ctp(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20));
+                xg(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20));
                 *(int*)((nint)info + 80) = page;
             }
         }
         else
         {
-            ctl(imgMan, 0, 16, *(int*)((nint)info + 24), *(int*)((nint)info + 20), 200);
+            xc(imgMan, 0, 16, *(int*)((nint)info + 24), *(int*)((nint)info + 20), 200);
             status = 16;
         }
 
@@ -1423,6 +1423,6 @@ unsafe internal partial class Module1
 
     internal static void* ImgManOpen(CImgMan* imgMan, sbyte* path, sbyte* options)
     {
-        return ctx(imgMan, path, 0, 0, options);
+        return xo(imgMan, path, null, null, options);
     }
 }

@@ -4,7 +4,7 @@ internal partial class Module1
 {
 	internal static unsafe int JpgReadImage(CImgMan* imgMan, void* hImage)
 	{
-		int* info = (int*)cty(imgMan, hImage);
+		int* info = (int*)xp(imgMan, hImage);
 		if (info == null)
 		{
 			return 0;
@@ -13,7 +13,7 @@ internal partial class Module1
 		int windowsHand = info[6];
 		if (windowsHand != -1)
 		{
-			ctn(imgMan, windowsHand, info[5]);
+			xe(imgMan, windowsHand, info[5]);
 			info[6] = -1;
 		}
 
@@ -49,7 +49,7 @@ internal partial class Module1
 
 	internal static unsafe int SetImgParam(CImgMan* imgMan, void* hImage, uint param)
 	{
-		int* info = (int*)cty(imgMan, hImage);
+		int* info = (int*)xp(imgMan, hImage);
 		if (info == null)
 		{
 			return 0;
@@ -62,17 +62,17 @@ internal partial class Module1
 
 	internal static unsafe void* GetDrawingImage(CImgMan* imgMan, void* hImage, tagRECT* rect, int flags)
 	{
-		return ctc(imgMan, hImage, rect, 0u, flags);
+		return wt(imgMan, hImage, rect, 0u, flags);
 	}
 
 	internal static unsafe void* GetSeparateImage(CImgMan* imgMan, void* hImage, tagRECT* rect, int flags)
 	{
-		return ctc(imgMan, hImage, rect, 32u, flags);
+		return wt(imgMan, hImage, rect, 32u, flags);
 	}
 
 	internal static unsafe tagBITMAPINFO* GetImgInfo(CImgMan* imgMan, void* hImage, int* bitsSize)
 	{
-		int* info = (int*)cty(imgMan, hImage);
+		int* info = (int*)xp(imgMan, hImage);
 		if (info == null)
 		{
 			return null;
@@ -519,10 +519,10 @@ internal partial class Module1
 		if (strip >= 0 && (uint)strip < (uint)fields[39])
 		{
 			fields[45] = strip;
-			result = cxo(tifDil, fields[1], fields[2], strip, (ushort*)(fields + 3));
+			result = abd(tifDil, fields[1], fields[2], strip, (ushort*)(fields + 3));
 			if (result == 1)
 			{
-				result = cxn(tifDil, fields[1], (tagTiffStruct*)(fields + 3), fields[2]);
+				result = abc(tifDil, fields[1], (tagTiffStruct*)(fields + 3), fields[2]);
 			}
 
 			fields[44] = 0;
@@ -536,7 +536,7 @@ internal partial class Module1
 		if (5 == fields[8])
 		{
 			LZWCloseContext((tagLZWCONTEXT*)fields[46]);
-			fields[46] = LZWOpenContext(9, 1, fields[5], fields[36], 1);
+			fields[46] = (int)LZWOpenContext(9, 1, fields[5], fields[36], 1);
 		}
 		GlobalUnlock(hFile);
 		return result;
@@ -812,7 +812,7 @@ internal partial class Module1
 				{
 					fields[15] = 0;
 				}
-				result = cwb(fs, scratch, fields[5]);
+				result = zq(fs, scratch, fields[5]);
 				break;
 			}
 			case 3:
@@ -820,7 +820,7 @@ internal partial class Module1
 				{
 					fields[15] = 0;
 				}
-				return cwb(fs, scratch, fields[5]);
+				return zq(fs, scratch, fields[5]);
 			case 4:
 				if (fields[15] == 1)
 				{
@@ -829,7 +829,7 @@ internal partial class Module1
 				return unCCITT2D(fs, scratch, fields[5]);
 			case 5:
 			{
-				result = LZWDecodeRow((void*)fs, scratch, fields[46]);
+				result = LZWDecodeRow(fs, scratch, (tagLZWCONTEXT*)fields[46]);
 				uint photometric = (uint)fields[15];
 				if (photometric == 0u)
 				{

@@ -73,22 +73,4 @@ internal struct CSearchFileSet
     internal enum eSrchOp { eBeg, eEnd, eNext, ePrev, eNextMatch, ePrevMatch, eRandom }
 }
 
-// Image library (the same layouts as the viewer DLL's copy).
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CPtv { }              // +0 CImgMan*, +4 view style
-[StructLayout(LayoutKind.Sequential, Size = 216)] internal struct CImgMan { }         // +8 status, +12.. DIL table
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CImgDil { }           // +0 kind, +4 last error
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CTifDil { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CJpgDil { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CBmpDil { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CPcxDil { }
-[StructLayout(LayoutKind.Sequential, Size = 84)] internal struct tagINTERNALINFO { }
-[StructLayout(LayoutKind.Sequential, Size = 336)] internal struct vpImageData { }
-[StructLayout(LayoutKind.Sequential, Size = 216)] internal struct tagFileStruct { }   // read buffer from +216
-[StructLayout(LayoutKind.Sequential, Size = 160)] internal struct tagTiffStruct { }
-[StructLayout(LayoutKind.Sequential, Size = 1072)] internal struct tagBmpFileStruct { }
-[StructLayout(LayoutKind.Sequential, Size = 696)] internal struct tagPcxFileStruct { }
-[StructLayout(LayoutKind.Sequential, Size = 24652)] internal struct tagLZWCONTEXT { }
-[StructLayout(LayoutKind.Sequential, Size = 40)] internal struct tagScaleInfo { }
-[StructLayout(LayoutKind.Sequential, Size = 28)] internal struct ImageIO { }
-[StructLayout(LayoutKind.Sequential, Size = 8)] internal struct tagSTATUS { }
-[StructLayout(LayoutKind.Sequential, Size = 464)] internal struct jpeg_decompress_struct { }
+// The image library's types are the viewer DLL's (008): see PartLinks.cs.

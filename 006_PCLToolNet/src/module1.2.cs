@@ -149,7 +149,7 @@ internal partial class Module1
         bool cua_ctor_ok = false;
         try {
             if (pIM != null) {
-                cua_result = cua(pIM);
+                cua_result = xr(pIM);
                 cua_ctor_ok = true;
             } else {
                 cua_result = null;
@@ -275,7 +275,7 @@ internal partial class Module1
             *pCount = 0;
         }
 
-        pImg = cqn(pPTV, pszName);
+        pImg = th(pPTV, pszName);
         if (null != pImg)
         {
             rv = cqs(pPTV, pImg);
