@@ -1,4 +1,5 @@
 using System;
+using ImgCvtMod = Module1;
 using System.Linq;
 using System.Runtime.InteropServices;
 
@@ -359,7 +360,7 @@ namespace GarsaLia.ImageConvert
 		{
 			  int nsrc_chars = (pS == null) ? 0 : pS.Length ;
 			  sbyte *pdest8 = (sbyte *)ImgCvtMod.bit((uint)(nsrc_chars + 1));
-			  sbyte *rv_str8 = ImgCvtMod.asq(pdest8, pS, nsrc_chars + 1);
+			  sbyte *rv_str8 = ImgCvtMod.copyStringToAnsi(pdest8, pS, nsrc_chars + 1);
 			  return rv_str8;
 		}
 
@@ -382,13 +383,13 @@ namespace GarsaLia.ImageConvert
 		private unsafe void SetPdfPrefCommon(pdfInfoNR pinfo, pdfPrefsPermsNR pperms, pdfPrefsNR ppfrefs, pdfInfoR *pI, pdfPrefsPermsR *pP)
 		{
 		  //skip clear here because it was done once in imgcvt_set_pdf_pref
-		  ImgCvtMod.asq((sbyte *)pI			, pinfo.szCreator		, MAX_SZ_PDF_INFO_STR	);			  
-		  ImgCvtMod.asq((sbyte *)pI + 0x100	, pinfo.szCreationDate	, MAX_SZ_PDF_INFO_STR_CDATE	);
-		  ImgCvtMod.asq((sbyte *)pI + 0x140	, pinfo.szProducer		, MAX_SZ_PDF_INFO_STR	);			  
-		  ImgCvtMod.asq((sbyte *)pI + 0x240	, pinfo.szAuthor		, MAX_SZ_PDF_INFO_STR	);			  
-		  ImgCvtMod.asq((sbyte *)pI + 0x340	, pinfo.szTitle		, MAX_SZ_PDF_INFO_STR	);
-		  ImgCvtMod.asq((sbyte *)pI + 0x440	, pinfo.szSubject		, MAX_SZ_PDF_INFO_STR	);			  
-		  ImgCvtMod.asq((sbyte *)pI + 0x540	, pinfo.szKeywords		, MAX_SZ_PDF_INFO_STR_K	);
+		  ImgCvtMod.copyStringToAnsi((sbyte *)pI			, pinfo.szCreator		, MAX_SZ_PDF_INFO_STR	);			  
+		  ImgCvtMod.copyStringToAnsi((sbyte *)pI + 0x100	, pinfo.szCreationDate	, MAX_SZ_PDF_INFO_STR_CDATE	);
+		  ImgCvtMod.copyStringToAnsi((sbyte *)pI + 0x140	, pinfo.szProducer		, MAX_SZ_PDF_INFO_STR	);			  
+		  ImgCvtMod.copyStringToAnsi((sbyte *)pI + 0x240	, pinfo.szAuthor		, MAX_SZ_PDF_INFO_STR	);			  
+		  ImgCvtMod.copyStringToAnsi((sbyte *)pI + 0x340	, pinfo.szTitle		, MAX_SZ_PDF_INFO_STR	);
+		  ImgCvtMod.copyStringToAnsi((sbyte *)pI + 0x440	, pinfo.szSubject		, MAX_SZ_PDF_INFO_STR	);			  
+		  ImgCvtMod.copyStringToAnsi((sbyte *)pI + 0x540	, pinfo.szKeywords		, MAX_SZ_PDF_INFO_STR_K	);
 		  //skip Ex here because it was done once in imgcvt_set_pdf_pref
 		  pP->scale		= (int)ppfrefs.scale;
 		  // The unsigned fields are cast to int. Values above int.MaxValue wrap to negative
@@ -404,8 +405,8 @@ namespace GarsaLia.ImageConvert
 		  pP->permissions	= (int)pperms.permissions;
 		  // The owner password fills bytes 0 to 35 and the user password starts at 0x24 = 36,
 		  // directly after it. Both are limited to MAX_SZ_PDF_PWD.
-		  ImgCvtMod.asq((sbyte *)pP, pperms.szOwnerPassword, MAX_SZ_PDF_PWD);
-		  ImgCvtMod.asq((sbyte *)pP + 0x24, pperms.szUserPassword, MAX_SZ_PDF_PWD);
+		  ImgCvtMod.copyStringToAnsi((sbyte *)pP, pperms.szOwnerPassword, MAX_SZ_PDF_PWD);
+		  ImgCvtMod.copyStringToAnsi((sbyte *)pP + 0x24, pperms.szUserPassword, MAX_SZ_PDF_PWD);
 		}
 
 	};

@@ -1,0 +1,266 @@
+using System.Runtime.InteropServices;
+
+// Functions the part's leaves call and no part holds, written from their callers. The IMDL TIFF
+// library and the libjpeg pieces have no open/decode front end in the part: the converter reads its
+// images through ImgRead.cs, so the decoders below only answer the calls the leaves make.
+internal unsafe partial class Module1
+{
+    // libjpeg: addresses of decompress_data / decompress_smooth_data as the coefficient controller stores them
+    internal static int akn;
+    internal static int ako;
+
+    internal static int SeekToPage(int hfile, int nbase, int nPage, ushort* tiff)
+    {
+        var swap = 0x4D4D == *tiff ? 1 : 0;
+        byte* b = stackalloc byte[4];
+        _llseek(hfile, nbase + 4, 0);
+        if (_lread(hfile, b, 4) != 4) return imdlFail(2, 3);
+
+        var ifd = readBe32OrLe(b, swap);
+        for (var i = 0; i < nPage && ifd != 0; i++)
+        {
+            _llseek(hfile, nbase + ifd, 0);
+            if (_lread(hfile, b, 2) != 2) return imdlFail(2, 3);
+
+            var n = swap != 0 ? b[0] << 8 | b[1] : b[1] << 8 | b[0];
+            _llseek(hfile, nbase + ifd + 2 + n * 12, 0);
+            if (_lread(hfile, b, 4) != 4) return imdlFail(2, 3);
+
+            ifd = readBe32OrLe(b, swap);
+        }
+
+        if (ifd == 0) return imdlFail(15, 16);
+
+        *(int*)((int)tiff + 4) = ifd;
+        return 1;
+    }
+
+    internal static int readBe32OrLe(byte* b, int swap)
+    {
+        return swap != 0 ? readBe32(b) : b[3] << 24 | b[2] << 16 | b[1] << 8 | b[0];
+    }
+
+    internal static int imdlFail(int code, int rc)
+    {
+        TlsSetValue(TlsIndex, (void*)code);
+        return rc;
+    }
+
+    internal static int ReadTiffHead(int hfile, tagTiffStruct* ts, int nbase)
+    {
+        tiffSetDefaults(ts);
+        return imdlFail(12, 13);
+    }
+
+    internal static tagLZWCONTEXT* LZWOpenContext(int codeSize, int bTiff, int width, int rowBytes, int bMsb)
+    {
+        var ctx = (tagLZWCONTEXT*)GlobalLock(GlobalAlloc(66U, (uint)sizeof(tagLZWCONTEXT)));
+        if (ctx == null) return null;
+
+        *(int*)((int)ctx + 24) = codeSize;
+        LZWResetContext(ctx);
+        return ctx;
+    }
+
+    internal static int LZWDecodeRow(tagFileStruct* fs, sbyte* pOut, tagLZWCONTEXT* lpLZW)
+    {
+        return imdlFail(12, 13);
+    }
+
+    internal static int auh(tagFileStruct* fs, byte* row, int width)
+    {
+        return imdlFail(12, 13);
+    }
+
+    internal static int unCCITT2D(tagFileStruct* fs, byte* row, int width)
+    {
+        return imdlFail(12, 13);
+    }
+
+    internal static void aue(tagFileStruct* fs)
+    {
+        var p = (byte*)fs + 220;
+        for (var n = *(int*)((int)fs + 216); n > 0; n--, p++)
+        {
+            var b = *p;
+            b = (byte)((b & 0xF0) >> 4 | (b & 0x0F) << 4);
+            b = (byte)((b & 0xCC) >> 2 | (b & 0x33) << 2);
+            *p = (byte)((b & 0xAA) >> 1 | (b & 0x55) << 1);
+        }
+    }
+
+    internal static void avc(byte* dst, byte* src)
+    {
+        var scaled = stackalloc byte[nf + 1];
+        var count = 0;
+        bitWriterInit(nf, scaled, &count);
+        for (var i = 0; i < lw * 8 && my < me; i++) bitWriterScaled(src[i >> 3] >> 7 - (i & 7) & 1);
+
+        bitWriterFlush();
+        for (var i = 0; i < count; i++)
+        {
+            var ink = (byte)(0 == mt ? ~scaled[i] : scaled[i]);
+            if (0 != nn)
+            {
+                for (var bit = 0; bit < 8; bit++)
+                    if ((ink >> 7 - bit & 1) != 0) memset(dst + ((i - nh) * 8 + bit + nh * 8) * nn / 8, 0, (uint)(nn / 8));
+            }
+            else if (0 != ne)
+            {
+                dst[i] |= ink;
+            }
+            else
+            {
+                dst[i] &= (byte)~ink;
+            }
+        }
+    }
+
+    internal static void pclSetOverlayG4TiffName(int pszName, int n)
+    {
+    }
+
+    internal static uint appdataDataPathFromExePathEx(sbyte* lpOutDataDir, uint nSize, sbyte* lpInExeDir, int bAsUser,
+        int bCreate)
+    {
+        if (lstrlenA(lpInExeDir) + 2 > nSize) return 0;
+
+        lstrcpyA(lpOutDataDir, lpInExeDir);
+        appendBackslashEnd(lpOutDataDir);
+        return (uint)lstrlenA(lpOutDataDir);
+    }
+
+    internal static uint asa(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
+    {
+        return GetModuleFileNameA(hModule, lpFilename, nSize);
+    }
+
+    internal static uint asb(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
+    {
+        return GetModuleFileNameA(hModule, lpFilename, nSize);
+    }
+
+    internal static void asd(pmC* a)
+    {
+        var elems = (sbyte**)*(int*)((int)a + 4);
+        for (var i = 0; i < *(int*)((int)a + 8) * 3; i++)
+            if (elems[i] != null) delete(elems[i]);
+
+        delete(elems);
+    }
+
+    internal static void asf(pmC* a, sbyte* pszName, sbyte* pszMeans, int flags)
+    {
+        var count = *(int*)((int)a + 8);
+        if (count >= *(int*)((int)a + 12)) return;
+
+        var elem = (int*)(*(int*)((int)a + 4) + count * 12);
+        elem[0] = (int)dupString(pszName);
+        elem[1] = (int)dupString(pszMeans);
+        elem[2] = flags;
+        *(int*)((int)a + 8) = count + 1;
+    }
+
+    internal static int asg(pmC* a, sbyte* pszName, sbyte** rpszMeans)
+    {
+        for (var i = 0; i < *(int*)((int)a + 8); i++)
+        {
+            var elem = (int*)(*(int*)((int)a + 4) + i * 12);
+            if (lstrcmpiA((sbyte*)elem[0], pszName) != 0) continue;
+
+            *rpszMeans = (sbyte*)elem[1];
+            return 1;
+        }
+
+        return 0;
+    }
+
+    internal static void asu(logOptsR* plog)
+    {
+    }
+
+    internal static int netnameErrorsSilent()
+    {
+        return 1;
+    }
+
+    internal static void netnameGetNameCPP(sbyte* pszExe, sbyte* pszIn, sbyte* pszOut, int* rbNet)
+    {
+        lstrcpyA(pszOut, pszIn);
+        *rbNet = getUncServer(pszOut, pszIn) != 0 ? 1 : 0;
+        lstrcpyA(pszOut, pszIn);
+    }
+
+    internal static int baw(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id, int cls, int style)
+    {
+        return 0;
+    }
+
+    internal static int LinkToPtViewer()
+    {
+        return 0;
+    }
+
+    internal static int PtRegCreateKeyExA(HKEY__* hKey, sbyte* pKey, HKEY__** rKey, int bEveryone)
+    {
+        uint disposition;
+        return RegCreateKeyExA(hKey, pKey, 0U, null, 0U, 0xF003FU, null, rKey, &disposition);
+    }
+
+    internal static int bbk(jpeg_decompress_struct* cinfo)
+    {
+        return 0;
+    }
+
+    internal static void bca(jpeg_decompress_struct* cinfo)
+    {
+    }
+
+    internal static int bch(jpeg_decompress_struct* cinfo)
+    {
+        return 0;
+    }
+
+    internal static void bed(jpeg_decompress_struct* cinfo, int desired)
+    {
+    }
+
+    internal static int* bet(jpeg_decompress_struct* cinfo, int ncolors)
+    {
+        return null;
+    }
+
+    internal static byte** bgb(jpeg_common_struct* cinfo, int pool, uint samplesperrow, uint numrows)
+    {
+        return null;
+    }
+
+    internal static short** bgc(jpeg_common_struct* cinfo, int pool, uint blocksperrow, uint numrows)
+    {
+        return null;
+    }
+
+    internal static void bgk(jpeg_common_struct* cinfo, int pool)
+    {
+    }
+
+    internal static void jpeg_destroy(jpeg_common_struct* cinfo)
+    {
+        if (0 != *(int*)((int)cinfo + 4)) self_destruct(cinfo);
+
+        *(int*)((int)cinfo + 4) = 0;
+        *(int*)((int)cinfo + 20) = 0;
+    }
+
+    internal static int jpeg_mem_available(jpeg_common_struct* cinfo, int min_bytes_needed, int max_bytes_needed,
+        int already_allocated)
+    {
+        return *(int*)(*(int*)((int)cinfo + 4) + 44) - already_allocated;
+    }
+
+    internal static void jpeg_open_backing_store(jpeg_common_struct* cinfo, backing_store_struct* info,
+        int total_bytes_needed)
+    {
+        *(int*)((int)info + 12) = (int)tmpfile();
+    }
+}

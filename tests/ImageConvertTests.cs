@@ -1,0 +1,212 @@
+extern alias P002;
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.IO.Packaging;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using P002::GarsaLia.ImageConvert;
+using Xunit;
+
+public unsafe class ImageConvertTests : IDisposable
+{
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "imgcvt-" + Guid.NewGuid().ToString("N"));
+    private readonly PTImageConvert cvt = new PTImageConvert();
+
+    public ImageConvertTests()
+    {
+        Directory.CreateDirectory(dir);
+        cvt.Init();
+    }
+
+    public void Dispose()
+    {
+        cvt.Quit();
+        Directory.Delete(dir, true);
+    }
+
+    // A two-page 1 bpp uncompressed TIFF (WhiteIsZero), 64 x 40 pixels at 200 dpi; page p is black in rows p*10..p*10+9.
+    private string Tiff()
+    {
+        var ms = new MemoryStream();
+        var w = new BinaryWriter(ms);
+        w.Write(new byte[] { 0x49, 0x49, 42, 0 });
+        w.Write(8);
+        for (var pg = 0; pg < 2; pg++)
+        {
+            var ifd = (int)ms.Position;
+            var data = ifd + 2 + 11 * 12 + 4 + 16;
+            w.Write((short)11);
+            foreach (var e in new[] { (256, 4, 64), (257, 4, 40), (258, 3, 1), (259, 3, 1), (262, 3, 0), (273, 4, data),
+                         (277, 3, 1), (278, 4, 40), (279, 4, 8 * 40), (282, 5, ifd + 138), (283, 5, ifd + 146) })
+            {
+                w.Write((short)e.Item1);
+                w.Write((short)e.Item2);
+                w.Write(1);
+                w.Write(e.Item3);
+            }
+
+            w.Write(pg == 0 ? data + 320 : 0);
+            w.Write(new[] { 200, 1, 200, 1 }.SelectMany(BitConverter.GetBytes).ToArray());
+            for (var y = 0; y < 40; y++) w.Write(Enumerable.Repeat((byte)(y / 10 == pg ? 0xFF : 0), 8).ToArray());
+        }
+
+        return Save("in.tif", ms.ToArray());
+    }
+
+    private string Jpeg()
+    {
+        var path = Path.Combine(dir, "in.jpg");
+        using (var b = new Bitmap(48, 32))
+        {
+            using (var g = Graphics.FromImage(b))
+            {
+                g.Clear(Color.White);
+                g.FillRectangle(Brushes.Red, 0, 0, 24, 32);
+            }
+
+            b.Save(path, ImageFormat.Jpeg);
+        }
+
+        return path;
+    }
+
+    private string Save(string name, byte[] bytes)
+    {
+        var path = Path.Combine(dir, name);
+        File.WriteAllBytes(path, bytes);
+        return path;
+    }
+
+    private string Out(string name)
+    {
+        return Path.Combine(dir, name);
+    }
+
+    private static string Text(string path)
+    {
+        return Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(path));
+    }
+
+    private static int Count(string text, string pattern)
+    {
+        return Regex.Matches(text, pattern).Count;
+    }
+
+    // J3: the file's signature tells TIFF from JPEG; a file that is not there is reported absent.
+    [Fact]
+    public void TestTellsTiffFromJpegAndPresence()
+    {
+        int type, present;
+        Assert.Equal(1, cvt.Test(Tiff(), &type, &present));
+        Assert.Equal((1, 1), (type, present));
+        Assert.Equal(1, cvt.Test(Jpeg(), &type, &present));
+        Assert.Equal((2, 1), (type, present));
+        Assert.Equal(0, cvt.Test(Save("in.txt", Encoding.ASCII.GetBytes("not an image")), &type, &present));
+        Assert.Equal((0, 1), (type, present));
+        Assert.Equal(0, cvt.Test(Out("missing.tif"), &type, &present));
+        Assert.Equal((0, 0), (type, present));
+    }
+
+    // J4: TIFF pages become 1-bit image masks and JPEG an RGB image in the PDF writer's output.
+    [Fact]
+    public void ConvertWritesPdf()
+    {
+        Assert.Equal(1, cvt.SetConvertTypes(eInType.eIn_Tif, eOutType.eOut_Pdf));
+        Assert.Equal(1, cvt.Convert(Tiff(), Out("t.pdf"), 0));
+        var pdf = Text(Out("t.pdf"));
+        Assert.StartsWith("%PDF-", pdf);
+        Assert.Equal(2, Count(pdf, @"/Subtype /Image /Width 64 /Height 40 /ImageMask true"));
+        Assert.Equal(1, cvt.SetInputType(eInType.eIn_Jpg));
+        Assert.Equal(1, cvt.Convert(Jpeg(), Out("j.pdf"), 0));
+        Assert.Equal(1, Count(Text(Out("j.pdf")), @"/Width 48 /Height 32 /ColorSpace /DeviceRGB /BitsPerComponent 8"));
+    }
+
+    // J5: PCL raster graphics, one transfer per row, from page start to end with a form feed.
+    [Fact]
+    public void ConvertWritesPclRaster()
+    {
+        cvt.SetConvertTypes(eInType.eIn_Tif, eOutType.eOut_Pcl);
+        Assert.Equal(1, cvt.Convert(Tiff(), Out("t.pcl"), 0));
+        var pcl = Text(Out("t.pcl"));
+        Assert.StartsWith("\x1B%-12345X@PJL ENTER LANGUAGE=PCL", pcl);
+        Assert.Equal(2, Count(pcl, "\x1B\\*t200R\x1B\\*p0x0Y\x1B\\*r64s40T\x1B\\*r1A"));
+        Assert.Equal(80, Count(pcl, "\x1B\\*b(\\dm)?\\d+W"));
+        Assert.Equal(2, Count(pcl, "\x1B\\*rC\f"));
+        Assert.EndsWith("\x1B" + "E\x1B%-12345X", pcl);
+        cvt.SetInputType(eInType.eIn_Jpg);
+        Assert.Equal(1, cvt.Convert(Jpeg(), Out("j.pcl"), (uint)eConvertFlags.eCvtFlag_T2PFLAG_NOLANG));
+        Assert.StartsWith("\x1B" + "E\x1B&l2a0o0E\x1B*t100R", Text(Out("j.pcl")));
+    }
+
+    // J6: an XPS package with its fixed document sequence, one fixed page per page and the page images.
+    [Fact]
+    public void ConvertWritesXps()
+    {
+        cvt.SetConvertTypes(eInType.eIn_Tif, eOutType.eOut_Xps);
+        Assert.Equal(1, cvt.Convert(Tiff(), Out("t.xps"), 0));
+        using (var pkg = Package.Open(Out("t.xps"), FileMode.Open, FileAccess.Read))
+        {
+            Assert.Single(pkg.GetRelationshipsByType("http://schemas.microsoft.com/xps/2005/06/fixedrepresentation"));
+            var pages = pkg.GetParts().Where(p => p.ContentType.EndsWith("fixedpage+xml")).ToList();
+            Assert.Equal(2, pages.Count);
+            var page = new StreamReader(pages[0].GetStream()).ReadToEnd();
+            Assert.Contains("Viewport=\"0,0,30.72,19.2\"", page);
+            var image = pkg.GetPart(new Uri("/Documents/1/Resources/Images/2.png", UriKind.Relative));
+            using (var bmp = new Bitmap(image.GetStream()))
+            {
+                Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(3, 5).ToArgb());
+                Assert.Equal(Color.Black.ToArgb(), bmp.GetPixel(3, 15).ToArgb());
+            }
+        }
+    }
+
+    // J7: several sources, one output: the two TIFF pages and the JPEG page in one PCL job.
+    [Fact]
+    public void ConvertBeginNextFinishJoinsSources()
+    {
+        cvt.SetOutputType(eOutType.eOut_Pcl);
+        Assert.Equal(1, cvt.ConvertBegin(Out("all.pcl"), 0));
+        Assert.Equal(0, cvt.ConvertBegin(Out("again.pcl"), 0));
+        Assert.Equal(1, cvt.ConvertNext(Tiff()));
+        Assert.Equal(1, cvt.ConvertNext(Jpeg()));
+        Assert.Equal(1, cvt.ConvertFinish());
+        var pcl = Text(Out("all.pcl"));
+        Assert.Equal(3, Count(pcl, "\x1B\\*r1A"));
+        Assert.Equal(1, Count(pcl, "\x1B%-12345X@PJL"));
+        Assert.Equal(0, cvt.ConvertNext(Tiff()));
+    }
+
+    // J8: the licence check runs and, with no run code here, refuses.
+    [Fact]
+    public void SetIdRefusesWithoutRunCode()
+    {
+        Assert.Equal(0, cvt.SetId(1234));
+    }
+
+    // J9: type setters refuse unknown types; the source offsets (1/100 inch) move the image on the page.
+    [Fact]
+    public void SettersRefuseUnknownTypesAndOffsetsMoveTheImage()
+    {
+        Assert.Equal(0, cvt.SetInputType(eInType.eIn_Unknown));
+        Assert.Equal(0, cvt.SetOutputType((eOutType)3));
+        Assert.Equal(0, cvt.SetConvertTypes(eInType.eIn_Tif, (eOutType)(-1)));
+        Assert.Equal(1, cvt.SetConvertTypes(eInType.eIn_Tif, eOutType.eOut_Pcl));
+        cvt.SetSrcOffsets(100, 50);
+        Assert.Equal(1, cvt.Convert(Tiff(), Out("o.pcl"), 0));
+        cvt.SetSrcOffsets(0, 0);
+        Assert.Equal(2, Count(Text(Out("o.pcl")), "\x1B\\*p300x150Y"));
+    }
+
+    // Error paths: a missing source writes nothing; a source of the other type than the one set is refused.
+    [Fact]
+    public void MissingOrWrongTypeSourceIsRefused()
+    {
+        cvt.SetConvertTypes(eInType.eIn_Tif, eOutType.eOut_Pdf);
+        Assert.Equal(0, cvt.Convert(Out("missing.tif"), Out("m.pdf"), 0));
+        Assert.False(File.Exists(Out("m.pdf")));
+        Assert.Equal(0, cvt.Convert(Jpeg(), Out("w.pdf"), 0));
+    }
+}
