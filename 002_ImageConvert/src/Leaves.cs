@@ -103,7 +103,10 @@ internal unsafe partial class Module1
             if (0 != nn)
             {
                 for (var bit = 0; bit < 8; bit++)
-                    if ((ink >> 7 - bit & 1) != 0) memset(dst + ((i - nh) * 8 + bit + nh * 8) * nn / 8, 0, (uint)(nn / 8));
+                {
+                    var at = ((nh + i) * 8 + bit) * nn / 8 - nh;
+                    if ((ink >> 7 - bit & 1) != 0 && at + nn / 8 <= mm - nh) memset(dst + at, 0, (uint)(nn / 8));
+                }
             }
             else if (0 != ne)
             {
@@ -186,8 +189,7 @@ internal unsafe partial class Module1
 
     internal static void netnameGetNameCPP(sbyte* pszExe, sbyte* pszIn, sbyte* pszOut, int* rbNet)
     {
-        lstrcpyA(pszOut, pszIn);
-        *rbNet = getUncServer(pszOut, pszIn) != 0 ? 1 : 0;
+        *rbNet = 92 == *pszIn && 92 == pszIn[1] ? 1 : 0;
         lstrcpyA(pszOut, pszIn);
     }
 
