@@ -544,7 +544,7 @@ internal partial class Module1
     {
         sbyte* ldot;
 
-        appdataGetAppDataFileName(0, rpath, (uint)len);
+        appdataGetAppDataFileName(null, rpath, (uint)len);
         // Cuts after the last backslash to keep the directory. If there is no backslash, the
         // result is empty.
         ldot = hxv(rpath, '\\');

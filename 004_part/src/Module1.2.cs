@@ -132,13 +132,13 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void quitDemoOverlay()
     {
-        pclSetOverlayG4TiffName(0, 0);
+        PclEngine.pclSetOverlayG4TiffName(0, 0);
         if (bbk != null && *bbk != 0)
         {
             _unlink(bbk);
         }
         bbk = null;
-        pclSetOverlayDib(0, 0, 0);
+        pclSetOverlayDib(null, 0, 0);
         if (bbi != null)
         {
             GlobalFree(bbi);

@@ -101,7 +101,7 @@ internal partial class Module1 {
             msg->arg2 = arg2;
             msg->arg2IsStr = bArg2IsStr;
             if (bArg2IsStr != 0 && 0 != arg2) {
-                StringCbCopyA(msg->szvalue, 256u, arg2);
+                StringCbCopyA(msg->szvalue, 256u, (sbyte*)arg2);
             }
             uint next = (uint)(pQ->inp + 1) % 16u;
             if ((int)next != pQ->outp) {
@@ -1154,7 +1154,7 @@ internal partial class Module1 {
     internal static unsafe void netnameReportError(sbyte* pMsg, sbyte* pHdr) {
         if (0 != netnameErrorsSilent()) {
         } else {
-            MessageBox(0, pMsg, pHdr, 0u);
+            MessageBox(null, pMsg, pHdr, 0u);
         }
     }
     internal static unsafe void netnameGetName(sbyte* pszExe, sbyte* pszIn, sbyte* pszOut, int* rbNet) {

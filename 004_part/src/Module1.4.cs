@@ -606,7 +606,7 @@ internal partial class Module1
         cp = fxnAdr;
         return cp;
     }
-    internal static Int32 LinkToPtCnvrt()
+    internal static unsafe Int32 LinkToPtCnvrt()
     {
         return gkj(null);
     }

@@ -240,7 +240,7 @@ internal partial class Module1
 		// The buffer is cleared for both planes up front, since gkx only ORs in set bits.
 		memset((void*)(pcharmap + 16), 0, (uint)(nbytw * rows * nplanes));
 
-		for (y = 0; y < rows && gkz(pb, bpr, y, x, w, rows, pdc) != 0; y = y + 1)
+		for (y = 0; y < rows && qrastchrIsRangeClearMasked(pb, bpr, y, x, w, rows, pdc) != 0; y = y + 1)
 		{
 		}
 
@@ -248,10 +248,10 @@ internal partial class Module1
 		int itotw;
 		for (j = 0, itotw = 0; y < rows; y = y + 1, j = j + 1)
 		{
-			gkx(pb + y * bpr, x, w, pcharmap + 16 + j * nbytw);
+			qrastchrCopyBits(pb + y * bpr, x, w, pcharmap + 16 + j * nbytw);
 			// itotw is reset by every non-blank row, so at the end it counts only the trailing
 			// blank run.
-			itotw = gkz(pb, bpr, y, x, w, rows, pdc) != 0 ? itotw + 1 : 0;
+			itotw = qrastchrIsRangeClearMasked(pb, bpr, y, x, w, rows, pdc) != 0 ? itotw + 1 : 0;
 		}
 
 		int whiH = j - itotw;
@@ -283,7 +283,7 @@ internal partial class Module1
 			int imsk = nbytw << 3;
 			for (j = 0; j < whiH; j = j + 1)
 			{
-				gkx(pdc + (j + imat) * bpr, x, imsk, pbdoc + j * nbytw);
+				qrastchrCopyBits(pdc + (j + imat) * bpr, x, imsk, pbdoc + j * nbytw);
 			}
 		}
 	}
@@ -511,7 +511,7 @@ internal partial class Module1
 	internal unsafe static int gme(byte* pb, int rows, int bpr, int x, int w)
 	{
 		int y;
-		for (y = 0; y < rows && gky(pb, bpr, y, x, w, rows) != 0; y = y + 1)
+		for (y = 0; y < rows && qrastchrIsRangeClear(pb, bpr, y, x, w, rows) != 0; y = y + 1)
 		{
 		}
 		if (y >= rows)
@@ -519,7 +519,7 @@ internal partial class Module1
 			return 0;
 		}
 		int y2;
-		for (y2 = rows - 1; y2 > y && gky(pb, bpr, y2, x, w, rows) != 0; y2 = y2 - 1)
+		for (y2 = rows - 1; y2 > y && qrastchrIsRangeClear(pb, bpr, y2, x, w, rows) != 0; y2 = y2 - 1)
 		{
 		}
 		return y2 - y + 1;

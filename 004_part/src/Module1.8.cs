@@ -352,7 +352,7 @@ partial class Module1 {
 
     public static unsafe void tptParseInit() {
         ewl = (SByte*)0;
-        ewa = (SByte*)0;
+        ewa = null;
         exh = 0;
         exm = (SByte*)0;
 
@@ -737,7 +737,7 @@ partial class Module1 {
     public static unsafe int gwr (SByte** pp, int bExec) {
         // Each of these statements accepts only empty parentheses "()". The action runs only when
         // bExec is set, so a parse-only pass checks syntax without side effects.
-        if (0 == hhe (pp, 0x28) || 0 == hhe (pp, 0x29)) {
+        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { tnxextractGridKeepPage (); }
@@ -745,7 +745,7 @@ partial class Module1 {
     }
 
     public static unsafe int gww (SByte** pp, int bExec) {
-        if (0 == hhe (pp, 0x28) || 0 == hhe (pp, 0x29)) {
+        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { tptmain_FreeAsciiPage (); }
@@ -755,7 +755,7 @@ partial class Module1 {
     public static unsafe int gxa (SByte** pp, int bExec, int* rbFnd) {
         *rbFnd = 0;
 
-        if (0 == hhe (pp, 0x28) || 0 == hhe (pp, 0x29)) {
+        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { *rbFnd = tptmain_CloseRasterPage (); }
@@ -763,7 +763,7 @@ partial class Module1 {
     }
 
     public static unsafe int gxs (SByte** pp, int bExec) {
-        if (0 == hhe (pp, 0x28) || 0 == hhe (pp, 0x29)) {
+        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { qrastchrQuit (); }
@@ -771,7 +771,7 @@ partial class Module1 {
     }
 
     public static unsafe int gyd (SByte** pp, int bExec) {
-        if (0 == hhe (pp, 0x28) || 0 == hhe (pp, 0x29)) {
+        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         // The grid is used only when it exists.
@@ -782,7 +782,7 @@ partial class Module1 {
     }
 
     public static unsafe int gye (SByte** pp, int bExec) {
-        if (0 == hhe (pp, 0x28) || 0 == hhe (pp, 0x29)) {
+        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec && null != euz) {
@@ -794,7 +794,7 @@ partial class Module1 {
     }
 
     public static unsafe int hah (SByte** pp, int bExec) {
-        if (0 == hhe (pp, 0x28) || 0 == hhe (pp, 0x29)) {
+        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { evc = 1; }
@@ -802,7 +802,7 @@ partial class Module1 {
         return 1;
     }
     public static unsafe int hak (SByte** pp, int bExec, int* rbIfTrue) {
-        if (0 == hhe(pp, 0x28) || 0 == hhe(pp, 0x29)) {
+        if (0 == gvs(pp, 0x28) || 0 == gvs(pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) {
@@ -813,7 +813,7 @@ partial class Module1 {
 
 
     public static unsafe int hbn (SByte** pp, int bExec) {
-        if (0 == hhe(pp, 0x28) || 0 == hhe(pp, 0x29)) {
+        if (0 == gvs(pp, 0x28) || 0 == gvs(pp, 0x29)) {
             return 0; // tpt_fail;
         }
         if (0 != bExec && null != evz) {
@@ -824,7 +824,7 @@ partial class Module1 {
     }
 
     public static unsafe int hbp (SByte** pp, int bExec) {
-        if (0 == hhe (pp, 0x28) || 0 == hhe (pp, 0x29)) {
+        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec && null != exg) {
@@ -950,7 +950,7 @@ partial class Module1 {
     public static unsafe int hco (SByte** pp, int bExec, int* rbFnd) {
         *rbFnd = 0;
 
-        if (0 == hhe(pp, 0x28  /* ( */) || 0 == hhe(pp, 0x29  /* ) */)) {
+        if (0 == gvs(pp, 0x28  /* ( */) || 0 == gvs(pp, 0x29  /* ) */)) {
             return 0; // tpt_fail;
         }
 
@@ -963,7 +963,7 @@ partial class Module1 {
     }
 
     public static unsafe int hcq (SByte** pp, int bExec) {
-        if (0 == hhe(pp, 0x28) || 0 == hhe(pp, 0x29)) {
+        if (0 == gvs(pp, 0x28) || 0 == gvs(pp, 0x29)) {
             return 0; // tpt_fail;
         }
         if (0 != bExec) { print2allQuit (); }
@@ -973,7 +973,7 @@ partial class Module1 {
 
 
     public static unsafe int hcy (SByte** pp, int bExec) {
-        if (0 == hhe(pp, 0x28  /* ( */) || 0 == hhe(pp, 0x29  /* ) */)) {
+        if (0 == gvs(pp, 0x28  /* ( */) || 0 == gvs(pp, 0x29  /* ) */)) {
             return 0; // tpt_fail;
         }
         if (0 != bExec && null != ewu) {
@@ -996,7 +996,7 @@ partial class Module1 {
     }
 
     public static unsafe int hes (SByte** pp, int  /* BOOL */ bExec) {
-        if (0 == hhe (pp, 0x28) || 0 == hhe (pp, 0x29)) {
+        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { tptmain_sed_use_tiff (); }
@@ -1004,7 +1004,7 @@ partial class Module1 {
     }
 
     public static unsafe int het (SByte** pp, int bExec) {
-        if (0 == hhe (pp, 0x28) || 0 == hhe (pp, 0x29)) {
+        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { tptmain_set_repeat (1); }
@@ -1012,7 +1012,7 @@ partial class Module1 {
     }
 
     public static unsafe int heu (SByte** pp, int bExec) {
-        if (0 == hhe (pp, 0x28) || 0 == hhe (pp, 0x29)) {
+        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) {

@@ -963,8 +963,8 @@ internal partial class Module1
 			a = *((int*)((nint)pm + 8));
 			while ((a < feo))
 			{
-				strpoolFreeStr(*((sbyte**)((nint)fei + (a * 40) + 16)));
-				strpoolFreeStr(*((sbyte**)((nint)fei + (a * 40) + 20)));
+				strpoolFreeStr(*((int*)((nint)fei + (a * 40) + 16)));
+				strpoolFreeStr(*((int*)((nint)fei + (a * 40) + 20)));
 				a = (a + 1);
 			}
 
@@ -976,7 +976,7 @@ internal partial class Module1
 			a = *((int*)((nint)pm + 12));
 			while ((a < fez))
 			{
-				strpoolFreeStr(*((sbyte**)((nint)few + (a * 16) + 4)));
+				strpoolFreeStr(*((int*)((nint)few + (a * 16) + 4)));
 				int b = *((int*)((nint)few + (a * 16)));
 				// Only kinds 0, 2 and 3 own a second pooled string at offset 8; other kinds must
 				// not free it.
@@ -984,7 +984,7 @@ internal partial class Module1
 						|| (((b > 1) 
 						&& ((b <= 3))))))
 				{
-					strpoolFreeStr(*((sbyte**)((nint)few + (a * 16) + 8)));
+					strpoolFreeStr(*((int*)((nint)few + (a * 16) + 8)));
 				}
 
 				a = (a + 1);

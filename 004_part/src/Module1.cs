@@ -369,7 +369,7 @@ internal partial class Module1
 	internal unsafe static void gbw(sbyte* rpath, int len)
 	{
 		sbyte* p;
-		appdataGetAppDataFileName(0, rpath, unchecked((uint)len));
+		appdataGetAppDataFileName(null, rpath, unchecked((uint)len));
 		// Cutting after the last backslash leaves only the folder; a name with no backslash gives
 		// an empty path.
 		p = strrchr(rpath, '\\');
