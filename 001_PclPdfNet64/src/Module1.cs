@@ -9,7 +9,7 @@ namespace PclPdf_Net64
         /// </summary>
         internal static int ConvertPclToPdf(string pclName, string pdfName)
         {
-            return -1;
+            return pclConvertToPdf(pclName, pdfName);
         }
     }
 }

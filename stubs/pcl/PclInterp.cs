@@ -6,6 +6,7 @@
 // ESC*r#S/T/A/B/C, ESC*b#M modes 0 and 2, ESC*b#W); rectangles ESC*c#A/B/H/V with ESC*c#P. Every other
 // escape sequence is classified by 003's escParse and skipped with its data.
 extern alias P003;
+extern alias P007;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -74,8 +75,8 @@ unsafe internal class PclInterp
             pdfwDoneDoc();
             return 3;
         }
-        if (null != PclEngine.pdfInfo) { pdfwSetInfo((pdfInfoR*)PclEngine.pdfInfo); }
-        if (null != PclEngine.pdfPrefs) { pdfwSetPreferences((pdfPrefsR*)PclEngine.pdfPrefs); }
+        if (null != PclEngine.pdfInfo) { pdfwSetInfo((P007::pdfInfoR*)PclEngine.pdfInfo); }
+        if (null != PclEngine.pdfPrefs) { pdfwSetPreferences((P007::pdfPrefsR*)PclEngine.pdfPrefs); }
         PclEngine.abortConvert = 0;
         Reset();
         Interpret(data);
