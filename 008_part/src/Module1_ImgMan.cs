@@ -75,11 +75,14 @@ internal unsafe partial class Module1
         case 0:
             status = TifOpen((CTifDil*)ImgManDil(man, 0), name, &hFile, 0, 0, 0);
             break;
-        case 3:
-            status = JpgOpen((CJpgDil*)ImgManDil(man, 3), name, &hFile, 0, 0, 0);
+        case 1:
+            status = BmpOpen((CBmpDil*)ImgManDil(man, 1), name, &hFile, 0, 0, 0);
+            break;
+        case 2:
+            status = PcxOpen((CPcxDil*)ImgManDil(man, 2), name, &hFile, 0, 0, 0);
             break;
         default:
-            status = DilOpen(ImgManDil(man, dil), name, &hFile, 0, 0, 0) != 0 ? 1 : 5;
+            status = JpgOpen((CJpgDil*)ImgManDil(man, 3), name, &hFile, 0, 0, 0);
             break;
         }
         if (status != 1)
@@ -107,23 +110,25 @@ internal unsafe partial class Module1
     internal static int xf(CImgMan* man, int hFile, int dil, int name)
     {
         CImgDil* d = ImgManDil(man, dil);
+        if (dil == 3)
+        {
+            return JpgReopen((CJpgDil*)d, (void*)hFile, 0);
+        }
+        _OFSTRUCT of;
+        int fh = OpenFile((sbyte*)name, &of, 0u);
+        if (fh == -1)
+        {
+            *(int*)((byte*)d + 4) = 2;
+            return 3;
+        }
         switch (dil)
         {
         case 0:
-        {
-            _OFSTRUCT of;
-            int fh = OpenFile((sbyte*)name, &of, 0u);
-            if (fh == -1)
-            {
-                *(int*)((byte*)d + 4) = 2;
-                return 3;
-            }
             return TifReopen((CTifDil*)d, (void*)hFile, fh);
-        }
-        case 3:
-            return JpgReopen((CJpgDil*)d, (void*)hFile, 0);
+        case 1:
+            return BmpReopen((CBmpDil*)d, (void*)hFile, fh);
         default:
-            return DilReopen(d, (void*)hFile, 0);
+            return PcxReopen((CPcxDil*)d, (void*)hFile, fh);
         }
     }
 
@@ -132,6 +137,10 @@ internal unsafe partial class Module1
         if (dil == 0)
         {
             return TifSetPage((CTifDil*)ImgManDil(man, 0), (void*)hFile, page);
+        }
+        if (dil == 2)
+        {
+            return PcxSetPage((CPcxDil*)ImgManDil(man, 2), (void*)hFile, page);
         }
         return DilSetPage(ImgManDil(man, dil), (void*)hFile, page);
     }
@@ -142,10 +151,12 @@ internal unsafe partial class Module1
         {
         case 0:
             return TifGetInfo((CTifDil*)ImgManDil(man, 0), (void*)hFile, info);
-        case 3:
-            return JpgGetInfo((CJpgDil*)ImgManDil(man, 3), (void*)hFile, info);
+        case 1:
+            return BmpGetInfo((CBmpDil*)ImgManDil(man, 1), (void*)hFile, info);
+        case 2:
+            return PcxGetInfo((CPcxDil*)ImgManDil(man, 2), (void*)hFile, info);
         default:
-            return DilGetInfo(ImgManDil(man, dil), (void*)hFile, info);
+            return JpgGetInfo((CJpgDil*)ImgManDil(man, 3), (void*)hFile, info);
         }
     }
 
@@ -191,10 +202,12 @@ internal unsafe partial class Module1
         {
         case 0:
             return TifReadRows((CTifDil*)ImgManDil(man, 0), (void*)hFile, buffer, start, count, width, null);
-        case 3:
-            return JpgReadRows((CJpgDil*)ImgManDil(man, 3), (void*)hFile, buffer, start, count, width, null);
+        case 1:
+            return BmpReadRows((CBmpDil*)ImgManDil(man, 1), (void*)hFile, buffer, start, count, width, null);
+        case 2:
+            return PcxReadRows((CPcxDil*)ImgManDil(man, 2), (void*)hFile, buffer, start, count, width, null);
         default:
-            return DilReadRows(ImgManDil(man, dil), (void*)hFile, buffer, start, count, width, null);
+            return JpgReadRows((CJpgDil*)ImgManDil(man, 3), (void*)hFile, buffer, start, count, width, null);
         }
     }
 
