@@ -48,7 +48,6 @@ internal static unsafe partial class Module1
         ptcInstR* pI = (ptcInstR*)@new((uint)sizeof(ptcInstR));
         *(int*)pI = (int)pPriv;
         *(int*)((nint)pApp + 168) = (int)pI;
-        cdu(pI);
         return 1;
     }
 

@@ -45,13 +45,18 @@ internal static unsafe partial class Module1
                 {
                     continue;
                 }
-                byte kind = d[i++];
-                if ('%' == g && i < d.Length && d[i] != '-')
+                if ('%' == g)
                 {
-                    // ESC%#B: HP-GL/2 up to the next escape
-                    while (i < d.Length && 27 != d[i]) { i++; }
+                    // ESC%-12345X (UEL), or ESC%#B: HP-GL/2 up to the next escape
+                    while (i < d.Length && !(d[i] >= 64 && d[i] <= 94)) { i++; }
+                    if (i < d.Length && 'B' == d[i++])
+                    {
+                        marked = true;
+                        while (i < d.Length && 27 != d[i]) { i++; }
+                    }
                     continue;
                 }
+                byte kind = d[i++];
                 while (i < d.Length)
                 {
                     int value = 0, sign = 1;

@@ -1,6 +1,6 @@
 /*
  * Stand-in for kernel32: the legacy HFILE file calls (OpenFile, _lopen, _lread, _llseek, _lclose),
- * thread-local storage (TlsAlloc, TlsGetValue, TlsSetValue) and MulDiv, on POSIX.
+ * thread-local storage (TlsAlloc, TlsGetValue, TlsSetValue), MulDiv and lstrlenA, on POSIX.
  * An HFILE is the POSIX descriptor; Windows path separators become '/'.
  */
 #include <fcntl.h>
@@ -101,4 +101,10 @@ int MulDiv(int a, int b, int c)
     if ((p < 0) != (c < 0))
         return (int)((p - c / 2) / c);
     return (int)((p + c / 2) / c);
+}
+
+/* lstrlenA: the length of an ANSI string (0 for NULL). */
+int lstrlenA(const char *s)
+{
+    return s ? (int)strlen(s) : 0;
 }
