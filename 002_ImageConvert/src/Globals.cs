@@ -67,7 +67,7 @@ internal unsafe partial class Module1
         qj, qf, qg, qc, pq, py, qh, px, qe;
 
     internal static void* ada;
-    internal static void* adj;
+    internal static void* adj = malloc(1024U);
     internal static int adu = -1;
     internal static void* aea = (void*)-1;
     internal static ushort aee;

@@ -19,19 +19,16 @@ internal unsafe partial class Module1
     private static readonly int[,] paperTable = { { 2, 2550, 3300 }, { 3, 2550, 4200 }, { 4, 2480, 3508 } };
 
     internal static uint cvtFlags;
-    internal static imgWritePageInfoR* cvtPage;
-    internal static jobR* cvtJob;
+    internal static imgWritePageInfoR* cvtPage = (imgWritePageInfoR*)malloc((uint)sizeof(imgWritePageInfoR));
+    internal static jobR* cvtJob = (jobR*)malloc((uint)sizeof(jobR));
     internal static void* cvtCtx;
-    internal static sbyte* cvtError;
+    internal static sbyte* cvtError = (sbyte*)malloc(256U);
 
     internal static int imgcvtInit()
     {
         if (0 == gn)
         {
             asm();
-            cvtPage = (imgWritePageInfoR*)malloc((uint)sizeof(imgWritePageInfoR));
-            cvtJob = (jobR*)malloc((uint)sizeof(jobR));
-            cvtError = (sbyte*)malloc(256U);
             gn = 1;
         }
 
@@ -40,8 +37,6 @@ internal unsafe partial class Module1
 
     internal static int asm()
     {
-        if (adj == null) adj = malloc(1024U);
-
         var opts = 0;
         hf = rcsvcStdTest(null, null, &opts);
         return hf;
