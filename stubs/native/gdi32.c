@@ -1,0 +1,71 @@
+/*
+ * Stand-in for gdi32: a plain device with no output. The viewer's drawing calls run on it:
+ * device contexts take state (saved levels, map mode) and answer 96 dpi; drawing, metafile
+ * playing and object selection succeed and draw nothing. No metafile can be opened.
+ */
+#include <stddef.h>
+
+#define LOGPIXELSX 88
+#define LOGPIXELSY 90
+#define HORZRES 8
+#define VERTRES 10
+
+int GetDeviceCaps(void *hdc, int index)
+{
+    (void)hdc;
+    switch (index) {
+    case LOGPIXELSX:
+    case LOGPIXELSY:
+        return 96;
+    case HORZRES:
+        return 1024;
+    case VERTRES:
+        return 768;
+    default:
+        return 0;
+    }
+}
+
+static int saved_level;
+
+int SaveDC(void *hdc) { (void)hdc; return ++saved_level; }
+int RestoreDC(void *hdc, int level) { (void)hdc; if (level < 0) level += saved_level + 1; saved_level = level > 0 ? level - 1 : 0; return 1; }
+int SetMapMode(void *hdc, int mode) { (void)hdc; (void)mode; return 1; }
+int SetStretchBltMode(void *hdc, int mode) { (void)hdc; (void)mode; return 3; }
+int IntersectClipRect(void *hdc, int l, int t, int r, int b) { (void)hdc; return (r > l && b > t) ? 2 : 1; }
+
+static int set_pair(int *old, int x, int y)
+{
+    if (old) {
+        old[0] = x;
+        old[1] = y;
+    }
+    return 1;
+}
+
+int SetWindowExtEx(void *hdc, int x, int y, int *old) { (void)hdc; (void)x; (void)y; return set_pair(old, 1, 1); }
+int SetViewportExtEx(void *hdc, int x, int y, int *old) { (void)hdc; (void)x; (void)y; return set_pair(old, 1, 1); }
+int SetViewportOrgEx(void *hdc, int x, int y, int *old) { (void)hdc; (void)x; (void)y; return set_pair(old, 0, 0); }
+int SetWindowOrgEx(void *hdc, int x, int y, int *old) { (void)hdc; (void)x; (void)y; return set_pair(old, 0, 0); }
+
+void *GetStockObject(int i) { return (void *)(size_t)(0x100 + i); }
+void *SelectObject(void *hdc, void *obj) { (void)hdc; return obj; }
+int DeleteObject(void *obj) { return obj != NULL; }
+int Rectangle(void *hdc, int l, int t, int r, int b) { (void)hdc; (void)l; (void)t; (void)r; (void)b; return 1; }
+
+/* StretchDIBits: the number of scan lines "drawn". */
+int StretchDIBits(void *hdc, int x, int y, int w, int h, int sx, int sy, int sw, int sh,
+                  const void *bits, const void *bmi, unsigned usage, unsigned rop)
+{
+    (void)hdc; (void)x; (void)y; (void)w; (void)h; (void)sx; (void)sy; (void)sw;
+    (void)bmi; (void)usage; (void)rop;
+    return bits ? sh : 0;
+}
+
+void *GetEnhMetaFileA(const char *name) { (void)name; return NULL; }
+void *CopyEnhMetaFileA(void *h, const char *name) { (void)h; (void)name; return NULL; }
+unsigned GetEnhMetaFileHeader(void *h, unsigned size, void *header) { (void)h; (void)size; (void)header; return 0; }
+int PlayEnhMetaFile(void *hdc, void *h, const void *rect) { (void)hdc; (void)rect; return h != NULL; }
+int PlayMetaFile(void *hdc, void *h) { (void)hdc; return h != NULL; }
+int DeleteEnhMetaFile(void *h) { return h != NULL; }
+int DeleteMetaFile(void *h) { return h != NULL; }
