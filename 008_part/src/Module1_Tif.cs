@@ -342,6 +342,13 @@ internal unsafe partial class Module1
         *(int*)(bi + 28) = TifPelsPerMeter(*(uint*)((byte*)fs + 96), *(uint*)((byte*)fs + 100), unit);
         *(int*)(bi + 32) = colors;
         TifBuildPalette((tagBITMAPINFO*)bi, fs);
+        if (*(int*)((byte*)fs + 28) == 2 && *(int*)((byte*)fs + 60) != 3)
+        {
+            for (int level = 0; level < 4; level++)
+            {
+                bi[40 + level * 4] = bi[41 + level * 4] = bi[42 + level * 4] = (byte)(level * 85);
+            }
+        }
         *(int*)((byte*)info + 76) = *(int*)((byte*)fs + 156);
         *(int*)((byte*)info + 80) = *(int*)((byte*)fs + 180);
         GlobalUnlock(hFile);
