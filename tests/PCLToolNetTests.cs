@@ -97,6 +97,19 @@ public unsafe class PCLToolNetTests
             Assert.True(M6.cjy(view, pDoc, null, (P006::viewPageR*)pg, &err) == null);
             Assert.Equal(3, err);
 
+            // the page's highlights: a selected red rectangle with handles, drawn with the mix mode
+            // and colors of a highlighter, and the DC's mix mode put back
+            byte* list = Block(12), el = Block(44);
+            *(int*)list = 1; *(int*)(list + 4) = 1; *(int*)(list + 8) = (int)el;
+            *(int*)(el + 16) = 100; *(int*)(el + 20) = 100; *(int*)(el + 24) = 400; *(int*)(el + 28) = 200;
+            *(int*)(el + 32) = 1; *(int*)(el + 36) = 1; *(int*)(el + 40) = 1;
+            HDC__* hdc = M6.TestViewGetDC((P006::CTestMF3View*)view);
+            M6.SetROP2(hdc, 13);
+            M6.ptcDrawRectList(null, pv, hdc, null, null, 0, (P006::CHiLite*)list);
+            Assert.Equal(13, M6.GetROP2(hdc));
+            Assert.Equal(16711680u, M6.SetDCPenColor(hdc, 0));
+            Assert.Equal(0x969696u, M6.SetDCBrushColor(hdc, 0));
+
             M6.ptcCloseView((uint)pv);
             Assert.Equal(0, M6.cgi(app));
             Assert.Equal(0, *(int*)((byte*)app + 168));

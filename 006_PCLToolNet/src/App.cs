@@ -169,7 +169,7 @@ internal static unsafe partial class Module1
     {
         int hBar = *(int*)((nint)pBar + 32);
         int n = SendMessageA(hBar, 1048u, 0u, 0);
-        int* button = stackalloc int[5];
+        int* button = (int*)@new(20u);
         for (int i = 0; i < n; i++)
         {
             if (0 != SendMessageA(hBar, 1047u, (uint)i, (int)button) && 0 != (uint)button[3])
@@ -177,6 +177,7 @@ internal static unsafe partial class Module1
                 SendMessageA(hBar, 1025u, (uint)button[1], opt_incl((uint)button[3], dwStateMask));
             }
         }
+        delete(button);
     }
 
     /// <summary>Width in pixels of the first n characters of pStr on the DC.</summary>

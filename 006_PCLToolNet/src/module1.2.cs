@@ -622,7 +622,7 @@ internal partial class Module1
     /***********************************************************************
      *
      * Draw the rectangles of the highlight list `pList` onto `hDC`, using
-     * an XOR-style raster operation, with handles on those rectangles
+     * a masking (AND) raster operation, with handles on those rectangles
      * whose flags ask for them.
 
      * \param hDC            device context to draw on.
@@ -649,8 +649,8 @@ internal partial class Module1
             old_pen = SelectObject(hDC, GetStockObject(18));
             old_brush = SelectObject(hDC, GetStockObject(19));
             old_rop = GetROP2(hDC);
-            // Drawing with this raster mode is XOR-style, so drawing the same list twice restores
-            // the original pixels.
+            // Drawing with this raster mode (R2_MASKPEN) ANDs the colors into the page, like a
+            // highlighter: the text under a rectangle stays readable.
             SetROP2(hDC, 9);
             pEl = *(CHiLiteElem **) ((nint) pList + 8);
             if (0 < i)

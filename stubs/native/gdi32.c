@@ -1,7 +1,8 @@
 /*
  * Stand-in for gdi32: a plain device with no output. The viewer's drawing calls run on it:
- * device contexts take state (saved levels, map mode) and answer 96 dpi; drawing, metafile
- * playing and object selection succeed and draw nothing. No metafile can be opened.
+ * device contexts take state (saved levels, map mode, mix mode, DC pen and brush colors) and answer
+ * 96 dpi; drawing, metafile playing and object selection succeed and draw nothing. No metafile can
+ * be opened.
  */
 #include <stddef.h>
 
@@ -69,3 +70,29 @@ int PlayEnhMetaFile(void *hdc, void *h, const void *rect) { (void)hdc; (void)rec
 int PlayMetaFile(void *hdc, void *h) { (void)hdc; return h != NULL; }
 int DeleteEnhMetaFile(void *h) { return h != NULL; }
 int DeleteMetaFile(void *h) { return h != NULL; }
+
+/* The mix mode and the DC pen and brush colors, kept per device context
+ * (R2_COPYPEN, a black pen and a white brush at first). */
+typedef struct { void *hdc; int rop; unsigned pen, brush; } dcstate_t;
+static dcstate_t dcs[32];
+
+static dcstate_t *dc_state(void *hdc)
+{
+    dcstate_t *free_slot = &dcs[0];
+    for (int i = 31; i >= 0; i--) {
+        if (dcs[i].hdc == hdc)
+            return &dcs[i];
+        if (dcs[i].hdc == NULL)
+            free_slot = &dcs[i];
+    }
+    free_slot->hdc = hdc;
+    free_slot->rop = 13;
+    free_slot->pen = 0;
+    free_slot->brush = 0xFFFFFF;
+    return free_slot;
+}
+
+int GetROP2(void *hdc) { return dc_state(hdc)->rop; }
+int SetROP2(void *hdc, int rop) { dcstate_t *s = dc_state(hdc); int old = s->rop; s->rop = rop; return old; }
+unsigned SetDCPenColor(void *hdc, unsigned c) { dcstate_t *s = dc_state(hdc); unsigned old = s->pen; s->pen = c; return old; }
+unsigned SetDCBrushColor(void *hdc, unsigned c) { dcstate_t *s = dc_state(hdc); unsigned old = s->brush; s->brush = c; return old; }
