@@ -22,7 +22,7 @@ internal unsafe partial class Module1
     internal static imgWritePageInfoR* cvtPage = (imgWritePageInfoR*)malloc((uint)sizeof(imgWritePageInfoR));
     internal static jobR* cvtJob = (jobR*)malloc((uint)sizeof(jobR));
     internal static void* cvtCtx;
-    internal static sbyte* cvtError = (sbyte*)malloc(256U);
+    internal static sbyte* cvtError = (sbyte*)malloc(4096U);
 
     internal static int imgcvtInit()
     {
