@@ -296,6 +296,11 @@ internal unsafe partial class Module1
         }
         int samples = *(int*)(fs + 128);
         int bits = *(int*)(fs + 28);
+        uint compression = *(uint*)(fs + 32);
+        if ((compression > 5u && compression != 32773u) || compression == 0u || (samples * bits != 24 && (samples != 1 || bits > 8 || bits == 3 || bits > 4 && bits < 8)))
+        {
+            return 5;
+        }
         uint imageHeight = *(uint*)(fs + 24);
         *(uint*)(fs + 36) = (*(int*)(fs + 132) == 2 && samples > 1) ? strips / (uint)samples : strips;
         uint rowsPerStrip = *(uint*)(fs + 48);
