@@ -716,7 +716,7 @@ internal unsafe partial class Module1
                 index += 2;
             }
             int b1 = refs[index];
-            int b2 = refs[index + 1];
+            int b2 = (b1 < nPix) ? refs[index + 1] : nPix;
             uint bits = TifPeekBits(fs, 7);
             int delta;
             if ((bits & 0x40u) != 0u)
