@@ -1,14 +1,10 @@
 using System.Runtime.InteropServices;
 
 // Functions the part's leaves call and no part holds, written from their callers. The IMDL TIFF
-// library and the libjpeg pieces have no open/decode front end in the part: the converter reads its
-// images through ImgRead.cs, so the decoders below only answer the calls the leaves make.
+// library has no open/read front end in the part (the converter reads its images through ImgRead.cs),
+// so its row decoders below only report that the compression is not decoded here.
 internal unsafe partial class Module1
 {
-    // libjpeg: addresses of decompress_data / decompress_smooth_data as the coefficient controller stores them
-    internal static int akn;
-    internal static int ako;
-
     internal static int SeekToPage(int hfile, int nbase, int nPage, ushort* tiff)
     {
         var swap = 0x4D4D == *tiff ? 1 : 0;
@@ -207,62 +203,5 @@ internal unsafe partial class Module1
     {
         uint disposition;
         return RegCreateKeyExA(hKey, pKey, 0U, null, 0U, 0xF003FU, null, rKey, &disposition);
-    }
-
-    internal static int bbk(jpeg_decompress_struct* cinfo)
-    {
-        return 0;
-    }
-
-    internal static void bca(jpeg_decompress_struct* cinfo)
-    {
-    }
-
-    internal static int bch(jpeg_decompress_struct* cinfo)
-    {
-        return 0;
-    }
-
-    internal static void bed(jpeg_decompress_struct* cinfo, int desired)
-    {
-    }
-
-    internal static int* bet(jpeg_decompress_struct* cinfo, int ncolors)
-    {
-        return null;
-    }
-
-    internal static byte** bgb(jpeg_common_struct* cinfo, int pool, uint samplesperrow, uint numrows)
-    {
-        return null;
-    }
-
-    internal static short** bgc(jpeg_common_struct* cinfo, int pool, uint blocksperrow, uint numrows)
-    {
-        return null;
-    }
-
-    internal static void bgk(jpeg_common_struct* cinfo, int pool)
-    {
-    }
-
-    internal static void jpeg_destroy(jpeg_common_struct* cinfo)
-    {
-        if (0 != *(int*)((int)cinfo + 4)) self_destruct(cinfo);
-
-        *(int*)((int)cinfo + 4) = 0;
-        *(int*)((int)cinfo + 20) = 0;
-    }
-
-    internal static int jpeg_mem_available(jpeg_common_struct* cinfo, int min_bytes_needed, int max_bytes_needed,
-        int already_allocated)
-    {
-        return *(int*)(*(int*)((int)cinfo + 4) + 44) - already_allocated;
-    }
-
-    internal static void jpeg_open_backing_store(jpeg_common_struct* cinfo, backing_store_struct* info,
-        int total_bytes_needed)
-    {
-        *(int*)((int)info + 12) = (int)tmpfile();
     }
 }

@@ -3463,7 +3463,7 @@ internal partial class Module1
             while (num_bytes > *(int*)(src + 4))
             {
                 num_bytes -= *(int*)(src + 4);
-                bbk(cinfo);
+                abu(cinfo);
             }
 
             *(int*)src = *(int*)src + num_bytes;
@@ -3489,7 +3489,7 @@ internal partial class Module1
     internal static unsafe void start_input_pass(jpeg_decompress_struct* cinfo)
     {
         *(int*)((int)cinfo + 148) = 0;
-        bca(cinfo);
+        ack(cinfo);
     }
 
     internal static unsafe void start_output_pass(jpeg_decompress_struct* cinfo)
@@ -3497,10 +3497,10 @@ internal partial class Module1
         var coef = *(int*)((int)cinfo + 428);
         if (0 != *(int*)(coef + 16))
         {
-            if (0 != *(int*)((int)cinfo + 80) && 0 != bch(cinfo))
-                *(int*)(coef + 12) = ako;
+            if (0 != *(int*)((int)cinfo + 80) && 0 != acr(cinfo))
+                *(int*)(coef + 12) = nv;
             else
-                *(int*)(coef + 12) = akn;
+                *(int*)(coef + 12) = nu;
         }
 
         *(int*)((int)cinfo + 156) = 0;
@@ -3792,7 +3792,7 @@ internal partial class Module1
     {
         var cquantize = *(int*)((int)cinfo + 460);
         *(int*)((int)cinfo + 136) = *(int*)(cquantize + 16);
-        bed(cinfo, *(int*)(cquantize + 20));
+        aeo(cinfo, *(int*)(cquantize + 20));
         *(int*)(cquantize + 28) = 1;
     }
 
@@ -3826,7 +3826,7 @@ internal partial class Module1
                 }
             }
 
-            if (odither == 0) odither = (int)bet(cinfo, nci);
+            if (odither == 0) odither = (int)afe(cinfo, nci);
 
             *(int*)(cquantize + 52 + i * 4) = odither;
         }
@@ -3904,7 +3904,7 @@ internal partial class Module1
                     *(int*)(sptr + 40) = 1;
                 }
 
-                *(int*)sptr = (int)bgb(cinfo, 1, (uint)*(int*)(sptr + 8), (uint)*(int*)(sptr + 16));
+                *(int*)sptr = (int)agn(cinfo, 1, (uint)*(int*)(sptr + 8), (uint)*(int*)(sptr + 16));
                 *(int*)(sptr + 20) = *(int*)(mem + 80);
                 *(int*)(sptr + 24) = 0;
                 *(int*)(sptr + 28) = 0;
@@ -3930,7 +3930,7 @@ internal partial class Module1
                     *(int*)(bptr + 40) = 1;
                 }
 
-                *(int*)bptr = (int)bgc(cinfo, 1, (uint)*(int*)(bptr + 8), (uint)*(int*)(bptr + 16));
+                *(int*)bptr = (int)ago(cinfo, 1, (uint)*(int*)(bptr + 8), (uint)*(int*)(bptr + 16));
                 *(int*)(bptr + 20) = *(int*)(mem + 80);
                 *(int*)(bptr + 24) = 0;
                 *(int*)(bptr + 28) = 0;
@@ -3944,7 +3944,7 @@ internal partial class Module1
         var pool = 1;
         do
         {
-            bgk(cinfo, pool);
+            agw(cinfo, pool);
             pool--;
         } while (0 <= pool);
 

@@ -96,23 +96,3 @@ internal unsafe struct pdfPrefsPermsR
     internal int encryptbits;
     internal int permissions;
 }
-
-[StructLayout(LayoutKind.Sequential, Size = 24)]
-internal struct jpeg_common_struct
-{
-}
-
-[StructLayout(LayoutKind.Sequential, Size = 84)]
-internal struct jpeg_component_info
-{
-}
-
-[StructLayout(LayoutKind.Sequential, Size = 16)]
-internal struct backing_store_struct
-{
-}
-
-[StructLayout(LayoutKind.Sequential, Size = 12)]
-internal struct my_jetready_deconverter
-{
-}
