@@ -119,4 +119,21 @@ public unsafe class Part004Tests
         Assert.Equal(0, M4.pclpdfGetPageDims(&dpi, &w, &h));
         M7.pdfwDoneDoc();
     }
+
+    // The PCL XL emitter's buffer keeps its pointer and its fill count side by side (32-bit
+    // layout): a rectangle comes out as NewPath, a sint16 box, BoundingBox, RectanglePath, PaintPath.
+    [Fact]
+    public void XlRectangleIsEmittedWhole()
+    {
+        void* ctx;
+        Assert.Equal(1, M4.xlemitInit(&ctx));
+        Assert.Equal(1, M4.xlemitRect(ctx, 10, 20, 30, 40));
+        byte* d;
+        int n;
+        M4.xlemitGet(ctx, &d, &n);
+        var bytes = new byte[n];
+        Marshal.Copy((IntPtr)d, bytes, 0, n);
+        Assert.Equal(new byte[] { 0x85, 0xE3, 10, 0, 20, 0, 40, 0, 60, 0, 0xF8, 0x42, 0xA1, 0x86 }, bytes);
+        M4.xlemitQuit(ctx);
+    }
 }

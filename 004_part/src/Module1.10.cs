@@ -1168,7 +1168,7 @@ internal partial class Module1
     internal static unsafe CEmit *bufConstruct(CEmit *a)
     {
        *((int *)((byte*)a + 8)) = 0x400;
-       *((void **)a) = @new(0x400u);
+       *((int *)a) = (int)@new(0x400u);
        bufReset(a);
        return a;
     }
@@ -1176,16 +1176,16 @@ internal partial class Module1
     {
         void* ad;
 
-        ad = *((void**)a);
+        ad = (void*)*((int*)a);
         if (ad != null)
         {
             delete(ad);
-            *((void**)a) = null;
+            *((int*)a) = 0;
         }
     }
     internal static unsafe void bufGetData(CEmit *a, byte **rpData, int *rnBytes)
     {
-       *((byte**)rpData) = *((byte**)a);
+       *((byte**)rpData) = (byte*)*((int*)a);
        *rnBytes = *((int*)((byte*)a + 4));
     }
     internal static unsafe void bufReset(CEmit *a)

@@ -36,7 +36,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        byte* d = *((byte**)e) + *((int*)((byte*)e + 4)) - n;
+        byte* d = (byte*)*((int*)e) + *((int*)((byte*)e + 4)) - n;
         for (int i = 0; i < n; i++)
         {
             d[i] = p[i];
