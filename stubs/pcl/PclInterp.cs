@@ -414,9 +414,13 @@ unsafe internal class PclInterp
         pdfwShadedRect((LeftOffset + x) * 10, (pageH - y - rectH) * 10, rectW * 10, rectH * 10, 0 == pattern ? 100 : 0);
     }
 
+    // A start while raster graphics are on is ignored.
     void StartRaster(int mode)
     {
-        EndRaster();
+        if (rasterOn)
+        {
+            return;
+        }
         FlushText();
         rasterOn = true;
         rasterX = 1 == mode ? x : 0;
