@@ -13,4 +13,5 @@ using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("Part004")]
 [assembly: InternalsVisibleTo("PCLToolNet")]
+[assembly: InternalsVisibleTo("PCLToolNet")]
 [assembly: InternalsVisibleTo("Tests")]

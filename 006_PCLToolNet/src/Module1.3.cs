@@ -213,7 +213,7 @@ unsafe internal partial class Module1
 
     internal static uint appdataGetAppDataFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
-        return coa(hModule, lpFilename, nSize);
+        return asb(hModule, lpFilename, nSize);
     }
 
     /// <summary>
@@ -641,21 +641,21 @@ unsafe internal partial class Module1
         if ((((uint)*(int*)((nint)pp + 4)) > ((uint)*(int*)((nint)bgz + 964))))
         {
             cov(cls, 3);
-            cpi(11);
+            rcSetResult(11);
             return 1;
         }
 
         if ((((uint)*(int*)((nint)pp + 8)) > ad_today))
         {
             cov((cls + 1), 7);
-            cpi(12);
+            rcSetResult(12);
             return 1;
         }
 
         if ((((uint)*(int*)((nint)pp + 12)) > ad_today))
         {
             cov((cls + 2), 7);
-            cpi(12);
+            rcSetResult(12);
             return 1;
         }
 
@@ -742,7 +742,7 @@ unsafe internal partial class Module1
         else
         {
             result = 0;
-            cpi(15);
+            rcSetResult(15);
         }
 
         *(int*)((nint)bgz + 948) = tcode;
@@ -757,7 +757,7 @@ unsafe internal partial class Module1
 
     internal static int PtRegCreateKey(HKEY__* hKey, sbyte* pKey, HKEY__** rKey)
     {
-        return PtRegCreateKeyEx(hKey, pKey, rKey, 0);
+        return PtRegCreateKeyExA(hKey, pKey, rKey, 0);
     }
 
     /// <summary>

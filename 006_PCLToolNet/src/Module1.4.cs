@@ -1,3 +1,4 @@
+extern alias P008;
 using System;
 
 internal partial class Module1
@@ -414,7 +415,7 @@ internal partial class Module1
 
 		jpeg_decompress_struct* decompress = (jpeg_decompress_struct*)(fileStruct + 48);
 		jpeg_finish_decompress(decompress);
-		jpeg_destroy_decompress(decompress);
+		P008::Module1.jpeg_destroy_decompress(decompress);
 		uint fHand = (uint)(*(int*)(fileStruct + 652));
 		if (0u != fHand)
 		{
@@ -536,7 +537,7 @@ internal partial class Module1
 		if (5 == fields[8])
 		{
 			LZWCloseContext((tagLZWCONTEXT*)fields[46]);
-			fields[46] = (int)LZWOpenContext(9, 1, fields[5], fields[36], 1);
+			fields[46] = (int)P008::Module1.LZWOpenContext(9, 1, fields[5], fields[36], 1);
 		}
 		GlobalUnlock(hFile);
 		return result;

@@ -1,6 +1,8 @@
+extern alias P002;
 extern alias P008;
 global using static PclEngine;
 global using static P008::Module1;
+global using static P002::Module1;
 global using CPtv = P008::CPtv;
 global using CImgMan = P008::CImgMan;
 global using CImgDil = P008::CImgDil;

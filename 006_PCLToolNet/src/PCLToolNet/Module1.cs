@@ -1,3 +1,4 @@
+extern alias P008;
 
     partial class Module1
     {
@@ -907,7 +908,7 @@
             *(int*)((byte*)pLZW + 20) -= (int)inbits;
             if (*(int*)((byte*)pLZW + 20) < 0)
             {
-                data = wgetu(lpData);
+                data = P008::Module1.wgetu(lpData);
                 data1 = (data << 8) | (data >> 24);
                 data = data1;
                 data1 = (((data << 16) | (data >> 16)) & 0xFF00FF00u) | (data1 & 0x00FF00FFu);
