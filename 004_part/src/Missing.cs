@@ -241,7 +241,7 @@ internal unsafe partial class Module1
 
     internal static int netnameErrorsSilent()
     {
-        return (null == dig) ? dgh : *(int*)((sbyte*)dig + 344);
+        return errors_silent();
     }
 
     /* UNC resolution: local names stay as they are */

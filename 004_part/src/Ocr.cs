@@ -69,8 +69,8 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        my = 0;
-        return my;
+        /* its character records cannot be read (their format is in no file): not available */
+        return 0;
     }
 
     /* the first character descriptor of a glyph stream: the record format is in no file */

@@ -40,11 +40,13 @@ internal unsafe partial class Module1
     }
 
     /* before the first copy: save the interpreter environment of the region start */
+    private static void* sedEnv;
+
     public static unsafe void gts()
     {
-        void* p = dig;
+        void* p = sedEnv;
         gto(&p);
-        dig = p;
+        sedEnv = p;
     }
 
     public static unsafe void tptmain_sed_closedest()
@@ -54,21 +56,24 @@ internal unsafe partial class Module1
         dha = esed_stage.esed_none;
     }
 
+    /* the sed output goes to a TIFF: the page bitmap is written instead of the PCL */
+    private static int sedUseTiff;
+
     public static void tptmain_sed_use_tiff()
     {
-        djp = 1;
+        sedUseTiff = 1;
     }
 
+    /* run the current input file again */
     public static void tptmain_set_repeat(int bRepeat)
     {
-        djz = bRepeat;
-        repeat_mult_filename();
+        if (0 != bRepeat) { repeat_mult_filename(); }
     }
 
-    /* soft fonts downloaded by the job: the interpreter's preference 1019 */
+    /* Windows soft fonts downloaded by the job: the stand-in interpreter downloads none */
     public static int tptmain_win_dlfonts_used()
     {
-        return (0 != pclGetPreference(1019)) ? 1 : 0;
+        return 0;
     }
 
     /* the page bitmap is closed by the interpreter after the template ran; 1 when one was open */
@@ -79,16 +84,27 @@ internal unsafe partial class Module1
         return bOpen;
     }
 
+    /* keep the grid page after the page is done */
+    private static int gridKeepPage;
+
     public static void tnxextractGridKeepPage()
     {
-        djk = 1;
+        gridKeepPage = 1;
     }
 
-    /* the IBL placement offsets changed: move the page's fields by them */
-    public static void gqn()
+    /* the IBL placement offsets (1/1000 inch) changed: move the fields (1/100 inch) by the change */
+    private static int iblAppliedX, iblAppliedY;
+
+    public static unsafe void gqn()
     {
-        pclSetPreference(1082, (short)dgz);
-        pclSetPreference(1083, (short)dgq);
+        int dx = (dgz - iblAppliedX) / 10, dy = (dgq - iblAppliedY) / 10;
+        for (int i = 0; i < feo; i++) {
+            rectR* r = get_rect(i);
+            r->x += dx; r->w += dx;
+            r->y += dy; r->h += dy;
+        }
+        iblAppliedX = dgz;
+        iblAppliedY = dgq;
     }
 
     /* build "path\base.ext" into pDst; create the folder when asked */
