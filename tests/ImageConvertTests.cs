@@ -108,6 +108,10 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.Equal((0, 1), (type, present));
         Assert.Equal(0, cvt.Test(Out("missing.tif"), &type, &present));
         Assert.Equal((0, 0), (type, present));
+        // The path goes native as ANSI bytes, which may outnumber its characters.
+        File.Copy(Jpeg(), Out("\u00e9t\u00e9.jpg"));
+        Assert.Equal(1, cvt.Test(Out("\u00e9t\u00e9.jpg"), &type, &present));
+        Assert.Equal((2, 1), (type, present));
     }
 
     // J4: TIFF pages become 1-bit image masks and JPEG an RGB image in the PDF writer's output.

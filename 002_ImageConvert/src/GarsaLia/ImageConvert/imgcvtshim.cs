@@ -352,13 +352,13 @@ namespace GarsaLia.ImageConvert
 		}
 
 		/// <summary>
-		/// Allocates Length + 1 bytes to leave room for a terminator. A null string counts as zero
+		/// Allocates the ANSI byte count + 1 bytes to leave room for a terminator. A null string counts as zero
 		/// characters and still gets a 1-byte buffer. The caller owns the buffer and must release
 		/// it with bis.
 		/// </summary>
 		private unsafe sbyte *get_charstr(string pS)
 		{
-			  int nsrc_chars = (pS == null) ? 0 : pS.Length ;
+			  int nsrc_chars = (pS == null) ? 0 : System.Text.Encoding.Default.GetByteCount(pS) ;
 			  sbyte *pdest8 = (sbyte *)ImgCvtMod.bit((uint)(nsrc_chars + 1));
 			  sbyte *rv_str8 = ImgCvtMod.copyStringToAnsi(pdest8, pS, nsrc_chars + 1);
 			  return rv_str8;
