@@ -224,7 +224,7 @@ internal partial class Module1
 	}
 	/// <summary>
 	/// Cuts a w-pixel column strip at x out of a page into pcharmap after its 16-byte header,
-	/// dropping leading rows that gkz treats as blank. Trailing blank rows are copied but left out
+	/// dropping leading rows that qrastchrIsRangeClearMasked treats as blank. Trailing blank rows are copied but left out
 	/// of the stored height.
 	/// </summary>
 	internal unsafe static void glh(byte* pb, int rows, int bpr, int x, int w, byte* pcharmap, int* r_nbytes, byte* pdc, int* r_nbotwhite, int* r_nrows)
@@ -237,7 +237,7 @@ internal partial class Module1
 		nbytw = (w + 7) / 8;
 
 		nplanes = pdc != null ? 2 : 1;
-		// The buffer is cleared for both planes up front, since gkx only ORs in set bits.
+		// The buffer is cleared for both planes up front, since qrastchrCopyBits only ORs in set bits.
 		memset((void*)(pcharmap + 16), 0, (uint)(nbytw * rows * nplanes));
 
 		for (y = 0; y < rows && qrastchrIsRangeClearMasked(pb, bpr, y, x, w, rows, pdc) != 0; y = y + 1)
@@ -506,7 +506,7 @@ internal partial class Module1
 		return b;
 	}
 	/// <summary>
-	/// Height from the first to the last row that gky does not call blank; 0 if all rows are blank.
+	/// Height from the first to the last row that qrastchrIsRangeClear does not call blank; 0 if all rows are blank.
 	/// </summary>
 	internal unsafe static int gme(byte* pb, int rows, int bpr, int x, int w)
 	{

@@ -1,6 +1,6 @@
 /*
  * Stand-in for kernel32: the legacy HFILE file calls (OpenFile, _lopen, _lread, _llseek, _lclose),
- * thread-local storage (TlsAlloc, TlsGetValue, TlsSetValue), MulDiv and lstrlenA, on POSIX.
+ * thread-local storage (TlsAlloc, TlsGetValue, TlsSetValue), MulDiv, lstrlenA, lstrcpyA and GetTickCount, on POSIX.
  * An HFILE is the POSIX descriptor; Windows path separators become '/'.
  */
 #include <fcntl.h>
@@ -107,4 +107,19 @@ int MulDiv(int a, int b, int c)
 int lstrlenA(const char *s)
 {
     return s ? (int)strlen(s) : 0;
+}
+
+/* GetTickCount: milliseconds since an arbitrary start, wrapping at 2^32 */
+#include <time.h>
+unsigned int GetTickCount(void)
+{
+    struct timespec ts;
+    clock_gettime(CLOCK_MONOTONIC, &ts);
+    return (unsigned int)(ts.tv_sec * 1000u + ts.tv_nsec / 1000000u);
+}
+
+/* lstrcpyA: copy an ANSI string, returning the destination */
+char *lstrcpyA(char *d, const char *s)
+{
+    return strcpy(d, s);
 }
