@@ -131,12 +131,31 @@ internal unsafe partial class Module1
 
     internal static uint asa(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
-        return GetModuleFileNameA(hModule, lpFilename, nSize);
+        return appDataFileName(hModule, lpFilename, nSize, 0x23);
     }
 
     internal static uint asb(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
-        return GetModuleFileNameA(hModule, lpFilename, nSize);
+        return appDataFileName(hModule, lpFilename, nSize, 0x1A);
+    }
+
+    // The module's file name moved into the application-data folder csidl (0x23 all users, 0x1A the
+    // user); its length, 0 when it does not fit.
+    internal static uint appDataFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize, int csidl)
+    {
+        var module = stackalloc sbyte[260];
+        var folder = stackalloc sbyte[260];
+        if (0U == GetModuleFileNameA(hModule, module, 260U) ||
+            0 != SHGetFolderPathA(null, csidl | 0x8000, null, 0U, folder))
+            return 0U;
+
+        assureBackslash(folder);
+        var name = pathFileName(module);
+        if ((uint)(lstrlenA(folder) + lstrlenA(name)) >= nSize) return 0U;
+
+        lstrcpyA(lpFilename, folder);
+        lstrcatA(lpFilename, name);
+        return (uint)lstrlenA(lpFilename);
     }
 
     internal static void asd(pmC* a)
