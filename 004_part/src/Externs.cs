@@ -199,9 +199,6 @@ internal unsafe partial class Module1
     [DllImport("kernel32.dll", SetLastError = true), SuppressUnmanagedCodeSecurity]
     public static extern int lstrlenA(sbyte* text);
 
-    [DllImport("advapi32.dll", SetLastError = true), SuppressUnmanagedCodeSecurity]
-    public static extern int RegCreateKeyA(HKEY__* key, sbyte* subKey, HKEY__** result);
-
     [DllImport("user32.dll", SetLastError = true), SuppressUnmanagedCodeSecurity]
     public static extern int PeekMessageA(tagMSG* msg, HWND__* hWnd, uint filterMin, uint filterMax, uint remove);
 

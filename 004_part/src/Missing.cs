@@ -44,13 +44,6 @@ internal unsafe partial class Module1
 
     /*--outside libraries: the links fail----------------------------------*/
 
-    /* ptviewer: its name is among the hidden strings, so the link is not made */
-    internal static Int32 LinkToPtViewer()
-    {
-        UnlinkFromPtViewer();
-        return 0;
-    }
-
     /* the print2all and PTQRCode library names are hidden strings: none is given */
     internal static unsafe sbyte* gin()
     {
@@ -239,24 +232,6 @@ internal unsafe partial class Module1
         return 0;
     }
 
-    internal static int netnameErrorsSilent()
-    {
-        return errors_silent();
-    }
-
-    /* UNC resolution: local names stay as they are */
-    internal static unsafe void netnameGetNameCPP(sbyte* pszExe, sbyte* pszIn, sbyte* pszOut, int* rbNet)
-    {
-        if (pszOut != pszIn)
-        {
-            strcpy(pszOut, pszIn);
-        }
-        if (rbNet != null)
-        {
-            *rbNet = (pszIn[0] == '\\' && pszIn[1] == '\\') ? 1 : 0;
-        }
-    }
-
     /* pump the waiting window messages */
     internal static void DoPeeks()
     {
@@ -266,10 +241,5 @@ internal unsafe partial class Module1
             TranslateMessage(&msg);
             DispatchMessageA(&msg);
         }
-    }
-
-    internal static unsafe int PtRegCreateKeyExA(HKEY__* hKey, sbyte* pKey, HKEY__** rKey, int bAllAccess)
-    {
-        return RegCreateKeyA(hKey, pKey, rKey);
     }
 }
