@@ -13,5 +13,4 @@ using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("Part004")]
 [assembly: InternalsVisibleTo("PCLToolNet")]
-[assembly: InternalsVisibleTo("PCLToolNet")]
 [assembly: InternalsVisibleTo("Tests")]
