@@ -119,6 +119,46 @@ public unsafe class PCLToolNetTests
     }
 
     [Fact]
+    public void OpenImageFileAndShowTurnedPage()
+    {
+        string path = Path.GetTempFileName();
+        using (var bmp = new System.Drawing.Bitmap(30, 20, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+        {
+            bmp.SetPixel(0, 0, System.Drawing.Color.Red);
+            bmp.Save(path, System.Drawing.Imaging.ImageFormat.Tiff);
+        }
+        try
+        {
+            P006::CTestMF3App* app = M6.getApp();
+            Assert.Equal(1, M6.TestAppInitInstance(app));
+            byte* d = Doc(path);
+            *(int*)(d + 4) = 1;
+            *(int*)(d + 12) = 1;
+            byte* pg = Block(20);
+            *(int*)(pg + 16) = 3;
+            int err;
+            byte* pv = (byte*)M6.ptcGetImgView(d, null, (P006::viewPageR*)pg, &err, 0);
+            Assert.Equal(0, err);
+            Assert.True(pv != null);
+            Assert.Equal(new[] { 20, 30, 3 }, new[] { *(int*)(pv + 4), *(int*)(pv + 8), *(int*)(pv + 16) });
+            // the page turned by 90 (counter-clockwise): the top left red pixel is now bottom left
+            int* info = (int*)M6.GlobalLock((void*)(nint)(*(int*)(pv + 160)));
+            byte* dib = (byte*)(nint)info[7];
+            Assert.Equal(new[] { 20, 30 }, new[] { *(int*)(dib + 4), *(int*)(dib + 8) });
+            int stride = (20 * 3 + 3) / 4 * 4;
+            Assert.Equal(new byte[] { 0, 0, 255 }, Bytes(dib + 40, 3));
+            Assert.Equal(new byte[] { 0, 0, 0 }, Bytes(dib + 40 + 29 * stride, 3));
+            M6.GlobalUnlock((void*)(nint)(*(int*)(pv + 160)));
+            *(int*)pg = 1;
+            Assert.True(M6.ptcGetImgView(d, null, (P006::viewPageR*)pg, &err, 0) == null);
+            Assert.Equal(3, err);
+            M6.ptcCloseView((uint)pv);
+            M6.cgi(app);
+        }
+        finally { File.Delete(path); }
+    }
+
+    [Fact]
     public void PclPageCount()
     {
         string[] files = {

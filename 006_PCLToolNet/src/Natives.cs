@@ -31,8 +31,6 @@ internal static unsafe partial class Module1
     internal static extern uint SetDCPenColor(HDC__* hdc, uint color);
     [DllImport("gdi32.dll"), SuppressUnmanagedCodeSecurity]
     internal static extern int SetROP2(HDC__* hdc, int rop2);
-    [DllImport("gdi32.dll"), SuppressUnmanagedCodeSecurity]
-    internal static extern int StretchDIBits(HDC__* hdc, int xDest, int yDest, int DestWidth, int DestHeight, int xSrc, int ySrc, int SrcWidth, int SrcHeight, void* lpBits, tagBITMAPINFO* lpbmi, uint iUsage, uint rop);
 
     internal static int DeleteMetaFile(uint hmf) { return DeleteMetaFile((void*)hmf); }
     internal static int DeleteObject(uint ho) { return DeleteObject((void*)ho); }
@@ -68,8 +66,6 @@ internal static unsafe partial class Module1
     internal static extern HMENU__* LoadMenuIndirectA(void* lpMenuTemplate);
     [DllImport("user32.dll"), SuppressUnmanagedCodeSecurity]
     internal static extern int PostMessageA(HWND__* hWnd, uint Msg, uint wParam, int lParam);
-    [DllImport("user32.dll"), SuppressUnmanagedCodeSecurity]
-    internal static extern int ReleaseDC(HWND__* hWnd, HDC__* hDC);
     [DllImport("user32.dll"), SuppressUnmanagedCodeSecurity]
     internal static extern int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, int lParam);
     [DllImport("user32.dll"), SuppressUnmanagedCodeSecurity]

@@ -185,7 +185,7 @@ internal static unsafe partial class Module1
             JpgReadImage(pIM, (void*)(nint)(*(int*)((nint)pV + 160)));
             *(int*)((nint)pV + 160) = 0;
         }
-        void* hImage = ImgManOpen(pIM, *(sbyte**)pDoc, null);
+        void* hImage = ImgManOpen(pIM, (sbyte*)(nint)(*(int*)pDoc), null);
         if (null == hImage || 1 != ImgManSelectPage(pIM, hImage, (int)page))
         {
             if (null != hImage) { JpgReadImage(pIM, hImage); }

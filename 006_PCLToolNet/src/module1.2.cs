@@ -401,7 +401,7 @@ internal partial class Module1
         // Page 0 never triggers counting. Only later pages force a count of the document.
         if (0 < iPage && 0 == *(int*) ((nint)pDoc + 4))
         {
-            if (0 == (nPages = (uint) cee(*(sbyte**)pDoc)))
+            if (0 == (nPages = (uint) cee((sbyte*)(nint)(*(int*)pDoc))))
             {
                 if (null != rErr)
                 {
@@ -652,7 +652,7 @@ internal partial class Module1
             // Drawing with this raster mode (R2_MASKPEN) ANDs the colors into the page, like a
             // highlighter: the text under a rectangle stays readable.
             SetROP2(hDC, 9);
-            pEl = *(CHiLiteElem **) ((nint) pList + 8);
+            pEl = (CHiLiteElem *) (nint) (*(int*) ((nint) pList + 8));
             if (0 < i)
             {
                 // Each record is 44 bytes. pH points 32 bytes into the first one, and that
@@ -699,7 +699,7 @@ internal partial class Module1
             // Count only when asked to, or when preference 1059 is off.
             if (0 != bIndexIfNeeded || 0 == (i = pclGetPreference(1059)))
             {
-                if (0 < (nPages = (uint) cee(*(sbyte**)pD)))
+                if (0 < (nPages = (uint) cee((sbyte*)(nint)(*(int*)pD))))
                 {
                     j = (int) nPages;
                     pI = getPtcInst();
@@ -749,7 +749,7 @@ internal partial class Module1
         i = *(int*)((nint)pDoc + 4);
         if (0 == i)
         {
-            if (0 < (nPages = (uint) cee(*(sbyte**)pDoc)))
+            if (0 < (nPages = (uint) cee((sbyte*)(nint)(*(int*)pDoc))))
                 i = 1;
             else
                 return 0;
