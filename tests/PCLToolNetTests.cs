@@ -40,8 +40,9 @@ public unsafe class PCLToolNetTests
 
     static int OpenFile(string path) { return M6._lopen(Str(path), 0); }
 
-    // Two pages: text ended by FF (an FF inside raster data does not count), then text ended by ESC E.
-    const string TwoPages = "\x1b" + "E" + "Hello\f" + "World\x1b*b3W\f\f\f" + "\x1b" + "E";
+    // Two pages: text ended by FF, then A4 landscape text (an FF inside raster data does not count)
+    // ended by ESC E.
+    const string TwoPages = "\x1b" + "E" + "Hello\f" + "\x1b&l26a1OWorld\x1b*b3W\f\f\f" + "\x1b" + "E";
 
     // A fresh library instance with the given page limit at +168 of the app; no preferences set.
     static void Instance(int pageLimit)
@@ -89,9 +90,7 @@ public unsafe class PCLToolNetTests
             Assert.True(pv != null);
             Assert.Equal(0, err);
             Assert.Equal(1, *(int*)pv);
-            Assert.Equal(3300, *(int*)(pv + 4));
-            Assert.Equal(2550, *(int*)(pv + 8));
-            Assert.Equal(1, *(int*)(pv + 16));
+            Assert.Equal(new[] { 2481, 3507, 1 }, new[] { *(int*)(pv + 4), *(int*)(pv + 8), *(int*)(pv + 16) });
 
             *(int*)pg = 2;
             Assert.True(M6.cjy(view, pDoc, null, (P006::viewPageR*)pg, &err) == null);

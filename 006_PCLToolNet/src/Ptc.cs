@@ -13,6 +13,19 @@ internal static unsafe partial class Module1
     /// </summary>
     internal static int cee(sbyte* file)
     {
+        int w, h;
+        return pclScanPages(file, -1, &w, &h);
+    }
+
+    /// <summary>
+    /// The page count (as cee), and the size of page want in 1/100 inch as its page size (ESC&amp;l#A:
+    /// 1 executive, 2 letter, 3 legal, 26 A4) and orientation (ESC&amp;l#O) give it; letter portrait
+    /// by default and after a reset.
+    /// </summary>
+    private static int pclScanPages(sbyte* file, int want, int* rw, int* rh)
+    {
+        *rw = 850;
+        *rh = 1100;
         byte[] d;
         try
         {
@@ -22,7 +35,7 @@ internal static unsafe partial class Module1
         {
             return 0;
         }
-        int pages = 0;
+        int pages = 0, size = 2, orient = 0;
         bool marked = false;
         int i = 0;
         while (i < d.Length)
@@ -30,7 +43,7 @@ internal static unsafe partial class Module1
             byte c = d[i++];
             if (12 == c)
             {
-                pages++;
+                pclPageDone(ref pages, want, size, orient, rw, rh);
                 marked = false;
             }
             else if (27 == c && i < d.Length)
@@ -38,7 +51,9 @@ internal static unsafe partial class Module1
                 byte g = d[i++];
                 if ('E' == g)
                 {
-                    if (marked) { pages++; marked = false; }
+                    if (marked) { pclPageDone(ref pages, want, size, orient, rw, rh); marked = false; }
+                    size = 2;
+                    orient = 0;
                     continue;
                 }
                 if (g < 33 || g > 47 || i >= d.Length)
@@ -76,7 +91,15 @@ internal static unsafe partial class Module1
                     }
                     else if ('&' == g && 'l' == kind && 'H' == upper && 0 == value)
                     {
-                        if (marked) { pages++; marked = false; }
+                        if (marked) { pclPageDone(ref pages, want, size, orient, rw, rh); marked = false; }
+                    }
+                    else if ('&' == g && 'l' == kind && 'A' == upper)
+                    {
+                        size = value;
+                    }
+                    else if ('&' == g && 'l' == kind && 'O' == upper)
+                    {
+                        orient = value & 1;
                     }
                     else if ('*' == g && ('r' == kind || 'c' == kind) && 'A' == upper && 1 == sign)
                     {
@@ -90,7 +113,24 @@ internal static unsafe partial class Module1
                 marked = true;
             }
         }
-        return pages + (marked ? 1 : 0);
+        if (marked)
+        {
+            pclPageDone(ref pages, want, size, orient, rw, rh);
+        }
+        return pages;
+    }
+
+    private static void pclPageDone(ref int pages, int want, int size, int orient, int* rw, int* rh)
+    {
+        if (pages++ == want)
+        {
+            int w = 850, h = 1100;
+            if (1 == size) { w = 725; h = 1050; }
+            if (3 == size) { h = 1400; }
+            if (26 == size) { w = 827; h = 1169; }
+            *rw = (0 == orient) ? w : h;
+            *rh = (0 == orient) ? h : w;
+        }
     }
 
     /// <summary>The answer to the library's start-up preference 1080: the CRC-16 (CCITT, 0x1021) of
@@ -111,9 +151,10 @@ internal static unsafe partial class Module1
 
     /// <summary>
     /// The view of a page of a PCL document: the page (viewPageR +0) must be in range; the view is the
-    /// last one when given, else a new one. It holds the page, the document, the page size at the 300
-    /// dpi source resolution (+4/+8) and in 1/100 inch (+20/+24), turned by the page rotation (+16),
-    /// and the pages asked for (+28/+32). The page's pixels are the PCL renderer's, which no part holds.
+    /// last one when given, else a new one. It holds the page, the document, the page's size (from its
+    /// PCL) at the 300 dpi source resolution (+4/+8) and in 1/100 inch (+20/+24), turned by the page
+    /// rotation (+16), and the pages asked for (+28/+32). The page's pixels are the PCL renderer's,
+    /// which no part holds.
     /// </summary>
     internal static void* ptcGetViewSetPages(void* pDoc, void* pLastView, viewPageR* pPg, int* rErr, int iFirst, int nPages)
     {
@@ -139,12 +180,14 @@ internal static unsafe partial class Module1
                 return null;
             }
         }
+        int w, h;
+        pclScanPages((sbyte*)(nint)(*(int*)pDoc), (int)page, &w, &h);
         *(int*)pV = (int)page;
         *(int*)((nint)pV + 12) = (int)pDoc;
-        *(int*)((nint)pV + 4) = 2550;
-        *(int*)((nint)pV + 8) = 3300;
-        *(int*)((nint)pV + 20) = 850;
-        *(int*)((nint)pV + 24) = 1100;
+        *(int*)((nint)pV + 4) = w * 3;
+        *(int*)((nint)pV + 8) = h * 3;
+        *(int*)((nint)pV + 20) = w;
+        *(int*)((nint)pV + 24) = h;
         *(int*)((nint)pV + 16) = (*(int*)((nint)pPg + 16)) % 4;
         if (1 == *(int*)((nint)pV + 16) % 2)
         {
