@@ -17,8 +17,8 @@ public class PclToPdfTests
         }
     }
 
-    // J2: two pages of text and a raster block (one row plain, one PackBits) become a two-page PDF
-    // that a reader opens, with the text and the image in it.
+    // J2: two pages of text and raster blocks (rows plain and PackBits) become a two-page PDF
+    // that a reader opens, with the text and the images in it.
     [Fact]
     public void ConvertPclToPdfWritesTextPagesAndTheRasterImage()
     {
@@ -31,7 +31,8 @@ public class PclToPdfTests
         put("~*t100R~*r32S~*r1A");
         for (int i = 0; i < 40; i++) { put("~*b0m4W"); m.Write(new byte[] { 0xFF, 0x00, 0xFF, 0x00 }, 0, 4); }
         for (int i = 0; i < 40; i++) { put("~*b2m2W"); m.Write(new byte[] { 0xFD, 0xFF }, 0, 2); }
-        put("~*rB\fSecond page text\f~E");
+        // a one-byte raster block after the text: the text stays on the page
+        put("~*rB\fSecond page text\r\n~*r1A~*b0m1W\xff~*rB\f~E");
         File.WriteAllBytes(pcl, m.ToArray());
 
         Assert.Equal(1, PclPdf_Net64.Module1.ConvertPclToPdf(pcl, pdf));
@@ -45,7 +46,7 @@ public class PclToPdfTests
         Assert.Contains("First page text", text);
         Assert.Contains("Second page text", text);
         string[] images = Tool("pdfimages", "-list \"" + pdf + "\"").Trim().Split('\n');
-        Assert.Equal(3, images.Length);
+        Assert.Equal(4, images.Length);
         Assert.Matches(@"^\s*1\s+\d+\s+\w+\s+32\s+80\s", images[2]);
         Directory.Delete(dir, true);
     }

@@ -449,6 +449,9 @@ internal unsafe partial class Module1
     /// -3 plain rows (deflated when attribute 1 is on). bColor gives the pixels: 0 one bit, painted
     /// where set (a mask), 1 or 24 RGB with 8 bits each, 2, 4 or 8 gray with that many bits.
     /// </summary>
+    // The page content's length while an image stream is deflated.
+    static int imageContentLength;
+
     internal static unsafe int buh(CPdfWrite* writer, int w, int h, int K, int bColor)
     {
         if (bwm(writer, 0) == 0)
@@ -503,7 +506,8 @@ internal unsafe partial class Module1
                 return failWithLastError(writer);
             }
             *(int*)((nint)writer + 100) = (int)staging;
-            *(int*)((nint)writer + 394800) = 0;
+            // deflateChunk counts its input in the page content's length field: keep the length
+            imageContentLength = *(int*)((nint)writer + 394800);
             *(int*)((nint)writer + 394804) = 0;
             *(int*)((nint)writer + 352144) = 1;
         }
@@ -530,6 +534,7 @@ internal unsafe partial class Module1
         {
             *(int*)((nint)writer + 352144) = 0;
             int finished = deflateFinish(writer);
+            *(int*)((nint)writer + 394800) = imageContentLength;
             free((void*)*(int*)((nint)writer + 100));
             *(int*)((nint)writer + 100) = 0;
             if (finished == 0)
