@@ -64,8 +64,8 @@ internal static unsafe partial class Module1
         return (ptcInstR*)(nint)(*(int*)((nint)getApp() + 168));
     }
 
-    // Message maps: each class's map is its base class's map; the entry tables (command id to
-    // handler) are not in the files, so each map holds only the end marker.
+    // Message maps: the entry tables (command id to handler) and the base-map links are not in the
+    // files, so each class's map holds only the end marker.
     private static int mmSearchDlg, mmIndexDlg, mmMainFrame, mmPdfPrefs, mmStatusDlg, mmApp, mmPclView, mmSrchView, mmView, mmViewPrefs;
 
     private static AFX_MSGMAP* messageMap(ref int slot)
