@@ -134,7 +134,8 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>The answer to the library's start-up preference 1080: the CRC-16 (CCITT, 0x1021) of
-    /// its four bytes, low byte first.</summary>
+    /// its four bytes, low byte first. (The PCL stand-in keeps it as a plain preference: it unlocks
+    /// nothing.)</summary>
     internal static short crcBits(uint val)
     {
         uint crc = 0xFFFF;
