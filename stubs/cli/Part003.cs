@@ -1,6 +1,7 @@
-// Stand-in for the C++/CLI runtime pieces that Part003's module start-up code names
-// (<CrtImplementationDetails>: Progress, LanguageSupport, ThisModule, gcroot<String^>, the native
-// start-up state and the default-domain helpers). Plain: the start-up code is never run here.
+// Stand-in for the C++/CLI runtime pieces that Part003's module start-up code names under this part's own
+// names (<CrtImplementationDetails>: Progress, LanguageSupport, ThisModule, gcroot<String^>, the start-up
+// flags and the default-domain helpers); what ImageConvert and Part003 share stands in stubs/cli/CrtStartup.cs.
+// Plain: the start-up code is never run here.
 using System;
 
 namespace d
@@ -25,18 +26,8 @@ internal struct de
     internal int handle;
 }
 
-internal enum __enative_startup_state
-{
-    __uninitialized,
-    __initializing,
-    __initialized
-}
-
 internal partial class Module1
 {
-    internal static uint __native_dllmain_reason = uint.MaxValue;
-    internal static uint __native_vcclrit_reason = uint.MaxValue;
-    internal static __enative_startup_state __native_startup_state;
     internal static bool adi;
     internal static bool adk;
     internal static bool ado;
@@ -44,15 +35,6 @@ internal partial class Module1
     internal static uint ads;
     internal static unsafe delegate*<void>* adt;
     internal static unsafe delegate*<void>* adu;
-    private static object moduleCookieObject;
-
-    internal static void _app_exit_callback()
-    {
-    }
-
-    internal static void _exit_callback()
-    {
-    }
 
     internal static bool ajp()
     {
