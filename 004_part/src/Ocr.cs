@@ -403,17 +403,6 @@ internal unsafe partial class Module1
 
     internal static unsafe int qrastchrReadCode39(byte* bits, int bmWidth, int bmHeight, int bpr, int left, int top, int width, int height, sbyte* pDst, int nDst)
     {
-        const string chars = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ-. $/+%*";
-        string[] pats =
-        {
-            "000110100", "100100001", "001100001", "101100000", "000110001", "100110000", "001110000",
-            "000100101", "100100100", "001100100", "100001001", "001001001", "101001000", "000011001",
-            "100011000", "001011000", "000001101", "100001100", "001001100", "000011100", "100000011",
-            "001000011", "101000010", "000010011", "100010010", "001010010", "000000111", "100000110",
-            "001000110", "000010110", "110000001", "011000001", "111000000", "010010001", "110010000",
-            "011010000", "010000101", "110000100", "011000100", "010101000", "010100010", "010001010",
-            "000101010", "010010100",
-        };
         if (nDst > 0) { pDst[0] = 0; }
         int y = top + height / 2;
         if (y < 0 || y >= bmHeight || left < 0) { return 0; }
@@ -434,9 +423,9 @@ internal unsafe partial class Module1
             for (int k = 0; k < 9; k++) { min = Math.Min(min, runs[i + k]); max = Math.Max(max, runs[i + k]); }
             var p = new System.Text.StringBuilder();
             for (int k = 0; k < 9; k++) { p.Append((runs[i + k] * 2 > min + max) ? '1' : '0'); }
-            int c = Array.IndexOf(pats, p.ToString());
+            int c = Array.IndexOf(code39Patterns, p.ToString());
             if (c < 0) { return 0; }
-            s.Append(chars[c]);
+            s.Append(code39Chars[c]);
         }
         string t = s.ToString();
         if (t.Length < 2 || t[0] != '*' || t[t.Length - 1] != '*') { return 0; }
