@@ -73,16 +73,10 @@ internal unsafe partial class Module1
         return imdlFail(12, 13);
     }
 
+    // The read buffer's bits reversed (FillOrder 2), by 008's TifReverseBits.
     internal static void aue(tagFileStruct* fs)
     {
-        var p = (byte*)fs + 220;
-        for (var n = *(int*)((int)fs + 216); n > 0; n--, p++)
-        {
-            var b = *p;
-            b = (byte)((b & 0xF0) >> 4 | (b & 0x0F) << 4);
-            b = (byte)((b & 0xCC) >> 2 | (b & 0x33) << 2);
-            *p = (byte)((b & 0xAA) >> 1 | (b & 0x55) << 1);
-        }
+        TifReverseBits((byte*)fs + 220, *(int*)((int)fs + 216));
     }
 
     internal static void avc(byte* dst, byte* src)
