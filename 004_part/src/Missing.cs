@@ -71,11 +71,6 @@ internal unsafe partial class Module1
         return 0;
     }
 
-    internal static unsafe Int32 gkj(sbyte* name)
-    {
-        return gki(name, null);
-    }
-
     internal static unsafe int print2allGetPdfDir(sbyte* pDst, int nCbDst)
     {
         if (linkPrint2All() == 0)

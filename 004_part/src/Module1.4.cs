@@ -608,7 +608,7 @@ internal partial class Module1
     }
     internal static unsafe Int32 LinkToPtCnvrt()
     {
-        return gkj(null);
+        return LinkToPtCnvrtWithPath(null);
     }
     /* LinkToPtCnvrt */
 
