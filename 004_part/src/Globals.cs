@@ -238,9 +238,6 @@ internal unsafe partial class Module1
     internal static sbyte* flz;
     internal static void* fmh;
     internal static ushort fmm;
-    internal static ushort fmo;
-    internal static int fmp;
-    internal static uint fmq;
     internal static int fmz;
     internal static int fnd;
     internal static _HANDLE* fnj;

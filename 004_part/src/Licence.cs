@@ -8,33 +8,43 @@ using System.Runtime.InteropServices;
 */
 internal unsafe partial class Module1
 {
-    /* the run-code request being built (hpg) and its length */
-    internal static byte* fnk;
-    internal static int fnl;
+    /* The request and the checksum are 007's CRunCode form of this library, whose putByte and
+    ** checksumFlush fill them: the request buffer (+2768) and its length (+3792), the checksum state
+    ** (+3804), seed (+3808), 6-character group (+3810) and its count (+3816). */
+    internal static CRunCode* rcRunCode = (CRunCode*)malloc(3820u);
 
-    internal static unsafe void hpg(byte val)
+    internal static uint fmq
     {
-        if (null == fnk)
-        {
-            fnk = (byte*)malloc(1024u);
-            fnl = 0;
-        }
-        if (null != fnk && fnl < 1024)
-        {
-            fnk[fnl++] = val;
-        }
+        get { return *(uint*)((byte*)rcRunCode + 3804); }
+        set { *(uint*)((byte*)rcRunCode + 3804) = value; }
     }
 
-    /* flush the pending checksum group: the group is dropped with the state unchanged */
+    internal static ushort fmo
+    {
+        get { return *(ushort*)((byte*)rcRunCode + 3808); }
+        set { *(ushort*)((byte*)rcRunCode + 3808) = value; }
+    }
+
+    internal static int fmp
+    {
+        get { return *(int*)((byte*)rcRunCode + 3816); }
+        set { *(int*)((byte*)rcRunCode + 3816) = value; }
+    }
+
+    internal static void hpg(byte val)
+    {
+        putByte(rcRunCode, val);
+    }
+
     internal static void hpa()
     {
-        fmp = 0;
+        checksumFlush(rcRunCode);
     }
 
     /* send the request to the run-code service and wait for its answer: there is no service */
     internal static int hpe(int bExpectReply, int bWait)
     {
-        fnl = 0;
+        *(int*)((byte*)rcRunCode + 3792) = 0;
         fmz = 0;
         return 0;
     }

@@ -6,6 +6,7 @@ global using static PclEngine;
 global using static P002::Module1;
 global using static P007::Module1;
 global using static P008::Module1;
+global using CRunCode = P007::CRunCode;
 global using pdfInfoR = P007::pdfInfoR;
 global using pdfPrefsR = P007::pdfPrefsR;
 
