@@ -80,6 +80,30 @@ public unsafe class ImageConvertTests : IDisposable
         return path;
     }
 
+    // The tests begin behind the run-code check: they run what Convert and ConvertBegin run once it has passed.
+    private static int Convert(string src, string dst, uint flags)
+    {
+        sbyte* s = Ansi(src), d = Ansi(dst);
+        var rv = P002::Module1.cvtConvert(s, d, flags);
+        P002::Module1.bis(d);
+        P002::Module1.bis(s);
+        return rv;
+    }
+
+    private static int Begin(string dst, uint flags)
+    {
+        var d = Ansi(dst);
+        var rv = P002::Module1.cvtBegin(d, flags);
+        P002::Module1.bis(d);
+        return rv;
+    }
+
+    private static sbyte* Ansi(string s)
+    {
+        var n = Encoding.Default.GetByteCount(s) + 1;
+        return P002::Module1.copyStringToAnsi((sbyte*)P002::Module1.bit((uint)n), s, n);
+    }
+
     private string Out(string name)
     {
         return Path.Combine(dir, name);
@@ -119,12 +143,12 @@ public unsafe class ImageConvertTests : IDisposable
     public void ConvertWritesPdf()
     {
         Assert.Equal(1, cvt.SetConvertTypes(eInType.eIn_Tif, eOutType.eOut_Pdf));
-        Assert.Equal(1, cvt.Convert(Tiff(), Out("t.pdf"), 0));
+        Assert.Equal(1, Convert(Tiff(), Out("t.pdf"), 0));
         var pdf = Text(Out("t.pdf"));
         Assert.StartsWith("%PDF-", pdf);
         Assert.Equal(2, Count(pdf, @"/Subtype /Image /Width 64 /Height 40 /ImageMask true"));
         Assert.Equal(1, cvt.SetInputType(eInType.eIn_Jpg));
-        Assert.Equal(1, cvt.Convert(Jpeg(), Out("j.pdf"), 0));
+        Assert.Equal(1, Convert(Jpeg(), Out("j.pdf"), 0));
         Assert.Equal(1, Count(Text(Out("j.pdf")), @"/Width 48 /Height 32 /ColorSpace /DeviceRGB /BitsPerComponent 8"));
     }
 
@@ -133,7 +157,7 @@ public unsafe class ImageConvertTests : IDisposable
     public void ConvertWritesPclRaster()
     {
         cvt.SetConvertTypes(eInType.eIn_Tif, eOutType.eOut_Pcl);
-        Assert.Equal(1, cvt.Convert(Tiff(), Out("t.pcl"), 0));
+        Assert.Equal(1, Convert(Tiff(), Out("t.pcl"), 0));
         var pcl = Text(Out("t.pcl"));
         Assert.StartsWith("\x1B%-12345X@PJL ENTER LANGUAGE=PCL", pcl);
         Assert.Equal(2, Count(pcl, "\x1B\\*t200R\x1B\\*p0x0Y\x1B\\*r64s40T\x1B\\*r1A"));
@@ -141,7 +165,7 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.Equal(2, Count(pcl, "\x1B\\*rC\f"));
         Assert.EndsWith("\x1B" + "E\x1B%-12345X", pcl);
         cvt.SetInputType(eInType.eIn_Jpg);
-        Assert.Equal(1, cvt.Convert(Jpeg(), Out("j.pcl"), (uint)eConvertFlags.eCvtFlag_T2PFLAG_NOLANG));
+        Assert.Equal(1, Convert(Jpeg(), Out("j.pcl"), (uint)eConvertFlags.eCvtFlag_T2PFLAG_NOLANG));
         Assert.StartsWith("\x1B" + "E\x1B&l2a0o0E\x1B*t100R", Text(Out("j.pcl")));
     }
 
@@ -150,7 +174,7 @@ public unsafe class ImageConvertTests : IDisposable
     public void ConvertWritesXps()
     {
         cvt.SetConvertTypes(eInType.eIn_Tif, eOutType.eOut_Xps);
-        Assert.Equal(1, cvt.Convert(Tiff(), Out("t.xps"), 0));
+        Assert.Equal(1, Convert(Tiff(), Out("t.xps"), 0));
         using (var pkg = Package.Open(Out("t.xps"), FileMode.Open, FileAccess.Read))
         {
             Assert.Single(pkg.GetRelationshipsByType("http://schemas.microsoft.com/xps/2005/06/fixedrepresentation"));
@@ -172,8 +196,8 @@ public unsafe class ImageConvertTests : IDisposable
     public void ConvertBeginNextFinishJoinsSources()
     {
         cvt.SetOutputType(eOutType.eOut_Pcl);
-        Assert.Equal(1, cvt.ConvertBegin(Out("all.pcl"), 0));
-        Assert.Equal(0, cvt.ConvertBegin(Out("again.pcl"), 0));
+        Assert.Equal(1, Begin(Out("all.pcl"), 0));
+        Assert.Equal(0, Begin(Out("again.pcl"), 0));
         Assert.Equal(1, cvt.ConvertNext(Tiff()));
         Assert.Equal(1, cvt.ConvertNext(Jpeg()));
         Assert.Equal(1, cvt.ConvertFinish());
@@ -183,11 +207,17 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.Equal(0, cvt.ConvertNext(Tiff()));
     }
 
-    // J8: the licence check runs and, with no run code here, refuses.
+    // J8: the licence check runs and, with no run code here, refuses: SetId, and the public conversions write nothing.
     [Fact]
-    public void SetIdRefusesWithoutRunCode()
+    public void SetIdAndConversionsRefuseWithoutRunCode()
     {
         Assert.Equal(0, cvt.SetId(1234));
+        cvt.SetConvertTypes(eInType.eIn_Tif, eOutType.eOut_Pdf);
+        Assert.Equal(0, cvt.Convert(Tiff(), Out("r.pdf"), 0));
+        Assert.Equal(0, cvt.ConvertBegin(Out("b.pdf"), 0));
+        Assert.Equal(0, cvt.ConvertNext(Tiff()));
+        Assert.Equal(0, cvt.ConvertFinish());
+        Assert.False(File.Exists(Out("r.pdf")) || File.Exists(Out("b.pdf")));
     }
 
     // J9: type setters refuse unknown types; the source offsets (1/100 inch) move the image on the page.
@@ -199,7 +229,7 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.Equal(0, cvt.SetConvertTypes(eInType.eIn_Tif, (eOutType)(-1)));
         Assert.Equal(1, cvt.SetConvertTypes(eInType.eIn_Tif, eOutType.eOut_Pcl));
         cvt.SetSrcOffsets(100, 50);
-        Assert.Equal(1, cvt.Convert(Tiff(), Out("o.pcl"), 0));
+        Assert.Equal(1, Convert(Tiff(), Out("o.pcl"), 0));
         cvt.SetSrcOffsets(0, 0);
         Assert.Equal(2, Count(Text(Out("o.pcl")), "\x1B\\*p300x150Y"));
     }
@@ -209,8 +239,8 @@ public unsafe class ImageConvertTests : IDisposable
     public void MissingOrWrongTypeSourceIsRefused()
     {
         cvt.SetConvertTypes(eInType.eIn_Tif, eOutType.eOut_Pdf);
-        Assert.Equal(0, cvt.Convert(Out("missing.tif"), Out("m.pdf"), 0));
+        Assert.Equal(0, Convert(Out("missing.tif"), Out("m.pdf"), 0));
         Assert.False(File.Exists(Out("m.pdf")));
-        Assert.Equal(0, cvt.Convert(Jpeg(), Out("w.pdf"), 0));
+        Assert.Equal(0, Convert(Jpeg(), Out("w.pdf"), 0));
     }
 }

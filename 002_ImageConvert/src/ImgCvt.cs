@@ -77,17 +77,34 @@ internal unsafe partial class Module1
         return 1;
     }
 
+    // Convert and ConvertBegin refuse while the run-code check has not passed, as imgcvtSetId does;
+    // Next and Finish refuse a document that was not begun.
     internal static int imgcvtConvert(sbyte* szSrc, sbyte* szDst, uint flags)
+    {
+        if (hf == 0 && asm() == 0) return 0;
+
+        return cvtConvert(szSrc, szDst, flags);
+    }
+
+    internal static int imgcvtConvertBegin(sbyte* szDst, uint flags)
+    {
+        if (hf == 0 && asm() == 0) return 0;
+
+        return cvtBegin(szDst, flags);
+    }
+
+    // The conversion behind the run-code check.
+    internal static int cvtConvert(sbyte* szSrc, sbyte* szDst, uint flags)
     {
         int intype, present;
         imgcvtTest(szSrc, &intype, &present);
-        if (0 == present || 0 == imgcvtConvertBegin(szDst, flags)) return 0;
+        if (0 == present || 0 == cvtBegin(szDst, flags)) return 0;
 
         var ok = imgcvtConvertNext(szSrc);
         return imgcvtConvertFinish() != 0 ? ok : 0;
     }
 
-    internal static int imgcvtConvertBegin(sbyte* szDst, uint flags)
+    internal static int cvtBegin(sbyte* szDst, uint flags)
     {
         imgcvtInit();
         if (0 != he) return 0;

@@ -3,6 +3,7 @@ using System.IO;
 using GarsaLia.ImageConvert;
 
 // Converts a TIFF or JPEG file to PDF, PCL or XPS (by the output name's extension) with PTImageConvert.
+// Without a run code on this machine the licence check refuses and Convert writes nothing.
 internal static class Program
 {
     private static unsafe int Main(string[] args)
