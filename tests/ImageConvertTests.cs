@@ -169,7 +169,9 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.StartsWith("\x1B" + "E\x1B&l2a0o0E\x1B*t100R", Text(Out("j.pcl")));
     }
 
-    // J6: an XPS package with its fixed document sequence, one fixed page per page and the page images.
+    // J6: an XPS package with its fixed document sequence, one fixed page per page and the page images; a page's
+    // ImageBrush takes the whole image as stored (Viewbox, 1/96 inch at the PNG's own resolution) and draws it at
+    // its size at the source's 200 dpi (Viewport).
     [Fact]
     public void ConvertWritesXps()
     {
@@ -178,13 +180,16 @@ public unsafe class ImageConvertTests : IDisposable
         using (var pkg = Package.Open(Out("t.xps"), FileMode.Open, FileAccess.Read))
         {
             Assert.Single(pkg.GetRelationshipsByType("http://schemas.microsoft.com/xps/2005/06/fixedrepresentation"));
-            var pages = pkg.GetParts().Where(p => p.ContentType.EndsWith("fixedpage+xml")).ToList();
-            Assert.Equal(2, pages.Count);
-            var page = new StreamReader(pages[0].GetStream()).ReadToEnd();
+            Assert.Equal(2, pkg.GetParts().Count(p => p.ContentType.EndsWith("fixedpage+xml")));
+            var page = new StreamReader(pkg.GetPart(new Uri("/Documents/1/Pages/2.fpage", UriKind.Relative))
+                .GetStream()).ReadToEnd();
             Assert.Contains("Viewport=\"0,0,30.72,19.2\"", page);
             var image = pkg.GetPart(new Uri("/Documents/1/Resources/Images/2.png", UriKind.Relative));
             using (var bmp = new Bitmap(image.GetStream()))
             {
+                Assert.Contains(FormattableString.Invariant(
+                    $"Viewbox=\"0,0,{bmp.Width * 96 / bmp.HorizontalResolution},{bmp.Height * 96 / bmp.VerticalResolution}\""),
+                    page);
                 Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(3, 5).ToArgb());
                 Assert.Equal(Color.Black.ToArgb(), bmp.GetPixel(3, 15).ToArgb());
             }

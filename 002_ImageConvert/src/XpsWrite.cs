@@ -10,6 +10,8 @@ using System.Text;
 // The XPS writer behind the part's xpsw* glue, which no part holds: a plain XPS package
 // (FixedDocumentSequence, one FixedDocument, one FixedPage per page with its image as a PNG part),
 // written with System.IO.Packaging. The package handle aot is a GCHandle to its state.
+// The PNG is stored at 96 dpi (libgdiplus writes no resolution into it), so the brush's Viewbox, in 1/96 inch
+// at the image's stored resolution, is its pixel size; the Viewport gives its size on the page at the source's.
 internal unsafe partial class Module1
 {
     private const string XpsNs = "http://schemas.microsoft.com/xps/2005/06";
@@ -55,7 +57,7 @@ internal unsafe partial class Module1
         s.PageH = pageh;
         s.Row = 0;
         s.Image = new Bitmap(w, h, 0 == ctype ? PixelFormat.Format1bppIndexed : PixelFormat.Format24bppRgb);
-        s.Image.SetResolution(s.Res, *(int*)((int)ppg + 840));
+        s.Image.SetResolution(96, 96);
         s.Data = s.Image.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.WriteOnly, s.Image.PixelFormat);
         return 1;
     }
@@ -82,10 +84,10 @@ internal unsafe partial class Module1
             string.Format(System.Globalization.CultureInfo.InvariantCulture,
                 "<FixedPage xmlns=\"{0}\" Width=\"{1:0.##}\" Height=\"{2:0.##}\" xml:lang=\"und\">" +
                 "<Path Data=\"M {3:0.##},{4:0.##} L {5:0.##},{4:0.##} L {5:0.##},{6:0.##} L {3:0.##},{6:0.##} Z\">" +
-                "<Path.Fill><ImageBrush ImageSource=\"{7}\" Viewbox=\"0,0,{8:0.##},{9:0.##}\" ViewboxUnits=\"Absolute\" " +
+                "<Path.Fill><ImageBrush ImageSource=\"{7}\" Viewbox=\"0,0,{10},{11}\" ViewboxUnits=\"Absolute\" " +
                 "Viewport=\"{3:0.##},{4:0.##},{8:0.##},{9:0.##}\" ViewportUnits=\"Absolute\" TileMode=\"None\"/>" +
                 "</Path.Fill></Path></FixedPage>",
-                XpsNs, s.PageW * f, s.PageH * f, x, y, x + w, y + h, img, w, h))
+                XpsNs, s.PageW * f, s.PageH * f, x, y, x + w, y + h, img, w, h, s.Image.Width, s.Image.Height))
             .CreateRelationship(new Uri(img, UriKind.Relative), TargetMode.Internal, XpsNs + "/required-resource");
         s.Pages.Add(page);
         s.Image.Dispose();
