@@ -3,8 +3,9 @@
 // pclpdfSetPageSize, pclpdfPassPackBits, pclpdfPassMemory) and 007's pdfw* writer. It knows printable
 // text with CR, LF, FF; ESC E; page size ESC&l#A and orientation ESC&l#O; cursor moves ESC&a#R/C/H/V and
 // ESC*p#X/Y; point size ESC(s#V and pitch ESC(s#H; page eject (FF, ESC&l0H); raster graphics (ESC*t#R,
-// ESC*r#S/T/A/B/C, ESC*b#M modes 0 and 2, ESC*b#W); rectangles ESC*c#A/B/H/V with ESC*c#P. Every other
-// escape sequence is classified by 003's escParse and skipped with its data.
+// ESC*r#S/T/A/B/C, ESC*b#M modes 0 to 3: plain, run-length, PackBits, delta row; ESC*b#W); rectangles
+// ESC*c#A/B/H/V with ESC*c#P; the PJL lines (@PJL ...) after a universal exit ESC%-12345X, skipped.
+// Every other escape sequence is classified by 003's escParse and skipped with its data.
 extern alias P003;
 extern alias P007;
 using System;
@@ -53,6 +54,8 @@ unsafe internal class PclInterp
     int rasterX, rasterY;
     readonly List<byte[]> rows = new List<byte[]>();
     readonly List<int> rowModes = new List<int>();
+    // the last row decoded, which a delta row changes; a raster start clears it
+    byte[] seed = new byte[0];
     // rectangle size
     int rectW, rectH;
     sbyte* textBuf;
@@ -142,6 +145,12 @@ unsafe internal class PclInterp
                     while (i < d.Length && 27 != d[i]) { i++; }
                     break;
                 case 3:
+                    // the PJL lines after a universal exit are skipped up to the PCL that follows
+                    while (i + 4 <= d.Length && "@PJL" == System.Text.Encoding.ASCII.GetString(d, i, 4))
+                    {
+                        while (i < d.Length && 10 != d[i]) { i++; }
+                        i++;
+                    }
                     break;
                 default:
                     Commands(d, start, end, rtype == 2 ? i : -1, rlen);
@@ -272,8 +281,11 @@ unsafe internal class PclInterp
                 if (!rasterOn) { StartRaster(0); }
                 byte[] row = new byte[dataLen];
                 Array.Copy(d, dataAt, row, 0, dataLen);
-                rows.Add(row);
-                rowModes.Add(rasterMode);
+                byte[] plain = Decode(row);
+                // run-length and delta rows go on as plain rows
+                bool asPlain = 1 == rasterMode || 3 == rasterMode;
+                rows.Add(asPlain ? plain : row);
+                rowModes.Add(asPlain ? 0 : rasterMode);
             }
         }
         else if ('*' == pc && 'c' == gc)
@@ -423,8 +435,67 @@ unsafe internal class PclInterp
         }
         FlushText();
         rasterOn = true;
+        seed = new byte[0];
         rasterX = 1 == mode ? x : 0;
         rasterY = y;
+    }
+
+    // Decodes one row of the current mode (0 plain, 1 run-length: count and byte pairs, 2 PackBits,
+    // 3 delta row: a command byte with the count and offset of the bytes that replace the seed row's)
+    // into plain bytes, which become the seed row. A row of another mode is returned as it is.
+    byte[] Decode(byte[] r)
+    {
+        List<byte> o = new List<byte>();
+        int i = 0;
+        switch (rasterMode)
+        {
+            case 0:
+                o.AddRange(r);
+                break;
+            case 1:
+                for (; i + 1 < r.Length; i += 2)
+                {
+                    for (int k = 0; k <= r[i]; k++) { o.Add(r[i + 1]); }
+                }
+                break;
+            case 2:
+                while (i < r.Length)
+                {
+                    int b = r[i++];
+                    if (b < 128)
+                    {
+                        for (int k = 0; k <= b && i < r.Length; k++) { o.Add(r[i++]); }
+                    }
+                    else if (b > 128 && i < r.Length)
+                    {
+                        for (int k = b; k <= 256; k++) { o.Add(r[i]); }
+                        i++;
+                    }
+                }
+                break;
+            case 3:
+                o.AddRange(seed);
+                for (int pos = 0; i < r.Length;)
+                {
+                    int n = (r[i] >> 5) + 1, off = r[i++] & 31;
+                    if (31 == off)
+                    {
+                        // offset bytes follow, up to one below 255
+                        int b;
+                        do { b = i < r.Length ? r[i++] : 0; off += b; } while (255 == b);
+                    }
+                    for (pos += off; n > 0 && i < r.Length; n--, pos++)
+                    {
+                        while (o.Count <= pos) { o.Add(0); }
+                        o[pos] = r[i++];
+                    }
+                }
+                break;
+            default:
+                return r;
+        }
+        seed = o.ToArray();
+        return seed;
     }
 
     // The decoded length of one PackBits (mode 2) row.
