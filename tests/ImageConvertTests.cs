@@ -248,4 +248,25 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.False(File.Exists(Out("m.pdf")));
         Assert.Equal(0, Convert(Jpeg(), Out("w.pdf"), 0));
     }
+
+    // The in-memory dialog: a button, a check box and a static text go into the template, each counted.
+    [Fact]
+    public void InMemoryDialogTakesItsControls()
+    {
+        // the rectangle in the part's heap: inmemdlgOpen reads it through a 32-bit address
+        var r = (tagRECT*)P002::Module1.bit(16);
+        r->right = 200;
+        r->bottom = 100;
+        var h = P002::Module1.inmemdlgOpen(r, Ansi("T"));
+        Assert.Equal(1, P002::Module1.inmemdlgAddButton(h, r, Ansi("OK"), 1));
+        Assert.Equal(1, P002::Module1.inmemdlgAddCheckBox(h, r, Ansi("Box"), 3));
+        Assert.Equal(1, P002::Module1.inmemdlgAddStatic(h, r, Ansi("Text")));
+        var t = (byte*)P002::Module1.inmemdlgGetHandle(h);
+        Assert.Equal(3, *(short*)(t + 8));
+        // the button follows the 28-byte header: id 1, class atom 0x80, its title in UTF-16
+        Assert.Equal((1, 0xFFFF, 0x80), (*(short*)(t + 44), *(ushort*)(t + 46), *(ushort*)(t + 48)));
+        Assert.Equal("OK", new string((char*)(t + 50), 0, 2));
+        P002::Module1.inmemdlgDispose(h);
+        P002::Module1.bis(r);
+    }
 }

@@ -202,9 +202,10 @@ internal unsafe partial class Module1
         lstrcpyA(pszOut, pszIn);
     }
 
+    // A control added to the in-memory dialog template: 007's cfq (the same privR block).
     internal static int baw(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id, int cls, int style)
     {
-        return 0;
+        return cfq(pHandle, pR, pszTitle, id, cls, style);
     }
 
     internal static int LinkToPtViewer()

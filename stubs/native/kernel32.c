@@ -123,3 +123,19 @@ char *lstrcpyA(char *d, const char *s)
 {
     return strcpy(d, s);
 }
+
+/* MultiByteToWideChar: each ANSI byte widened to its UTF-16 unit (Latin-1); srclen -1 takes the
+ * terminator too; dstlen 0 asks for the count; 0 when dst is too small. */
+int MultiByteToWideChar(unsigned cp, unsigned flags, const char *src, int srclen, unsigned short *dst, int dstlen)
+{
+    (void)cp; (void)flags;
+    if (srclen < 0)
+        srclen = (int)strlen(src) + 1;
+    if (dstlen == 0)
+        return srclen;
+    if (srclen > dstlen)
+        return 0;
+    for (int i = 0; i < srclen; i++)
+        dst[i] = (unsigned char)src[i];
+    return srclen;
+}
