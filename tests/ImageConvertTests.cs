@@ -269,4 +269,48 @@ public unsafe class ImageConvertTests : IDisposable
         P002::Module1.inmemdlgDispose(h);
         P002::Module1.bis(r);
     }
+
+    // The IMDL reader over its own state block: imgSetPage reads each page's directory and readRowPart gives
+    // its rows, from an 8-bit LZW page, a CCITT modified Huffman page and a Group 4 page. The part has no
+    // opener, so the block is made here: +4 file, +12 byte order, +156 pages, +184 page (none yet), +216 read
+    // buffer size, +172 2 (rows as decoded: CCITT white is 1).
+    [Fact]
+    public void ImgSetPageGivesLzwMhAndG4Rows()
+    {
+        var gray = new byte[16 * 4];
+        new Random(2).NextBytes(gray);
+        var path = Part008Tests.WriteTiff(
+            new Part008Tests.Page { Width = 16, Height = 4, Bits = 8, Photometric = 1, Compression = 5, RowsPerStrip = 4, Strips = { Part008Tests.Lzw(gray) } },
+            // white 16 | white 4, black 4, white 8
+            new Part008Tests.Page { Width = 16, Height = 2, Bits = 1, Photometric = 0, Compression = 2, RowsPerStrip = 2, Strips = { new byte[] { 0xA8, 0xB7, 0x30 } } },
+            // V0 | horizontal white 4 black 4, V0 | V0 V0 V0
+            new Part008Tests.Page { Width = 16, Height = 3, Bits = 1, Photometric = 0, Compression = 4, RowsPerStrip = 3, Strips = { new byte[] { 0x9B, 0x7E } } });
+        var expected = new[] { gray, new byte[] { 0xFF, 0xFF, 0xF0, 0xFF }, new byte[] { 0xFF, 0xFF, 0xF0, 0xFF, 0xF0, 0xFF } };
+        var h = P002::Module1.GlobalAlloc(66U, 220 + 4096 + 24 * 8);
+        var fs = (byte*)P002::Module1.GlobalLock(h);
+        _OFSTRUCT of;
+        *(int*)(fs + 4) = P002::Module1.OpenFile(Ansi(path), &of, 0);
+        *(ushort*)(fs + 12) = 0x4949;
+        *(int*)(fs + 156) = 3;
+        *(int*)(fs + 172) = 2;
+        *(int*)(fs + 184) = -1;
+        *(int*)(fs + 216) = 4096;
+        byte* row = stackalloc byte[64], scratch = stackalloc byte[64];
+        for (var page = 0; page < 3; page++)
+        {
+            Assert.Equal(1, P002::Module1.imgSetPage(h, page));
+            var rowBytes = *(int*)(fs + 144);
+            var rows = new byte[expected[page].Length];
+            for (var y = 0; y < rows.Length / rowBytes; y++)
+            {
+                Assert.Equal(1, P002::Module1.readRowPart((P002::tagFileStruct*)fs, row, scratch, 0, (uint)rowBytes));
+                for (var x = 0; x < rowBytes; x++) rows[y * rowBytes + x] = row[x];
+            }
+
+            Assert.Equal(expected[page], rows);
+        }
+
+        Assert.Equal(1, P002::Module1.IMDLclose_image(h));
+        File.Delete(path);
+    }
 }

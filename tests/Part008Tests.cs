@@ -9,14 +9,14 @@ using M8 = P008::Module1;
 public unsafe class Part008Tests
 {
     // One TIFF page: its size, bits per sample, photometric, compression, rows per strip and the strips' bytes.
-    class Page
+    internal class Page
     {
         public int Width, Height, Bits, Photometric, Compression, RowsPerStrip;
         public List<byte[]> Strips = new List<byte[]>();
     }
 
     // A little-endian TIFF of the pages: strips first, then each page's directory.
-    static string WriteTiff(params Page[] pages)
+    internal static string WriteTiff(params Page[] pages)
     {
         var file = new MemoryStream();
         var w = new BinaryWriter(file);
@@ -104,7 +104,7 @@ public unsafe class Part008Tests
     }
 
     // TIFF LZW: MSB-first codes, clear 256 and EOI 257, code width raised one code early.
-    static byte[] Lzw(byte[] data)
+    internal static byte[] Lzw(byte[] data)
     {
         var bytes = new List<byte>();
         int acc = 0, have = 0, width = 9, next = 258;

@@ -1,8 +1,9 @@
+extern alias P008;
 using System.Runtime.InteropServices;
 
 // Functions the part's leaves call and no part holds, written from their callers. The IMDL TIFF
-// library has no open/read front end in the part (the converter reads its images through ImgRead.cs),
-// so its row decoders below only report that the compression is not decoded here.
+// library has no open/read front end in the part (the converter reads its images through ImgRead.cs);
+// its directory reader and row decoders are 008's.
 internal unsafe partial class Module1
 {
     internal static int SeekToPage(int hfile, int nbase, int nPage, ushort* tiff)
@@ -27,7 +28,7 @@ internal unsafe partial class Module1
 
         if (ifd == 0) return imdlFail(15, 16);
 
-        *(int*)((int)tiff + 4) = ifd;
+        _llseek(hfile, nbase + ifd, 0);
         return 1;
     }
 
@@ -42,10 +43,32 @@ internal unsafe partial class Module1
         return rc;
     }
 
+    // 008's abc reads the directory at the file position (SeekToPage leaves the file there).
     internal static int ReadTiffHead(int hfile, tagTiffStruct* ts, int nbase)
     {
-        tiffSetDefaults(ts);
-        return imdlFail(12, 13);
+        var fs = (tagFileStruct*)((byte*)ts - 12);
+        var dil = stackalloc int[2];
+        int keep;
+        var view = imdlTo008(fs, &keep);
+        var rc = abc((P008::CTifDil*)dil, hfile, (P008::tagTiffStruct*)((byte*)view + 12), nbase);
+        imdlFrom008(fs, keep);
+        return rc == 1 ? 1 : imdlFail(dil[1], rc);
+    }
+
+    // 008's tagFileStruct is this part's without its int at +172 (008 has the fields from +176 on 4 bytes
+    // lower): for a call into 008's readers the first 172 bytes move up over that int, so 008's struct
+    // stands at fs + 4 with the read buffer and the CCITT lines where they are; imdlFrom008 moves them back.
+    internal static P008::tagFileStruct* imdlTo008(tagFileStruct* fs, int* keep)
+    {
+        *keep = *(int*)((byte*)fs + 172);
+        memmove((byte*)fs + 4, fs, 172U);
+        return (P008::tagFileStruct*)((byte*)fs + 4);
+    }
+
+    internal static void imdlFrom008(tagFileStruct* fs, int keep)
+    {
+        memmove(fs, (byte*)fs + 4, 172U);
+        *(int*)((byte*)fs + 172) = keep;
     }
 
     internal static tagLZWCONTEXT* LZWOpenContext(int codeSize, int bTiff, int width, int rowBytes, int bMsb)
@@ -60,17 +83,27 @@ internal unsafe partial class Module1
 
     internal static int LZWDecodeRow(tagFileStruct* fs, sbyte* pOut, tagLZWCONTEXT* lpLZW)
     {
-        return imdlFail(12, 13);
+        int keep;
+        var rc = P008::Module1.LZWDecodeRow(imdlTo008(fs, &keep), (byte*)pOut, (P008::tagLZWCONTEXT*)lpLZW);
+        imdlFrom008(fs, keep);
+        return rc;
     }
 
+    // CCITT modified Huffman / Group 3 rows: 008's zq.
     internal static int auh(tagFileStruct* fs, byte* row, int width)
     {
-        return imdlFail(12, 13);
+        int keep;
+        var rc = zq(imdlTo008(fs, &keep), row, width);
+        imdlFrom008(fs, keep);
+        return rc;
     }
 
     internal static int unCCITT2D(tagFileStruct* fs, byte* row, int width)
     {
-        return imdlFail(12, 13);
+        int keep;
+        var rc = P008::Module1.unCCITT2D(imdlTo008(fs, &keep), row, width);
+        imdlFrom008(fs, keep);
+        return rc;
     }
 
     // The read buffer's bits reversed (FillOrder 2), by 008's TifReverseBits.
