@@ -136,4 +136,23 @@ public unsafe class Part004Tests
         Assert.Equal(new byte[] { 0x85, 0xE3, 10, 0, 20, 0, 40, 0, 60, 0, 0xF8, 0x42, 0xA1, 0x86 }, bytes);
         M4.xlemitQuit(ctx);
     }
+
+    // The bitmap that the text overlay's memory DC opener (no part holds it) would make, on the stand-in device.
+    [DllImport("libptstubs.so")]
+    static extern void* CreateCompatibleBitmap(void* hdc, int w, int h);
+
+    // Closing the text overlay's memory DC gives its bitmap as a packed 1-bit DIB: header, palette, rows.
+    [Fact]
+    public void TextOverlayMemDcClosesToItsDib()
+    {
+        M4.fca = CreateCompatibleBitmap(null, 50, 20);
+        void* dib;
+        M4.txovldibCloseMemDC(&dib);
+        Assert.True(dib != null && M4.fca == null);
+        var bi = (tagBITMAPINFOHEADER*)M4.GlobalLock(dib);
+        Assert.Equal((40u, 50, 20, (ushort)1, (ushort)1), (bi->biSize, bi->biWidth, bi->biHeight, bi->biPlanes, bi->biBitCount));
+        Assert.Equal((8u * 20, 2u, 0xFFFFFFu), (bi->biSizeImage, bi->biClrUsed, ((uint*)(bi + 1))[1]));
+        M4.GlobalUnlock(dib);
+        M4.GlobalFree(dib);
+    }
 }

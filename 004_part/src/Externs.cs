@@ -136,6 +136,9 @@ internal unsafe partial class Module1
     [DllImport("gdi32.dll", SetLastError = true), SuppressUnmanagedCodeSecurity]
     public static extern int GetObjectA(void* obj, int count, void* buffer);
 
+    [DllImport("gdi32.dll", SetLastError = true), SuppressUnmanagedCodeSecurity]
+    public static extern int GetDIBits(HDC__* hdc, void* hbm, uint start, uint lines, void* bits, tagBITMAPINFO* bmi, uint usage);
+
     [DllImport("kernel32.dll", SetLastError = true), SuppressUnmanagedCodeSecurity]
     public static extern uint GetPrivateProfileIntA(sbyte* appName, sbyte* keyName, int defaultValue, sbyte* fileName);
 

@@ -357,8 +357,33 @@ internal unsafe partial class Module1
 
     /*--text overlay: the memory DC's bitmap as a packed DIB--------------------*/
 
+    /* a moveable block with the header, the palette and the rows (bottom-up) of the bitmap, 1 bit per
+    ** pixel when bMono; null when the bitmap cannot be read or no memory is left */
     internal static unsafe void* hkd(HDC__* hdc, void* hbm, int bMono, int flags)
     {
-        return null;
+        tagBITMAP bm;
+        if (0 == GetObjectA(hbm, sizeof(tagBITMAP), &bm))
+        {
+            return null;
+        }
+        int bits = (0 != bMono) ? 1 : bm.bmBitsPixel;
+        int colors = (bits <= 8) ? 1 << bits : 0;
+        uint size = (uint)((bm.bmWidth * bits + 31) / 32 * 4 * bm.bmHeight);
+        void* hDib = GlobalAlloc(66u, 40u + (uint)colors * 4u + size);
+        tagBITMAPINFOHEADER* bi = (tagBITMAPINFOHEADER*)GlobalLock(hDib);
+        if (null == bi)
+        {
+            return null;
+        }
+        bi->biSize = 40u;
+        bi->biWidth = bm.bmWidth;
+        bi->biHeight = bm.bmHeight;
+        bi->biPlanes = 1;
+        bi->biBitCount = (ushort)bits;
+        bi->biSizeImage = size;
+        bi->biClrUsed = (uint)colors;
+        GetDIBits(hdc, hbm, 0u, (uint)bm.bmHeight, (byte*)bi + 40 + colors * 4, (tagBITMAPINFO*)bi, 0u);
+        GlobalUnlock(hDib);
+        return hDib;
     }
 }

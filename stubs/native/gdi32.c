@@ -2,9 +2,10 @@
  * Stand-in for gdi32: a plain device with no output. The viewer's drawing calls run on it:
  * device contexts take state (saved levels, map mode, mix mode, DC pen and brush colors) and answer
  * 96 dpi; drawing, metafile playing and object selection succeed and draw nothing. No metafile can
- * be opened.
+ * be opened. Bitmaps keep their size and nothing else: their lines read back blank.
  */
 #include <stddef.h>
+#include <string.h>
 
 #define LOGPIXELSX 88
 #define LOGPIXELSY 90
@@ -52,6 +53,7 @@ int SetWindowOrgEx(void *hdc, int x, int y, int *old) { (void)hdc; (void)x; (voi
 void *GetStockObject(int i) { return (void *)(size_t)(0x100 + i); }
 void *SelectObject(void *hdc, void *obj) { (void)hdc; return obj; }
 int DeleteObject(void *obj) { return obj != NULL; }
+int DeleteDC(void *hdc) { return hdc != NULL; }
 int Rectangle(void *hdc, int l, int t, int r, int b) { (void)hdc; (void)l; (void)t; (void)r; (void)b; return 1; }
 
 /* StretchDIBits: the number of scan lines "drawn". */
@@ -96,3 +98,56 @@ int GetROP2(void *hdc) { return dc_state(hdc)->rop; }
 int SetROP2(void *hdc, int rop) { dcstate_t *s = dc_state(hdc); int old = s->rop; s->rop = rop; return old; }
 unsigned SetDCPenColor(void *hdc, unsigned c) { dcstate_t *s = dc_state(hdc); unsigned old = s->pen; s->pen = c; return old; }
 unsigned SetDCBrushColor(void *hdc, unsigned c) { dcstate_t *s = dc_state(hdc); unsigned old = s->brush; s->brush = c; return old; }
+
+/* Bitmaps: 1 bit per pixel (as a memory DC's), kept by size in a table; a handle is 0x200 + its slot. */
+typedef struct { int bmType, bmWidth, bmHeight, bmWidthBytes; unsigned short bmPlanes, bmBitsPixel; void *bmBits; } BITMAP;
+static BITMAP bitmaps[32];
+static int nbitmaps;
+
+void *CreateCompatibleBitmap(void *hdc, int w, int h)
+{
+    (void)hdc;
+    if (nbitmaps == 32 || w <= 0 || h <= 0)
+        return NULL;
+    BITMAP bm = { 0, w, h, (w + 15) / 16 * 2, 1, 1, NULL };
+    bitmaps[nbitmaps] = bm;
+    return (void *)(size_t)(0x200 + nbitmaps++);
+}
+
+static BITMAP *bitmap_of(void *h)
+{
+    size_t i = (size_t)h - 0x200;
+    return i < (size_t)nbitmaps ? &bitmaps[i] : NULL;
+}
+
+int GetObjectA(void *h, int size, void *out)
+{
+    BITMAP *bm = bitmap_of(h);
+    if (!bm || size < (int)sizeof(BITMAP))
+        return 0;
+    memcpy(out, bm, sizeof(BITMAP));
+    return sizeof(BITMAP);
+}
+
+/* GetDIBits: the lines asked for, blank (0 bits), with a black and white palette; the BITMAPINFO's
+ * header (width, height, bits per pixel at +4, +8, +14) is the caller's. */
+int GetDIBits(void *hdc, void *hbm, unsigned start, unsigned lines, void *bits, void *bmi, unsigned usage)
+{
+    BITMAP *bm = bitmap_of(hbm);
+    (void)hdc; (void)usage;
+    if (!bm || start >= (unsigned)bm->bmHeight)
+        return 0;
+    if (lines > (unsigned)bm->bmHeight - start)
+        lines = (unsigned)bm->bmHeight - start;
+    unsigned char *h = bmi;
+    int bpp = *(unsigned short *)(h + 14);
+    unsigned stride = (unsigned)((*(int *)(h + 4) * bpp + 31) / 32 * 4);
+    if (bits)
+        memset(bits, 0, (size_t)stride * lines);
+    if (bpp == 1) {
+        unsigned *colors = (unsigned *)(h + *(unsigned *)h);
+        colors[0] = 0;
+        colors[1] = 0xFFFFFF;
+    }
+    return (int)lines;
+}

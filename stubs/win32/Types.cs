@@ -189,6 +189,18 @@ public struct _EXCEPTION_POINTERS
 }
 
 [StructLayout(LayoutKind.Sequential)]
+public unsafe struct tagBITMAP
+{
+    public int bmType;
+    public int bmWidth;
+    public int bmHeight;
+    public int bmWidthBytes;
+    public ushort bmPlanes;
+    public ushort bmBitsPixel;
+    public void* bmBits;
+}
+
+[StructLayout(LayoutKind.Sequential)]
 public struct tagBITMAPINFOHEADER
 {
     public uint biSize;
