@@ -81,7 +81,7 @@ public unsafe class ImageConvertTests : IDisposable
     }
 
     // The tests begin behind the run-code check: they run what Convert and ConvertBegin run once it has passed.
-    private static int Convert(string src, string dst, uint flags)
+    internal static int Convert(string src, string dst, uint flags)
     {
         sbyte* s = Ansi(src), d = Ansi(dst);
         var rv = P002::Module1.cvtConvert(s, d, flags);

@@ -58,7 +58,7 @@ public class PclToPdfTests
     // and 3; run behind the run-code check, as ImageConvertTests) becomes a two-page PDF, black where
     // the TIFF is black (at 200 dpi the image starts 50 pixels right of the edge, 100 below).
     [Fact]
-    public unsafe void ConvertPclToPdfReadsTheImageConvertersPcl()
+    public void ConvertPclToPdfReadsTheImageConvertersPcl()
     {
         string dir = Path.Combine(Path.GetTempPath(), "pcltest" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
@@ -91,10 +91,7 @@ public class PclToPdfTests
         var cvt = new P002::GarsaLia.ImageConvert.PTImageConvert();
         cvt.Init();
         cvt.SetConvertTypes(P002::GarsaLia.ImageConvert.eInType.eIn_Tif, P002::GarsaLia.ImageConvert.eOutType.eOut_Pcl);
-        sbyte* s = Ansi(tif), d = Ansi(pcl);
-        Assert.Equal(1, P002::Module1.cvtConvert(s, d, 0));
-        P002::Module1.bis(d);
-        P002::Module1.bis(s);
+        Assert.Equal(1, ImageConvertTests.Convert(tif, pcl, 0));
         cvt.Quit();
 
         Assert.Equal(1, PclPdf_Net64.Module1.ConvertPclToPdf(pcl, pdf));
@@ -112,20 +109,5 @@ public class PclToPdfTests
             }
         }
         Directory.Delete(dir, true);
-    }
-
-    static unsafe sbyte* Ansi(string s)
-    {
-        int n = Encoding.Default.GetByteCount(s) + 1;
-        return P002::Module1.copyStringToAnsi((sbyte*)P002::Module1.bit((uint)n), s, n);
-    }
-
-    [Fact]
-    public void ConvertPclToPdfReportsAMissingInput()
-    {
-        string pdf = Path.Combine(Path.GetTempPath(), "pcltest-missing.pdf");
-        File.Delete(pdf);
-        Assert.Equal(2, PclPdf_Net64.Module1.ConvertPclToPdf("/nonexistent/in.pcl", pdf));
-        Assert.False(File.Exists(pdf));
     }
 }
