@@ -1,4 +1,4 @@
-// Joins 004 to the parts and stand-ins whose bodies it calls (see ARCHITECTURE.md "Joining parts").
+// Joins 004 to the parts and stand-ins whose bodies it calls.
 extern alias P002;
 extern alias P007;
 extern alias P008;
