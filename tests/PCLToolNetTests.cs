@@ -70,6 +70,7 @@ public unsafe class PCLToolNetTests
             P006::CTestMF3App* app = M6.getApp();
             Assert.Equal(1, M6.TestAppInitInstance(app));
             Assert.Equal(1, PclEngine.libInit);
+            Assert.Equal(0, PclEngine.pclGetPreference(1080)); // the start-up challenge: no key made
             P006::CTestMF3Doc* doc = (P006::CTestMF3Doc*)M6.chs();
             Assert.Equal(1, M6.cie(doc, Str(path)));
             void* pDoc = (void*)*(int*)((byte*)doc + 84);

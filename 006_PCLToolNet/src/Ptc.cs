@@ -133,21 +133,11 @@ internal static unsafe partial class Module1
         }
     }
 
-    /// <summary>The answer to the library's start-up preference 1080: the CRC-16 (CCITT, 0x1021) of
-    /// its four bytes, low byte first. (The PCL stand-in keeps it as a plain preference: it unlocks
-    /// nothing.)</summary>
+    /// <summary>The answer to the PCL library's start-up challenge (preference 1080). The answer is
+    /// a key whose algorithm is not in the files, so none is made: it answers 0.</summary>
     internal static short crcBits(uint val)
     {
-        uint crc = 0xFFFF;
-        for (int k = 0; k < 4; k++)
-        {
-            crc ^= ((val >> (8 * k)) & 0xFF) << 8;
-            for (int b = 0; b < 8; b++)
-            {
-                crc = (0 != (crc & 0x8000)) ? ((crc << 1) ^ 0x1021) : (crc << 1);
-            }
-        }
-        return (short)(crc & 0xFFFF);
+        return 0;
     }
 
     /// <summary>
