@@ -5,7 +5,8 @@ using System.Runtime.InteropServices;
 /*
 ** The part's own functions that no file holds, written from their callers. Libraries the code loads
 ** at run time (ptviewer, netsmtp, print2all, PTQRCode, PtCnvrt, zumbox, PDFlib) are outside code:
-** their links fail here and the callers' own failure paths run.
+** their links fail here and the callers' own failure paths run; the functions of theirs it calls
+** stand in stubs/outside/Part004.cs.
 */
 internal unsafe partial class Module1
 {
@@ -71,63 +72,6 @@ internal unsafe partial class Module1
         return 0;
     }
 
-    internal static unsafe int print2allGetPdfDir(sbyte* pDst, int nCbDst)
-    {
-        if (linkPrint2All() == 0)
-        {
-            if (pDst != null && nCbDst > 0)
-            {
-                *pDst = 0;
-            }
-            return 0;
-        }
-        return 0;
-    }
-
-    internal static unsafe sbyte* print2allGetFilenameFromIndex(int inx, sbyte* pDst, int nCbDst)
-    {
-        if (pDst != null && nCbDst > 0)
-        {
-            *pDst = 0;
-        }
-        return null;
-    }
-
-    internal static void print2allQuit()
-    {
-        if (byf != 0)
-        {
-            FreeLibrary(byj);
-        }
-        byj = null;
-        byf = 0;
-    }
-
-    /* netsmtp: the function table brr..bsi stays empty, so every call fails */
-    internal static unsafe int netsmtp_AddAddress(eEAddrType addrtype, sbyte* pAddr)
-    {
-        return 0;
-    }
-
-    internal static unsafe int netsmtp_AddAttachment(sbyte* pPathfilename, int flags)
-    {
-        return 0;
-    }
-
-    internal static unsafe int netsmtp_AddBodyText(sbyte* pText)
-    {
-        return 0;
-    }
-
-    internal static int netsmtp_Send()
-    {
-        return 0;
-    }
-
-    internal static void netsmtp_Quit()
-    {
-    }
-
     /* address check: one '@' with text before it and a '.' after it */
     internal static unsafe int gnv(sbyte* pAddr)
     {
@@ -181,31 +125,6 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static void zumboxLink(int bForce)
-    {
-        ffs = 0;
-    }
-
-    internal static void zumboxutilClose()
-    {
-        ffo = 0;
-        ffs = 0;
-    }
-
-    /* PDFlib loads itself from its DLL, which is not here */
-    internal static unsafe PDFlib_api_s* PDF_new2_dl_path(int errorhandler, int allocproc, int reallocproc, int freeproc, PDF_s** pp, sbyte* path)
-    {
-        if (pp != null)
-        {
-            *pp = null;
-        }
-        return null;
-    }
-
-    internal static unsafe void PDF_delete_dl(PDFlib_api_s* api, PDF_s* p)
-    {
-    }
-
     internal static unsafe void pdfxferDestClose(void* hDst)
     {
         *((int*)((nint)hDst + 544)) = 0;
@@ -214,17 +133,6 @@ internal unsafe partial class Module1
     internal static unsafe void pdfxferSrcClose(void* hDst)
     {
         *((int*)((nint)hDst + 540)) = 0;
-    }
-
-    /* the event-log source is a Windows service entry: not installed here */
-    internal static int pteventsTestInstalled()
-    {
-        return 0;
-    }
-
-    internal static unsafe Int32 pteventsInstall(sbyte* pszDir)
-    {
-        return 0;
     }
 
     /* pump the waiting window messages */
@@ -236,5 +144,76 @@ internal unsafe partial class Module1
             TranslateMessage(&msg);
             DispatchMessageA(&msg);
         }
+    }
+
+    /*--run-code request and checksum------------------------------------*/
+
+    /* The request and the checksum are 007's CRunCode form of this library, whose putByte and
+    ** checksumFlush fill them: the request buffer (+2768) and its length (+3792), the checksum state
+    ** (+3804), seed (+3808), 6-character group (+3810) and its count (+3816). */
+    internal static CRunCode* rcRunCode = (CRunCode*)malloc(3820u);
+
+    internal static uint fmq
+    {
+        get { return *(uint*)((byte*)rcRunCode + 3804); }
+        set { *(uint*)((byte*)rcRunCode + 3804) = value; }
+    }
+
+    internal static ushort fmo
+    {
+        get { return *(ushort*)((byte*)rcRunCode + 3808); }
+        set { *(ushort*)((byte*)rcRunCode + 3808) = value; }
+    }
+
+    internal static int fmp
+    {
+        get { return *(int*)((byte*)rcRunCode + 3816); }
+        set { *(int*)((byte*)rcRunCode + 3816) = value; }
+    }
+
+    internal static void hpg(byte val)
+    {
+        putByte(rcRunCode, val);
+    }
+
+    internal static void hpa()
+    {
+        checksumFlush(rcRunCode);
+    }
+
+    /*--in-memory dialog-------------------------------------------------*/
+
+    /*
+    **  Append a control to the in-memory dialog template: DLGITEMTEMPLATE
+    **  (style, exstyle, x, y, cx, cy, id), the class atom, the title in UTF-16
+    **  and an empty creation-data word, DWORD aligned.
+    */
+    internal static unsafe int hpp(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id, int clsAtom, int btnStyle)
+    {
+        int ntitle = lstrlenA(pszTitle);
+        int nneed = 3 + 18 + 4 + (ntitle + 1) * 2 + 2;
+        sbyte* p = (sbyte*)inmemdlgReallocateMemToHoldAdditionalBytes((privR*)pHandle, nneed);
+        if (null == p)
+        {
+            return 0;
+        }
+        sbyte* pbase = (sbyte*)*((void**)((byte*)pHandle + 4));
+        int off = (int)(p - pbase);
+        int pad = (4 - (off & 3)) & 3;
+        short* w = (short*)(p + pad);
+        *(uint*)w = 0x50000000u | (uint)btnStyle;
+        *(uint*)(w + 2) = 0u;
+        w[4] = (short)inmemdlgForUpToTwoShorts(pR->left);
+        w[5] = (short)inmemdlgForUpToTwoShorts(pR->top);
+        w[6] = (short)inmemdlgForUpToTwoShorts(pR->right - pR->left);
+        w[7] = (short)inmemdlgForUpToTwoShorts(pR->bottom - pR->top);
+        w[8] = (short)id;
+        w[9] = -1;
+        w[10] = (short)clsAtom;
+        MultiByteToWideChar(0u, 1u, pszTitle, ntitle + 1, (char*)(w + 11), ntitle + 1);
+        w[12 + ntitle] = 0;
+        *(short*)((byte*)pbase + 8) = (short)(*(short*)((byte*)pbase + 8) + 1);
+        *(int*)((byte*)pHandle + 12) = off + pad + 26 + (ntitle + 1) * 2;
+        return 1;
     }
 }

@@ -319,87 +319,10 @@ internal unsafe partial class Module1
         return ptc;
     }
 
-    /// <summary>
-    /// Checks the run code held in the context. None is loaded on this machine, so the check
-    /// records the failure and refuses.
-    /// </summary>
-    internal static unsafe int cbc(CRunCode* runCode, sbyte* pszIniPath, sbyte* pszBaseKey, sbyte* pszProd, sbyte* pszSuppressKey, int* rResult, int* rOpts, int* rSerial, sbyte** rpszCompany, int a, int b, int c)
-    {
-        nint context = *(int*)((nint)runCode + 1812);
-        *rResult = 0;
-        *rOpts = 0;
-        *rSerial = 0;
-        if (rpszCompany != null)
-        {
-            *rpszCompany = (sbyte*)(context + 64);
-        }
-        refreshFromKey(runCode);
-        if (*(sbyte*)(context + 192) == 0 || cdl(runCode, (sbyte*)(context + 192), 0) == 0)
-        {
-            cci(runCode, 0, 1);
-            return 0;
-        }
-        return 0;
-    }
-
-    internal static unsafe int cbf(CRunCode* runCode, sbyte* pszBaseKey, sbyte* pszProd, int* rOpts)
-    {
-        int result, serial;
-        return cbc(runCode, null, pszBaseKey, pszProd, null, &result, rOpts, &serial, null, 1, 0, 0);
-    }
-
-    internal static unsafe void cbi(CRunCode* runCode)
-    {
-        *(int*)((nint)runCode + 2088) = 0;
-    }
-
-    internal static unsafe void cci(CRunCode* runCode, int par, int code)
-    {
-        *(int*)((nint)runCode + 2104) = code << 8 | par & 255;
-    }
-
-    internal static unsafe void ccq(CRunCode* runCode, sbyte* pParams)
-    {
-        memset(pParams, 0, 104u);
-    }
-
-    internal static unsafe void cco(CRunCode* runCode, sbyte* pParams)
-    {
-        for (int i = 0; i < 104; i++)
-        {
-            if (pParams[i] != 0)
-            {
-                cci(runCode, 30, 4);
-                return;
-            }
-        }
-    }
-
-    /// <summary>
-    /// A field is accepted only while a code is loaded and the field is digits up to ':'.
-    /// </summary>
-    internal static unsafe int cdl(CRunCode* runCode, sbyte* s, int flag)
-    {
-        if (*(sbyte*)(*(int*)((nint)runCode + 1812) + 192) == 0)
-        {
-            return 0;
-        }
-        while (*s >= 48 && *s <= 57)
-        {
-            s++;
-        }
-        return *s == 58 ? 1 : 0;
-    }
-
     internal static unsafe int ceb(CRunCode* runCode, sbyte* path, int flag)
     {
         sbyte* server = stackalloc sbyte[260];
         return strlen(path) < 260u && uncServerName(server, path) != 0 ? 1 : 0;
-    }
-
-    internal static unsafe int cei(CRunCode* runCode)
-    {
-        return *(int*)((nint)runCode + 2104) == 0 && *(sbyte*)(*(int*)((nint)runCode + 1812) + 192) != 0 ? 1 : 0;
     }
 
     internal static unsafe int cej(CRunCode* runCode, HINSTANCE__* hInst, sbyte* pDst, int nDst)
@@ -411,32 +334,6 @@ internal unsafe partial class Module1
         }
         strncpy(pDst, path, (uint)nDst);
         return 1;
-    }
-
-    /// <summary>
-    /// One request and reply over the service pipe. With no pipe name there is no service.
-    /// </summary>
-    internal static unsafe int cem(CRunCode* runCode, int nSend, int nReply)
-    {
-        if (*(sbyte*)((nint)runCode + 2244) == 0 || servicePipeOpen(runCode) == 0)
-        {
-            return 0;
-        }
-        void* pipe = (void*)*(int*)((nint)runCode + 2760);
-        uint n;
-        int ok = WriteFile(pipe, (void*)((nint)runCode + 2768), (uint)nSend, &n, null) != 0 && n == (uint)nSend && ReadFile(pipe, (void*)((nint)runCode + 3280), 512u, &n, null) != 0 && n >= (uint)nReply ? 1 : 0;
-        servicePipeClose(runCode);
-        return ok;
-    }
-
-    internal static unsafe uint cez(CRunCode* runCode, sbyte* group, ushort seed)
-    {
-        uint hash = seed;
-        for (int i = 0; i < 6; i++)
-        {
-            hash = hash * 31u + (byte)group[i];
-        }
-        return hash;
     }
 
     internal static unsafe uint appdataPath(Environment.SpecialFolder folder, sbyte* lpFilename, uint nSize)

@@ -1,6 +1,7 @@
-// The run-code helpers' missing leaves that no other part holds (the rest are 002's, joined in
-// PartLinks.cs). The run-code service itself is not part of the program (its state block bgz is
-// never set up here), so nothing here makes or accepts a code.
+// Stand-in for the run-code (licence) validator's leaves that 006_PCLToolNet calls and no part holds
+// (compiled into PCLToolNet; the rest are 002's, joined in its PartLinks.cs). The run-code service
+// itself is not part of the program (its state block bgz is never set up here), so nothing here
+// makes or accepts a code.
 internal static unsafe partial class Module1
 {
     /// <summary>Records the class and code of a failed run-code check (last one kept at +952).</summary>
