@@ -13,15 +13,11 @@ internal static unsafe partial class Module1
         }
     }
 
-    /// <summary>A numeric field is valid when it is digits up to its ':' and not all zeros.</summary>
+    /// <summary>The run-code field check: its rule is not in the files, so no field passes (as its
+    /// twins 002 azn, 003 aih, 004 hoh and 005 aaf).</summary>
     internal static int cpp(sbyte* s, int flags)
     {
-        int nonZero = 0;
-        for (; *s >= 48 && *s <= 57; s++)
-        {
-            nonZero |= *s - 48;
-        }
-        return (58 == *s && 0 != nonZero) ? 1 : 0;
+        return 0;
     }
 
     /// <summary>Keeping the run-code state is the run-code service's; nothing is written here.</summary>

@@ -61,49 +61,37 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// A field is accepted only while a code is loaded and the field is digits up to ':'.
+    /// The run-code field check: its rule is not in the files, so no field passes (as its twins
+    /// 002 azn, 003 aih, 004 hoh and 005 aaf).
     /// </summary>
     internal static unsafe int cdl(CRunCode* runCode, sbyte* s, int flag)
     {
-        if (*(sbyte*)(*(int*)((nint)runCode + 1812) + 192) == 0)
-        {
-            return 0;
-        }
-        while (*s >= 48 && *s <= 57)
-        {
-            s++;
-        }
-        return *s == 58 ? 1 : 0;
-    }
-
-    internal static unsafe int cei(CRunCode* runCode)
-    {
-        return *(int*)((nint)runCode + 2104) == 0 && *(sbyte*)(*(int*)((nint)runCode + 1812) + 192) != 0 ? 1 : 0;
+        return 0;
     }
 
     /// <summary>
-    /// One request and reply over the service pipe. With no pipe name there is no service.
+    /// Whether a valid run code is held: none is, here.
+    /// </summary>
+    internal static unsafe int cei(CRunCode* runCode)
+    {
+        return 0;
+    }
+
+    /// <summary>
+    /// One request and reply over the service pipe: there is no run-code service, so no request is
+    /// answered.
     /// </summary>
     internal static unsafe int cem(CRunCode* runCode, int nSend, int nReply)
     {
-        if (*(sbyte*)((nint)runCode + 2244) == 0 || servicePipeOpen(runCode) == 0)
-        {
-            return 0;
-        }
-        void* pipe = (void*)*(int*)((nint)runCode + 2760);
-        uint n;
-        int ok = WriteFile(pipe, (void*)((nint)runCode + 2768), (uint)nSend, &n, null) != 0 && n == (uint)nSend && ReadFile(pipe, (void*)((nint)runCode + 3280), 512u, &n, null) != 0 && n >= (uint)nReply ? 1 : 0;
-        servicePipeClose(runCode);
-        return ok;
+        return 0;
     }
 
+    /// <summary>
+    /// The group hash that checksumFlush adds to the request checksum: no part holds its algorithm,
+    /// so it adds nothing.
+    /// </summary>
     internal static unsafe uint cez(CRunCode* runCode, sbyte* group, ushort seed)
     {
-        uint hash = seed;
-        for (int i = 0; i < 6; i++)
-        {
-            hash = hash * 31u + (byte)group[i];
-        }
-        return hash;
+        return 0u;
     }
 }

@@ -1,0 +1,31 @@
+extern alias P006;
+extern alias P007;
+using System.Runtime.InteropServices;
+using Xunit;
+using M6 = P006::Module1;
+using M7 = P007::Module1;
+
+// The run-code checks that the parts run: none accepts a code here.
+public unsafe class RunCodeTests
+{
+    // A field of digits up to ':' is refused by the viewer's (006) and the PDF writer's (007) checks,
+    // even with a code loaded in 007's context.
+    [Fact]
+    public void NoRunCodeFieldIsAccepted()
+    {
+        sbyte* field = (sbyte*)Marshal.StringToHGlobalAnsi("123:");
+        int inv = 0, par = 0;
+        uint val = 1;
+        Assert.Equal(0, M6.ParseNumberField(field, 3, 10, &inv, &par, &val));
+        Assert.Equal(0u, val);
+
+        P007::CRunCode* rc = (P007::CRunCode*)M7.@new(3820u);
+        M7.runCodeSetContext(rc, null);
+        sbyte* code = (sbyte*)(*(int*)((byte*)rc + 1812) + 192);
+        code[0] = 49;
+        Assert.Equal(0, M7.parseCodeField(rc, field, 3, 10, &inv, &par, &val));
+        Assert.Equal(0, M7.runCodeState(rc));
+        Marshal.FreeHGlobal((System.IntPtr)field);
+    }
+
+}
