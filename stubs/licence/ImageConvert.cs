@@ -62,9 +62,10 @@ internal unsafe partial class Module1
         rcFailCount++;
     }
 
+    // A licence result on a page-limited run: the job is cancelled (as 004 hnd, 003 ahd).
     internal static void ayj(int n)
     {
-        rcFailCount = n;
+        rcrmJobCancel();
     }
 
     internal static int axu()

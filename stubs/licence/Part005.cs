@@ -53,8 +53,10 @@ internal unsafe partial class Module1
         return rcDiagCode;
     }
 
+    // A licence result on a page-limited run: the job is cancelled (as 004 hnd, 003 ahd).
     internal static void zb(int value)
     {
+        rcrmJobCancel();
     }
 
     // No stored parameters: kind 0, which no limit check applies to.
