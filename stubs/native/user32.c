@@ -1,7 +1,8 @@
 /*
  * Stand-in for user32: rectangle helpers and a plain window manager with no screen. A window's
  * client area is 640 x 480; scroll bars keep their range and position per window and bar;
- * device contexts, scrolling and painting succeed and show nothing.
+ * device contexts, scrolling and painting succeed and show nothing. There are no controls and no
+ * message queue: a sent message answers 0, a posted one is dropped, none is ever waiting.
  */
 #include <stddef.h>
 
@@ -68,6 +69,12 @@ void *GetDC(void *hwnd) { (void)hwnd; return (void *)(size_t)0x200; }
 int ReleaseDC(void *hwnd, void *hdc) { (void)hwnd; (void)hdc; return 1; }
 int UpdateWindow(void *hwnd) { return hwnd != NULL; }
 int ScrollWindow(void *hwnd, int dx, int dy, const void *r, const void *clip) { (void)dx; (void)dy; (void)r; (void)clip; return hwnd != NULL; }
+int InvalidateRect(void *hwnd, const rect_t *r, int erase) { (void)hwnd; (void)r; (void)erase; return 1; }
+int SendMessageA(void *hwnd, unsigned msg, unsigned wparam, int lparam) { (void)hwnd; (void)msg; (void)wparam; (void)lparam; return 0; }
+int PostMessageA(void *hwnd, unsigned msg, unsigned wparam, int lparam) { (void)hwnd; (void)msg; (void)wparam; (void)lparam; return 1; }
+int PeekMessageA(void *msg, void *hwnd, unsigned first, unsigned last, unsigned remove) { (void)msg; (void)hwnd; (void)first; (void)last; (void)remove; return 0; }
+int TranslateMessage(const void *msg) { (void)msg; return 0; }
+int DispatchMessageA(const void *msg) { (void)msg; return 0; }
 
 #define NSCROLL 64
 static struct { void *hwnd; int bar, min, max, pos; } scrolls[NSCROLL];
