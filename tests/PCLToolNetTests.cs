@@ -74,8 +74,14 @@ public unsafe class PCLToolNetTests
             P006::CTestMF3Doc* doc = (P006::CTestMF3Doc*)M6.chs();
             Assert.Equal(1, M6.cie(doc, Str(path)));
             void* pDoc = (void*)*(int*)((byte*)doc + 84);
-            P006::CTestMF3PclView* view = (P006::CTestMF3PclView*)M6.TestViewCreateObject();
+            P006::CTestMF3PclView* view = (P006::CTestMF3PclView*)M6.PclViewCreateObject();
             Assert.Equal(300, *(int*)((byte*)view + 304));
+            // activated, the view sets the main frame's toolbar to the PCL view's page mask
+            byte* frame = Block(600);
+            *(int*)((byte*)app + 28) = (int)frame;
+            M6.ckc(view, 1, (P006::CView*)view, null);
+            *(int*)((byte*)app + 28) = 0;
+            Assert.Equal(131072, *(int*)(frame + 596));
 
             byte* info = Block(16);
             int err;

@@ -146,8 +146,36 @@ internal static unsafe partial class Module1
         int frame = *(int*)((nint)getApp() + 28);
         if (0 != bActivate && (CView*)view == pActivateView && 0 != frame)
         {
-            cbr((CMainFrame*)frame, TestViewGetPageMask(view));
+            cbr((CMainFrame*)frame, viewGetPageMask(view));
         }
+    }
+
+    // The Img, Pcl and Srch views' classes. A view made by its class's CreateObject keeps the class
+    // at +0 (the object's vtable slot), so that the virtuals the base calls reach the view's own.
+    private static int rcImgView, rcPclView, rcSrchView;
+
+    private static CObject* viewCreateObject(CRuntimeClass* rc)
+    {
+        CObject* view = TestViewCreateObject();
+        if (null != view)
+        {
+            *(int*)view = (int)rc;
+        }
+        return view;
+    }
+
+    internal static CObject* ImgViewCreateObject() { return viewCreateObject(runtimeClass(ref rcImgView, "CTestMF3ImgView", 664)); }
+    internal static CObject* PclViewCreateObject() { return viewCreateObject(runtimeClass(ref rcPclView, "CTestMF3PclView", 664)); }
+    internal static CObject* SrchViewCreateObject() { return viewCreateObject(runtimeClass(ref rcSrchView, "CTestMF3SrchView", 664)); }
+
+    /// <summary>GetPageMask of the view's own class (cix, cjj, ckd), else the base's.</summary>
+    internal static uint viewGetPageMask(CTestMF3View* view)
+    {
+        int rc = *(int*)view;
+        if (0 != rc && rcImgView == rc) { return cix((CTestMF3ImgView*)view); }
+        if (0 != rc && rcPclView == rc) { return cjj((CTestMF3PclView*)view); }
+        if (0 != rc && rcSrchView == rc) { return ckd((CTestMF3SrchView*)view); }
+        return TestViewGetPageMask(view);
     }
 
     /// <summary>After the page count for printing: printing starts at the first page again.</summary>
