@@ -164,6 +164,50 @@ public unsafe class PCLToolNetTests
         finally { File.Delete(path); }
     }
 
+    static int[] SearchAt(byte* set) { return new[] { *(int*)(set + 4), *(int*)(set + 12) }; }
+
+    [Fact]
+    public void SearchMovesFromFirstAndLastMatch()
+    {
+        // two files with 3 and 2 matches; the position is the file and the matches still ahead in it
+        byte* set = Block(84);
+        int* names = (int*)Block(8), counts = (int*)Block(8);
+        names[0] = (int)Str("a.pcl"); names[1] = (int)Str("b.pcl");
+        counts[0] = 3; counts[1] = 2;
+        *(int*)set = 2; *(int*)(set + 16) = (int)names; *(int*)(set + 20) = (int)counts;
+        P006::CTestMF3SrchView* view = (P006::CTestMF3SrchView*)M6.SrchViewCreateObject();
+        *(int*)((byte*)view + 640) = (int)set;
+        Assert.Equal(1, M6.cai((P006::CSearchFileSet*)set, null));
+        Assert.Equal(new[] { 0, 2 }, SearchAt(set));
+
+        // from the first match: no previous, next moves on (each move refreshes the view)
+        M6.SearchPrevious(view);
+        Assert.Equal(new[] { 0, 2 }, SearchAt(set));
+        M6.SearchNext(view);
+        Assert.Equal(new[] { 0, 1 }, SearchAt(set));
+        M6.SearchPrevious(view);
+        Assert.Equal(new[] { 0, 2 }, SearchAt(set));
+
+        // from the last match: no next, previous moves back
+        M6.SearchLast(view);
+        Assert.Equal(new[] { 1, 0 }, SearchAt(set));
+        M6.SearchNext(view);
+        Assert.Equal(new[] { 1, 0 }, SearchAt(set));
+        M6.SearchPrevious(view);
+        Assert.Equal(new[] { 1, 1 }, SearchAt(set));
+
+        // a hit chosen by index, and in the hit list (no list box here: its selection reads 0)
+        M6.SearchGoTo(view, 1);
+        Assert.Equal(new[] { 1, 0 }, SearchAt(set));
+        byte* hits = Block(204);
+        *(int*)(hits + 200) = (int)view;
+        M6.bxs((P006::CHitListScroll*)hits);
+        Assert.Equal(new[] { 1, 1 }, SearchAt(set));
+        M6.SearchFirst(view);
+        Assert.Equal(new[] { 0, 2 }, SearchAt(set));
+        M6.SearchViewClose(view);
+    }
+
     [Fact]
     public void PclPageCount()
     {

@@ -348,20 +348,21 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>
-    /// One search move: eBeg/eEnd go to the first/last file, eNext/ePrev to the next/previous file,
-    /// eNextMatch/ePrevMatch to the next/previous match (on into the next/previous file with
-    /// matches), eRandom to match inx of the current file. +28 is the current file's match count
-    /// (from the per-file counts at +20), +8 the files visited.
+    /// One search move: eBeg to the first match of the first file, eEnd to the last match of the
+    /// last file, eNext/ePrev to the next/previous file, eNextMatch/ePrevMatch to the next/previous
+    /// match (on into the next/previous file with matches), eRandom to match inx of the current
+    /// file. +28 is the current file's match count (from the per-file counts at +20), +12 the
+    /// matches still ahead in it (as cak reads it), +8 the files visited.
     /// </summary>
     internal static void caj(CSearchFileSet* self, CSearchFileSet.eSrchOp op, int inx)
     {
         int nFiles = *(int*)self;
         int file = *(int*)((nint)self + 4);
-        int match = *(int*)((nint)self + 12);
+        int match = *(int*)((nint)self + 28) - 1 - *(int*)((nint)self + 12);
         switch (op)
         {
             case CSearchFileSet.eSrchOp.eBeg: file = 0; match = 0; break;
-            case CSearchFileSet.eSrchOp.eEnd: file = nFiles - 1; match = 0; break;
+            case CSearchFileSet.eSrchOp.eEnd: file = nFiles - 1; match = matchesIn(self, file) - 1; break;
             case CSearchFileSet.eSrchOp.eNext: file++; match = 0; break;
             case CSearchFileSet.eSrchOp.ePrev: file--; match = 0; break;
             case CSearchFileSet.eSrchOp.eNextMatch:
@@ -381,8 +382,8 @@ internal static unsafe partial class Module1
             return;
         }
         *(int*)((nint)self + 4) = file;
-        *(int*)((nint)self + 12) = match;
         *(int*)((nint)self + 28) = matchesIn(self, file);
+        *(int*)((nint)self + 12) = Math.Max(0, *(int*)((nint)self + 28) - 1 - match);
         if (file + 1 > *(int*)((nint)self + 8))
         {
             *(int*)((nint)self + 8) = file + 1;

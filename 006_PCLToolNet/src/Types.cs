@@ -64,7 +64,7 @@ internal unsafe struct privAppR
 }
 
 /// <summary>
-/// The files of a search: +0 file count, +4 current file, +8 files searched, +12 current match,
+/// The files of a search: +0 file count, +4 current file, +8 files searched, +12 matches ahead,
 /// +16 names (int), +20 match pages (int), +28 match count, +80 ptcInstR*.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 84)]
