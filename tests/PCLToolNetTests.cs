@@ -117,6 +117,13 @@ public unsafe class PCLToolNetTests
             Assert.Equal(0x969696u, M6.SetDCBrushColor(hdc, 0));
 
             M6.ptcCloseView((uint)pv);
+
+            // with JIT on the pages are counted later, and the first page is in range at once
+            M6.ptcinstSetPreference(1059, 1);
+            doc = (P006::CTestMF3Doc*)M6.chs();
+            Assert.Equal(1, M6.cie(doc, Str(path)));
+            Assert.Equal(1, M6.cjz(view, (void*)*(int*)((byte*)doc + 84), 0, &err));
+            M6.ptcinstSetPreference(1059, 0);
             Assert.Equal(0, M6.cgi(app));
             Assert.Equal(0, *(int*)((byte*)app + 168));
             Assert.Equal(0, PclEngine.libInit);

@@ -110,7 +110,8 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>Before CDocument::OnOpenDocument: the PCL file must have pages (or JIT be on); the
-    /// PTC document (name, pages not yet known) is kept at +84.</summary>
+    /// PTC document (name, pages not yet known) is kept at +84. Until the pages are counted (from
+    /// page 1 on, by ptcPageInRange) the first page is in range.</summary>
     internal static int cic(CTestMF3Doc* pDoc, sbyte* lpszPathName)
     {
         if (0 == ptcPclFileHasPages(lpszPathName))
@@ -123,6 +124,7 @@ internal static unsafe partial class Module1
         memmove(name, lpszPathName, (uint)n + 1u);
         *(int*)pD = (int)name;
         *(int*)((nint)pD + 28) = 1;
+        *(int*)((nint)pD + 12) = 1;
         *(int*)((nint)pDoc + 84) = (int)pD;
         return 1;
     }
