@@ -134,36 +134,47 @@ public unsafe class PCLToolNetTests
     [Fact]
     public void OpenImageFileAndShowTurnedPage()
     {
-        string path = Path.GetTempFileName();
-        using (var bmp = new System.Drawing.Bitmap(30, 20, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
-        {
-            bmp.SetPixel(0, 0, System.Drawing.Color.Red);
-            bmp.Save(path, System.Drawing.Imaging.ImageFormat.Tiff);
-        }
+        // two 8-bit gray pages: 30 x 20, white at the top left, and 16 x 8
+        byte[] first = new byte[600], second = new byte[128];
+        first[0] = 255;
+        string path = Part008Tests.WriteTiff(
+            new Part008Tests.Page { Width = 30, Height = 20, Bits = 8, Photometric = 1, Compression = 1, RowsPerStrip = 20, Strips = { first } },
+            new Part008Tests.Page { Width = 16, Height = 8, Bits = 8, Photometric = 1, Compression = 1, RowsPerStrip = 8, Strips = { second } });
         try
         {
             P006::CTestMF3App* app = M6.getApp();
             Assert.Equal(1, M6.TestAppInitInstance(app));
-            byte* d = Doc(path);
-            *(int*)(d + 4) = 1;
-            *(int*)(d + 12) = 1;
+            P006::CTestMF3ImgDoc* doc = (P006::CTestMF3ImgDoc*)M6.cij();
+            Assert.Equal(1, M6.ImgDocOnOpenDocument(doc, Str(path)));
+            void* d = (void*)*(int*)((byte*)doc + 84);
+            P006::CTestMF3ImgView* view = (P006::CTestMF3ImgView*)M6.ImgViewCreateObject();
+            byte* info = Block(16);
+            int err;
+            Assert.Equal(1, M6.cji(view, d, (P006::docInfoR*)info, &err, 0));
+            Assert.Equal(new[] { 2, 1 }, new[] { *(int*)info, *(int*)(info + 4) });
+            Assert.Equal(1, M6.cjh(view, d, 1, &err));
+            Assert.Equal(0, M6.cjh(view, d, 2, &err));
             byte* pg = Block(20);
             *(int*)(pg + 16) = 3;
-            int err;
-            byte* pv = (byte*)M6.ptcGetImgView(d, null, (P006::viewPageR*)pg, &err, 0);
+            byte* pv = (byte*)M6.cjg(view, d, null, (P006::viewPageR*)pg, &err);
             Assert.Equal(0, err);
             Assert.True(pv != null);
             Assert.Equal(new[] { 20, 30, 3 }, new[] { *(int*)(pv + 4), *(int*)(pv + 8), *(int*)(pv + 16) });
-            // the page turned by 90 (counter-clockwise): the top left red pixel is now bottom left
-            int* info = (int*)M6.GlobalLock((void*)(nint)(*(int*)(pv + 160)));
-            byte* dib = (byte*)(nint)info[7];
+            // the page turned by 90 (counter-clockwise): the top left white pixel is now bottom left
+            int* bits = (int*)M6.GlobalLock((void*)(nint)(*(int*)(pv + 160)));
+            byte* dib = (byte*)(nint)bits[7];
             Assert.Equal(new[] { 20, 30 }, new[] { *(int*)(dib + 4), *(int*)(dib + 8) });
-            int stride = (20 * 3 + 3) / 4 * 4;
-            Assert.Equal(new byte[] { 0, 0, 255 }, Bytes(dib + 40, 3));
-            Assert.Equal(new byte[] { 0, 0, 0 }, Bytes(dib + 40 + 29 * stride, 3));
+            byte* row = dib + 40 + 1024;
+            Assert.Equal(new byte[] { 255, 0 }, Bytes(row, 2));
+            Assert.Equal(new byte[] { 0, 0 }, Bytes(row + 29 * 20, 2));
             M6.GlobalUnlock((void*)(nint)(*(int*)(pv + 160)));
+            // the second page, unturned, in the same view
             *(int*)pg = 1;
-            Assert.True(M6.ptcGetImgView(d, null, (P006::viewPageR*)pg, &err, 0) == null);
+            *(int*)(pg + 16) = 0;
+            Assert.True(pv == M6.cjg(view, d, pv, (P006::viewPageR*)pg, &err));
+            Assert.Equal(new[] { 16, 8, 0 }, new[] { *(int*)(pv + 4), *(int*)(pv + 8), *(int*)(pv + 16) });
+            *(int*)pg = 2;
+            Assert.True(M6.cjg(view, d, null, (P006::viewPageR*)pg, &err) == null);
             Assert.Equal(3, err);
             M6.ptcCloseView((uint)pv);
             M6.cgi(app);

@@ -118,15 +118,42 @@ internal static unsafe partial class Module1
         {
             return 0;
         }
+        privDocR* pD = docNew(lpszPathName);
+        *(int*)((nint)pD + 12) = 1;
+        *(int*)((nint)pDoc + 84) = (int)pD;
+        return 1;
+    }
+
+    /// <summary>A PTC document: a copy of the name (+0), pages not yet known, can rotate (+28).</summary>
+    private static privDocR* docNew(sbyte* lpszPathName)
+    {
         int n = lstrlenA(lpszPathName);
         privDocR* pD = (privDocR*)@new((uint)sizeof(privDocR));
         sbyte* name = (sbyte*)@new((uint)n + 1u);
         memmove(name, lpszPathName, (uint)n + 1u);
         *(int*)pD = (int)name;
         *(int*)((nint)pD + 28) = 1;
-        *(int*)((nint)pD + 12) = 1;
+        return pD;
+    }
+
+    /// <summary>CTestMF3ImgDoc::OnOpenDocument: the image is opened through the app's image library
+    /// (cea) and its pages counted under the page limit; the PTC document (name, pages known) is kept
+    /// at +84 for the image view. Then CDocument::OnOpenDocument.</summary>
+    internal static int ImgDocOnOpenDocument(CTestMF3ImgDoc* pDoc, sbyte* lpszPathName)
+    {
+        ptcInstR* pI = getPtcInst();
+        privAppR* pA = (null != pI) ? (privAppR*)(nint)(*(int*)pI) : null;
+        int n;
+        if (null == pA || null == cea(lpszPathName, pA->pImgMan, pA->pPTV, null, &n) || 0 == n)
+        {
+            return 0;
+        }
+        privDocR* pD = docNew(lpszPathName);
+        *(int*)((nint)pD + 4) = 1;
+        *(int*)((nint)pD + 8) = n;
+        *(int*)((nint)pD + 12) = n;
         *(int*)((nint)pDoc + 84) = (int)pD;
-        return 1;
+        return dir((CDocument*)pDoc, lpszPathName);
     }
 
     /// <summary>CTestMF3View constructor: no print view yet, 300 dpi, normal (not search) mode.</summary>
