@@ -1,6 +1,7 @@
 /*
  * Stand-in for kernel32: the legacy HFILE file calls (OpenFile, _lopen, _lread, _llseek, _lclose),
- * thread-local storage (TlsAlloc, TlsGetValue, TlsSetValue), MulDiv, lstrlenA, lstrcpyA and GetTickCount, on POSIX.
+ * thread-local storage (TlsAlloc, TlsGetValue, TlsSetValue), MulDiv, lstrlenA, lstrcpyA, GetTickCount and
+ * MultiByteToWideChar, on POSIX.
  * An HFILE is the POSIX descriptor; Windows path separators become '/'.
  */
 #include <fcntl.h>
