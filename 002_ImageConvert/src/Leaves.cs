@@ -3,38 +3,15 @@ using System.Runtime.InteropServices;
 
 // Functions the part's leaves call and no part holds, written from their callers. The IMDL TIFF
 // library has no open/read front end in the part (the converter reads its images through ImgRead.cs);
-// its directory reader and row decoders are 008's.
+// its directory reader, LZW context and row decoders are 008's.
 internal unsafe partial class Module1
 {
+    // The page's directory: 008's abd leaves the file there (and the byte order at tiff).
     internal static int SeekToPage(int hfile, int nbase, int nPage, ushort* tiff)
     {
-        var swap = 0x4D4D == *tiff ? 1 : 0;
-        byte* b = stackalloc byte[4];
-        _llseek(hfile, nbase + 4, 0);
-        if (_lread(hfile, b, 4) != 4) return imdlFail(2, 3);
-
-        var ifd = readBe32OrLe(b, swap);
-        for (var i = 0; i < nPage && ifd != 0; i++)
-        {
-            _llseek(hfile, nbase + ifd, 0);
-            if (_lread(hfile, b, 2) != 2) return imdlFail(2, 3);
-
-            var n = swap != 0 ? b[0] << 8 | b[1] : b[1] << 8 | b[0];
-            _llseek(hfile, nbase + ifd + 2 + n * 12, 0);
-            if (_lread(hfile, b, 4) != 4) return imdlFail(2, 3);
-
-            ifd = readBe32OrLe(b, swap);
-        }
-
-        if (ifd == 0) return imdlFail(15, 16);
-
-        _llseek(hfile, nbase + ifd, 0);
-        return 1;
-    }
-
-    internal static int readBe32OrLe(byte* b, int swap)
-    {
-        return swap != 0 ? readBe32(b) : b[3] << 24 | b[2] << 16 | b[1] << 8 | b[0];
+        var dil = stackalloc int[2];
+        var rc = abd((P008::CTifDil*)dil, hfile, nbase, nPage, tiff);
+        return rc == 1 ? 1 : imdlFail(dil[1], rc);
     }
 
     internal static int imdlFail(int code, int rc)
@@ -69,16 +46,6 @@ internal unsafe partial class Module1
     {
         memmove(fs, (byte*)fs + 4, 172U);
         *(int*)((byte*)fs + 172) = keep;
-    }
-
-    internal static tagLZWCONTEXT* LZWOpenContext(int codeSize, int bTiff, int width, int rowBytes, int bMsb)
-    {
-        var ctx = (tagLZWCONTEXT*)GlobalLock(GlobalAlloc(66U, (uint)sizeof(tagLZWCONTEXT)));
-        if (ctx == null) return null;
-
-        *(int*)((int)ctx + 24) = codeSize;
-        LZWResetContext(ctx);
-        return ctx;
     }
 
     internal static int LZWDecodeRow(tagFileStruct* fs, sbyte* pOut, tagLZWCONTEXT* lpLZW)
