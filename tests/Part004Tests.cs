@@ -155,4 +155,65 @@ public unsafe class Part004Tests
         M4.GlobalUnlock(dib);
         M4.GlobalFree(dib);
     }
+
+    // Template runtime helpers: the ink fit on the page bitmap, the XL integer writer, the
+    // case-blind name match.
+
+    // One row of 32 pixels with ink at column ink only; the fit of the rectangle x..x+w-1 (1 dpi
+    // to 1 pixel): found or not, and the left edge found.
+    static (int, int) FitOneInk(int ink, int x, int w)
+    {
+        var bm = (P004::memMonoBitmapR*)M4.malloc(24);
+        byte* bits = (byte*)M4.malloc(4);
+        bits[ink / 8] = (byte)(0x80 >> ink % 8);
+        *bm = new P004::memMonoBitmapR { pbits = (int)bits, v4 = 32, v8 = 1, v12 = 4, v16 = 100, v20 = 100 };
+        M4.djj = bm;
+        int y = 0, h = 1;
+        int r = M4.tptmain_fitrasterrect(&x, &y, &w, &h, 100);
+        M4.djj = null;
+        M4.free(bits);
+        M4.free(bm);
+        return (r, x);
+    }
+
+    // A left edge inside a byte: ink at the edge is found, ink just right of the rectangle is not,
+    // also for a rectangle within one byte.
+    [Fact]
+    public void FitFindsInkFromALeftEdgeInsideAByte()
+    {
+        Assert.Equal((1, 3), FitOneInk(3, 3, 10));
+        Assert.Equal(0, FitOneInk(13, 3, 10).Item1);
+        Assert.Equal((1, 4), FitOneInk(4, 2, 3));
+        Assert.Equal(0, FitOneInk(5, 2, 3).Item1);
+    }
+
+    // Negative values too large for a sint16 take the sint32 tag and all four bytes.
+    [Fact]
+    public void XlIntValueKeepsLargeNegatives()
+    {
+        string path = Path.GetTempFileName();
+        sbyte* name = (sbyte*)Marshal.StringToHGlobalAnsi(path), mode = (sbyte*)Marshal.StringToHGlobalAnsi("wb");
+        byte* o = stackalloc byte[76];
+        for (int i = 0; i < 76; i++) o[i] = 0;
+        *(_iobuf**)o = M4.fopen(name, mode);
+        *(int*)(o + 64) = 1;
+        foreach (int v in new[] { -300, -40000, -70000 }) Assert.Equal(1, M4.xl_write_int_value((P004::xl_opR*)o, v));
+        M4.fclose(*(_iobuf**)o);
+        Marshal.FreeHGlobal((IntPtr)name);
+        Marshal.FreeHGlobal((IntPtr)mode);
+        byte[] b = File.ReadAllBytes(path);
+        File.Delete(path);
+        Assert.Equal(new byte[] { 0xC3, 0xD4, 0xFE, 0xC4, 0xC0, 0x63, 0xFF, 0xFF, 0xC4, 0x90, 0xEE, 0xFE, 0xFF }, b);
+    }
+
+    // Equal ignoring case gives the length with the terminator; a prefix either way gives 0.
+    [Fact]
+    public void NoCaseMatchRejectsAPrefix()
+    {
+        sbyte* ab = (sbyte*)Marshal.StringToHGlobalAnsi("Ab"), aB = (sbyte*)Marshal.StringToHGlobalAnsi("aB"), abc = (sbyte*)Marshal.StringToHGlobalAnsi("Abc");
+        Assert.Equal((3, 0, 0), (M4.str_match_len_nocase(ab, aB), M4.str_match_len_nocase(ab, abc), M4.str_match_len_nocase(abc, ab)));
+        Marshal.FreeHGlobal((IntPtr)ab);
+        Marshal.FreeHGlobal((IntPtr)aB);
+        Marshal.FreeHGlobal((IntPtr)abc);
+    }
 }

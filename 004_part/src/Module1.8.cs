@@ -570,7 +570,7 @@ partial class Module1 {
             if (0 != *p) {
                 iseol = ('\n' == *p) ? 1 : 0;
                 if (0 == iseol && '\r' != *p) { break; }
-            }
+            } else { iseol = 0; }
             len--;
             if (0 != bNull) { *p = (SByte)0; }
             p++;

@@ -754,8 +754,8 @@ internal partial class Module1
 			d = (d + 1);
 			a = *pa;
 			b = *pb;
-			// A zero byte in either string ends the loop; f is set only when pa is the one that
-			// ended, so a shorter pb still reports 0.
+			// A zero byte in either string ends the loop; f is set only when both ended there,
+			// so a string that is a prefix of the other reports 0.
 			c = (a & b);
 			if ((c != 0))
 			{
@@ -788,7 +788,8 @@ internal partial class Module1
 			{
 				int n;
 				
-				if ((0 == a))
+				if (((0 == a) 
+						&& ((0 == b))))
 				{
 					n = 1;
 				}
@@ -1103,7 +1104,7 @@ internal partial class Module1
 		}
 		else
 		{
-			if ((((value < 65536))))
+			if ((((f < ((a != 0) ? 32769 : 65536)))))
 			{
 				if ((a != 0))
 				{

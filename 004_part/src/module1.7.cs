@@ -79,7 +79,7 @@ internal partial class Module1
                     height = bmHeight - top;
                 }
                 int remaining = width;
-                int bitOffset = left % 8;
+                int bitOffset = (8 - left % 8) % 8;
                 int leadBits;
                 if (bitOffset != 0)
                 {
@@ -94,8 +94,8 @@ internal partial class Module1
                 {
                     if (bitOffset > remaining)
                     {
-                        remaining = 0;
                         leadMask = (byte)(leadMask & 255u << bitOffset - remaining);
+                        remaining = 0;
                     }
                     else
                     {
@@ -139,7 +139,7 @@ internal partial class Module1
                         }
                         p++;
                     }
-                    if ((*p & trailMask) != 0)
+                    if (trailMask != 0 && (*p & trailMask) != 0)
                     {
                         hit = 1;
                     }
@@ -638,7 +638,7 @@ internal partial class Module1
     internal static unsafe int tptmain_fillbmaprect(int x, int y, int w, int h, int dpi, int berase)
     {
         int result;
-        if (djj == null || djj->drb <= 0 || djj->dra <= 0)
+        if (djj == null || djj->drb <= 0 || djj->dra <= 0 || dpi <= 0)
         {
             result = 0;
         }
@@ -942,7 +942,7 @@ internal partial class Module1
             int worst = 0;
             for (int delta = rngmin; delta <= rngmax; ++delta)
             {
-                for (int offset = 0; offset < delta - 1; ++offset)
+                for (int offset = 0; offset < delta; ++offset)
                 {
                     int sum = 0;
                     int samples = 0;
