@@ -198,7 +198,8 @@ public unsafe class PCLToolNetTests
         Assert.Equal(1, M6.cai((P006::CSearchFileSet*)set, null));
         Assert.Equal(new[] { 0, 2 }, SearchAt(set));
 
-        // from the first match: no previous, next moves on (each move refreshes the view)
+        // from the first match: no previous file or match, next moves on (each move refreshes the view)
+        Assert.Equal(0, M6.cak((P006::CSearchFileSet*)set, P006::CSearchFileSet.eSrchOp.ePrev));
         M6.SearchPrevious(view);
         Assert.Equal(new[] { 0, 2 }, SearchAt(set));
         M6.SearchNext(view);
@@ -209,6 +210,7 @@ public unsafe class PCLToolNetTests
         // from the last match: no next, previous moves back
         M6.SearchLast(view);
         Assert.Equal(new[] { 1, 0 }, SearchAt(set));
+        Assert.Equal(1, M6.cak((P006::CSearchFileSet*)set, P006::CSearchFileSet.eSrchOp.ePrev));
         M6.SearchNext(view);
         Assert.Equal(new[] { 1, 0 }, SearchAt(set));
         M6.SearchPrevious(view);
@@ -437,6 +439,7 @@ public unsafe class PCLToolNetTests
     {
         string pcx = TempFile("\xC3" + "U" + "\x07");
         string bmp = TempFile("\x04\x12" + "\x00\x03\x12\x30" + "\x00\x00");
+        string cut = TempFile("\x08\x12" + "\x00\x00" + "\x04\x12");
         try
         {
             byte* fs = Block(696);
@@ -451,11 +454,21 @@ public unsafe class PCLToolNetTests
 
             fs = Block(1072);
             *(int*)(fs + 4) = OpenFile(bmp);
+            *(int*)(fs + 8) = 8;
             *(int*)(fs + 1064) = 1024;
             byte* row = Block(8);
             // an encoded run of 4 pixels, then 3 absolute pixels, then end of line
             Assert.Equal(1, M6.ReadRLE4Row((P008::tagBmpFileStruct*)fs, row));
             Assert.Equal(new byte[] { 0x12, 0x12, 0x12, 0x30 }, Bytes(row, 4));
+            M6._lclose(*(int*)(fs + 4));
+            // a run of 8 in a row 4 wide stops at the row's end; a row the file ends in is an error
+            *(int*)(fs + 4) = OpenFile(cut);
+            *(int*)(fs + 8) = 4;
+            *(int*)(fs + 1064) = 1024;
+            row = Block(8);
+            Assert.Equal(1, M6.ReadRLE4Row((P008::tagBmpFileStruct*)fs, row));
+            Assert.Equal(new byte[] { 0x12, 0x12, 0, 0 }, Bytes(row, 4));
+            Assert.Equal(0, M6.ReadRLE4Row((P008::tagBmpFileStruct*)fs, row));
             M6._lclose(*(int*)(fs + 4));
 
             byte* dil = Block(8);
@@ -468,6 +481,29 @@ public unsafe class PCLToolNetTests
         {
             File.Delete(pcx);
             File.Delete(bmp);
+            File.Delete(cut);
         }
+    }
+
+    [Fact]
+    public void MemorySeekAndNestedMenuCheck()
+    {
+        // from the end, as fseek: back toward the start
+        P008::ImageIO* io = (P008::ImageIO*)Block(28);
+        M6.ImageIOOpenMemory(io, Block(10), 10);
+        Assert.Equal(1, M6.ImageIOSeek(io, -3, 2));
+        Assert.Equal(7, M6.ImageIOTell(io));
+
+        // menu entries of 12 bytes (id at +4, flags at +8) after a heading; id 0 opens a popup, -1
+        // ends a level; an entry passes when its flags are among the options
+        int Check(params int[] idFlags)
+        {
+            int* m = (int*)Block(12 + idFlags.Length * 6);
+            for (int i = 0; i < idFlags.Length; i++) { m[3 + i / 2 * 3 + 1 + i % 2] = idFlags[i]; }
+            return M6.ccg((P006::mfcMenuUtilStructR*)m, (uint)(1 + idFlags.Length / 2), 0x10001u);
+        }
+        Assert.Equal(0, Check(5, 0x10001, -1, 0));
+        Assert.Equal(0, Check(0, 0, 7, 0x10001, -1, 0, -1, 0));
+        Assert.Equal(1, Check(5, 0x10002, -1, 0, 6, 0x10001));
     }
 }

@@ -873,13 +873,13 @@ unsafe internal partial class Module1
             }
 
             int newSize = ((nneed + *(int*)((nint)pv + 12)) + 1024);
-            *(int*)((nint)pv + 8) = newSize;
             void* memory = GlobalReAlloc((void*)(*(int*)pv), (uint)newSize, 66U);
-            *(int*)pv = (int)memory;
             if ((memory == null))
             {
                 return null;
             }
+            *(int*)((nint)pv + 8) = newSize;
+            *(int*)pv = (int)memory;
         }
 
         if ((0 == *(int*)((nint)pv + 4)))
@@ -1234,9 +1234,9 @@ unsafe internal partial class Module1
             case 1:
                 *(int*)((nint)io + 12) = (*(int*)((nint)io + 12) + lOffset);
                 break;
-            // From the end, a positive offset moves backwards toward the base.
+            // From the end, as fseek: a negative offset moves backwards toward the base.
             case 2:
-                *(int*)((nint)io + 12) = ((*(int*)((nint)io + 16) + *(int*)((nint)io + 8)) - lOffset);
+                *(int*)((nint)io + 12) = ((*(int*)((nint)io + 16) + *(int*)((nint)io + 8)) + lOffset);
                 break;
         }
 

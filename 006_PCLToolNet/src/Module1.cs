@@ -433,7 +433,7 @@ internal partial class Module1 {
                 result = ((uint)*(int*)((nint)self + 4) < (uint)*(int*)self) ? 1 : 0;
                 break;
             case CSearchFileSet.eSrchOp.ePrev:
-                result = ((uint)*(int*)((nint)self + 4) < (uint)*(int*)self) ? 1 : 0;
+                result = (0 < *(int*)((nint)self + 4)) ? 1 : 0;
                 break;
             case CSearchFileSet.eSrchOp.eNextMatch:
                 result = (0u != *(int*)((nint)self + 12)) ? 1 : 0;
@@ -794,7 +794,7 @@ internal partial class Module1 {
         uint low;
 
         index = 1u;
-        depth = 1u;
+        depth = 0u;
         if (1u < nItems) {
             item = (mfcMenuUtilStructR*)((nint)pItems + 16);
             while (true) {

@@ -223,11 +223,15 @@ extern alias P008;
                 *(int*)((byte*)fs + 1064) = 0;
             }
             pos = *(int*)((byte*)fs + 1064);
+            if (pos >= *(int*)((byte*)fs + 1068))
+                return (-1);
             ch = *((byte*)fs + pos + 38);
             *(int*)((byte*)fs + 1064) = pos + 1;
             return (ch);
         }
 
+        // Pixels past the row's width (+8, as 008's BmpOpen keeps it) are dropped; 0 when the file
+        // ends or cannot be read.
         internal static unsafe int ReadRLE4Row(tagBmpFileStruct* fs, byte* lpBuf) {
             int r, c, cmd, b, cnt, pad;
             uint len;
@@ -241,13 +245,16 @@ extern alias P008;
             {
                 cmd = wgetc(fs);
                 r = wgetc(fs);
+                if (cmd < 0 || r < 0)
+                    return (0);
                 if (cmd != 0)
                 {
                     b = 4;
                     do {
                         cmd--;
                         if ((c != 0) && ((c % 2) == 0)) ptr++;
-                        *ptr |= (byte)(((r >> b) & 0xF) << mask);
+                        if (c < *(int*)((byte*)fs + 8))
+                            *ptr |= (byte)(((r >> b) & 0xF) << mask);
                         mask = (byte)(mask == 0 ? 4 : 0);
                         b = b == 0 ? 4 : 0;
 
@@ -281,7 +288,8 @@ extern alias P008;
                             cmd = wgetc(fs);
                         }
                         if ((c != 0) && ((c % 2) == 0)) ptr++;
-                        *ptr |= (byte)(((cmd >> b) & 0xF) << mask);
+                        if (c < *(int*)((byte*)fs + 8))
+                            *ptr |= (byte)(((cmd >> b) & 0xF) << mask);
                         mask = (byte)(mask == 0 ? 4 : 0);
                         b = b == 0 ? 4 : 0;
 
