@@ -240,4 +240,83 @@ public unsafe class Part008Tests
         Assert.Equal(1, M8.vpCloseImage(h));
         File.Delete(path);
     }
+
+    // A bottom-up BMP of the encoded rows: 4-bit RLE (compression 2) or 8-bit RLE (1), a zero palette.
+    static string WriteRleBmp(int bits, int width, int height, byte[] data)
+    {
+        int offBits = 54 + (4 << bits);
+        var w = new BinaryWriter(new MemoryStream());
+        w.Write((byte)'B'); w.Write((byte)'M'); w.Write(offBits + data.Length); w.Write(0); w.Write(offBits);
+        w.Write(40); w.Write(width); w.Write(height); w.Write((short)1); w.Write((short)bits);
+        w.Write(bits == 4 ? 2 : 1); w.Write(data.Length); w.Write(0); w.Write(0); w.Write(0); w.Write(0);
+        w.Write(new byte[4 << bits]);
+        w.Write(data);
+        string path = Path.GetTempFileName();
+        File.WriteAllBytes(path, ((MemoryStream)w.BaseStream).ToArray());
+        return path;
+    }
+
+    static byte[] RleBmpPixels(int bits, int width, int height, byte[] data)
+    {
+        string path = WriteRleBmp(bits, width, height, data);
+        void* hDib = WithName(path, p => (IntPtr)M8.vpGetDibHandle((sbyte*)p)).ToPointer();
+        Assert.True(hDib != null);
+        byte[][] rows = DibRows(hDib, 4, out int w, out int h);
+        M8.GlobalFree(hDib);
+        File.Delete(path);
+        Array.Reverse(rows);
+        return Flat(rows, 0, height);
+    }
+
+    [Fact]
+    public void RleBmpRunsAndLiteralsStopAtTheRowEnd()
+    {
+        // 4 pixels a row, bottom row first: a 12-pixel literal, a 12-pixel run, a 4-pixel run.
+        byte[] rle4 = { 0, 12, 0x12, 0x34, 0x56, 0x78, 0x9A, 0xBC, 0, 0, 12, 0x11, 0, 0, 4, 0x22, 0, 1 };
+        Assert.Equal(new byte[] { 0x12, 0x34, 0, 0, 0x11, 0x11, 0, 0, 0x22, 0x22, 0, 0 }, RleBmpPixels(4, 4, 3, rle4));
+        // 8-bit: a 6-byte literal, a 1-byte run, a 6-byte run, a 1-byte run.
+        byte[] rle8 = { 0, 6, 1, 2, 3, 4, 5, 6, 0, 0, 1, 7, 0, 0, 6, 8, 0, 0, 1, 9, 0, 1 };
+        Assert.Equal(new byte[] { 1, 2, 3, 4, 7, 0, 0, 0, 8, 8, 8, 8, 9, 0, 0, 0 }, RleBmpPixels(8, 4, 4, rle8));
+    }
+
+    [Fact]
+    public void RleBmpEndingEarlyLeavesTheRestBlank()
+    {
+        // 300 rows of a 4-pixel run each; the file ends after 258 of them (past the first 1024-byte read).
+        var data = new List<byte>();
+        var expected = new List<byte>();
+        for (int r = 0; r < 300; r++)
+        {
+            byte v = (byte)(r % 200 + 1);
+            if (r < 258) data.AddRange(new byte[] { 4, v, 0, 0 });
+            expected.AddRange(r < 258 ? new byte[] { v, v, 0, 0 } : new byte[4]);
+        }
+        Assert.Equal(expected.ToArray(), RleBmpPixels(4, 4, 300, data.ToArray()));
+    }
+
+    [Fact]
+    public void PageSequencesAndMemorySeeks()
+    {
+        // Page files 3, 5 and 6: back from 6 the sequence starts at 5, from 4 at 3; on from 5 it ends at 6.
+        string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(dir);
+        foreach (int n in new[] { 3, 5, 6 }) File.WriteAllBytes(Path.Combine(dir, "p" + n + ".x"), new byte[1]);
+        IntPtr name = Marshal.StringToHGlobalAnsi(Path.Combine(dir, "p5.x"));
+        IntPtr fmt = Marshal.StringToHGlobalAnsi("%d.x");
+        sbyte* pnum = (sbyte*)name + dir.Length + 2;
+        Assert.Equal(5, M8.FindFirstPage((sbyte*)name, (sbyte*)fmt, pnum, 6));
+        Assert.Equal(3, M8.FindFirstPage((sbyte*)name, (sbyte*)fmt, pnum, 4));
+        Assert.Equal(6, M8.FindLastPage((sbyte*)name, (sbyte*)fmt, pnum, 5));
+        Marshal.FreeHGlobal(name);
+        Marshal.FreeHGlobal(fmt);
+        Directory.Delete(dir, true);
+
+        // From the end of a 16-byte memory stream, back 3 bytes, as fseek goes.
+        byte* io = stackalloc byte[28];
+        byte* buffer = stackalloc byte[16];
+        M8.ImageIOConstruct((P008::ImageIO*)io);
+        M8.ImageIOOpenMemory((P008::ImageIO*)io, buffer, 16);
+        Assert.Equal(1, M8.ImageIOSeek((P008::ImageIO*)io, -3, 2));
+        Assert.Equal(13, M8.ImageIOTell((P008::ImageIO*)io));
+    }
 }

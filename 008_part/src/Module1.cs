@@ -838,7 +838,7 @@ internal unsafe partial class Module1
             sprintf(pnum, szFmt, page);
             if (vb(szName) == 0)
             {
-                return 0;
+                return page + 1;
             }
         }
         return 1;
@@ -931,7 +931,7 @@ internal unsafe partial class Module1
             *(int*)((byte*)io + 12) += lOffset;
             break;
         case 2:
-            *(int*)((byte*)io + 12) = *(int*)((byte*)io + 16) + *(int*)((byte*)io + 8) - lOffset;
+            *(int*)((byte*)io + 12) = *(int*)((byte*)io + 16) + *(int*)((byte*)io + 8) + lOffset;
             break;
         }
         return 1;
@@ -2262,6 +2262,10 @@ internal unsafe partial class Module1
             *(int*)((byte*)fs + 1064) = 0;
         }
         int position = *(int*)((byte*)fs + 1064);
+        if (position >= *(int*)((byte*)fs + 1068))
+        {
+            return -1;
+        }
         byte value = *((byte*)fs + position + 38);
         *(int*)((byte*)fs + 1064) = position + 1;
         return value;
@@ -2271,11 +2275,16 @@ internal unsafe partial class Module1
     {
         byte* dst = lpBuf;
         int pixel = 0;
+        int width = *(int*)((byte*)fs + 8);
         sbyte dstShift = 4;
         while (true)
         {
             int count = wgetc(fs);
             int value = wgetc(fs);
+            if (count < 0 || value < 0)
+            {
+                return 0;
+            }
             uint bits = (uint)value;
             if (count != 0)
             {
@@ -2287,7 +2296,10 @@ internal unsafe partial class Module1
                     {
                         dst++;
                     }
-                    *dst = (byte)((((value >> srcShift) & 15) << dstShift) | *dst);
+                    if (pixel < width)
+                    {
+                        *dst = (byte)((((value >> srcShift) & 15) << dstShift) | *dst);
+                    }
                     dstShift = (sbyte)((dstShift == 0) ? 4 : 0);
                     srcShift = (sbyte)((srcShift == 0) ? 4 : 0);
                     pixel++;
@@ -2319,7 +2331,10 @@ internal unsafe partial class Module1
                 {
                     dst++;
                 }
-                *dst = (byte)((((bits >> shift) & 15) << dstShift) | *dst);
+                if (pixel < width)
+                {
+                    *dst = (byte)((((bits >> shift) & 15) << dstShift) | *dst);
+                }
                 dstShift = (sbyte)((dstShift == 0) ? 4 : 0);
                 shift = (sbyte)((shift == 0) ? 4 : 0);
                 pixel++;

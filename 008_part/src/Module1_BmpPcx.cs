@@ -176,9 +176,11 @@ internal unsafe partial class Module1
         return result;
     }
 
-    // One RLE8 row: (count, byte) runs, (0, n) n literal bytes padded to a word, (0, 0) or (0, 1) ends it.
+    // One RLE8 row: (count, byte) runs, (0, n) n literal bytes padded to a word, (0, 0) or (0, 1) ends it;
+    // bytes past the row's width are dropped.
     internal static int ReadRLE8Row(tagBmpFileStruct* fs, byte* lpBuf)
     {
+        byte* end = lpBuf + *(int*)((byte*)fs + 8);
         while (true)
         {
             int count = wgetc(fs);
@@ -189,6 +191,7 @@ internal unsafe partial class Module1
             }
             if (count != 0)
             {
+                count = (count < end - lpBuf) ? count : (int)(end - lpBuf);
                 memset(lpBuf, value, (uint)count);
                 lpBuf += count;
                 continue;
@@ -205,8 +208,12 @@ internal unsafe partial class Module1
             }
             for (int i = 0; i < value; i++)
             {
-                *lpBuf = (byte)wgetc(fs);
-                lpBuf++;
+                byte b = (byte)wgetc(fs);
+                if (lpBuf < end)
+                {
+                    *lpBuf = b;
+                    lpBuf++;
+                }
             }
             if ((value & 1) != 0)
             {
