@@ -754,6 +754,10 @@ internal unsafe partial class Module1
     internal static void PtvClientToImage(CPtv* ptv, void* hData, HDC__* hDC, HWND__* hWnd, tagRECT* pDst, tagRECT* pSrc, short iUnits)
     {
         vpImageData* img = PtvLockImage(ptv, hData);
+        if (img == null)
+        {
+            return;
+        }
         CopyRect(pDst, pSrc);
         *(int*)((byte*)pDst) = (int)iUnits * *(int*)((byte*)pDst) / GetDeviceCaps(hDC, 88);
         *(int*)((byte*)pDst + 4) = (int)iUnits * *(int*)((byte*)pDst + 4) / GetDeviceCaps(hDC, 90);
@@ -773,6 +777,10 @@ internal unsafe partial class Module1
     internal static void PtvImageToClient(CPtv* ptv, void* hData, HDC__* hDC, HWND__* hWnd, tagRECT* pDst, tagRECT* pSrc, short iUnits)
     {
         vpImageData* img = PtvLockImage(ptv, hData);
+        if (img == null)
+        {
+            return;
+        }
         CopyRect(pDst, pSrc);
         int dx = GetScrollPos(hWnd, 0) * (int)iUnits / *(ushort*)((byte*)img + 320);
         int dy = GetScrollPos(hWnd, 1) * (int)iUnits / *(ushort*)((byte*)img + 322);
@@ -1776,6 +1784,8 @@ internal unsafe partial class Module1
                 int status = TifDecodeRow(dil, fs, scratch);
                 if (status != 1)
                 {
+                    GlobalUnlock(GlobalHandle(scratch));
+                    GlobalFree(GlobalHandle(scratch));
                     return status;
                 }
             }
@@ -4314,15 +4324,18 @@ internal unsafe partial class Module1
 
     internal static int mtdllPutLocal(int pLocal)
     {
-        if (sv == 0)
+        lock (svLock)
         {
-            su = TlsAlloc();
-            if (su == uint.MaxValue)
+            if (sv == 0)
             {
-                sv = 0;
-                return 0;
+                su = TlsAlloc();
+                if (su == uint.MaxValue)
+                {
+                    sv = 0;
+                    return 0;
+                }
+                sv = 1;
             }
-            sv = 1;
         }
         int result = TlsSetValue(su, (void*)pLocal);
         return result;

@@ -9,6 +9,9 @@ internal unsafe partial class Module1
 
     internal static int sv;
 
+    // Taken while the slot is allocated, so that threads starting at once share one slot.
+    internal static readonly object svLock = new object();
+
     [DllImport("msvcrt.dll", EntryPoint = "sprintf", CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
     public static extern int sprintf(sbyte* p0, sbyte* p1, int p2);
