@@ -216,4 +216,108 @@ public unsafe class Part004Tests
         Marshal.FreeHGlobal((IntPtr)aB);
         Marshal.FreeHGlobal((IntPtr)abc);
     }
+
+    // Mail, barcode and OCR helpers.
+
+    // An address with a dotted local part and a subdomain is found and copied without blanks.
+    [Fact]
+    public void EmailWithDotsIsExtracted()
+    {
+        var dst = new sbyte[64];
+        byte[] src = Latin1.GetBytes(" john.doe@mail.example.com\0");
+        fixed (sbyte* d = dst) fixed (byte* s = src)
+        {
+            Assert.Equal(1, M4.extractEmail(d, 64, (sbyte*)s));
+            Assert.Equal("john.doe@mail.example.com", new string(d));
+        }
+    }
+
+    // 2 of 4 bits: pairs 3/12 and 5/10 from the front, palindromes 6 and 9 from the back; with room
+    // for 3 the second pair is refused, not written past the bound.
+    [Fact]
+    public void BitPatternsStayInsideTheirCount()
+    {
+        var buf = new uint[6];
+        fixed (uint* b = buf)
+        {
+            Assert.Equal(1, M4.BuildBitPatterns(2, 4, b, 6));
+            Assert.Equal(new uint[] { 3, 12, 5, 10, 9, 6 }, buf);
+            Array.Clear(buf, 0, 6);
+            Assert.Equal(0, M4.BuildBitPatterns(2, 4, b, 3));
+            Assert.Equal(new uint[] { 3, 12, 0, 0, 0, 0 }, buf);
+        }
+    }
+
+    // ASCII codewords: a digit pair is one codeword, a letter its code + 1; a byte of 128 or more fails.
+    [Fact]
+    public void AsciiCodewordsRejectHighBytes()
+    {
+        var cw = new int[4];
+        fixed (int* c = cw) fixed (byte* ok = new byte[] { (byte)'4', (byte)'2', (byte)'A', 0 }) fixed (byte* bad = new byte[] { (byte)'A', 0xE9, 0 })
+        {
+            Assert.Equal(2, M4.EncodeAsciiCodewords((sbyte*)ok, c, 4));
+            Assert.Equal(new[] { 172, 66 }, new[] { cw[0], cw[1] });
+            Assert.Equal(0, M4.EncodeAsciiCodewords((sbyte*)bad, c, 4));
+        }
+    }
+
+    // A square map turns within its bytes (top left goes to bottom left); a 16 x 1 map, whose turn
+    // would need 16 bytes, is left as it is.
+    [Fact]
+    public void Rotate90StaysInsideTheMap()
+    {
+        var map = new byte[16];
+        map[0] = 0x80;
+        int w = 8, h = 8;
+        fixed (byte* m = map) M4.qrastchrRotate90(m, &w, &h);
+        Assert.Equal((0, 0x80), ((int)map[0], (int)map[7]));
+        map = new byte[16];
+        map[0] = map[1] = 0xFF;
+        w = 16; h = 1;
+        fixed (byte* m = map) M4.qrastchrRotate90(m, &w, &h);
+        Assert.Equal((16, 1, 0), (w, h, (int)map[2]));
+    }
+
+    // Boxes 0-2 overlap, as do 3-4: two groups, each chained from its head through +8.
+    [Fact]
+    public void OverlappingBoxesGroupIntoTheirOwnChains()
+    {
+        var ol = new int[5 * 7];
+        int[] lr = { 0, 10, 1, 10, 2, 10, 20, 30, 21, 30 };
+        for (int i = 0; i < 5; i++) { ol[i * 7 + 3] = lr[2 * i]; ol[i * 7 + 5] = lr[2 * i + 1]; }
+        int n;
+        fixed (int* p = ol) M4.gmc((P004::olrectR*)p, 5, &n);
+        Assert.Equal((2, 0, 3), (n, ol[1], ol[8]));
+        Assert.Equal(new[] { 1, 2, -1, 4, -1 }, new[] { ol[2], ol[9], ol[16], ol[23], ol[30] });
+    }
+
+    // Flag 4 puts one space before a run of capitals, whatever its length.
+    [Fact]
+    public void OneSpaceGoesBeforeACapitalRun()
+    {
+        int save = M4.cug;
+        M4.cug = 4;
+        var buf = new sbyte[16];
+        byte[] text = Latin1.GetBytes("aBCd");
+        for (int i = 0; i < 4; i++) buf[i] = (sbyte)text[i];
+        int n = 4;
+        fixed (sbyte* b = buf) M4.textInsertSpaces(b, &n, 0, 1);
+        M4.cug = save;
+        Assert.Equal((5, "a BCd"), (n, Latin1.GetString((byte[])(Array)buf, 0, n)));
+    }
+
+    // Ink in columns 0-3 of both rows: the next divider from column 0 is the first clear column, 4.
+    [Fact]
+    public void NextSlantDividerIsClear()
+    {
+        byte* bits = (byte*)M4.malloc(4);
+        bits[0] = bits[2] = 0xF0;
+        bits[1] = bits[3] = 0;
+        void* ctx = null;
+        Assert.Equal(1, M4.sl_open(bits, 2, 16, 2, 0, 0, &ctx));
+        Assert.Equal(1, M4.slFindNextDiv((P004::slCtxR*)ctx));
+        Assert.Equal((4, 4), (((int*)ctx)[9], ((int*)ctx)[10]));
+        M4.sl_close(ctx);
+        M4.free(bits);
+    }
 }

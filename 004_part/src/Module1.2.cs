@@ -1346,8 +1346,8 @@ internal partial class Module1
     internal static int isEmailChar(sbyte cc)
     {
         int result;
-        // cc is a letter, a digit, '-', '_' or '+'
-        if ((cc >= 97 && cc <= 122) || (cc >= 65 && cc <= 90) || (cc >= 48 && cc <= 57) || cc == 45 || cc == 95 || cc == 43)
+        // cc is a letter, a digit, '-', '_', '+' or '.'
+        if ((cc >= 97 && cc <= 122) || (cc >= 65 && cc <= 90) || (cc >= 48 && cc <= 57) || cc == 45 || cc == 95 || cc == 43 || cc == 46)
         {
             result = 1;
         }

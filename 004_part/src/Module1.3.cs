@@ -734,16 +734,15 @@ internal partial class Module1 {
                 continue;
             }
             if (value == reversed) {
-                if (0u == back) {
+                if (front == back) {
                     result = 0;
                     return result;
                 }
                 back = back - 1u;
                 *(int*)((nint)pDst + (int)(back * 4u)) = (int)value;
             } else {
-                // Two slots are written here but only one is checked against nDst, so the pair can
-                // reach past front + 1 when only one slot is left.
-                if (front + 1u > nDst) {
+                // Two slots are written here, so both must lie below the palindromes at back.
+                if (front + 2u > back) {
                     result = 0;
                     return result;
                 }
@@ -1008,9 +1007,8 @@ internal partial class Module1 {
                 }
                 i = i + 1;
             } else {
-                // sbyte can never exceed 127, so this test never fires; bytes of 128 and above are
-                // negative and pass through.
-                if (128 < *(sbyte*)((nint)pData + i)) {
+                // Bytes of 128 and above have no ASCII codeword.
+                if (127 < *(byte*)((nint)pData + i)) {
                     int invalid = 0;
                     return invalid;
                 }

@@ -1064,6 +1064,11 @@ internal partial class Module1
         h8 = ((h + 7) >> 3);
 
         lb = (Int32)(h8 * w);
+        /* the turned map must fit in the map's own w8 * h bytes; else it is left as it is */
+        if (lb > w8 * h)
+        {
+            return;
+        }
 
         ptmp = (Byte*)(malloc((UInt32)lb));
         if (ptmp == null)

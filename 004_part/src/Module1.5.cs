@@ -438,7 +438,8 @@ internal partial class Module1
 	}
 	/// <summary>
 	/// Groups boxes, 28 bytes each, whose horizontal ranges overlap into chains linked through the
-	/// field at +8. The merged range widens as members join. The group count goes to r_nchars.
+	/// field at +8, each from its head, whose index goes to the +4 field of box g for group g. The
+	/// merged range widens as members join. The group count goes to r_nchars.
 	/// </summary>
 	internal unsafe static void gmc(olrectR* pol, int nol, int* r_nchars)
 	{
@@ -456,7 +457,7 @@ internal partial class Module1
 			if (*(int*)(pb + n * 28 + 4) < 0)
 			{
 				*(int*)(pb + m * 28 + 4) = n;
-				int tmp = m;
+				int tmp = n;
 				int left = *(int*)(pb + n * 28 + 12);
 				int right = *(int*)(pb + n * 28 + 20);
 				for (int k = n + 1; k < nol; k++)

@@ -26,10 +26,8 @@ internal partial class Module1
 					{
 						gmw(ps + i, 32);
 						len++;
-						// Runs longer than two characters are skipped whole after the space;
-						// shorter runs advance by one so the inserted space itself is stepped
-						// over.
-						i += run > 2 ? run : 1;
+						// The inserted space and the run are skipped whole.
+						i += run;
 					}
 					else
 					{
@@ -162,9 +160,10 @@ internal partial class Module1
 			}
 			*(int*)((nint)pM + 4) = nBytes + 1024;
 			*(int*)pM = (int)malloc((uint)*(int*)((nint)pM + 4));
-			// On failure the capacity field still holds the new size while the pointer is zero.
+			// On failure the capacity goes back to zero, so a later reserve allocates again.
 			if (*(int*)pM == 0)
 			{
+				*(int*)((nint)pM + 4) = 0;
 				return 0;
 			}
 		}
@@ -254,9 +253,7 @@ internal partial class Module1
 			}
 			else
 			{
-				// The test is inverted here: with the ends level, the search stops at the first
-				// position gne rejects.
-				found = gne(pC, (slantDivR*)divTop, 0) == 0 ? 1 : 0;
+				found = gne(pC, (slantDivR*)divTop, 0);
 				if (found == 0)
 				{
 					// With the ends level, top and bottom are stepped in turn so the divider moves
