@@ -239,6 +239,34 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.Equal(2, Count(Text(Out("o.pcl")), "\x1B\\*p300x150Y"));
     }
 
+    // An overlay placed 2 rows above the page (300 dpi): its rows 2 and 3 merge into page rows 0 and 1, and the
+    // rows below get nothing. The 8 x 4 1-bit DIB is black (palette 0) in bit 7 - r of its top row r.
+    [Fact]
+    public void OverlayAboveThePageMergesItsLowerRows()
+    {
+        var h = P002::Module1.GlobalAlloc(66U, 64);
+        var dib = (int*)P002::Module1.GlobalLock(h);
+        dib[0] = 40;
+        dib[1] = 8;
+        dib[2] = 4;
+        dib[3] = 1 | 1 << 16;
+        dib[8] = 2;
+        dib[11] = 0xFFFFFF;
+        for (var r = 0; r < 4; r++) dib[12 + 3 - r] = ~(0x80 >> r);
+        P002::Module1.GlobalUnlock(h);
+        P002::Module1.pclSetOverlayDib(h, 0, -2);
+        P002::Module1.imgolayStartPage(1, 1, 8, 4, 300, 300);
+        var rows = new byte[4];
+        fixed (byte* p = rows)
+        {
+            for (var y = 0; y < 4; y++) P002::Module1.imgolayMergeRow(p + y, 1, y);
+        }
+
+        P002::Module1.pclSetOverlayDib(null, 0, 0);
+        P002::Module1.GlobalFree(h);
+        Assert.Equal(new byte[] { 0x20, 0x10, 0, 0 }, rows);
+    }
+
     // Error paths: a missing source writes nothing; a source of the other type than the one set is refused.
     [Fact]
     public void MissingOrWrongTypeSourceIsRefused()

@@ -1343,7 +1343,12 @@ internal partial class Module1
                 {
                     skip--;
                     var rc = readRow(fs, buf);
-                    if (rc != 1) return rc;
+                    if (rc != 1)
+                    {
+                        GlobalUnlock(GlobalHandle(buf));
+                        GlobalFree(GlobalHandle(buf));
+                        return rc;
+                    }
                 } while (skip != 0);
 
                 GlobalUnlock(GlobalHandle(buf));
@@ -2188,8 +2193,8 @@ internal partial class Module1
         }
         else
         {
-            ml = mb;
-            mi = mb >= nq ? 0 : nq - mb;
+            ml = -mb;
+            mi = ml >= nq ? 0 : nq - ml;
             nc = 0;
         }
 
@@ -3400,13 +3405,14 @@ internal partial class Module1
         {
             unlockDialog(pv);
             var capacity = nneed + *(int*)((int)pv + 12) + 1024;
-            *(int*)((int)pv + 8) = capacity;
             var memory = GlobalReAlloc((void*)*(int*)pv, (uint)capacity, 66U);
-            *(int*)pv = (int)memory;
             if (memory == null)
             {
                 return null;
             }
+
+            *(int*)((int)pv + 8) = capacity;
+            *(int*)pv = (int)memory;
         }
 
         var p = (sbyte*)lockDialog(pv);
