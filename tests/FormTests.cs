@@ -20,9 +20,7 @@ public class FormTests
         output.Text = System.IO.Path.GetTempFileName();
         go.PerformClick();
         Assert.StartsWith("Error (", form.Controls["ResultText"].Text);
-        // Form1 keeps the HDC of its Graphics for its lifetime; Mono's finalizer throws on a held HDC.
-        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-        var g = (System.Drawing.Graphics)typeof(PclPdf_Net64.Form1).GetField("g", flags).GetValue(form);
-        g.ReleaseHdc((System.IntPtr)typeof(PclPdf_Net64.Form1).GetField("hdc", flags).GetValue(form));
+        // Closing releases the HDC that Form1's Graphics holds for its lifetime (Mono's finalizer throws on a held HDC).
+        form.Close();
     }
 }

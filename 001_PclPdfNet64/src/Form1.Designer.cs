@@ -11,6 +11,12 @@ namespace PclPdf_Net64
             {
                 components.Dispose();
             }
+            if (disposing && g != null)
+            {
+                g.ReleaseHdc(hdc);
+                g.Dispose();
+                g = null;
+            }
             base.Dispose(disposing);
         }
 
