@@ -543,6 +543,8 @@ internal unsafe partial class Module1
                 InsertStringSorted(ph, str);
                 return 1;
             }
+
+            free(str);
         }
 
         return 0;
@@ -1851,13 +1853,14 @@ internal unsafe partial class Module1
         {
             UnlockTemplate(pv);
             int capacity = nneed + *(int*)((byte*)pv + 12) + 1024;
-            *(int*)((byte*)pv + 8) = capacity;
             void* memory = GlobalReAlloc((void*)*(int*)pv, (uint)capacity, 66u);
-            *(int*)pv = (int)memory;
             if (null == memory)
             {
                 return null;
             }
+
+            *(int*)((byte*)pv + 8) = capacity;
+            *(int*)pv = (int)memory;
         }
 
         sbyte* space = (sbyte*)LockTemplate(pv);
