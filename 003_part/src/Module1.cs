@@ -2316,13 +2316,13 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
             Module1.unlockTemplate(pv);
             void* pv4;
             int n5 = nneed + *(int*)((byte*)pv + 12) + 1024;
-            *(int*)((byte*)pv + 8) = n5;
             pv4 = GlobalReAlloc((void*)(uint)(*(int*)pv), ((uint)(n5)), 66);
-            *(int*)pv = ((int)(pv4));
             if (null == pv4)
             {
                 return null;
             }
+            *(int*)((byte*)pv + 8) = n5;
+            *(int*)pv = ((int)(pv4));
         }
         pc2 = ((sbyte*)(Module1.lockTemplate(pv)));
         if (null != pc2)
