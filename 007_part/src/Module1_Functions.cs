@@ -1251,7 +1251,10 @@ internal unsafe partial class Module1
         {
             for (olnodeR* child = (olnodeR*)*(int*)((nint)p + 12); child != null; child = (olnodeR*)*(int*)((nint)child + 4))
             {
-                outlineCount(writer, child);
+                if (outlineCount(writer, child) == 0)
+                {
+                    return 0;
+                }
                 if (*(int*)((nint)child + 40) != 0 || *(int*)((nint)child + 24) != 0)
                 {
                     *(int*)((nint)p + 24) = *(int*)((nint)p + 24) + 1;
@@ -3224,13 +3227,13 @@ internal unsafe partial class Module1
         {
             unlockTemplate(pv);
             int capacity = nneed + *(int*)((nint)pv + 12) + 1024;
-            *(int*)((nint)pv + 8) = capacity;
             void* memory = GlobalReAlloc((void*)*(int*)pv, (uint)capacity, 66u);
-            *(int*)pv = (int)memory;
             if (memory == null)
             {
                 return null;
             }
+            *(int*)((nint)pv + 8) = capacity;
+            *(int*)pv = (int)memory;
         }
         sbyte* block = (sbyte*)lockTemplate(pv);
         if (block != null)
