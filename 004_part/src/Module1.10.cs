@@ -926,15 +926,13 @@ internal partial class Module1
             inmemdlgUnlock(pv);
             void *tmp;
             int tmpLoc = nneed + *(int*)((byte*)pv + 12) + 0x400;
-            *(int*)((byte*)pv + 8) = tmpLoc;
-            // The new handle overwrites the old one even when it is null, so on failure the old
-            // block can no longer be reached through this handle.
             tmp = GlobalReAlloc(*(void**)pv, (uint)tmpLoc, 0x42u);
-            *(void**)pv = tmp;
             if (0 == (nint)tmp)
             {
                 return null;
             }
+            *(int*)((byte*)pv + 8) = tmpLoc;
+            *(void**)pv = tmp;
         }
         ppt = (sbyte*)inmemdlgLock(pv);
         if (ppt != null)
