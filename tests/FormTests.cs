@@ -3,7 +3,7 @@ using Xunit;
 
 public class FormTests
 {
-    // J1: the form that My.MyProject.Forms creates carries the controls Form1.Designer.cs wires.
+    // The form that My.MyProject.Forms creates carries the controls Form1.Designer.cs wires.
     [Fact]
     public void StartFormHoldsInputOutputAndConvert()
     {

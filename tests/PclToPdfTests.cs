@@ -20,7 +20,7 @@ public class PclToPdfTests
         }
     }
 
-    // J2: two pages of text and raster blocks (rows plain and PackBits) become a two-page PDF
+    // Two pages of text and raster blocks (rows plain and PackBits) become a two-page PDF
     // that a reader opens, with the text and the images in it.
     [Fact]
     public void ConvertPclToPdfWritesTextPagesAndTheRasterImage()
@@ -54,7 +54,7 @@ public class PclToPdfTests
         Directory.Delete(dir, true);
     }
 
-    // J2 on J5's output: a two-page G4 TIFF made PCL by 002's writer (a PJL header, rows in modes 1, 2
+    // The image converter's PCL output: a two-page G4 TIFF made PCL by 002's writer (a PJL header, rows in modes 1, 2
     // and 3; run behind the run-code check, as ImageConvertTests) becomes a two-page PDF, black where
     // the TIFF is black (at 200 dpi the image starts 50 pixels right of the edge, 100 below).
     [Fact]
