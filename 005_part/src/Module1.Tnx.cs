@@ -7,20 +7,20 @@ using System.Text;
 internal unsafe partial class Module1
 {
     // The dumper: failed flag, last message, the TNX file being read and the listing being written.
-    internal static int mf;
-    internal static sbyte* lg;
-    internal static _iobuf* lx;
-    internal static _iobuf* lo;
+    internal static int tnxFailed;
+    internal static sbyte* tnxMessage;
+    internal static _iobuf* tnxFile;
+    internal static _iobuf* tnxListing;
 
     // Text layout settings: target resolution, word-gap thresholds and rule mask, units per inch, y
     // bucket size and offset.
-    internal static int mu;
-    internal static int lu;
-    internal static int nm;
-    internal static int ne;
-    internal static int nr;
-    internal static int ns;
-    internal static int nu;
+    internal static int targetDpi;
+    internal static int gapLimit;
+    internal static int gapPercent;
+    internal static int gapRuleMask;
+    internal static int unitsPerInch;
+    internal static int yBucketSize;
+    internal static int yBucketOffset;
 
     /// <summary>
     /// A TNX file holds the string lists of a document's pages, little-endian: the signature "TNX"
@@ -47,22 +47,22 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Opens pName as lx and checks the header and the page table. Returns 1 with lx open, or the 0
-    /// of FailWithMessage with lx closed.
+    /// Opens pName as tnxFile and checks the header and the page table. Returns 1 with tnxFile open, or the 0
+    /// of FailWithMessage with tnxFile closed.
     /// </summary>
     internal static int TnxOpen(sbyte* pName, uint* rpages, uint* rtable, ushort* rdpi)
     {
-        mf = 0;
-        lg = null;
-        lx = fopen(pName, TnxReadMode);
-        if (null == lx)
+        tnxFailed = 0;
+        tnxMessage = null;
+        tnxFile = fopen(pName, TnxReadMode);
+        if (null == tnxFile)
         {
             return FailWithMessage(TnxMsgOpen);
         }
 
         uint sig;
         ushort version;
-        if (0 == ReadU32(lx, &sig) || 0 != strncmp((sbyte*)&sig, TnxSignature, 4u) || 0 == ReadU16(lx, &version) || 0 == ReadU16(lx, rdpi) || 0 == ReadU32(lx, rpages) || 0 == ReadU32(lx, rtable))
+        if (0 == ReadU32(tnxFile, &sig) || 0 != strncmp((sbyte*)&sig, TnxSignature, 4u) || 0 == ReadU16(tnxFile, &version) || 0 == ReadU16(tnxFile, rdpi) || 0 == ReadU32(tnxFile, rpages) || 0 == ReadU32(tnxFile, rtable))
         {
             return FailWithMessage(TnxMsgFormat);
         }
@@ -72,18 +72,18 @@ internal unsafe partial class Module1
             return FailWithMessage(TnxMsgVersion);
         }
 
-        vfseek(lx, 0u, 2);
-        uint size = vftell(lx);
+        vfseek(tnxFile, 0u, 2);
+        uint size = vftell(tnxFile);
         if (*rtable < 16u || *rtable > size || *rpages > (size - *rtable) / 4u)
         {
             return FailWithMessage(TnxMsgPages);
         }
 
-        vfseek(lx, *rtable, 0);
+        vfseek(tnxFile, *rtable, 0);
         for (uint page = 0; page < *rpages; ++page)
         {
             uint offset;
-            if (0 == ReadU32(lx, &offset) || offset < 16u || offset > size - 4u)
+            if (0 == ReadU32(tnxFile, &offset) || offset < 16u || offset > size - 4u)
             {
                 return FailWithMessage(TnxMsgPages);
             }
@@ -103,8 +103,8 @@ internal unsafe partial class Module1
             return 0;
         }
 
-        fclose(lx);
-        lx = null;
+        fclose(tnxFile);
+        tnxFile = null;
         *pr_npages = (int)pages;
         return 1;
     }
@@ -141,7 +141,7 @@ internal unsafe partial class Module1
         ushort dpi;
         if (0 != TnxOpen(argv[1], &pages, &table, &dpi))
         {
-            if (argc > 2 && null == (lo = fopen(argv[2], TnxWriteMode)))
+            if (argc > 2 && null == (tnxListing = fopen(argv[2], TnxWriteMode)))
             {
                 FailWithMessage(TnxMsgOutput);
             }
@@ -149,14 +149,14 @@ internal unsafe partial class Module1
             {
                 TnxPut(string.Format("{0}: {1} pages, {2} dpi\n", new string(argv[1]), pages, dpi));
                 sbyte* text = (sbyte*)malloc(65536u);
-                for (uint page = 0; page < pages && 0 == mf; ++page)
+                for (uint page = 0; page < pages && 0 == tnxFailed; ++page)
                 {
                     uint offset;
                     uint count;
-                    vfseek(lx, table + page * 4u, 0);
-                    ReadU32(lx, &offset);
-                    vfseek(lx, offset, 0);
-                    if (0 == ReadU32(lx, &count))
+                    vfseek(tnxFile, table + page * 4u, 0);
+                    ReadU32(tnxFile, &offset);
+                    vfseek(tnxFile, offset, 0);
+                    if (0 == ReadU32(tnxFile, &count))
                     {
                         FailWithMessage(TnxMsgShort);
                         break;
@@ -168,7 +168,7 @@ internal unsafe partial class Module1
                         uint x, y, finx;
                         ushort width, height, hmi, length;
                         sbyte dir;
-                        if (0 == ReadU32(lx, &x) || 0 == ReadU32(lx, &y) || 0 == ReadU32(lx, &finx) || 0 == ReadU16(lx, &width) || 0 == ReadU16(lx, &height) || 0 == ReadU16(lx, &hmi) || 0 == ReadU8(lx, &dir) || 0 == ReadU16(lx, &length) || fread(text, 1u, length, lx) != length)
+                        if (0 == ReadU32(tnxFile, &x) || 0 == ReadU32(tnxFile, &y) || 0 == ReadU32(tnxFile, &finx) || 0 == ReadU16(tnxFile, &width) || 0 == ReadU16(tnxFile, &height) || 0 == ReadU16(tnxFile, &hmi) || 0 == ReadU8(tnxFile, &dir) || 0 == ReadU16(tnxFile, &length) || fread(text, 1u, length, tnxFile) != length)
                         {
                             FailWithMessage(TnxMsgShort);
                             break;
@@ -182,18 +182,18 @@ internal unsafe partial class Module1
             }
         }
 
-        if (0 != mf)
+        if (0 != tnxFailed)
         {
-            Console.Error.WriteLine("tnxdump: " + new string(lg));
+            Console.Error.WriteLine("tnxdump: " + new string(tnxMessage));
             return 1;
         }
 
-        fclose(lx);
-        lx = null;
-        if (null != lo)
+        fclose(tnxFile);
+        tnxFile = null;
+        if (null != tnxListing)
         {
-            fclose(lo);
-            lo = null;
+            fclose(tnxListing);
+            tnxListing = null;
         }
 
         return 0;
@@ -201,13 +201,13 @@ internal unsafe partial class Module1
 
     internal static void TnxPut(string s)
     {
-        if (null == lo)
+        if (null == tnxListing)
         {
             Console.Out.Write(s);
         }
         else
         {
-            TnxWrite(lo, s);
+            TnxWrite(tnxListing, s);
         }
     }
 
@@ -224,7 +224,7 @@ internal unsafe partial class Module1
     /// Debold test: other is an overstruck copy of p, with the same text at an x and y within tol.
     /// other is null past the end of the list.
     /// </summary>
-    internal static int xt(txoStrR* other, txoStrR* p, int tol)
+    internal static int IsDeboldCopy(txoStrR* other, txoStrR* p, int tol)
     {
         if (null == other)
         {
@@ -246,7 +246,7 @@ internal unsafe partial class Module1
     /// Prepares a search: the extents [8]..[11] (left, top, right and bottom edges) and a clear
     /// result [12]..[18].
     /// </summary>
-    internal static void xy(txGridSrchR* pGrid)
+    internal static void PrepareGridSearch(txGridSrchR* pGrid)
     {
         int* g = (int*)pGrid;
         int count = 0;
@@ -281,7 +281,7 @@ internal unsafe partial class Module1
     /// Estimates the x pitch: the smallest width per character of the strings no higher than
     /// maxCellHeight, rounded when bRound is set. 0 when there is none.
     /// </summary>
-    internal static int xz(txGridSrchR* pGrid, int maxCellHeight, int bRound)
+    internal static int EstimatePitchX(txGridSrchR* pGrid, int maxCellHeight, int bRound)
     {
         int best = 0;
         for (byte* s = (byte*)*(int*)pGrid; null != s; s = (byte*)*(int*)s)
@@ -306,7 +306,7 @@ internal unsafe partial class Module1
     /// Tries cols x rows cells over the extents: sets the cell size, the origin at the top left
     /// edge and the counts, and returns 1 when every string lies on the grid.
     /// </summary>
-    internal static int yg(txGridSrchR* pGrid, int cols, int rows)
+    internal static int TryGridSize(txGridSrchR* pGrid, int cols, int rows)
     {
         int* g = (int*)pGrid;
         if (cols <= 0 || rows <= 0)
@@ -328,7 +328,7 @@ internal unsafe partial class Module1
         g[17] = cols;
         g[18] = rows;
         int badRow;
-        return ye(pGrid, &badRow);
+        return TestGridFit(pGrid, &badRow);
     }
 
     /// <summary>
@@ -336,7 +336,7 @@ internal unsafe partial class Module1
     /// cover as many columns as it has characters, and not share its row with another line or
     /// overlap the string before it. Returns 1, or 0 with the row of the first string that fails.
     /// </summary>
-    internal static int ye(txGridSrchR* pGrid, int* rBadRow)
+    internal static int TestGridFit(txGridSrchR* pGrid, int* rBadRow)
     {
         int* g = (int*)pGrid;
         int lastRow = -1;
@@ -372,7 +372,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Lists each distinct y of the strings, with its grid row once a cell height is set.
     /// </summary>
-    internal static void yc(txGridSrchR* pGrid, _iobuf* fdst)
+    internal static void ListGridY(txGridSrchR* pGrid, _iobuf* fdst)
     {
         int count = 0;
         int lastY = 0;

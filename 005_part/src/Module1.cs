@@ -270,18 +270,18 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe int FailWithMessage(sbyte* str)
     {
-        mf = 1;
-        lg = str;
-        if (null != lx)
+        tnxFailed = 1;
+        tnxMessage = str;
+        if (null != tnxFile)
         {
-            fclose(lx);
-            lx = null;
+            fclose(tnxFile);
+            tnxFile = null;
         }
 
-        if (null != lo)
+        if (null != tnxListing)
         {
-            fclose(lo);
-            lo = null;
+            fclose(tnxListing);
+            tnxListing = null;
         }
 
         return 0;
@@ -306,31 +306,31 @@ internal unsafe partial class Module1
 
     internal static int ScaleValue(int v, int dv)
     {
-        // Adds half the divisor before dividing, so non-negative values round to nearest: mu =
+        // Adds half the divisor before dividing, so non-negative values round to nearest: targetDpi =
         // 300, v = 10, dv = 72 gives 3036 / 72 = 42. dv must not be zero.
-        return (mu * v + dv / 2) / dv;
+        return (targetDpi * v + dv / 2) / dv;
     }
 
     internal static unsafe int IsGapBreak(int dist, FontStrT* pF)
     {
-        // Bit 2 is set when the gap is wider than lu. Bit 1 is set when the gap is wider than nm
+        // Bit 2 is set when the gap is wider than gapLimit. Bit 1 is set when the gap is wider than gapPercent
         // percent of the font's int at offset 16.
         int flags = 0;
-        if (dist > lu)
+        if (dist > gapLimit)
         {
             flags = 2;
         }
 
-        if (dist > *(int*)((byte*)pF + 16) * nm / 100)
+        if (dist > *(int*)((byte*)pF + 16) * gapPercent / 100)
         {
             flags |= 1;
         }
 
-        // ne selects which bits matter. If ne has bit 4, every selected condition must hold;
-        // otherwise any one of them is enough. With ne = 7 both gaps are required; with ne = 3
+        // gapRuleMask selects which bits matter. If gapRuleMask has bit 4, every selected condition must hold;
+        // otherwise any one of them is enough. With gapRuleMask = 7 both gaps are required; with gapRuleMask = 3
         // either one breaks.
-        int masked = (flags | 4) & ne;
-        return (0 != (masked & 4) ? masked == ne : masked > 0) ? 1 : 0;
+        int masked = (flags | 4) & gapRuleMask;
+        return (0 != (masked & 4) ? masked == gapRuleMask : masked > 0) ? 1 : 0;
     }
 
     /// <summary>
@@ -442,7 +442,7 @@ internal unsafe partial class Module1
                     int nextX = *(int*)((byte*)next + 4);
                     int x = *(int*)((byte*)p + 4);
                     // With debold on, entries whose x is within tolerance are walked past rather
-                    // than stopped at. This puts p directly beside its near-duplicates so xt can
+                    // than stopped at. This puts p directly beside its near-duplicates so IsDeboldCopy can
                     // compare against them.
                     if (nextX > x && (*(int*)((byte*)ph + 16) == 0 || IsWithinTolerance(nextX, x, tol) == 0))
                     {
@@ -474,9 +474,9 @@ internal unsafe partial class Module1
                 }
             }
 
-            // When xt matches p against either neighbour, p and its text are freed. The caller
+            // When IsDeboldCopy matches p against either neighbour, p and its text are freed. The caller
             // must not touch p after this call.
-            if (0 != *(int*)((byte*)ph + 16) && (0 != xt(prev, p, *(int*)((byte*)ph + 12)) || 0 != xt(next, p, *(int*)((byte*)ph + 12))))
+            if (0 != *(int*)((byte*)ph + 16) && (0 != IsDeboldCopy(prev, p, *(int*)((byte*)ph + 12)) || 0 != IsDeboldCopy(next, p, *(int*)((byte*)ph + 12))))
             {
                 free((void*)*(int*)((byte*)p + 32));
                 free(p);
@@ -552,9 +552,9 @@ internal unsafe partial class Module1
 
     internal static int QuantizeY(int v)
     {
-        // With ns set, y values fall into buckets of ns offset by nu: nu = 5 and ns = 10 put y =
+        // With yBucketSize set, y values fall into buckets of yBucketSize offset by yBucketOffset: yBucketOffset = 5 and yBucketSize = 10 put y =
         // 14 in bucket 1 and y = 24 in bucket 2.
-        return ns != 0 ? (nu + v) / ns : v;
+        return yBucketSize != 0 ? (yBucketOffset + v) / yBucketSize : v;
     }
 
     /// <summary>
@@ -798,14 +798,14 @@ internal unsafe partial class Module1
 
     internal static int UnitsToInternal(int u)
     {
-        // Converts to a 7200-per-unit scale with rounding: nr = 300 and u = 30 give (216000 + 150)
-        // / 300 = 720. InternalToUnits maps 720 back to 30. nr must not be zero.
-        return (u * 7200 + nr / 2) / nr;
+        // Converts to a 7200-per-unit scale with rounding: unitsPerInch = 300 and u = 30 give (216000 + 150)
+        // / 300 = 720. InternalToUnits maps 720 back to 30. unitsPerInch must not be zero.
+        return (u * 7200 + unitsPerInch / 2) / unitsPerInch;
     }
 
     internal static int InternalToUnits(int i)
     {
-        return (nr * i + 3600) / 7200;
+        return (unitsPerInch * i + 3600) / 7200;
     }
 
     internal static unsafe int GridColumnOf(txGridSrchR* pGrid, int ival)
@@ -824,7 +824,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void tnxobjGridListY(txGridSrchR* pGrid, _iobuf* fdst)
     {
-        yc(pGrid, fdst);
+        ListGridY(pGrid, fdst);
     }
 
     internal static unsafe void UpdateGridCounts(txGridSrchR* pGrid)
@@ -850,20 +850,20 @@ internal unsafe partial class Module1
 
     internal static unsafe int tnxobjGridTest(txGridSrchR* pGrid, int* rbadrow)
     {
-        xy(pGrid);
+        PrepareGridSearch(pGrid);
         *((int*)pGrid + 13) = *((int*)pGrid + 5);
         *((int*)pGrid + 14) = *((int*)pGrid + 6);
         UpdateGridCounts(pGrid);
-        return ye(pGrid, rbadrow);
+        return TestGridFit(pGrid, rbadrow);
     }
 
     internal static unsafe int tnxobjGridSearch(txGridSrchR* pGrid)
     {
-        xy(pGrid);
+        PrepareGridSearch(pGrid);
 
         // The x step uses the estimate, capped at int 5, or falls back to int 2 when no estimate
         // is found. The step and ints 1, 3 and 6 are used as divisors below and must be nonzero.
-        int estimate = xz(pGrid, *((int*)pGrid + 6), 1);
+        int estimate = EstimatePitchX(pGrid, *((int*)pGrid + 6), 1);
         int* stepX = (int*)pGrid + 12;
         if (0 == estimate)
         {
@@ -910,7 +910,7 @@ internal unsafe partial class Module1
                 if (upCol <= maxCol)
                 {
                     tried = 1;
-                    found = yg(pGrid, upCol, row);
+                    found = TryGridSize(pGrid, upCol, row);
                     if (0 != found)
                     {
                         break;
@@ -920,7 +920,7 @@ internal unsafe partial class Module1
                 if (0 != offset && downCol >= minCol)
                 {
                     ++tried;
-                    found = yg(pGrid, downCol, row);
+                    found = TryGridSize(pGrid, downCol, row);
                     if (0 != found)
                     {
                         break;
