@@ -41,12 +41,12 @@ internal unsafe partial class Module1
         set { *(int*)((byte*)rcRunCode + 3816) = value; }
     }
 
-    internal static uint abf(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
+    internal static uint CommonAppDataFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
         return AppDataFileName(hModule, lpFilename, nSize, 0x23);
     }
 
-    internal static uint abg(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
+    internal static uint UserAppDataFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
         return AppDataFileName(hModule, lpFilename, nSize, 0x1A);
     }
@@ -123,7 +123,7 @@ internal unsafe partial class Module1
     /// Appends a DLGITEMTEMPLATE for a control of class cls (0x80 button, 0x82 static) with the
     /// style bits bstyle, and counts it in the header. Returns 1, or 0 when the template cannot grow.
     /// </summary>
-    internal static int abs(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id, int cls, int bstyle)
+    internal static int AddDialogItem(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id, int cls, int bstyle)
     {
         int titleLength = lstrlenA(pszTitle);
         int size = (2 * titleLength + 29) & ~3;

@@ -1564,7 +1564,7 @@ internal unsafe partial class Module1
 
     internal static unsafe uint appdataGetDataPathFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize, int bAsUser)
     {
-        return 0 != bAsUser ? abg(hModule, lpFilename, nSize) : abf(hModule, lpFilename, nSize);
+        return 0 != bAsUser ? UserAppDataFileName(hModule, lpFilename, nSize) : CommonAppDataFileName(hModule, lpFilename, nSize);
     }
 
     internal static int appdataDataPathAsUser()
@@ -1800,17 +1800,17 @@ internal unsafe partial class Module1
 
     internal static unsafe int inmemdlgAddButton(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id)
     {
-        return abs(pHandle, pR, pszTitle, id, 128, 0);
+        return AddDialogItem(pHandle, pR, pszTitle, id, 128, 0);
     }
 
     internal static unsafe int inmemdlgAddCheckBox(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id)
     {
-        return abs(pHandle, pR, pszTitle, id, 128, 3);
+        return AddDialogItem(pHandle, pR, pszTitle, id, 128, 3);
     }
 
     internal static unsafe int inmemdlgAddStatic(void* pHandle, tagRECT* pR, sbyte* pszTitle)
     {
-        return abs(pHandle, pR, pszTitle, -1, 130, 0);
+        return AddDialogItem(pHandle, pR, pszTitle, -1, 130, 0);
     }
 
     internal static unsafe void* LockTemplate(privR* pv)
