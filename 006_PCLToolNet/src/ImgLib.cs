@@ -39,13 +39,13 @@ internal static unsafe partial class Module1
 
     /// <summary>
     /// Turns the image's current page by angle (90, 180 or 270) with the program's rotation code: the
-    /// page is rendered (ws) and the turned DIB replaces the image's DIB (+28). 0 when the page can't
+    /// page is rendered (ImgManGetDib) and the turned DIB replaces the image's DIB (+28). 0 when the page can't
     /// be rendered or its depth is not 4, 8 or 24 bits.
     /// </summary>
     internal static int cug(CImgMan* pIM, int img, int angle, int flags)
     {
         void* hImage = (void*)(nint)img;
-        void* hDib = ws(pIM, hImage, 1, null);
+        void* hDib = ImgManGetDib(pIM, hImage, 1, null);
         if (null == hDib)
         {
             return 0;
@@ -87,7 +87,7 @@ internal static unsafe partial class Module1
         GlobalUnlock(hDib);
         GlobalFree(hDib);
         GlobalUnlock(hNew);
-        int* info = (int*)xp(pIM, hImage);
+        int* info = (int*)ImgManLockInfo(pIM, hImage);
         if (null == info)
         {
             GlobalFree(hNew);

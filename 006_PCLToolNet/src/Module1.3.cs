@@ -1071,7 +1071,7 @@ unsafe internal partial class Module1
         {
             if ((memory != null))
             {
-                imgMan = (CImgMan*)xr(memory);
+                imgMan = (CImgMan*)ImgManConstruct(memory);
             }
             else
             {
@@ -1367,7 +1367,7 @@ unsafe internal partial class Module1
 
     internal static int ImgManGetPageCount(CImgMan* imgMan, void* handle, int* pageCount)
     {
-        tagINTERNALINFO* info = xp(imgMan, handle);
+        tagINTERNALINFO* info = ImgManLockInfo(imgMan, handle);
         if ((info == null))
         {
             return 0;
@@ -1383,7 +1383,7 @@ unsafe internal partial class Module1
 
     internal static int ImgManSelectPage(CImgMan* imgMan, void* handle, int page)
     {
-        tagINTERNALINFO* info = xp(imgMan, handle);
+        tagINTERNALINFO* info = ImgManLockInfo(imgMan, handle);
         if ((info == null))
         {
             return 0;
@@ -1394,25 +1394,25 @@ unsafe internal partial class Module1
         // current page unchanged.
         if (((page >= 0) && (page < *(int*)((nint)info + 76))))
         {
-            status = xf(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), *(int*)((nint)info + 60));
+            status = ImgManDilReopen(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), *(int*)((nint)info + 60));
             if ((status == 1))
             {
-                status = xm(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), page);
+                status = ImgManDilSetPage(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), page);
                 if ((status == 1))
                 {
-                    wq(imgMan, handle, 1, 1, 1);
-                    xj(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), info);
+                    ImgManFreeCache(imgMan, handle, 1, 1, 1);
+                    ImgManDilGetInfo(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), info);
                 }
 
                 // Runs whenever cto succeeded, even if ctv failed. The page index is recorded in
                 // either case.
-                xg(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20));
+                ImgManDilCloseFile(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20));
                 *(int*)((nint)info + 80) = page;
             }
         }
         else
         {
-            xc(imgMan, 0, 16, *(int*)((nint)info + 24), *(int*)((nint)info + 20), 200);
+            ImgManSetError(imgMan, 0, 16, *(int*)((nint)info + 24), *(int*)((nint)info + 20), 200);
             status = 16;
         }
 
@@ -1423,6 +1423,6 @@ unsafe internal partial class Module1
 
     internal static void* ImgManOpen(CImgMan* imgMan, sbyte* path, sbyte* options)
     {
-        return xo(imgMan, path, null, null, options);
+        return ImgManOpenImage(imgMan, path, null, null, options);
     }
 }

@@ -5,7 +5,7 @@ internal partial class Module1
 {
 	internal static unsafe int JpgReadImage(CImgMan* imgMan, void* hImage)
 	{
-		int* info = (int*)xp(imgMan, hImage);
+		int* info = (int*)ImgManLockInfo(imgMan, hImage);
 		if (info == null)
 		{
 			return 0;
@@ -14,7 +14,7 @@ internal partial class Module1
 		int windowsHand = info[6];
 		if (windowsHand != -1)
 		{
-			xe(imgMan, windowsHand, info[5]);
+			ImgManDilClose(imgMan, windowsHand, info[5]);
 			info[6] = -1;
 		}
 
@@ -50,7 +50,7 @@ internal partial class Module1
 
 	internal static unsafe int SetImgParam(CImgMan* imgMan, void* hImage, uint param)
 	{
-		int* info = (int*)xp(imgMan, hImage);
+		int* info = (int*)ImgManLockInfo(imgMan, hImage);
 		if (info == null)
 		{
 			return 0;
@@ -63,17 +63,17 @@ internal partial class Module1
 
 	internal static unsafe void* GetDrawingImage(CImgMan* imgMan, void* hImage, tagRECT* rect, int flags)
 	{
-		return wt(imgMan, hImage, rect, 0u, flags);
+		return ImgManRenderRect(imgMan, hImage, rect, 0u, flags);
 	}
 
 	internal static unsafe void* GetSeparateImage(CImgMan* imgMan, void* hImage, tagRECT* rect, int flags)
 	{
-		return wt(imgMan, hImage, rect, 32u, flags);
+		return ImgManRenderRect(imgMan, hImage, rect, 32u, flags);
 	}
 
 	internal static unsafe tagBITMAPINFO* GetImgInfo(CImgMan* imgMan, void* hImage, int* bitsSize)
 	{
-		int* info = (int*)xp(imgMan, hImage);
+		int* info = (int*)ImgManLockInfo(imgMan, hImage);
 		if (info == null)
 		{
 			return null;

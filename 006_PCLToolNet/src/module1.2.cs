@@ -149,7 +149,7 @@ internal partial class Module1
         bool cua_ctor_ok = false;
         try {
             if (pIM != null) {
-                cua_result = xr(pIM);
+                cua_result = ImgManConstruct(pIM);
                 cua_ctor_ok = true;
             } else {
                 cua_result = null;

@@ -804,7 +804,7 @@ internal unsafe partial class Module1
         {
             return null;
         }
-        void* result = ws(man, image, 1, null);
+        void* result = ImgManGetDib(man, image, 1, null);
         ImgManClose(man, image);
         return result;
     }
@@ -825,7 +825,7 @@ internal unsafe partial class Module1
         CImgMan* man;
         try
         {
-            man = mem != null ? xr(mem) : null;
+            man = mem != null ? ImgManConstruct(mem) : null;
             constructed = true;
         }
         finally
@@ -1067,7 +1067,7 @@ internal unsafe partial class Module1
 
     internal static int ImgManGetPageCount(CImgMan* man, void* hImage, int* pageCount)
     {
-        tagINTERNALINFO* info = xp(man, hImage);
+        tagINTERNALINFO* info = ImgManLockInfo(man, hImage);
         if (info == null)
         {
             return 0;
@@ -1080,7 +1080,7 @@ internal unsafe partial class Module1
 
     internal static int ImgManSetPage(CImgMan* man, void* hImage, int page)
     {
-        tagINTERNALINFO* info = xp(man, hImage);
+        tagINTERNALINFO* info = ImgManLockInfo(man, hImage);
         if (info == null)
         {
             return 0;
@@ -1088,22 +1088,22 @@ internal unsafe partial class Module1
         int status;
         if (page >= 0 && page < *(int*)((byte*)info + 76))
         {
-            status = xf(man, *(int*)((byte*)info + 24), *(int*)((byte*)info + 20), *(int*)((byte*)info + 60));
+            status = ImgManDilReopen(man, *(int*)((byte*)info + 24), *(int*)((byte*)info + 20), *(int*)((byte*)info + 60));
             if (status == 1)
             {
-                status = xm(man, *(int*)((byte*)info + 24), *(int*)((byte*)info + 20), page);
+                status = ImgManDilSetPage(man, *(int*)((byte*)info + 24), *(int*)((byte*)info + 20), page);
                 if (status == 1)
                 {
-                    wq(man, hImage, 1, 1, 1);
-                    xj(man, *(int*)((byte*)info + 24), *(int*)((byte*)info + 20), info);
+                    ImgManFreeCache(man, hImage, 1, 1, 1);
+                    ImgManDilGetInfo(man, *(int*)((byte*)info + 24), *(int*)((byte*)info + 20), info);
                 }
-                xg(man, *(int*)((byte*)info + 24), *(int*)((byte*)info + 20));
+                ImgManDilCloseFile(man, *(int*)((byte*)info + 24), *(int*)((byte*)info + 20));
                 *(int*)((byte*)info + 80) = page;
             }
         }
         else
         {
-            xc(man, 0, 16, *(int*)((byte*)info + 24), *(int*)((byte*)info + 20), 200);
+            ImgManSetError(man, 0, 16, *(int*)((byte*)info + 24), *(int*)((byte*)info + 20), 200);
             status = 16;
         }
         GlobalUnlock(hImage);
@@ -1113,12 +1113,12 @@ internal unsafe partial class Module1
 
     internal static void* ImgManOpen(CImgMan* man, sbyte* name, sbyte* options)
     {
-        return xo(man, name, null, null, options);
+        return ImgManOpenImage(man, name, null, null, options);
     }
 
     internal static int ImgManClose(CImgMan* man, void* hImage)
     {
-        tagINTERNALINFO* info = xp(man, hImage);
+        tagINTERNALINFO* info = ImgManLockInfo(man, hImage);
         if (info == null)
         {
             return 0;
@@ -1126,7 +1126,7 @@ internal unsafe partial class Module1
         int handle = *(int*)((byte*)info + 24);
         if (handle != -1)
         {
-            xe(man, handle, *(int*)((byte*)info + 20));
+            ImgManDilClose(man, handle, *(int*)((byte*)info + 20));
             *(int*)((byte*)info + 24) = -1;
         }
         uint hBitmap = *(uint*)((byte*)info + 32);
@@ -1157,7 +1157,7 @@ internal unsafe partial class Module1
 
     internal static int ImgManSetFlags(CImgMan* man, void* hImage, uint flags)
     {
-        tagINTERNALINFO* info = xp(man, hImage);
+        tagINTERNALINFO* info = ImgManLockInfo(man, hImage);
         if (info == null)
         {
             return 0;
@@ -1169,17 +1169,17 @@ internal unsafe partial class Module1
 
     internal static void* ImgManRender(CImgMan* man, void* hImage, tagRECT* rect, int mode)
     {
-        return wt(man, hImage, rect, 0u, mode);
+        return ImgManRenderRect(man, hImage, rect, 0u, mode);
     }
 
     internal static void* ImgManRenderExtended(CImgMan* man, void* hImage, tagRECT* rect, int mode)
     {
-        return wt(man, hImage, rect, 32u, mode);
+        return ImgManRenderRect(man, hImage, rect, 32u, mode);
     }
 
     internal static tagBITMAPINFO* ImgManGetBitmapInfo(CImgMan* man, void* hImage, int* size)
     {
-        tagINTERNALINFO* info = xp(man, hImage);
+        tagINTERNALINFO* info = ImgManLockInfo(man, hImage);
         if (info == null)
         {
             return null;

@@ -4,7 +4,7 @@ internal unsafe partial class Module1
 {
     // CImgMan: +8 status, +12 last error, +16 the readers (DIL objects of 8 bytes: +0 index, +4 last error):
     // 0 TIFF, 1 BMP, 2 PCX, 3 JPEG.
-    internal static CImgMan* xr(CImgMan* man)
+    internal static CImgMan* ImgManConstruct(CImgMan* man)
     {
         *(int*)((byte*)man + 8) = 1;
         *(int*)((byte*)man + 12) = 0;
@@ -21,7 +21,7 @@ internal unsafe partial class Module1
         return (CImgDil*)((byte*)man + 16 + dil * 8);
     }
 
-    internal static tagINTERNALINFO* xp(CImgMan* man, void* hImage)
+    internal static tagINTERNALINFO* ImgManLockInfo(CImgMan* man, void* hImage)
     {
         tagINTERNALINFO* info = (hImage != null) ? (tagINTERNALINFO*)GlobalLock(hImage) : null;
         if (info == null)
@@ -33,7 +33,7 @@ internal unsafe partial class Module1
     }
 
     // tagINTERNALINFO (348 bytes): +60 points at the file name kept at +88, for reopening the file.
-    internal static void* xo(CImgMan* man, sbyte* name, void* p2, void* p3, sbyte* options)
+    internal static void* ImgManOpenImage(CImgMan* man, sbyte* name, void* p2, void* p3, sbyte* options)
     {
         _OFSTRUCT of;
         byte* head = stackalloc byte[128];
@@ -99,15 +99,15 @@ internal unsafe partial class Module1
         {
             info[88 + i] = (byte)name[i];
         }
-        xj(man, (int)hFile, dil, (tagINTERNALINFO*)info);
+        ImgManDilGetInfo(man, (int)hFile, dil, (tagINTERNALINFO*)info);
         *(int*)(info + 80) = 0;
-        xg(man, (int)hFile, dil);
+        ImgManDilCloseFile(man, (int)hFile, dil);
         GlobalUnlock(hImage);
         *(int*)((byte*)man + 8) = 1;
         return hImage;
     }
 
-    internal static int xf(CImgMan* man, int hFile, int dil, int name)
+    internal static int ImgManDilReopen(CImgMan* man, int hFile, int dil, int name)
     {
         CImgDil* d = ImgManDil(man, dil);
         if (dil == 3)
@@ -132,7 +132,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static int xm(CImgMan* man, int hFile, int dil, int page)
+    internal static int ImgManDilSetPage(CImgMan* man, int hFile, int dil, int page)
     {
         if (dil == 0)
         {
@@ -145,7 +145,7 @@ internal unsafe partial class Module1
         return DilSetPage(ImgManDil(man, dil), (void*)hFile, page);
     }
 
-    internal static int xj(CImgMan* man, int hFile, int dil, tagINTERNALINFO* info)
+    internal static int ImgManDilGetInfo(CImgMan* man, int hFile, int dil, tagINTERNALINFO* info)
     {
         switch (dil)
         {
@@ -160,7 +160,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static int xg(CImgMan* man, int hFile, int dil)
+    internal static int ImgManDilCloseFile(CImgMan* man, int hFile, int dil)
     {
         switch (dil)
         {
@@ -175,7 +175,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static int xe(CImgMan* man, int hFile, int dil)
+    internal static int ImgManDilClose(CImgMan* man, int hFile, int dil)
     {
         switch (dil)
         {
@@ -190,7 +190,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static int xc(CImgMan* man, int p1, int error, int hFile, int dil, int p5)
+    internal static int ImgManSetError(CImgMan* man, int p1, int error, int hFile, int dil, int p5)
     {
         *(int*)((byte*)man + 12) = error;
         return error;
@@ -211,9 +211,9 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void wq(CImgMan* man, void* hImage, int bDib, int bBitmap, int bMeta)
+    internal static void ImgManFreeCache(CImgMan* man, void* hImage, int bDib, int bBitmap, int bMeta)
     {
-        tagINTERNALINFO* info = xp(man, hImage);
+        tagINTERNALINFO* info = ImgManLockInfo(man, hImage);
         if (info == null)
         {
             return;
@@ -240,9 +240,9 @@ internal unsafe partial class Module1
     }
 
     // The current page as a packed DIB (header, palette, bottom-up rows) in a new global block.
-    internal static void* ws(CImgMan* man, void* hImage, int bWhole, tagSTATUS* status)
+    internal static void* ImgManGetDib(CImgMan* man, void* hImage, int bWhole, tagSTATUS* status)
     {
-        tagINTERNALINFO* info = xp(man, hImage);
+        tagINTERNALINFO* info = ImgManLockInfo(man, hImage);
         if (info == null)
         {
             return null;
@@ -264,11 +264,11 @@ internal unsafe partial class Module1
         byte* bits = dib + headSize;
         int hFile = *(int*)((byte*)info + 24);
         int dil = *(int*)((byte*)info + 20);
-        int result = xf(man, hFile, dil, *(int*)((byte*)info + 60));
+        int result = ImgManDilReopen(man, hFile, dil, *(int*)((byte*)info + 60));
         if (result == 1)
         {
             result = ImgManReadRows(man, hFile, dil, bits, 0u, (uint)height, (uint)stride);
-            xg(man, hFile, dil);
+            ImgManDilCloseFile(man, hFile, dil);
         }
         GlobalUnlock(hImage);
         if (result != 1)
@@ -293,9 +293,9 @@ internal unsafe partial class Module1
     }
 
     // A region of the current page (inclusive rectangle, whole page when null) as a packed DIB.
-    internal static void* wt(CImgMan* man, void* hImage, tagRECT* rect, uint flags, int mode)
+    internal static void* ImgManRenderRect(CImgMan* man, void* hImage, tagRECT* rect, uint flags, int mode)
     {
-        void* hFull = ws(man, hImage, 1, null);
+        void* hFull = ImgManGetDib(man, hImage, 1, null);
         if (hFull == null || rect == null)
         {
             return hFull;

@@ -75,7 +75,7 @@ internal unsafe partial class Module1
         {
             return null;
         }
-        void* hDib = ws(man, hImage, 1, null);
+        void* hDib = ImgManGetDib(man, hImage, 1, null);
         if (hDib == null)
         {
             ImgManClose(man, hImage);
@@ -443,7 +443,7 @@ internal unsafe partial class Module1
         int result = 0;
         if (*(uint*)data == 1112360019u && hImage != null && ImgManSetPage(man, hImage, iPage) == 1)
         {
-            void* hDib = ws(man, hImage, 1, null);
+            void* hDib = ImgManGetDib(man, hImage, 1, null);
             if (hDib != null)
             {
                 GlobalFree((void*)*(int*)((byte*)data + 8));
