@@ -1008,12 +1008,12 @@ unsafe internal partial class Module1
             case 1296450643U:
             case 1162232915U:
             case 1111835972U:
-                return tz(ptv, hData);
+                return PtvCloseMetafile(ptv, hData);
         }
 
         if ((signature == 1112360019U))
         {
-            return ud(ptv, hData);
+            return PtvCloseBitmap(ptv, hData);
         }
 
         return 0;
@@ -1110,7 +1110,7 @@ unsafe internal partial class Module1
             // before crk checks it. The result is 1 only if pages 1 to frompage-1 all pass;
             // frompage of 1 or less gives 1.
             sprintf(pnum, szFmt, page);
-            if ((vb(szName) == 0))
+            if ((FileExists(szName) == 0))
             {
                 return 0;
             }
@@ -1131,7 +1131,7 @@ unsafe internal partial class Module1
             do
             {
                 sprintf(pnum, szFmt, page);
-                if ((vb(szName) == 0))
+                if ((FileExists(szName) == 0))
                 {
                     break;
                 }

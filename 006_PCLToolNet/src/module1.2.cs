@@ -275,7 +275,7 @@ internal partial class Module1
             *pCount = 0;
         }
 
-        pImg = th(pPTV, pszName);
+        pImg = PtvOpenImage(pPTV, pszName);
         if (null != pImg)
         {
             rv = cqs(pPTV, pImg);

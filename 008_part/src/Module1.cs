@@ -555,9 +555,9 @@ internal unsafe partial class Module1
         case 1296450643u:
         case 1162232915u:
         case 1111835972u:
-            return ty(ptv, hWnd, hDC, hData, rcSize, bKeepAspect, bBorder);
+            return PtvShowMetafile(ptv, hWnd, hDC, hData, rcSize, bKeepAspect, bBorder);
         case 1112360019u:
-            return uc(ptv, hWnd, hDC, hData, rcSize, bKeepAspect, bBorder);
+            return PtvShowBitmap(ptv, hWnd, hDC, hData, rcSize, bKeepAspect, bBorder);
         default:
             return 0;
         }
@@ -574,9 +574,9 @@ internal unsafe partial class Module1
         case 1296450643u:
         case 1162232915u:
         case 1111835972u:
-            return tz(ptv, hData);
+            return PtvCloseMetafile(ptv, hData);
         case 1112360019u:
-            return ud(ptv, hData);
+            return PtvCloseBitmap(ptv, hData);
         default:
             return 0;
         }
@@ -844,7 +844,7 @@ internal unsafe partial class Module1
         for (int page = frompage - 1; page > 0; page--)
         {
             sprintf(pnum, szFmt, page);
-            if (vb(szName) == 0)
+            if (FileExists(szName) == 0)
             {
                 return page + 1;
             }
@@ -858,7 +858,7 @@ internal unsafe partial class Module1
         while (page > 0)
         {
             sprintf(pnum, szFmt, page);
-            if (vb(szName) == 0)
+            if (FileExists(szName) == 0)
             {
                 break;
             }
@@ -4083,7 +4083,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return tq(ptr, hData, hWnd, bResetPos);
+        return PtvInitScrollBars(ptr, hData, hWnd, bResetPos);
     }
 
     internal static int vpHandleScroll(void* hData, HWND__* hWnd, uint uMessage, ushort wScrollCode, ushort wPos)
@@ -4093,7 +4093,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return tr(ptr, hData, hWnd, uMessage, wScrollCode, wPos);
+        return PtvHandleScroll(ptr, hData, hWnd, uMessage, wScrollCode, wPos);
     }
 
     internal static void* vpOpenImage(sbyte* szName)
@@ -4103,7 +4103,7 @@ internal unsafe partial class Module1
         {
             return null;
         }
-        return th(ptr, szName);
+        return PtvOpenImage(ptr, szName);
     }
 
     internal static int vpShowImage(HWND__* hWnd, HDC__* hDC, void* hData, tagRECT rcPos, int bKeepAspect, int bBorder)
@@ -4123,7 +4123,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return tk(ptr, hWnd, hDC, hData, iLeft, iTop, iRight, iBottom, bKeepAspect, bBorder);
+        return PtvShowImageVB(ptr, hWnd, hDC, hData, iLeft, iTop, iRight, iBottom, bKeepAspect, bBorder);
     }
 
     internal static int vpCloseImage(void* hData)
@@ -4143,7 +4143,7 @@ internal unsafe partial class Module1
         {
             return null;
         }
-        return tt(ptr, szName);
+        return PtvOpenMetafile(ptr, szName);
     }
 
     internal static int vpShowMetafile(HWND__* hWnd, HDC__* hDC, void* hData, tagRECT rcPos, int bKeepAspect, int bBorder)
@@ -4153,7 +4153,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return ty(ptr, hWnd, hDC, hData, rcPos, bKeepAspect, bBorder);
+        return PtvShowMetafile(ptr, hWnd, hDC, hData, rcPos, bKeepAspect, bBorder);
     }
 
     internal static int vpCloseMetafile(void* hData)
@@ -4163,7 +4163,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return tz(ptr, hData);
+        return PtvCloseMetafile(ptr, hData);
     }
 
     internal static void* vpOpenBitmap(sbyte* szName)
@@ -4173,7 +4173,7 @@ internal unsafe partial class Module1
         {
             return null;
         }
-        return ub(ptr, szName);
+        return PtvOpenBitmap(ptr, szName);
     }
 
     internal static int vpShowBitmap(HWND__* hWnd, HDC__* hDC, void* hData, tagRECT rcPos, int bKeepAspect, int bBorder)
@@ -4183,7 +4183,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return uc(ptr, hWnd, hDC, hData, rcPos, bKeepAspect, bBorder);
+        return PtvShowBitmap(ptr, hWnd, hDC, hData, rcPos, bKeepAspect, bBorder);
     }
 
     internal static int vpCloseBitmap(void* hData)
@@ -4193,7 +4193,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return ud(ptr, hData);
+        return PtvCloseBitmap(ptr, hData);
     }
 
     internal static void* vpOpenDibHandle(void* hDib)
@@ -4203,7 +4203,7 @@ internal unsafe partial class Module1
         {
             return null;
         }
-        return ue(ptr, hDib);
+        return PtvOpenDibHandle(ptr, hDib);
     }
 
     internal static void* vpOpenMetaHandle(void* hMeta)
@@ -4213,7 +4213,7 @@ internal unsafe partial class Module1
         {
             return null;
         }
-        return ua(ptr, hMeta);
+        return PtvOpenMetaHandle(ptr, hMeta);
     }
 
     internal static int vpGetNumPages(void* hData)
@@ -4243,7 +4243,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return uh(ptr, hData, iPageNum);
+        return PtvGotoPage(ptr, hData, iPageNum);
     }
 
     internal static int vpSetOverlayFile(void* hData, sbyte* szName)
@@ -4253,7 +4253,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return ui(ptr, hData, szName);
+        return PtvSetOverlayFile(ptr, hData, szName);
     }
 
     internal static void vpSetOverlayOffset(void* hData, int iOffsetX, int iOffsetY)
@@ -4272,7 +4272,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return uk(ptr, hData, iAngle);
+        return PtvRotateImage(ptr, hData, iAngle);
     }
 
     internal static int vpCanRotateImage(void* hData, int iAngle)

@@ -7,21 +7,21 @@ internal unsafe partial class Module1
         return (CImgMan*)*(int*)ptv;
     }
 
-    internal static int vb(sbyte* szName)
+    internal static int FileExists(sbyte* szName)
     {
         _OFSTRUCT of;
         return (OpenFile(szName, &of, 16384u) != -1) ? 1 : 0;
     }
 
-    internal static void* th(CPtv* ptv, sbyte* szName)
+    internal static void* PtvOpenImage(CPtv* ptv, sbyte* szName)
     {
         byte* ext = stackalloc byte[260];
         GetFileExtension(ext, szName);
         if ((ext[0] | 32) == 'w' && (ext[1] | 32) == 'm' && (ext[2] | 32) == 'f' && ext[3] == 0 || (ext[0] | 32) == 'e' && (ext[1] | 32) == 'm' && (ext[2] | 32) == 'f' && ext[3] == 0)
         {
-            return tt(ptv, szName);
+            return PtvOpenMetafile(ptv, szName);
         }
-        return ub(ptv, szName);
+        return PtvOpenBitmap(ptv, szName);
     }
 
     // Fills size, resolution and the not-rotatable flag of a bitmap record from its DIB header.
@@ -67,7 +67,7 @@ internal unsafe partial class Module1
         return hData;
     }
 
-    internal static void* ub(CPtv* ptv, sbyte* szName)
+    internal static void* PtvOpenBitmap(CPtv* ptv, sbyte* szName)
     {
         CImgMan* man = PtvImgMan(ptv);
         void* hImage = ImgManOpen(man, szName, null);
@@ -96,7 +96,7 @@ internal unsafe partial class Module1
         return hData;
     }
 
-    internal static void* ue(CPtv* ptv, void* hDib)
+    internal static void* PtvOpenDibHandle(CPtv* ptv, void* hDib)
     {
         byte* bi = (byte*)GlobalLock(hDib);
         if (bi == null)
@@ -131,17 +131,17 @@ internal unsafe partial class Module1
         return hData;
     }
 
-    internal static void* tt(CPtv* ptv, sbyte* szName)
+    internal static void* PtvOpenMetafile(CPtv* ptv, sbyte* szName)
     {
         return PtvNewMetaImage(GetEnhMetaFileA(szName));
     }
 
-    internal static void* ua(CPtv* ptv, void* hMeta)
+    internal static void* PtvOpenMetaHandle(CPtv* ptv, void* hMeta)
     {
         return PtvNewMetaImage(CopyEnhMetaFileA((HENHMETAFILE__*)hMeta, null));
     }
 
-    internal static int tz(CPtv* ptv, void* hData)
+    internal static int PtvCloseMetafile(CPtv* ptv, void* hData)
     {
         byte* data = (byte*)GlobalLock(hData);
         if (data == null)
@@ -170,7 +170,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static int ud(CPtv* ptv, void* hData)
+    internal static int PtvCloseBitmap(CPtv* ptv, void* hData)
     {
         byte* data = (byte*)GlobalLock(hData);
         if (data == null)
@@ -238,7 +238,7 @@ internal unsafe partial class Module1
         SetRect(rcDraw, x, y, x + width, y + height);
     }
 
-    internal static int ty(CPtv* ptv, HWND__* hWnd, HDC__* hDC, void* hData, tagRECT rcSize, int bKeepAspect, int bBorder)
+    internal static int PtvShowMetafile(CPtv* ptv, HWND__* hWnd, HDC__* hDC, void* hData, tagRECT rcSize, int bKeepAspect, int bBorder)
     {
         byte* data = (byte*)GlobalLock(hData);
         if (data == null)
@@ -289,7 +289,7 @@ internal unsafe partial class Module1
         return (result != 0) ? 1 : 0;
     }
 
-    internal static int uc(CPtv* ptv, HWND__* hWnd, HDC__* hDC, void* hData, tagRECT rcSize, int bKeepAspect, int bBorder)
+    internal static int PtvShowBitmap(CPtv* ptv, HWND__* hWnd, HDC__* hDC, void* hData, tagRECT rcSize, int bKeepAspect, int bBorder)
     {
         byte* data = (byte*)GlobalLock(hData);
         if (data == null)
@@ -331,7 +331,7 @@ internal unsafe partial class Module1
         return result;
     }
 
-    internal static int tk(CPtv* ptv, HWND__* hWnd, HDC__* hDC, void* hData, short left, short top, short right, short bottom, int bKeepAspect, int bBorder)
+    internal static int PtvShowImageVB(CPtv* ptv, HWND__* hWnd, HDC__* hDC, void* hData, short left, short top, short right, short bottom, int bKeepAspect, int bBorder)
     {
         tagRECT rcSize;
         SetRect(&rcSize, left, top, right, bottom);
@@ -352,7 +352,7 @@ internal unsafe partial class Module1
         return (range > 0) ? range : 0;
     }
 
-    internal static int tq(CPtv* ptv, void* hData, HWND__* hWnd, int bResetPos)
+    internal static int PtvInitScrollBars(CPtv* ptv, void* hData, HWND__* hWnd, int bResetPos)
     {
         vpImageData* data = PtvLockImage(ptv, hData);
         if (data == null)
@@ -370,7 +370,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static int tr(CPtv* ptv, void* hData, HWND__* hWnd, uint uMessage, ushort wScrollCode, ushort wPos)
+    internal static int PtvHandleScroll(CPtv* ptv, void* hData, HWND__* hWnd, uint uMessage, ushort wScrollCode, ushort wPos)
     {
         if (uMessage != 276u && uMessage != 277u)
         {
@@ -431,7 +431,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static int uh(CPtv* ptv, void* hData, int iPage)
+    internal static int PtvGotoPage(CPtv* ptv, void* hData, int iPage)
     {
         vpImageData* data = PtvLockImage(ptv, hData);
         if (data == null)
@@ -458,7 +458,7 @@ internal unsafe partial class Module1
         return result;
     }
 
-    internal static int ui(CPtv* ptv, void* hData, sbyte* szName)
+    internal static int PtvSetOverlayFile(CPtv* ptv, void* hData, sbyte* szName)
     {
         vpImageData* data = PtvLockImage(ptv, hData);
         if (data == null)
@@ -470,7 +470,7 @@ internal unsafe partial class Module1
         {
             PtvCloseImage(ptv, (void*)old);
         }
-        void* hOverlay = (szName != null && *szName != 0) ? ub(ptv, szName) : null;
+        void* hOverlay = (szName != null && *szName != 0) ? PtvOpenBitmap(ptv, szName) : null;
         *(int*)((byte*)data + 396) = (int)hOverlay;
         if (hOverlay != null)
         {
@@ -480,7 +480,7 @@ internal unsafe partial class Module1
         return (hOverlay != null) ? 1 : 0;
     }
 
-    internal static int uk(CPtv* ptv, void* hData, int iAngle)
+    internal static int PtvRotateImage(CPtv* ptv, void* hData, int iAngle)
     {
         iAngle = (iAngle % 360 + 360) % 360;
         if (PtvCanRotateImage(ptv, hData, iAngle) == 0)
