@@ -6,11 +6,11 @@ using System.Runtime.InteropServices;
 // its directory reader, LZW context and row decoders are 008's.
 internal unsafe partial class Module1
 {
-    // The page's directory: 008's abd leaves the file there (and the byte order at tiff).
+    // The page's directory: 008's TifSeekDirectory leaves the file there (and the byte order at tiff).
     internal static int SeekToPage(int hfile, int nbase, int nPage, ushort* tiff)
     {
         var dil = stackalloc int[2];
-        var rc = abd((P008::CTifDil*)dil, hfile, nbase, nPage, tiff);
+        var rc = TifSeekDirectory((P008::CTifDil*)dil, hfile, nbase, nPage, tiff);
         return rc == 1 ? 1 : imdlFail(dil[1], rc);
     }
 
@@ -20,14 +20,14 @@ internal unsafe partial class Module1
         return rc;
     }
 
-    // 008's abc reads the directory at the file position (SeekToPage leaves the file there).
+    // 008's TifReadDirectory reads the directory at the file position (SeekToPage leaves the file there).
     internal static int ReadTiffHead(int hfile, tagTiffStruct* ts, int nbase)
     {
         var fs = (tagFileStruct*)((byte*)ts - 12);
         var dil = stackalloc int[2];
         int keep;
         var view = imdlTo008(fs, &keep);
-        var rc = abc((P008::CTifDil*)dil, hfile, (P008::tagTiffStruct*)((byte*)view + 12), nbase);
+        var rc = TifReadDirectory((P008::CTifDil*)dil, hfile, (P008::tagTiffStruct*)((byte*)view + 12), nbase);
         imdlFrom008(fs, keep);
         return rc == 1 ? 1 : imdlFail(dil[1], rc);
     }
@@ -56,11 +56,11 @@ internal unsafe partial class Module1
         return rc;
     }
 
-    // CCITT modified Huffman / Group 3 rows: 008's zq.
+    // CCITT modified Huffman / Group 3 rows: 008's unCCITTG3.
     internal static int auh(tagFileStruct* fs, byte* row, int width)
     {
         int keep;
-        var rc = zq(imdlTo008(fs, &keep), row, width);
+        var rc = unCCITTG3(imdlTo008(fs, &keep), row, width);
         imdlFrom008(fs, keep);
         return rc;
     }

@@ -520,10 +520,10 @@ internal partial class Module1
 		if (strip >= 0 && (uint)strip < (uint)fields[39])
 		{
 			fields[45] = strip;
-			result = abd(tifDil, fields[1], fields[2], strip, (ushort*)(fields + 3));
+			result = TifSeekDirectory(tifDil, fields[1], fields[2], strip, (ushort*)(fields + 3));
 			if (result == 1)
 			{
-				result = abc(tifDil, fields[1], (tagTiffStruct*)(fields + 3), fields[2]);
+				result = TifReadDirectory(tifDil, fields[1], (tagTiffStruct*)(fields + 3), fields[2]);
 			}
 
 			fields[44] = 0;
@@ -813,7 +813,7 @@ internal partial class Module1
 				{
 					fields[15] = 0;
 				}
-				result = zq(fs, scratch, fields[5]);
+				result = unCCITTG3(fs, scratch, fields[5]);
 				break;
 			}
 			case 3:
@@ -821,7 +821,7 @@ internal partial class Module1
 				{
 					fields[15] = 0;
 				}
-				return zq(fs, scratch, fields[5]);
+				return unCCITTG3(fs, scratch, fields[5]);
 			case 4:
 				if (fields[15] == 1)
 				{

@@ -1627,10 +1627,10 @@ internal unsafe partial class Module1
         if (page >= 0 && (uint)page < *(uint*)((byte*)fs + 156))
         {
             *(int*)((byte*)fs + 180) = page;
-            status = abd(dil, *(int*)((byte*)fs + 4), *(int*)((byte*)fs + 8), page, (ushort*)((byte*)fs + 12));
+            status = TifSeekDirectory(dil, *(int*)((byte*)fs + 4), *(int*)((byte*)fs + 8), page, (ushort*)((byte*)fs + 12));
             if (status == 1)
             {
-                status = abc(dil, *(int*)((byte*)fs + 4), (tagTiffStruct*)((byte*)fs + 12), *(int*)((byte*)fs + 8));
+                status = TifReadDirectory(dil, *(int*)((byte*)fs + 4), (tagTiffStruct*)((byte*)fs + 12), *(int*)((byte*)fs + 8));
             }
             *(int*)((byte*)fs + 176) = 0;
         }
@@ -1884,7 +1884,7 @@ internal unsafe partial class Module1
             {
                 *(int*)((byte*)fs + 60) = 0;
             }
-            result = zq(fs, scratch, *(int*)((byte*)fs + 20));
+            result = unCCITTG3(fs, scratch, *(int*)((byte*)fs + 20));
             break;
         }
         case 3u:
@@ -1892,7 +1892,7 @@ internal unsafe partial class Module1
             {
                 *(int*)((byte*)fs + 60) = 0;
             }
-            return zq(fs, scratch, *(int*)((byte*)fs + 20));
+            return unCCITTG3(fs, scratch, *(int*)((byte*)fs + 20));
         case 4u:
             if (*(int*)((byte*)fs + 60) == 1)
             {

@@ -116,7 +116,7 @@ internal unsafe partial class Module1
     }
 
     // Walks the directory chain to the page's IFD and leaves the file there; the byte order goes to *dir.
-    internal static int abd(CTifDil* dil, int fh, int hdrOff, int page, ushort* dir)
+    internal static int TifSeekDirectory(CTifDil* dil, int fh, int hdrOff, int page, ushort* dir)
     {
         byte* head = stackalloc byte[8];
         _llseek(fh, hdrOff, 0);
@@ -160,7 +160,7 @@ internal unsafe partial class Module1
     }
 
     // Reads the IFD at the file position into the tagTiffStruct at tagFileStruct+12.
-    internal static int abc(CTifDil* dil, int fh, tagTiffStruct* ts, int hdrOff)
+    internal static int TifReadDirectory(CTifDil* dil, int fh, tagTiffStruct* ts, int hdrOff)
     {
         byte* fs = (byte*)ts - 12;
         int order = *(ushort*)ts;
@@ -814,7 +814,7 @@ internal unsafe partial class Module1
     }
 
     // CCITT Group 3: modified Huffman rows (compression 2), or T.4 rows after an EOL, 2-D when T4Options bit 0.
-    internal static int zq(tagFileStruct* fs, byte* buf, int nPix)
+    internal static int unCCITTG3(tagFileStruct* fs, byte* buf, int nPix)
     {
         int* refs = (int*)((byte*)fs + *(int*)((byte*)fs + 212) + 216);
         int* cur = refs + nPix + 4;
