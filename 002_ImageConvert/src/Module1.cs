@@ -3469,7 +3469,7 @@ internal partial class Module1
             while (num_bytes > *(int*)(src + 4))
             {
                 num_bytes -= *(int*)(src + 4);
-                abu(cinfo);
+                SourceFillBuffer(cinfo);
             }
 
             *(int*)src = *(int*)src + num_bytes;
@@ -3495,7 +3495,7 @@ internal partial class Module1
     internal static unsafe void start_input_pass(jpeg_decompress_struct* cinfo)
     {
         *(int*)((int)cinfo + 148) = 0;
-        ack(cinfo);
+        CoefStartIMCURow(cinfo);
     }
 
     internal static unsafe void start_output_pass(jpeg_decompress_struct* cinfo)
@@ -3503,10 +3503,10 @@ internal partial class Module1
         var coef = *(int*)((int)cinfo + 428);
         if (0 != *(int*)(coef + 16))
         {
-            if (0 != *(int*)((int)cinfo + 80) && 0 != acr(cinfo))
-                *(int*)(coef + 12) = nv;
+            if (0 != *(int*)((int)cinfo + 80) && 0 != CoefSmoothingOk(cinfo))
+                *(int*)(coef + 12) = CoefDecompressSmoothData;
             else
-                *(int*)(coef + 12) = nu;
+                *(int*)(coef + 12) = CoefDecompressData;
         }
 
         *(int*)((int)cinfo + 156) = 0;
@@ -3798,7 +3798,7 @@ internal partial class Module1
     {
         var cquantize = *(int*)((int)cinfo + 460);
         *(int*)((int)cinfo + 136) = *(int*)(cquantize + 16);
-        aeo(cinfo, *(int*)(cquantize + 20));
+        SelectColors(cinfo, *(int*)(cquantize + 20));
         *(int*)(cquantize + 28) = 1;
     }
 
@@ -3832,7 +3832,7 @@ internal partial class Module1
                 }
             }
 
-            if (odither == 0) odither = (int)afe(cinfo, nci);
+            if (odither == 0) odither = (int)MakeOrderedDitherArray(cinfo, nci);
 
             *(int*)(cquantize + 52 + i * 4) = odither;
         }
@@ -3910,7 +3910,7 @@ internal partial class Module1
                     *(int*)(sptr + 40) = 1;
                 }
 
-                *(int*)sptr = (int)agn(cinfo, 1, (uint)*(int*)(sptr + 8), (uint)*(int*)(sptr + 16));
+                *(int*)sptr = (int)AllocSarray(cinfo, 1, (uint)*(int*)(sptr + 8), (uint)*(int*)(sptr + 16));
                 *(int*)(sptr + 20) = *(int*)(mem + 80);
                 *(int*)(sptr + 24) = 0;
                 *(int*)(sptr + 28) = 0;
@@ -3936,7 +3936,7 @@ internal partial class Module1
                     *(int*)(bptr + 40) = 1;
                 }
 
-                *(int*)bptr = (int)ago(cinfo, 1, (uint)*(int*)(bptr + 8), (uint)*(int*)(bptr + 16));
+                *(int*)bptr = (int)AllocBarray(cinfo, 1, (uint)*(int*)(bptr + 8), (uint)*(int*)(bptr + 16));
                 *(int*)(bptr + 20) = *(int*)(mem + 80);
                 *(int*)(bptr + 24) = 0;
                 *(int*)(bptr + 28) = 0;
@@ -3950,7 +3950,7 @@ internal partial class Module1
         var pool = 1;
         do
         {
-            agw(cinfo, pool);
+            FreePool(cinfo, pool);
             pool--;
         } while (0 <= pool);
 

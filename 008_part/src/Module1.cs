@@ -3194,7 +3194,7 @@ internal unsafe partial class Module1
         while (num_bytes > *(int*)((byte*)src + 4))
         {
             num_bytes -= *(int*)((byte*)src + 4);
-            abu(cinfo);
+            SourceFillBuffer(cinfo);
         }
         *(int*)src += num_bytes;
         *(int*)((byte*)src + 4) -= num_bytes;
@@ -3231,7 +3231,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void jcopy_block_row(c.cv* input_row, c.cv* output_row, uint num_blocks)
+    internal static void jcopy_block_row(JBLOCK* input_row, JBLOCK* output_row, uint num_blocks)
     {
         memcpy(output_row, input_row, num_blocks * 128u);
     }
@@ -3244,7 +3244,7 @@ internal unsafe partial class Module1
     internal static void CoefStartInputPass(jpeg_decompress_struct* cinfo)
     {
         *(int*)((byte*)cinfo + 148) = 0;
-        ack(cinfo);
+        CoefStartIMCURow(cinfo);
     }
 
     internal static void CoefStartOutputPass(jpeg_decompress_struct* cinfo)
@@ -3252,13 +3252,13 @@ internal unsafe partial class Module1
         my_coef_controller_c* coef = *(my_coef_controller_c**)((byte*)cinfo + 428);
         if (*(int*)((byte*)coef + 16) != 0)
         {
-            if (*(int*)((byte*)cinfo + 80) != 0 && acr(cinfo) != 0)
+            if (*(int*)((byte*)cinfo + 80) != 0 && CoefSmoothingOk(cinfo) != 0)
             {
-                *(int*)((byte*)coef + 12) = nv;
+                *(int*)((byte*)coef + 12) = CoefDecompressSmoothData;
             }
             else
             {
-                *(int*)((byte*)coef + 12) = nu;
+                *(int*)((byte*)coef + 12) = CoefDecompressData;
             }
         }
         *(int*)((byte*)cinfo + 156) = 0;
@@ -3475,7 +3475,7 @@ internal unsafe partial class Module1
     internal static void HistogramPass(jpeg_decompress_struct* cinfo, byte** input_buf, byte** output_buf, int num_rows)
     {
         my_cquantizer_a* cquantize = *(my_cquantizer_a**)((byte*)cinfo + 460);
-        c.dh** histogram = (c.dh**)*(int*)((byte*)cquantize + 24);
+        hist1d** histogram = (hist1d**)*(int*)((byte*)cquantize + 24);
         uint width = (uint)(*(int*)((byte*)cinfo + 112));
         for (int row = 0; row < num_rows; row++)
         {
@@ -3770,7 +3770,7 @@ internal unsafe partial class Module1
     internal static void MapPixels(jpeg_decompress_struct* cinfo, byte** input_buf, byte** output_buf, int num_rows)
     {
         my_cquantizer_a* cquantize = *(my_cquantizer_a**)((byte*)cinfo + 460);
-        c.dh** histogram = (c.dh**)*(int*)((byte*)cquantize + 24);
+        hist1d** histogram = (hist1d**)*(int*)((byte*)cquantize + 24);
         uint width = (uint)(*(int*)((byte*)cinfo + 112));
         for (int row = 0; row < num_rows; row++)
         {
@@ -3787,7 +3787,7 @@ internal unsafe partial class Module1
                 ushort* cell = (ushort*)((byte*)*(int*)((byte*)histogram + c0 * 4) + c1 * 64 + c2 * 2);
                 if (*cell == 0)
                 {
-                    aer(cinfo, c0, c1, c2);
+                    FillInverseCmap(cinfo, c0, c1, c2);
                 }
                 *dst = (byte)(*cell - 1);
                 dst++;
@@ -3799,7 +3799,7 @@ internal unsafe partial class Module1
     {
         my_cquantizer_a* cquantize = *(my_cquantizer_a**)((byte*)cinfo + 460);
         *(int*)((byte*)cinfo + 136) = *(int*)((byte*)cquantize + 16);
-        aeo(cinfo, *(int*)((byte*)cquantize + 20));
+        SelectColors(cinfo, *(int*)((byte*)cquantize + 20));
         *(int*)((byte*)cquantize + 28) = 1;
     }
 
@@ -3842,7 +3842,7 @@ internal unsafe partial class Module1
             }
             if (table == null)
             {
-                table = afe(cinfo, colors);
+                table = MakeOrderedDitherArray(cinfo, colors);
             }
             *(int*)((byte*)cquantize + 52 + i * 4) = (int)table;
         }
@@ -3918,7 +3918,7 @@ internal unsafe partial class Module1
                     jpeg_open_backing_store(cinfo, (backing_store_struct*)((byte*)sptr + 48), *(int*)((byte*)sptr + 4) * *(int*)((byte*)sptr + 8));
                     *(int*)((byte*)sptr + 40) = 1;
                 }
-                *(int*)sptr = (int)agn(cinfo, 1, (uint)(*(int*)((byte*)sptr + 8)), (uint)(*(int*)((byte*)sptr + 16)));
+                *(int*)sptr = (int)AllocSarray(cinfo, 1, (uint)(*(int*)((byte*)sptr + 8)), (uint)(*(int*)((byte*)sptr + 16)));
                 *(int*)((byte*)sptr + 20) = *(int*)((byte*)mem + 80);
                 *(int*)((byte*)sptr + 24) = 0;
                 *(int*)((byte*)sptr + 28) = 0;
@@ -3940,7 +3940,7 @@ internal unsafe partial class Module1
                     jpeg_open_backing_store(cinfo, (backing_store_struct*)((byte*)bptr + 48), *(int*)((byte*)bptr + 4) * *(int*)((byte*)bptr + 8) * 128);
                     *(int*)((byte*)bptr + 40) = 1;
                 }
-                *(int*)bptr = (int)ago(cinfo, 1, (uint)(*(int*)((byte*)bptr + 8)), (uint)(*(int*)((byte*)bptr + 16)));
+                *(int*)bptr = (int)AllocBarray(cinfo, 1, (uint)(*(int*)((byte*)bptr + 8)), (uint)(*(int*)((byte*)bptr + 16)));
                 *(int*)((byte*)bptr + 20) = *(int*)((byte*)mem + 80);
                 *(int*)((byte*)bptr + 24) = 0;
                 *(int*)((byte*)bptr + 28) = 0;
@@ -3953,7 +3953,7 @@ internal unsafe partial class Module1
     {
         for (int pool = 1; pool >= 0; pool--)
         {
-            agw(cinfo, pool);
+            FreePool(cinfo, pool);
         }
         jpeg_free_small(cinfo, (void*)*(int*)((byte*)cinfo + 4), 84u);
         *(int*)((byte*)cinfo + 4) = 0;

@@ -5,9 +5,9 @@ internal unsafe partial class Module1
 
     // decompress_data / decompress_smooth_data: the coefficient controller's output methods, which the
     // fragment stores in its 32-bit method slot (coef + 12); the slot names them by number.
-    internal const int nu = 1;
+    internal const int CoefDecompressData = 1;
 
-    internal const int nv = 2;
+    internal const int CoefDecompressSmoothData = 2;
 
     internal static int jpeg_finish_decompress(jpeg_decompress_struct* cinfo)
     {
@@ -34,7 +34,7 @@ internal unsafe partial class Module1
         {
             return;
         }
-        agw(cinfo, 1);
+        FreePool(cinfo, 1);
         *(int*)((byte*)cinfo + 20) = (*(int*)((byte*)cinfo + 16) != 0) ? 200 : 100;
     }
 
@@ -49,7 +49,7 @@ internal unsafe partial class Module1
     }
 
     // fill_input_buffer: the next 4096 bytes of the file; a fake EOI marker at its end.
-    internal static int abu(jpeg_decompress_struct* cinfo)
+    internal static int SourceFillBuffer(jpeg_decompress_struct* cinfo)
     {
         byte* src = (byte*)*(int*)((byte*)cinfo + 24);
         byte* buffer = (byte*)*(int*)(src + 32);
@@ -67,7 +67,7 @@ internal unsafe partial class Module1
     }
 
     // start_iMCU_row.
-    internal static void ack(jpeg_decompress_struct* cinfo)
+    internal static void CoefStartIMCURow(jpeg_decompress_struct* cinfo)
     {
         byte* coef = (byte*)*(int*)((byte*)cinfo + 428);
         if (*(int*)((byte*)cinfo + 328) > 1)
@@ -84,7 +84,7 @@ internal unsafe partial class Module1
     }
 
     // smoothing_ok: progressive, all quantizers known, some AC coefficient bits still to come.
-    internal static int acr(jpeg_decompress_struct* cinfo)
+    internal static int CoefSmoothingOk(jpeg_decompress_struct* cinfo)
     {
         byte* coef = (byte*)*(int*)((byte*)cinfo + 428);
         int* coefBits = (int*)*(int*)((byte*)cinfo + 160);
@@ -144,7 +144,7 @@ internal unsafe partial class Module1
     }
 
     // alloc_sarray: numrows rows of samplesperrow samples, in chunks of rows.
-    internal static byte** agn(jpeg_common_struct* cinfo, int pool_id, uint samplesperrow, uint numrows)
+    internal static byte** AllocSarray(jpeg_common_struct* cinfo, int pool_id, uint samplesperrow, uint numrows)
     {
         byte* mem = (byte*)*(int*)((byte*)cinfo + 4);
         uint rowsperchunk = 1000000000u / samplesperrow;
@@ -166,13 +166,13 @@ internal unsafe partial class Module1
     }
 
     // alloc_barray: numrows rows of blocksperrow coefficient blocks.
-    internal static c.cv** ago(jpeg_common_struct* cinfo, int pool_id, uint blocksperrow, uint numrows)
+    internal static JBLOCK** AllocBarray(jpeg_common_struct* cinfo, int pool_id, uint blocksperrow, uint numrows)
     {
-        return (c.cv**)agn(cinfo, pool_id, blocksperrow * 128u, numrows);
+        return (JBLOCK**)AllocSarray(cinfo, pool_id, blocksperrow * 128u, numrows);
     }
 
     // free_pool: closes the image pool's backing stores, then frees the pool's large and small blocks.
-    internal static void agw(jpeg_common_struct* cinfo, int pool_id)
+    internal static void FreePool(jpeg_common_struct* cinfo, int pool_id)
     {
         byte* mem = (byte*)*(int*)((byte*)cinfo + 4);
         if (pool_id == 1)
@@ -213,7 +213,7 @@ internal unsafe partial class Module1
     }
 
     // make_odither_array: the 16x16 ordered-dither matrix scaled for ncolors.
-    internal static c.dl* afe(jpeg_decompress_struct* cinfo, int ncolors)
+    internal static c.dl* MakeOrderedDitherArray(jpeg_decompress_struct* cinfo, int ncolors)
     {
         int* odither = (int*)JpegPoolAlloc((jpeg_common_struct*)cinfo, 1, 1024u, 1);
         int den = 512 * (ncolors - 1);
@@ -236,7 +236,7 @@ internal unsafe partial class Module1
     }
 
     // select_colors: median cut of the histogram, each box's mean colour into the colormap.
-    internal static void aeo(jpeg_decompress_struct* cinfo, int desired_colors)
+    internal static void SelectColors(jpeg_decompress_struct* cinfo, int desired_colors)
     {
         box* boxlist = (box*)JpegPoolAlloc((jpeg_common_struct*)cinfo, 1, (uint)(desired_colors * 32), 1);
         int* first = (int*)boxlist;
@@ -289,7 +289,7 @@ internal unsafe partial class Module1
 
     // fill_inverse_cmap: the nearest colormap entry (plus one) for every cell of the 4x8x4 cell box
     // that holds the cell (c0, c1, c2).
-    internal static void aer(jpeg_decompress_struct* cinfo, int c0, int c1, int c2)
+    internal static void FillInverseCmap(jpeg_decompress_struct* cinfo, int c0, int c1, int c2)
     {
         byte* cquantize = (byte*)*(int*)((byte*)cinfo + 460);
         byte* histogram = (byte*)*(int*)(cquantize + 24);

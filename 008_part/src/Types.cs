@@ -117,16 +117,16 @@ public struct backing_store_struct { }
 [StructLayout(LayoutKind.Sequential, Size = 32)]
 public struct box { }
 
+// 64 coefficients.
+[StructLayout(LayoutKind.Sequential, Size = 128)]
+public struct JBLOCK { }
+
+// A row of 32 histogram cells.
+[StructLayout(LayoutKind.Sequential, Size = 64)]
+public struct hist1d { }
+
 namespace c
 {
-    // JBLOCK: 64 coefficients.
-    [StructLayout(LayoutKind.Sequential, Size = 128)]
-    public struct cv { }
-
-    // histogram cell row.
-    [StructLayout(LayoutKind.Sequential, Size = 2)]
-    public struct dh { }
-
     // ODITHER_MATRIX row.
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     public struct dl { }
