@@ -3999,7 +3999,7 @@ internal unsafe partial class Module1
 
     internal static CPtv* GetThreadPtv()
     {
-        CPtv* ptv = (sv != 0) ? (CPtv*)TlsGetValue(su) : null;
+        CPtv* ptv = (tlsAllocated != 0) ? (CPtv*)TlsGetValue(tlsIndex) : null;
         if (ptv == null)
         {
             CPtv* mem = (CPtv*)@new(8u);
@@ -4324,20 +4324,20 @@ internal unsafe partial class Module1
 
     internal static int mtdllPutLocal(int pLocal)
     {
-        lock (svLock)
+        lock (tlsLock)
         {
-            if (sv == 0)
+            if (tlsAllocated == 0)
             {
-                su = TlsAlloc();
-                if (su == uint.MaxValue)
+                tlsIndex = TlsAlloc();
+                if (tlsIndex == uint.MaxValue)
                 {
-                    sv = 0;
+                    tlsAllocated = 0;
                     return 0;
                 }
-                sv = 1;
+                tlsAllocated = 1;
             }
         }
-        int result = TlsSetValue(su, (void*)pLocal);
+        int result = TlsSetValue(tlsIndex, (void*)pLocal);
         return result;
     }
 }

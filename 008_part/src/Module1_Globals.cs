@@ -5,12 +5,12 @@ using System.Security;
 internal unsafe partial class Module1
 {
     // The thread-storage slot that holds each thread's CPtv, and whether it is allocated.
-    internal static uint su;
+    internal static uint tlsIndex;
 
-    internal static int sv;
+    internal static int tlsAllocated;
 
     // Taken while the slot is allocated, so that threads starting at once share one slot.
-    internal static readonly object svLock = new object();
+    internal static readonly object tlsLock = new object();
 
     [DllImport("msvcrt.dll", EntryPoint = "sprintf", CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
