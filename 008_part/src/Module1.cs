@@ -811,7 +811,7 @@ internal unsafe partial class Module1
 
     internal static void PtvSetBMViewStyle(CPtv* ptv, ePTVBMStyle style)
     {
-        if ((uint)(int)style <= 2u)
+        if ((uint)style <= 2u)
         {
             *(int*)((byte*)ptv + 4) = (int)style;
         }
