@@ -368,18 +368,18 @@ internal unsafe partial class Module1
                 font.Append(" /FontDescriptor " + descriptor + " 0 R");
             }
             font.Append(" >>\n");
-            if (byb(writer, id) == 0 || writeString(writer, font.ToString()) == 0 || byc(writer) == 0)
+            if (beginObject(writer, id) == 0 || writeString(writer, font.ToString()) == 0 || endObject(writer) == 0)
             {
                 return 0;
             }
-            if (descriptor != 0 && (byb(writer, descriptor) == 0 || writeString(writer, "<< /Type /FontDescriptor /FontName /" + name + " /Flags 32 /FontBBox [-500 -300 1500 1000] /ItalicAngle 0 /Ascent 900 /Descent -200 /CapHeight 700 /StemV 80" + (file != 0 ? " /FontFile2 " + file + " 0 R" : "") + " >>\n") == 0 || byc(writer) == 0))
+            if (descriptor != 0 && (beginObject(writer, descriptor) == 0 || writeString(writer, "<< /Type /FontDescriptor /FontName /" + name + " /Flags 32 /FontBBox [-500 -300 1500 1000] /ItalicAngle 0 /Ascent 900 /Descent -200 /CapHeight 700 /StemV 80" + (file != 0 ? " /FontFile2 " + file + " 0 R" : "") + " >>\n") == 0 || endObject(writer) == 0))
             {
                 return 0;
             }
             dict.Append(" /F" + inx + " " + id + " 0 R");
         }
         dict.Append(" >>\n");
-        return byb(writer, *(int*)((nint)writer + 84)) != 0 && writeString(writer, dict.ToString()) != 0 && byc(writer) != 0 ? 1 : 0;
+        return beginObject(writer, *(int*)((nint)writer + 84)) != 0 && writeString(writer, dict.ToString()) != 0 && endObject(writer) != 0 ? 1 : 0;
     }
 
     internal static unsafe int writePatternDict(CPdfWrite* writer)
@@ -390,7 +390,7 @@ internal unsafe partial class Module1
             dict.Append(" /P" + i + " " + *(int*)((nint)writer + i * 12 + 348996) + " 0 R");
         }
         dict.Append(" >>\n");
-        return byb(writer, *(int*)((nint)writer + 108)) != 0 && writeString(writer, dict.ToString()) != 0 && byc(writer) != 0 ? 1 : 0;
+        return beginObject(writer, *(int*)((nint)writer + 108)) != 0 && writeString(writer, dict.ToString()) != 0 && endObject(writer) != 0 ? 1 : 0;
     }
 
     internal static unsafe int buo(CPdfWrite* writer, int xres, int yres)
@@ -454,7 +454,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int buh(CPdfWrite* writer, int w, int h, int K, int bColor)
     {
-        if (bwm(writer, 0) == 0)
+        if (closeOpenImage(writer, 0) == 0)
         {
             return 0;
         }
@@ -493,7 +493,7 @@ internal unsafe partial class Module1
             dict.Append(" /Filter /FlateDecode");
         }
         dict.Append(" /Length " + *lenId + " 0 R >>\n");
-        if (byb(writer, *id) == 0 || writeString(writer, dict.ToString()) == 0 || bxf(writer) == 0)
+        if (beginObject(writer, *id) == 0 || writeString(writer, dict.ToString()) == 0 || beginStream(writer) == 0)
         {
             return failWithLastError(writer);
         }
@@ -619,12 +619,12 @@ internal unsafe partial class Module1
     {
         int lenId = 0;
         int globals = *(int*)((nint)writer + 1124);
-        if (bwm(writer, 0) == 0 || allocObjectId(writer, &lenId) == 0 || byb(writer, id) == 0)
+        if (closeOpenImage(writer, 0) == 0 || allocObjectId(writer, &lenId) == 0 || beginObject(writer, id) == 0)
         {
             return 0;
         }
         string dict = "<< /Type /XObject /Subtype /Image /Width " + width + " /Height " + height + " /ImageMask true /Decode [1 0] /Filter /JBIG2Decode" + (globals != 0 ? " /DecodeParms << /JBIG2Globals " + globals + " 0 R >>" : "") + " /Length " + lenId + " 0 R >>\n";
-        return writeString(writer, dict) != 0 && bxf(writer) != 0 && bxk(writer, p, nBytes) != 0 && writeLengthObject(writer, lenId) != 0 ? 1 : 0;
+        return writeString(writer, dict) != 0 && beginStream(writer) != 0 && writeStreamData(writer, p, nBytes) != 0 && writeLengthObject(writer, lenId) != 0 ? 1 : 0;
     }
 
     internal static unsafe int bub(CPdfWrite* writer, void* p, int nBytes, int width, int height, int ptX100, int ptY100, int resw, int resh)
@@ -731,14 +731,14 @@ internal unsafe partial class Module1
     {
         int inx = 0;
         int lenId = 0;
-        if (bwm(writer, 0) == 0 || usePattern(writer, refid, &inx) == 0 || allocObjectId(writer, &lenId) == 0)
+        if (closeOpenImage(writer, 0) == 0 || usePattern(writer, refid, &inx) == 0 || allocObjectId(writer, &lenId) == 0)
         {
             return failWithLastError(writer);
         }
         string x = formatHundredths(xstep100);
         string y = formatHundredths(ystep100);
         string dict = "<< /Type /Pattern /PatternType 1 /PaintType 1 /TilingType 1 /BBox [0 0 " + x + " " + y + "] /XStep " + x + " /YStep " + y + " /Resources << >> /Length " + lenId + " 0 R >>\n";
-        if (byb(writer, *(int*)((nint)writer + inx * 12 + 348996)) == 0 || writeString(writer, dict) == 0 || bxf(writer) == 0 || writeBytes(writer, content) == 0 || writeLengthObject(writer, lenId) == 0)
+        if (beginObject(writer, *(int*)((nint)writer + inx * 12 + 348996)) == 0 || writeString(writer, dict) == 0 || beginStream(writer) == 0 || writeBytes(writer, content) == 0 || writeLengthObject(writer, lenId) == 0)
         {
             return failWithLastError(writer);
         }

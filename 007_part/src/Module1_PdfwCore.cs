@@ -302,7 +302,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return btm(fj, fname);
+        return openDocument(fj, fname);
     }
 
     internal static unsafe int pdfwSetInfo(pdfInfoR* pInfo)
@@ -311,7 +311,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return btp(fj, pInfo);
+        return setDocInfo(fj, pInfo);
     }
 
     internal static unsafe int pdfwCloseDoc()
@@ -320,7 +320,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return btq(fj);
+        return closeDocument(fj);
     }
 
     internal static unsafe void pdfwDoneDoc()
@@ -355,7 +355,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return btv(fj);
+        return closePage(fj);
     }
 
     internal static unsafe int pdfwOpenOLNode(sbyte* desc, int bOpen)
@@ -676,7 +676,7 @@ internal unsafe partial class Module1
     {
         if (!(0 == (nint)fj))
         {
-            bus(fj, pszDext);
+            sysDate(fj, pszDext);
         }
     }
 
@@ -799,7 +799,7 @@ internal unsafe partial class Module1
     {
         if (!(0 == (nint)fj))
         {
-            bwd(fj, pPrefs);
+            setPreferences(fj, pPrefs);
         }
     }
 
@@ -1377,14 +1377,14 @@ internal unsafe partial class Module1
     {
         *(int*)((nint)writer + 1108) = 612;
         *(int*)((nint)writer + 1112) = 792;
-        return btr(writer);
+        return openPage(writer);
     }
 
     internal static unsafe int openPageDims(CPdfWrite* writer, int ptwidth, int ptheight)
     {
         *(int*)((nint)writer + 1108) = ptwidth;
         *(int*)((nint)writer + 1112) = ptheight;
-        return btr(writer);
+        return openPage(writer);
     }
 
     /// <summary>
@@ -1505,11 +1505,11 @@ internal unsafe partial class Module1
 
     internal static unsafe int addJBigGlobals(CPdfWrite* writer, void* p, int nBytes)
     {
-        if (bwm(writer, 0) == 0)
+        if (closeOpenImage(writer, 0) == 0)
         {
             return 0;
         }
-        if (byb(writer, *(int*)((nint)writer + 1124)) != 0 && byg(writer) != 0 && bxf(writer) != 0 && passBytes(writer, p, nBytes) != 0 && bxg(writer) != 0)
+        if (beginObject(writer, *(int*)((nint)writer + 1124)) != 0 && writeStreamDict(writer) != 0 && beginStream(writer) != 0 && passBytes(writer, p, nBytes) != 0 && endStreamObject(writer) != 0)
         {
             return 1;
         }
@@ -1549,7 +1549,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)((nint)writer + 352144) != 0)
         {
-            if (bxh(writer, p, nBytes) != 0)
+            if (deflateStreamBytes(writer, p, nBytes) != 0)
             {
                 return 1;
             }
@@ -1574,7 +1574,7 @@ internal unsafe partial class Module1
     internal static unsafe void appendNumberAndText(CPdfWrite* writer, sbyte** pd, int v100, sbyte* pcpy)
     {
         sbyte* end = *pd;
-        buw(writer, end, v100);
+        formatHundredthsInto(writer, end, v100);
         while (*end != 0)
         {
             end++;
@@ -1857,7 +1857,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int writeLengthObject(CPdfWrite* writer, int lenId)
     {
-        if (bxj(writer) != 0 && byc(writer) != 0 && byb(writer, lenId) != 0 && bzd(writer, getCurrentObjectNumber(writer)) != 0 && byc(writer) != 0)
+        if (endStream(writer) != 0 && endObject(writer) != 0 && beginObject(writer, lenId) != 0 && writeIntLine(writer, lastStreamLength(writer)) != 0 && endObject(writer) != 0)
         {
             return 1;
         }
@@ -1921,17 +1921,17 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Grows the table when inx is past its end. A slot holds 16 ids and overflows through bwt.
+    /// Grows the table when inx is past its end. A slot holds 16 ids and overflows through spillResourceSlot.
     /// Slot 0 also keeps a separate running count.
     /// </summary>
     internal static unsafe int addResourceId(CPdfWrite* writer, int inx, int id)
     {
-        if (inx >= *(int*)((nint)writer + 352064) && bws(writer) == 0)
+        if (inx >= *(int*)((nint)writer + 352064) && addResourceSlot(writer) == 0)
         {
             return 0;
         }
         nint entry = (nint)writer + inx * 76 + 1384;
-        if (*(int*)(entry + 4) >= 16 && bwt(writer, inx, 1) == 0)
+        if (*(int*)(entry + 4) >= 16 && spillResourceSlot(writer, inx, 1) == 0)
         {
             return 0;
         }
@@ -1969,7 +1969,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int writeStreamBytes(CPdfWrite* writer, void* p, int nbytes)
     {
-        return bxh(writer, p, nbytes);
+        return deflateStreamBytes(writer, p, nbytes);
     }
 
     internal static unsafe int passFontFile(CPdfWrite* writer, _iobuf* f, int oset, int flen, int bWin)
@@ -1993,21 +1993,21 @@ internal unsafe partial class Module1
 
     internal static unsafe int streamPassCallback(void* p, int nb, void* pThis)
     {
-        return bxh((CPdfWrite*)pThis, p, nb);
+        return deflateStreamBytes((CPdfWrite*)pThis, p, nb);
     }
 
     internal static unsafe int f_ustream_pass(void* p, int nb, void* pThis)
     {
-        return bxk((CPdfWrite*)pThis, p, nb);
+        return writeStreamData((CPdfWrite*)pThis, p, nb);
     }
 
     internal static unsafe int miscDebug(CPdfWrite* writer, sbyte* pszName, void* pStrm, int nStrm, void* pGlob, int nGlob)
     {
-        int ok = btm(writer, pszName);
+        int ok = openDocument(writer, pszName);
         reserveJBigGlobals(writer);
         if (ok != 0)
         {
-            ok = openPageDims(writer, 612, 792) != 0 && bub(writer, pStrm, nStrm, 2550, 3300, 0, 0, 300, 300) != 0 && btv(writer) != 0 && addJBigGlobals(writer, pGlob, nGlob) != 0 && btq(writer) != 0 ? 1 : 0;
+            ok = openPageDims(writer, 612, 792) != 0 && bub(writer, pStrm, nStrm, 2550, 3300, 0, 0, 300, 300) != 0 && closePage(writer) != 0 && addJBigGlobals(writer, pGlob, nGlob) != 0 && closeDocument(writer) != 0 ? 1 : 0;
         }
         return ok;
     }
@@ -2037,15 +2037,15 @@ internal unsafe partial class Module1
         {
             end++;
         }
-        return writeRaw(writer, p, (int)(end - p)) != 0 && bzo(writer) != 0 ? 1 : 0;
+        return writeRaw(writer, p, (int)(end - p)) != 0 && writeEol(writer) != 0 ? 1 : 0;
     }
 
     internal static unsafe int allocObjectId(CPdfWrite* writer, int* rId)
     {
-        return bzq(writer, rId, 0);
+        return newObjectId(writer, rId, 0);
     }
 
-    internal static unsafe int getCurrentObjectNumber(CPdfWrite* writer)
+    internal static unsafe int lastStreamLength(CPdfWrite* writer)
     {
         return *(int*)((nint)writer + 394772);
     }
@@ -2062,7 +2062,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int writeInfoEntry(CPdfWrite* writer, sbyte* pszKey, sbyte* pszValue)
     {
-        return byt(writer, pszKey, 0, pszValue);
+        return writeInfoValue(writer, pszKey, 0, pszValue);
     }
 
     internal static unsafe int allDigits(sbyte* p, int nd)
@@ -2080,7 +2080,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int writeNewline(CPdfWrite* writer)
     {
-        return bzo(writer);
+        return writeEol(writer);
     }
 
     internal static unsafe sbyte* lastErrorText(CPdfWrite* writer)
@@ -2182,7 +2182,7 @@ internal unsafe partial class Module1
     internal static unsafe int bufferFlush(CPdfWrite* writer)
     {
         int length = *(int*)((nint)writer + 394800);
-        if (length != 0 && bxk(writer, (void*)*(int*)((nint)writer + 394796), length) == 0)
+        if (length != 0 && writeStreamData(writer, (void*)*(int*)((nint)writer + 394796), length) == 0)
         {
             return 0;
         }
@@ -2200,7 +2200,7 @@ internal unsafe partial class Module1
         *(int*)((nint)writer + 394804) = 0;
         *(int*)((nint)writer + 394812) = 0;
         *(int*)((nint)writer + 394816) = 1;
-        int ok = cac(writer);
+        int ok = deflateBuffer(writer);
         free((void*)*(int*)((nint)writer + 394796));
         *(int*)((nint)writer + 394796) = 0;
         return ok == 0 ? 0 : 1;
@@ -2229,7 +2229,7 @@ internal unsafe partial class Module1
             if (produced != 0)
             {
                 *(int*)((nint)writer + 394804) = *(int*)((nint)writer + 394804) + produced;
-                if (bxk(writer, outBuffer, produced) == 0)
+                if (writeStreamData(writer, outBuffer, produced) == 0)
                 {
                     return 0;
                 }
@@ -2260,7 +2260,7 @@ internal unsafe partial class Module1
             if (produced != 0)
             {
                 *(int*)((nint)writer + 394804) = *(int*)((nint)writer + 394804) + produced;
-                if (bxk(writer, outBuffer, produced) == 0)
+                if (writeStreamData(writer, outBuffer, produced) == 0)
                 {
                     return 0;
                 }

@@ -141,7 +141,7 @@ internal unsafe partial class Module1
         while (flen > 0)
         {
             int n = flen > 4096 ? 4096 : flen;
-            if (fread(chunk, 1u, (uint)n, f) != (uint)n || bxk(writer, chunk, n) == 0)
+            if (fread(chunk, 1u, (uint)n, f) != (uint)n || writeStreamData(writer, chunk, n) == 0)
             {
                 return failWith(writer, "cannot copy the font file");
             }
@@ -156,7 +156,7 @@ internal unsafe partial class Module1
         for (int oset = 0; oset < flen; oset += 4096)
         {
             int n = flen - oset > 4096 ? 4096 : flen - oset;
-            if (readFontBytes(writer, oset, chunk, n) != 1 || bxk(writer, chunk, n) == 0)
+            if (readFontBytes(writer, oset, chunk, n) != 1 || writeStreamData(writer, chunk, n) == 0)
             {
                 return failWith(writer, "cannot copy the font file");
             }
@@ -192,7 +192,7 @@ internal unsafe partial class Module1
         }
         int id = 0;
         int lenId = 0;
-        int ok = bwm(writer, 0) != 0 && allocObjectId(writer, &id) != 0 && allocObjectId(writer, &lenId) != 0 && byb(writer, id) != 0 && writeString(writer, "<< /Length " + lenId + " 0 R /Length1 " + flen + " >>\n") != 0 && bxf(writer) != 0 && passFontFile(writer, f, oset, flen, bWin) != 0 && writeLengthObject(writer, lenId) != 0 ? 1 : 0;
+        int ok = closeOpenImage(writer, 0) != 0 && allocObjectId(writer, &id) != 0 && allocObjectId(writer, &lenId) != 0 && beginObject(writer, id) != 0 && writeString(writer, "<< /Length " + lenId + " 0 R /Length1 " + flen + " >>\n") != 0 && beginStream(writer) != 0 && passFontFile(writer, f, oset, flen, bWin) != 0 && writeLengthObject(writer, lenId) != 0 ? 1 : 0;
         fclose(f);
         if (ok == 0)
         {

@@ -94,7 +94,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Formats hundredths as a PDF number with '.' as the decimal point: 1250 is "12.5".
     /// </summary>
-    internal static unsafe void buw(CPdfWrite* writer, sbyte* dst, int v100)
+    internal static unsafe void formatHundredthsInto(CPdfWrite* writer, sbyte* dst, int v100)
     {
         string s = formatHundredths(v100);
         for (int i = 0; i < s.Length; i++)
@@ -147,7 +147,7 @@ internal unsafe partial class Module1
     /// Hands out the next object number and clears its offset slot, taking a new 1024-entry block
     /// when the number crosses into one.
     /// </summary>
-    internal static unsafe int bzq(CPdfWrite* writer, int* rId, int flag)
+    internal static unsafe int newObjectId(CPdfWrite* writer, int* rId, int flag)
     {
         int id = *(int*)((nint)writer + 355852);
         int block = id >> 10;
@@ -170,7 +170,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static unsafe int byb(CPdfWrite* writer, int id)
+    internal static unsafe int beginObject(CPdfWrite* writer, int id)
     {
         if (id <= 0 || id >= *(int*)((nint)writer + 355852))
         {
@@ -185,22 +185,22 @@ internal unsafe partial class Module1
         return writeString(writer, id + " 0 obj\n");
     }
 
-    internal static unsafe int byc(CPdfWrite* writer)
+    internal static unsafe int endObject(CPdfWrite* writer)
     {
         return writeString(writer, "endobj\n");
     }
 
-    internal static unsafe int bzd(CPdfWrite* writer, int v)
+    internal static unsafe int writeIntLine(CPdfWrite* writer, int v)
     {
         return writeString(writer, v.ToString(CultureInfo.InvariantCulture) + "\n");
     }
 
-    internal static unsafe int bzo(CPdfWrite* writer)
+    internal static unsafe int writeEol(CPdfWrite* writer)
     {
         return writeString(writer, "\n");
     }
 
-    internal static unsafe int bxf(CPdfWrite* writer)
+    internal static unsafe int beginStream(CPdfWrite* writer)
     {
         if (writeString(writer, "stream\n") == 0)
         {
@@ -210,13 +210,13 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static unsafe int bxj(CPdfWrite* writer)
+    internal static unsafe int endStream(CPdfWrite* writer)
     {
         *(int*)((nint)writer + 394772) = *(int*)((nint)writer + 394768) - *(int*)((nint)writer + 394776);
         return writeString(writer, "\nendstream\n");
     }
 
-    internal static unsafe int byg(CPdfWrite* writer)
+    internal static unsafe int writeStreamDict(CPdfWrite* writer)
     {
         if (allocObjectId(writer, (int*)((nint)writer + 40)) == 0)
         {
@@ -225,12 +225,12 @@ internal unsafe partial class Module1
         return writeString(writer, "<< /Length " + *(int*)((nint)writer + 40) + " 0 R >>\n");
     }
 
-    internal static unsafe int bxg(CPdfWrite* writer)
+    internal static unsafe int endStreamObject(CPdfWrite* writer)
     {
         return writeLengthObject(writer, *(int*)((nint)writer + 40));
     }
 
-    internal static unsafe int bxk(CPdfWrite* writer, void* p, int nb)
+    internal static unsafe int writeStreamData(CPdfWrite* writer, void* p, int nb)
     {
         if (writeRaw(writer, p, nb) == 0)
         {
@@ -243,12 +243,12 @@ internal unsafe partial class Module1
     /// The stream-mode sink: the bytes are deflated on their way out. They pass through the
     /// staging buffer, since the z_stream keeps its input pointer in 32 bits.
     /// </summary>
-    internal static unsafe int bxh(CPdfWrite* writer, void* p, int nb)
+    internal static unsafe int deflateStreamBytes(CPdfWrite* writer, void* p, int nb)
     {
         byte* staging = (byte*)*(int*)((nint)writer + 100);
         if (staging == null)
         {
-            return bxk(writer, p, nb);
+            return writeStreamData(writer, p, nb);
         }
         byte* source = (byte*)p;
         while (nb > 0)
@@ -265,7 +265,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static unsafe int cac(CPdfWrite* writer)
+    internal static unsafe int deflateBuffer(CPdfWrite* writer)
     {
         int length = *(int*)((nint)writer + 394800);
         if (deflateInit_((z_stream_s*)((nint)writer + 394820), 6, null, 56) != 0)
@@ -285,7 +285,7 @@ internal unsafe partial class Module1
     /// Opens the output file and starts the document: header, and the catalog, page tree, info,
     /// font and pattern dictionary numbers.
     /// </summary>
-    internal static unsafe int btm(CPdfWrite* writer, sbyte* fname)
+    internal static unsafe int openDocument(CPdfWrite* writer, sbyte* fname)
     {
         sbyte* mode = stackalloc sbyte[3];
         mode[0] = 119;
@@ -320,7 +320,7 @@ internal unsafe partial class Module1
         return failWithLastError(writer);
     }
 
-    internal static unsafe int btp(CPdfWrite* writer, pdfInfoR* pInfo)
+    internal static unsafe int setDocInfo(CPdfWrite* writer, pdfInfoR* pInfo)
     {
         void* info = (void*)*(int*)((nint)writer + 104);
         if (info == null)
@@ -336,12 +336,12 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static unsafe int byt(CPdfWrite* writer, sbyte* pszKey, int flag, sbyte* pszValue)
+    internal static unsafe int writeInfoValue(CPdfWrite* writer, sbyte* pszKey, int flag, sbyte* pszValue)
     {
-        return writeString(writer, "/" + cString(pszKey) + " ") != 0 && writeBytes(writer, pdfLiteral(cBytes(pszValue))) != 0 && bzo(writer) != 0 ? 1 : 0;
+        return writeString(writer, "/" + cString(pszKey) + " ") != 0 && writeBytes(writer, pdfLiteral(cBytes(pszValue))) != 0 && writeEol(writer) != 0 ? 1 : 0;
     }
 
-    internal static unsafe void bus(CPdfWrite* writer, sbyte* pszDext)
+    internal static unsafe void sysDate(CPdfWrite* writer, sbyte* pszDext)
     {
         DateTime now = DateTime.Now;
         TimeSpan zone = TimeZoneInfo.Local.GetUtcOffset(now);
@@ -358,18 +358,18 @@ internal unsafe partial class Module1
     /// info, then the cross-reference table and trailer, and closes the file. The settings then
     /// go back to their defaults for the next document.
     /// </summary>
-    internal static unsafe int btq(CPdfWrite* writer)
+    internal static unsafe int closeDocument(CPdfWrite* writer)
     {
         if (*(int*)((nint)writer + 355848) == 0)
         {
             setError(writer, "no document is open");
             return failWithLastError(writer);
         }
-        if (*(int*)((nint)writer + 352388) != 0 && btv(writer) == 0)
+        if (*(int*)((nint)writer + 352388) != 0 && closePage(writer) == 0)
         {
             return 0;
         }
-        if (bwm(writer, 0) == 0 || writeFonts(writer) == 0 || writePatternDict(writer) == 0)
+        if (closeOpenImage(writer, 0) == 0 || writeFonts(writer) == 0 || writePatternDict(writer) == 0)
         {
             return failWithLastError(writer);
         }
@@ -387,7 +387,7 @@ internal unsafe partial class Module1
             {
                 last = p;
             }
-            if (byb(writer, outlinesId) == 0 || writeString(writer, "<< /Type /Outlines /First " + *(int*)((nint)first + 52) + " 0 R /Last " + *(int*)((nint)last + 52) + " 0 R /Count " + *(int*)((nint)root + 28) + " >>\n") == 0 || byc(writer) == 0)
+            if (beginObject(writer, outlinesId) == 0 || writeString(writer, "<< /Type /Outlines /First " + *(int*)((nint)first + 52) + " 0 R /Last " + *(int*)((nint)last + 52) + " 0 R /Count " + *(int*)((nint)root + 28) + " >>\n") == 0 || endObject(writer) == 0)
             {
                 return failWithLastError(writer);
             }
@@ -405,7 +405,7 @@ internal unsafe partial class Module1
         }
         catalog.Append(viewerPreferences(writer, outlinesId));
         catalog.Append(" >>\n");
-        if (byb(writer, *(int*)((nint)writer + 28)) == 0 || writeString(writer, "<< /Type /Pages /Kids [ " + kids + "] /Count " + pages + " >>\n") == 0 || byc(writer) == 0 || byb(writer, *(int*)((nint)writer + 24)) == 0 || writeString(writer, catalog.ToString()) == 0 || byc(writer) == 0 || writeInfo(writer) == 0)
+        if (beginObject(writer, *(int*)((nint)writer + 28)) == 0 || writeString(writer, "<< /Type /Pages /Kids [ " + kids + "] /Count " + pages + " >>\n") == 0 || endObject(writer) == 0 || beginObject(writer, *(int*)((nint)writer + 24)) == 0 || writeString(writer, catalog.ToString()) == 0 || endObject(writer) == 0 || writeInfo(writer) == 0)
         {
             return failWithLastError(writer);
         }
@@ -444,7 +444,7 @@ internal unsafe partial class Module1
         sbyte* info = (sbyte*)*(int*)((nint)writer + 104);
         string[] keys = { "Creator", "CreationDate", "Producer", "Author", "Title", "Subject", "Keywords" };
         int[] offsets = { 0, 0x100, 0x140, 0x240, 0x340, 0x440, 0x540 };
-        if (byb(writer, *(int*)((nint)writer + 32)) == 0 || writeString(writer, "<<\n") == 0)
+        if (beginObject(writer, *(int*)((nint)writer + 32)) == 0 || writeString(writer, "<<\n") == 0)
         {
             return 0;
         }
@@ -454,7 +454,7 @@ internal unsafe partial class Module1
             sbyte* text = info != null ? info + offsets[i] : null;
             if (i == 1 && (text == null || *text == 0))
             {
-                bus(writer, value);
+                sysDate(writer, value);
                 text = value;
             }
             if (text != null && *text != 0)
@@ -469,7 +469,7 @@ internal unsafe partial class Module1
                 }
             }
         }
-        return writeString(writer, ">>\n") != 0 && byc(writer) != 0 ? 1 : 0;
+        return writeString(writer, ">>\n") != 0 && endObject(writer) != 0 ? 1 : 0;
     }
 
     internal static unsafe string viewerPreferences(CPdfWrite* writer, int outlinesId)
@@ -500,7 +500,7 @@ internal unsafe partial class Module1
         return s;
     }
 
-    internal static unsafe void bwd(CPdfWrite* writer, pdfPrefsR* pPrefs)
+    internal static unsafe void setPreferences(CPdfWrite* writer, pdfPrefsR* pPrefs)
     {
         memcpy((void*)((nint)writer + 156), pPrefs, 24u);
         *(int*)((nint)writer + 180) = 1;
@@ -539,7 +539,7 @@ internal unsafe partial class Module1
                 item.Append(" /Dest [" + *(int*)((nint)p + 48) + " 0 R /XYZ 0 " + *(int*)((nint)p + 56) + " 0]");
             }
             item.Append(" >>\n");
-            if (byb(writer, *(int*)((nint)p + 52)) == 0 || writeBytes(writer, Encoding.GetEncoding(28591).GetBytes(item.ToString())) == 0 || byc(writer) == 0)
+            if (beginObject(writer, *(int*)((nint)p + 52)) == 0 || writeBytes(writer, Encoding.GetEncoding(28591).GetBytes(item.ToString())) == 0 || endObject(writer) == 0)
             {
                 return 0;
             }
@@ -556,7 +556,7 @@ internal unsafe partial class Module1
     /// Opens a page: its object and content numbers, an empty content buffer and resource table,
     /// and the bookmarks that were waiting for a page.
     /// </summary>
-    internal static unsafe int btr(CPdfWrite* writer)
+    internal static unsafe int openPage(CPdfWrite* writer)
     {
         if (*(int*)((nint)writer + 355848) == 0)
         {
@@ -572,7 +572,7 @@ internal unsafe partial class Module1
         int height = *(int*)((nint)writer + 1112);
         pushResourceId(writer, page, 0);
         *(int*)((nint)writer + 352064) = 0;
-        bws(writer);
+        addResourceSlot(writer);
         *(int*)((nint)writer + 88) = 0;
         *(int*)((nint)writer + 92) = -1;
         *(int*)((nint)writer + 96) = 0;
@@ -593,7 +593,7 @@ internal unsafe partial class Module1
     /// Closes the page: the content stream (deflated when attribute 1 is on) and the page object
     /// with its media box and resources.
     /// </summary>
-    internal static unsafe int btv(CPdfWrite* writer)
+    internal static unsafe int closePage(CPdfWrite* writer)
     {
         if (*(int*)((nint)writer + 352388) == 0)
         {
@@ -606,7 +606,7 @@ internal unsafe partial class Module1
         }
         int compress = *(int*)((nint)writer + 352152);
         int lenId = 0;
-        if (allocObjectId(writer, &lenId) == 0 || byb(writer, *(int*)((nint)writer + 36)) == 0 || writeString(writer, "<< /Length " + lenId + " 0 R" + (compress != 0 ? " /Filter /FlateDecode" : "") + " >>\n") == 0 || bxf(writer) == 0)
+        if (allocObjectId(writer, &lenId) == 0 || beginObject(writer, *(int*)((nint)writer + 36)) == 0 || writeString(writer, "<< /Length " + lenId + " 0 R" + (compress != 0 ? " /Filter /FlateDecode" : "") + " >>\n") == 0 || beginStream(writer) == 0)
         {
             return failWithLastError(writer);
         }
@@ -625,7 +625,7 @@ internal unsafe partial class Module1
             }
         }
         string page = "<< /Type /Page /Parent " + *(int*)((nint)writer + 28) + " 0 R /MediaBox [0 0 " + *(int*)((nint)writer + 1108) + " " + *(int*)((nint)writer + 1112) + "] /Resources << /ProcSet [/PDF /Text /ImageB /ImageC /ImageI] /Font " + *(int*)((nint)writer + 84) + " 0 R /Pattern " + *(int*)((nint)writer + 108) + " 0 R" + (xobjects.Length != 0 ? " /XObject <<" + xobjects + " >>" : "") + " >> /Contents " + *(int*)((nint)writer + 36) + " 0 R >>\n";
-        if (byb(writer, *(int*)((nint)writer + 1064)) == 0 || writeString(writer, page) == 0 || byc(writer) == 0)
+        if (beginObject(writer, *(int*)((nint)writer + 1064)) == 0 || writeString(writer, page) == 0 || endObject(writer) == 0)
         {
             return failWithLastError(writer);
         }
@@ -633,7 +633,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static unsafe int bws(CPdfWrite* writer)
+    internal static unsafe int addResourceSlot(CPdfWrite* writer)
     {
         int count = *(int*)((nint)writer + 352064);
         if (count >= 6)
@@ -648,10 +648,10 @@ internal unsafe partial class Module1
     /// <summary>
     /// A full slot hands its ids to a new slot and starts again empty, so the page keeps them all.
     /// </summary>
-    internal static unsafe int bwt(CPdfWrite* writer, int inx, int bSpill)
+    internal static unsafe int spillResourceSlot(CPdfWrite* writer, int inx, int bSpill)
     {
         int spill = *(int*)((nint)writer + 352064);
-        if (bws(writer) == 0)
+        if (addResourceSlot(writer) == 0)
         {
             return 0;
         }
@@ -666,7 +666,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Closes whatever image is still open before a document-level object is written.
     /// </summary>
-    internal static unsafe int bwm(CPdfWrite* writer, int bPlace)
+    internal static unsafe int closeOpenImage(CPdfWrite* writer, int bPlace)
     {
         if (*(int*)((nint)writer + 68) != 0)
         {
