@@ -16,7 +16,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static unsafe int but(CPdfWrite* writer)
+    internal static unsafe int openText(CPdfWrite* writer)
     {
         if (pageOpen(writer) == 0)
         {
@@ -31,14 +31,14 @@ internal unsafe partial class Module1
             return failWithLastError(writer);
         }
         *(int*)((nint)writer + 352072) = 1;
-        if (*(int*)((nint)writer + 352076) != *(int*)((nint)writer + 96) && bwo(writer) == 0)
+        if (*(int*)((nint)writer + 352076) != *(int*)((nint)writer + 96) && emitRenderMode(writer) == 0)
         {
             return failWithLastError(writer);
         }
         return 1;
     }
 
-    internal static unsafe int buu(CPdfWrite* writer)
+    internal static unsafe int closeText(CPdfWrite* writer)
     {
         if (*(int*)((nint)writer + 352072) == 0)
         {
@@ -52,7 +52,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static unsafe int bwo(CPdfWrite* writer)
+    internal static unsafe int emitRenderMode(CPdfWrite* writer)
     {
         int mode = *(int*)((nint)writer + 352076);
         if (contentString(writer, mode + " Tr\n") == 0)
@@ -82,7 +82,7 @@ internal unsafe partial class Module1
             }
         }
         int inx = 0;
-        if (bvh(writer, &inx) == 0)
+        if (allocFontIndex(writer, &inx) == 0)
         {
             return -1;
         }
@@ -100,7 +100,7 @@ internal unsafe partial class Module1
         return inx;
     }
 
-    internal static unsafe int bvh(CPdfWrite* writer, int* rInx)
+    internal static unsafe int allocFontIndex(CPdfWrite* writer, int* rInx)
     {
         int count = *(int*)((nint)writer + 352080);
         if (count >= 2048)
@@ -117,7 +117,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Declares a font by its name (at +44) and, when given, its 256 widths in 1/1000 em.
     /// </summary>
-    internal static unsafe int bvj(CPdfWrite* writer, pdfwFontR* pF, ushort* pWid, int inx, int* sid)
+    internal static unsafe int defineFont(CPdfWrite* writer, pdfwFontR* pF, ushort* pWid, int inx, int* sid)
     {
         if (inx < 0 || inx >= *(int*)((nint)writer + 352080))
         {
@@ -174,7 +174,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static unsafe int bvk(CPdfWrite* writer, int inx, int size100, int bSel)
+    internal static unsafe int setCurrentFont(CPdfWrite* writer, int inx, int size100, int bSel)
     {
         if (inx < 0 || inx >= *(int*)((nint)writer + 352080) || fontRecord(writer, inx) == null)
         {
@@ -197,7 +197,7 @@ internal unsafe partial class Module1
     /// Sets the size of the current font. With no font chosen by selectFont, the standard font
     /// follows the pitch attribute: Courier for fixed pitch or none given, Helvetica otherwise.
     /// </summary>
-    internal static unsafe int buv(CPdfWrite* writer, int ptSize)
+    internal static unsafe int setFontSize(CPdfWrite* writer, int ptSize)
     {
         int inx = 0;
         if (*(int*)((nint)writer + 144) != 0 && *(int*)((nint)writer + 76) > 0)
@@ -212,7 +212,7 @@ internal unsafe partial class Module1
         {
             return failWith(writer, "out of memory or table full");
         }
-        return bvk(writer, inx, ptSize * 100, *(int*)((nint)writer + 144));
+        return setCurrentFont(writer, inx, ptSize * 100, *(int*)((nint)writer + 144));
     }
 
     internal static unsafe int emitColour(CPdfWrite* writer)
@@ -235,7 +235,7 @@ internal unsafe partial class Module1
     /// Shows a string at (x, y) in hundredths of a point: pending font, colour, render mode,
     /// fixed pitch, angle and charset are applied first.
     /// </summary>
-    internal static unsafe int bvd(CPdfWrite* writer, int ptX100, int ptY100, sbyte* pText)
+    internal static unsafe int addTextExt(CPdfWrite* writer, int ptX100, int ptY100, sbyte* pText)
     {
         if (pageOpen(writer) == 0)
         {
@@ -244,20 +244,20 @@ internal unsafe partial class Module1
         if (*(int*)((nint)writer + 352212) != 0)
         {
             *(int*)((nint)writer + 352212) = 0;
-            if (bvk(writer, *(int*)((nint)writer + 352224), *(int*)((nint)writer + 352228), 1) == 0)
+            if (setCurrentFont(writer, *(int*)((nint)writer + 352224), *(int*)((nint)writer + 352228), 1) == 0)
             {
                 return 0;
             }
         }
-        if (*(int*)((nint)writer + 76) == 0 && buv(writer, 12) == 0)
+        if (*(int*)((nint)writer + 76) == 0 && setFontSize(writer, 12) == 0)
         {
             return 0;
         }
-        if (but(writer) == 0)
+        if (openText(writer) == 0)
         {
             return 0;
         }
-        if (emitFont(writer) == 0 || emitColour(writer) == 0 || *(int*)((nint)writer + 352076) != *(int*)((nint)writer + 96) && bwo(writer) == 0)
+        if (emitFont(writer) == 0 || emitColour(writer) == 0 || *(int*)((nint)writer + 352076) != *(int*)((nint)writer + 96) && emitRenderMode(writer) == 0)
         {
             return failWithLastError(writer);
         }
@@ -305,7 +305,7 @@ internal unsafe partial class Module1
     /// Keeps a charset as a map from its codes to WinAnsi codes, the encoding of the fonts
     /// written; a code with no WinAnsi counterpart stays unmapped.
     /// </summary>
-    internal static unsafe int bvv(CPdfWrite* writer, ushort* uni256, int refid)
+    internal static unsafe int addCharset(CPdfWrite* writer, ushort* uni256, int refid)
     {
         int inx = 0;
         if (findCharset(writer, refid, &inx) == 0)
@@ -393,7 +393,7 @@ internal unsafe partial class Module1
         return beginObject(writer, *(int*)((nint)writer + 108)) != 0 && writeString(writer, dict.ToString()) != 0 && endObject(writer) != 0 ? 1 : 0;
     }
 
-    internal static unsafe int buo(CPdfWrite* writer, int xres, int yres)
+    internal static unsafe int setImageResolution(CPdfWrite* writer, int xres, int yres)
     {
         *(int*)((nint)writer + 44) = xres;
         *(int*)((nint)writer + 48) = yres;
@@ -452,7 +452,7 @@ internal unsafe partial class Module1
     // The page content's length while an image stream is deflated.
     static int imageContentLength;
 
-    internal static unsafe int buh(CPdfWrite* writer, int w, int h, int K, int bColor)
+    internal static unsafe int openImage(CPdfWrite* writer, int w, int h, int K, int bColor)
     {
         if (closeOpenImage(writer, 0) == 0)
         {
@@ -520,9 +520,9 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Closes the open image; bPlace draws it at the top left of the page, sized by the
-    /// resolution set with buo.
+    /// resolution set with setImageResolution.
     /// </summary>
-    internal static unsafe int bui(CPdfWrite* writer, int bPerm, int bPlace, int* rId)
+    internal static unsafe int closeImage(CPdfWrite* writer, int bPerm, int bPlace, int* rId)
     {
         if (*(int*)((nint)writer + 68) == 0)
         {
@@ -560,17 +560,17 @@ internal unsafe partial class Module1
         if (bPlace != 0)
         {
             int height100 = (int)((long)rec[2] * 7200 / rec[4]);
-            return bup(writer, id, 0, *(int*)((nint)writer + 1112) * 100 - height100, 0);
+            return placeTiffResource(writer, id, 0, *(int*)((nint)writer + 1112) * 100 - height100, 0);
         }
         return 1;
     }
 
     /// <summary>
     /// Draws a closed image with its lower left corner at (x, y), hundredths of a point, turned
-    /// degCCW about that corner, sized by the resolution set with buo (else its own), and lists it
+    /// degCCW about that corner, sized by the resolution set with setImageResolution (else its own), and lists it
     /// in the page's resources.
     /// </summary>
-    internal static unsafe int bup(CPdfWrite* writer, int id, int ptX100, int ptY100, int degCCW)
+    internal static unsafe int placeTiffResource(CPdfWrite* writer, int id, int ptX100, int ptY100, int degCCW)
     {
         return placeImage(writer, id, ptX100, ptY100, degCCW, *(int*)((nint)writer + 44), *(int*)((nint)writer + 48));
     }
@@ -587,7 +587,7 @@ internal unsafe partial class Module1
             }
             return failWithLastError(writer);
         }
-        if (*(int*)((nint)writer + 352072) != 0 && buu(writer) == 0)
+        if (*(int*)((nint)writer + 352072) != 0 && closeText(writer) == 0)
         {
             return 0;
         }
@@ -627,7 +627,7 @@ internal unsafe partial class Module1
         return writeString(writer, dict) != 0 && beginStream(writer) != 0 && writeStreamData(writer, p, nBytes) != 0 && writeLengthObject(writer, lenId) != 0 ? 1 : 0;
     }
 
-    internal static unsafe int bub(CPdfWrite* writer, void* p, int nBytes, int width, int height, int ptX100, int ptY100, int resw, int resh)
+    internal static unsafe int addJBig2Res(CPdfWrite* writer, void* p, int nBytes, int width, int height, int ptX100, int ptY100, int resw, int resh)
     {
         int id = 0;
         if (pageOpen(writer) == 0 || allocObjectId(writer, &id) == 0 || writeJBig2Object(writer, id, width, height, p, nBytes) == 0 || setImageRecord(writer, id, width, height, resw, resh, 0) == null)
@@ -637,7 +637,7 @@ internal unsafe partial class Module1
         return placeImage(writer, id, ptX100, ptY100, 0, resw, resh);
     }
 
-    internal static unsafe int buc(CPdfWrite* writer, int width, int height, int ptX100, int ptY100, int resw, int resh, int* rObjId)
+    internal static unsafe int reserveJBig2Res(CPdfWrite* writer, int width, int height, int ptX100, int ptY100, int resw, int resh, int* rObjId)
     {
         int id = 0;
         if (pageOpen(writer) == 0 || allocObjectId(writer, &id) == 0 || setImageRecord(writer, id, width, height, resw, resh, 0) == null)
@@ -648,7 +648,7 @@ internal unsafe partial class Module1
         return placeImage(writer, id, ptX100, ptY100, 0, resw, resh);
     }
 
-    internal static unsafe int bud(CPdfWrite* writer, int objId, void* p, int nBytes)
+    internal static unsafe int defineReservedJBig2(CPdfWrite* writer, int objId, void* p, int nBytes)
     {
         int* rec = imageRecord(writer, objId);
         if (rec == null || rec[1] == 0 || writeJBig2Object(writer, objId, rec[1], rec[2], p, nBytes) == 0)
@@ -664,7 +664,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return *(int*)((nint)writer + 352072) != 0 ? buu(writer) : 1;
+        return *(int*)((nint)writer + 352072) != 0 ? closeText(writer) : 1;
     }
 
     internal static unsafe string fillColour(CPdfWrite* writer, int pctBlack)
@@ -677,7 +677,7 @@ internal unsafe partial class Module1
         return formatReal((100 - Math.Max(0, Math.Min(100, pctBlack))) / 100.0) + " g ";
     }
 
-    internal static unsafe int buz(CPdfWrite* writer, int ptX100, int ptY100, int wid100, int ht100, int wpct)
+    internal static unsafe int shadedRect(CPdfWrite* writer, int ptX100, int ptY100, int wid100, int ht100, int wpct)
     {
         if (graphicsBegin(writer) == 0 || contentString(writer, "q " + fillColour(writer, wpct) + formatHundredths(ptX100) + " " + formatHundredths(ptY100) + " " + formatHundredths(wid100) + " " + formatHundredths(ht100) + " re f Q\n") == 0)
         {
@@ -689,7 +689,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Begins a path: pdfwPathR +0 fill (else stroke), +4 line width x 100, +8 % black.
     /// </summary>
-    internal static unsafe int bva(CPdfWrite* writer, pdfwPathR* pp)
+    internal static unsafe int pathBegin(CPdfWrite* writer, pdfwPathR* pp)
     {
         int fill = *(int*)pp;
         int pct = *(int*)((nint)pp + 8);
@@ -704,7 +704,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static unsafe int bvb(CPdfWrite* writer, int ptX100, int ptY100, int bPenDown)
+    internal static unsafe int pathAddPoint(CPdfWrite* writer, int ptX100, int ptY100, int bPenDown)
     {
         if (*(int*)((nint)writer + 132) == 0)
         {
@@ -716,7 +716,7 @@ internal unsafe partial class Module1
         return contentString(writer, formatHundredths(ptX100) + " " + formatHundredths(ptY100) + op) != 0 ? 1 : failWithLastError(writer);
     }
 
-    internal static unsafe int bvc(CPdfWrite* writer)
+    internal static unsafe int pathEnd(CPdfWrite* writer)
     {
         if (*(int*)((nint)writer + 132) == 0)
         {
@@ -749,7 +749,7 @@ internal unsafe partial class Module1
     /// A hatch pattern: pdfwPattHatchR +0 refid, +4 spacing x 100, +8 angle (0, 45, 90 or 135;
     /// 1000 + angle crosses it with the line at right angles), +12 line width x 100.
     /// </summary>
-    internal static unsafe int bwh(CPdfWrite* writer, pdfwPattHatchR* pHatch)
+    internal static unsafe int patternHatch(CPdfWrite* writer, pdfwPattHatchR* pHatch)
     {
         int size100 = Math.Max(100, *(int*)((nint)pHatch + 4));
         int angle = *(int*)((nint)pHatch + 8);
@@ -763,7 +763,7 @@ internal unsafe partial class Module1
     /// A bitmap pattern: pdfwPattBMapR +0 refid, +4 width, +8 height, +12 the bits (set bits
     /// black, rows padded to bytes), tiled at one point per pixel.
     /// </summary>
-    internal static unsafe int bwi(CPdfWrite* writer, pdfwPattBMapR* pBMap)
+    internal static unsafe int patternBitmap(CPdfWrite* writer, pdfwPattBMapR* pBMap)
     {
         int w = *(int*)((nint)pBMap + 4);
         int h = *(int*)((nint)pBMap + 8);

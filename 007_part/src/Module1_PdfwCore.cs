@@ -445,7 +445,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return buo(fj, wres, hres);
+        return setImageResolution(fj, wres, hres);
     }
 
     internal static unsafe int pdfwPlaceTfRsrc(int id, int ptX100, int ptY100, int degCCW)
@@ -454,7 +454,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bup(fj, id, ptX100, ptY100, degCCW);
+        return placeTiffResource(fj, id, ptX100, ptY100, degCCW);
     }
 
     internal static unsafe int pdfwPassBytes(void* p, int nBytes)
@@ -489,7 +489,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bub(fj, p, nBytes, width, height, ptX100, ptY100, resw, resh);
+        return addJBig2Res(fj, p, nBytes, width, height, ptX100, ptY100, resw, resh);
     }
 
     internal static unsafe int pdfwReserveJBig2_Res(int width, int height, int ptX100, int ptY100, int resw, int resh, int* rObjId)
@@ -498,7 +498,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return buc(fj, width, height, ptX100, ptY100, resw, resh, rObjId);
+        return reserveJBig2Res(fj, width, height, ptX100, ptY100, resw, resh, rObjId);
     }
 
     internal static unsafe int pdfwDefReservedJBig(int objId, void* p, int nBytes)
@@ -507,7 +507,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bud(fj, objId, p, nBytes);
+        return defineReservedJBig2(fj, objId, p, nBytes);
     }
 
     internal static unsafe int pdfwJBigGlobals(void* p, int nBytes)
@@ -525,7 +525,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return but(fj);
+        return openText(fj);
     }
 
     internal static unsafe int pdfwCloseText()
@@ -534,7 +534,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return buu(fj);
+        return closeText(fj);
     }
 
     internal static unsafe int pdfwSetFont(int ptSize)
@@ -543,7 +543,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return buv(fj, ptSize);
+        return setFontSize(fj, ptSize);
     }
 
     internal static unsafe int pdfwSetTextShade(int pctBlack)
@@ -579,7 +579,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bvd(fj, ptX100, ptY100, pText);
+        return addTextExt(fj, ptX100, ptY100, pText);
     }
 
     internal static unsafe int pdfwTextMode(int mode)
@@ -615,7 +615,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return buz(fj, ptX100, ptY100, wid100, ht100, wpct);
+        return shadedRect(fj, ptX100, ptY100, wid100, ht100, wpct);
     }
 
     internal static unsafe int pdfwDeclareFont(pdfwFontR* pF, ushort* pWid, int* rInx)
@@ -633,7 +633,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bvh(fj, rInx);
+        return allocFontIndex(fj, rInx);
     }
 
     internal static unsafe int pdfwDecAllocFont(pdfwFontR* pF, ushort* pWid, int refinx, int* pNullOrSid)
@@ -642,7 +642,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bvj(fj, pF, pWid, refinx, pNullOrSid);
+        return defineFont(fj, pF, pWid, refinx, pNullOrSid);
     }
 
     internal static unsafe int pdfwFontStream(int refinx, sbyte* pname, int oset, int flen)
@@ -695,7 +695,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bvv(fj, p256UniCodes, refid);
+        return addCharset(fj, p256UniCodes, refid);
     }
 
     internal static unsafe int pdfwSetCharset(int refid)
@@ -713,7 +713,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bva(fj, pp);
+        return pathBegin(fj, pp);
     }
 
     internal static unsafe int pdfwPathAddPt(int ptX100, int ptY100, int bPenDown)
@@ -722,7 +722,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bvb(fj, ptX100, ptY100, bPenDown);
+        return pathAddPoint(fj, ptX100, ptY100, bPenDown);
     }
 
     internal static unsafe int pdfwPathEnd()
@@ -731,7 +731,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bvc(fj);
+        return pathEnd(fj);
     }
 
     internal static unsafe int pdfwPattHatch(pdfwPattHatchR* pHatch)
@@ -740,7 +740,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bwh(fj, pHatch);
+        return patternHatch(fj, pHatch);
     }
 
     internal static unsafe int pdfwPattBitmap(pdfwPattBMapR* pBMap)
@@ -749,7 +749,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bwi(fj, pBMap);
+        return patternBitmap(fj, pBMap);
     }
 
     internal static unsafe int pdfwPattSolid()
@@ -1500,7 +1500,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe int addJBig2(CPdfWrite* writer, void* p, int nBytes, int width, int height, int ptX100, int ptY100)
     {
-        return bub(writer, p, nBytes, width, height, ptX100, ptY100, 300, 300);
+        return addJBig2Res(writer, p, nBytes, width, height, ptX100, ptY100, 300, 300);
     }
 
     internal static unsafe int addJBigGlobals(CPdfWrite* writer, void* p, int nBytes)
@@ -1518,27 +1518,27 @@ internal unsafe partial class Module1
 
     internal static unsafe int openTiff(CPdfWrite* writer, int width, int height, int length, int K)
     {
-        return buh(writer, width, height, K, 0);
+        return openImage(writer, width, height, K, 0);
     }
 
     internal static unsafe int closeTiff(CPdfWrite* writer)
     {
-        return bui(writer, 0, 1, null);
+        return closeImage(writer, 0, 1, null);
     }
 
     internal static unsafe int openTiffResource(CPdfWrite* writer, int width, int height, int K, int bColor)
     {
-        return buh(writer, width, height, K, bColor);
+        return openImage(writer, width, height, K, bColor);
     }
 
     internal static unsafe int closeTiffResource(CPdfWrite* writer, int* rId)
     {
-        return bui(writer, 1, 0, rId);
+        return closeImage(writer, 1, 0, rId);
     }
 
     internal static unsafe int closeTiffResourcePerm(CPdfWrite* writer, int* rId, int bPerm)
     {
-        return bui(writer, bPerm, 0, rId);
+        return closeImage(writer, bPerm, 0, rId);
     }
 
     /// <summary>
@@ -1616,11 +1616,11 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Whole points are scaled by 100 into the hundredths of a point that bvd expects.
+    /// Whole points are scaled by 100 into the hundredths of a point that addTextExt expects.
     /// </summary>
     internal static unsafe int addText(CPdfWrite* writer, int ptX, int ptY, sbyte* pText)
     {
-        return bvd(writer, ptX * 100, ptY * 100, pText);
+        return addTextExt(writer, ptX * 100, ptY * 100, pText);
     }
 
     internal static unsafe int setTextMode(CPdfWrite* writer, int mode)
@@ -1628,7 +1628,7 @@ internal unsafe partial class Module1
         if (mode != *(int*)((nint)writer + 352076))
         {
             *(int*)((nint)writer + 352076) = mode;
-            if (*(int*)((nint)writer + 352072) != 0 && bwo(writer) == 0)
+            if (*(int*)((nint)writer + 352072) != 0 && emitRenderMode(writer) == 0)
             {
                 return failWithLastError(writer);
             }
@@ -1638,11 +1638,11 @@ internal unsafe partial class Module1
 
     internal static unsafe int declareFont(CPdfWrite* writer, pdfwFontR* pF, ushort* pWid, int* rInx)
     {
-        if (bvh(writer, rInx) == 0)
+        if (allocFontIndex(writer, rInx) == 0)
         {
             return 0;
         }
-        return bvj(writer, pF, pWid, *rInx, null);
+        return defineFont(writer, pF, pWid, *rInx, null);
     }
 
     /// <summary>
@@ -1665,7 +1665,7 @@ internal unsafe partial class Module1
         {
             *fontFlags = *fontFlags | 4;
         }
-        return bvk(writer, refinx, ptsize_x_100, 1);
+        return setCurrentFont(writer, refinx, ptsize_x_100, 1);
     }
 
     internal static unsafe int fontStreamFromCache(CPdfWrite* writer, int refinx, sbyte* pname, int bWin)
@@ -2007,7 +2007,7 @@ internal unsafe partial class Module1
         reserveJBigGlobals(writer);
         if (ok != 0)
         {
-            ok = openPageDims(writer, 612, 792) != 0 && bub(writer, pStrm, nStrm, 2550, 3300, 0, 0, 300, 300) != 0 && closePage(writer) != 0 && addJBigGlobals(writer, pGlob, nGlob) != 0 && closeDocument(writer) != 0 ? 1 : 0;
+            ok = openPageDims(writer, 612, 792) != 0 && addJBig2Res(writer, pStrm, nStrm, 2550, 3300, 0, 0, 300, 300) != 0 && closePage(writer) != 0 && addJBigGlobals(writer, pGlob, nGlob) != 0 && closeDocument(writer) != 0 ? 1 : 0;
         }
         return ok;
     }

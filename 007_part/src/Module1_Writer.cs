@@ -600,7 +600,7 @@ internal unsafe partial class Module1
             setError(writer, "no page is open");
             return failWithLastError(writer);
         }
-        if (*(int*)((nint)writer + 352072) != 0 && buu(writer) == 0)
+        if (*(int*)((nint)writer + 352072) != 0 && closeText(writer) == 0)
         {
             return 0;
         }
@@ -670,7 +670,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)((nint)writer + 68) != 0)
         {
-            return bui(writer, 0, bPlace, null);
+            return closeImage(writer, 0, bPlace, null);
         }
         return 1;
     }
