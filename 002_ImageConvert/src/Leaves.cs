@@ -202,10 +202,10 @@ internal unsafe partial class Module1
         lstrcpyA(pszOut, pszIn);
     }
 
-    // A control added to the in-memory dialog template: 007's cfq (the same privR block).
+    // A control added to the in-memory dialog template: 007's inmemdlgAddItem (the same privR block).
     internal static int baw(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id, int cls, int style)
     {
-        return cfq(pHandle, pR, pszTitle, id, cls, style);
+        return inmemdlgAddItem(pHandle, pR, pszTitle, id, cls, style);
     }
 
     internal static int LinkToPtViewer()

@@ -6,7 +6,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe int allsymsFF1toUnicode(short ff1val)
     {
-        charcodeMapR* map = bpm(ff1val);
+        charcodeMapR* map = allsymsFindFF1(ff1val);
         if (map == null)
         {
             return -1;
@@ -80,13 +80,13 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Algorithm id 32771 is the CryptoAPI MD5 id. The hash handle is written into the start of the
-    /// context. A failure returns the result of bpr with code 6.
+    /// context. A failure returns the result of cryptSetError with code 6.
     /// </summary>
     internal static unsafe int md5Init(CPdfCrypt* crypt, MD5_CTX* context)
     {
         if (CryptCreateHash((uint)*(int*)crypt, 32771u, 0u, 0u, (uint*)context) == 0)
         {
-            return bpr(crypt, 6);
+            return cryptSetError(crypt, 6);
         }
         return 1;
     }
@@ -95,7 +95,7 @@ internal unsafe partial class Module1
     {
         if (CryptHashData((uint)*(int*)context, input, inputLen, 0u) == 0)
         {
-            return bpr(crypt, 7);
+            return cryptSetError(crypt, 7);
         }
         return 1;
     }
@@ -108,8 +108,8 @@ internal unsafe partial class Module1
     internal static unsafe void cryptSetPasswords(CPdfCrypt* crypt, byte* powner, byte* puser, int flags, int bits)
     {
         byte* ownerPassword = powner != null && *powner != 0 ? powner : puser;
-        bqp(crypt, (byte*)((nint)crypt + 188), ownerPassword);
-        bqp(crypt, (byte*)((nint)crypt + 220), puser);
+        cryptPadPassword(crypt, (byte*)((nint)crypt + 188), ownerPassword);
+        cryptPadPassword(crypt, (byte*)((nint)crypt + 220), puser);
         int keyBytes = bits >> 3;
         *(int*)((nint)crypt + 252) = keyBytes;
         // For a 5-byte key the low two bits of flags are cleared and -64 is OR-ed in. For other
@@ -135,7 +135,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe int cryptBegin(CPdfCrypt* crypt)
     {
-        return bpo(crypt) != 0 && md5Init(crypt, (MD5_CTX*)((nint)crypt + 60)) != 0 ? 1 : 0;
+        return cryptAcquire(crypt) != 0 && md5Init(crypt, (MD5_CTX*)((nint)crypt + 60)) != 0 ? 1 : 0;
     }
 
     internal static unsafe void cryptEnd(CPdfCrypt* crypt)
@@ -150,7 +150,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int cryptHashFinal(CPdfCrypt* crypt)
     {
-        return bpz(crypt, (byte*)((nint)crypt + 72), (MD5_CTX*)((nint)crypt + 60));
+        return md5Final(crypt, (byte*)((nint)crypt + 72), (MD5_CTX*)((nint)crypt + 60));
     }
 
     /// <summary>
@@ -256,7 +256,7 @@ internal unsafe partial class Module1
         {
             if (ptcMemory != null)
             {
-                ptc = cap(ptcMemory);
+                ptc = ptcConstruct(ptcMemory);
             }
             ptcBuilt = true;
         }
@@ -809,7 +809,7 @@ internal unsafe partial class Module1
         {
             return 0;
         }
-        return bxe(fj, pName, rLen);
+        return fontEmbeddable(fj, pName, rLen);
     }
 
     internal static unsafe void pdfwSetPdfA(int pdfa_level)
@@ -965,7 +965,7 @@ internal unsafe partial class Module1
         int swapBytes = *(int*)((nint)writer + 355248);
         for (int count = len >> 2; count != 0; count--)
         {
-            sum += swapBytes != 0 ? bra(*word) : *word;
+            sum += swapBytes != 0 ? swapBytes32(*word) : *word;
             word++;
         }
         return sum;
@@ -973,7 +973,7 @@ internal unsafe partial class Module1
 
     internal static unsafe Bits256* bitsConstruct(Bits256* bits)
     {
-        brd(bits);
+        bitsClear(bits);
         *(int*)((nint)bits + 4) = 0;
         *(int*)((nint)bits + 8) = 0;
         return bits;
@@ -1154,7 +1154,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int outlineOpenNode(CPdfWrite* writer, sbyte* desc, int pgobjid, int pght, int bOpen)
     {
-        olnodeR* node = btd(writer, desc);
+        olnodeR* node = outlineNewNode(writer, desc);
         if (node == null)
         {
             return 0;
@@ -1169,7 +1169,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int outlineAddLeaf(CPdfWrite* writer, sbyte* desc, int pgobjid, int pght)
     {
-        olnodeR* node = btd(writer, desc);
+        olnodeR* node = outlineNewNode(writer, desc);
         if (node == null)
         {
             return 0;
@@ -1231,7 +1231,7 @@ internal unsafe partial class Module1
     internal static unsafe void outlineClear(CPdfWrite* writer)
     {
         olnodeR* root = (olnodeR*)((nint)writer + 355780);
-        btc(writer, root);
+        outlineNodeInit(writer, root);
         *(int*)((nint)writer + 355840) = (int)root;
         *(int*)((nint)writer + 355844) = 0;
     }
@@ -1414,7 +1414,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int closeOutlineNode(CPdfWrite* writer)
     {
-        return bsu(writer);
+        return outlineCloseCurrent(writer);
     }
 
     /// <summary>
@@ -1564,7 +1564,7 @@ internal unsafe partial class Module1
 
     internal static unsafe sbyte* getError(CPdfWrite* writer)
     {
-        return bsp((LogLines*)*(int*)((nint)writer + 355064));
+        return logNext((LogLines*)*(int*)((nint)writer + 355064));
     }
 
     /// <summary>
@@ -1670,7 +1670,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int fontStreamFromCache(CPdfWrite* writer, int refinx, sbyte* pname, int bWin)
     {
-        return bsb((FntCsMgr*)*(int*)((nint)writer + 355068), refinx, pname, bWin) != 0 ? 1 : 0;
+        return csMgrFontWritten((FntCsMgr*)*(int*)((nint)writer + 355068), refinx, pname, bWin) != 0 ? 1 : 0;
     }
 
     /// <summary>
@@ -1683,7 +1683,7 @@ internal unsafe partial class Module1
         {
             return fontStreamFromCache(writer, refinx, pname, *(int*)((nint)writer + 352148));
         }
-        return bvm(writer, refinx, pname, oset, flen, *(int*)((nint)writer + 352148));
+        return embedFontFile(writer, refinx, pname, oset, flen, *(int*)((nint)writer + 352148));
     }
 
     /// <summary>
@@ -1952,7 +1952,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int fail(CPdfWrite* writer, sbyte* msg)
     {
-        bso((LogLines*)*(int*)((nint)writer + 355064), msg);
+        logAppend((LogLines*)*(int*)((nint)writer + 355064), msg);
         return 0;
     }
 
@@ -1977,18 +1977,18 @@ internal unsafe partial class Module1
         if (bWin != 0)
         {
             fseek(f, oset, 0);
-            return bxa(writer, f, flen);
+            return passFileToStream(writer, f, flen);
         }
         *(int*)((nint)writer + 355228) = (int)f;
         *(int*)((nint)writer + 355232) = oset;
-        return bqv(writer, flen, 1);
+        return passFontBytes(writer, flen, 1);
     }
 
     internal static unsafe int readFontFile(CPdfWrite* writer, _iobuf* f, int oset, int flen, sbyte* pDst, int maxlen)
     {
         *(int*)((nint)writer + 355228) = (int)f;
         *(int*)((nint)writer + 355232) = oset;
-        return bqw(writer, flen, 1, pDst, maxlen);
+        return readFontBytesInto(writer, flen, 1, pDst, maxlen);
     }
 
     internal static unsafe int streamPassCallback(void* p, int nb, void* pThis)
@@ -3178,17 +3178,17 @@ internal unsafe partial class Module1
 
     internal static unsafe int inmemdlgAddButton(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id)
     {
-        return cfq(pHandle, pR, pszTitle, id, 128, 0);
+        return inmemdlgAddItem(pHandle, pR, pszTitle, id, 128, 0);
     }
 
     internal static unsafe int inmemdlgAddCheckBox(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id)
     {
-        return cfq(pHandle, pR, pszTitle, id, 128, 3);
+        return inmemdlgAddItem(pHandle, pR, pszTitle, id, 128, 3);
     }
 
     internal static unsafe int inmemdlgAddStatic(void* pHandle, tagRECT* pR, sbyte* pszTitle)
     {
-        return cfq(pHandle, pR, pszTitle, -1, 130, 0);
+        return inmemdlgAddItem(pHandle, pR, pszTitle, -1, 130, 0);
     }
 
     internal static unsafe void* lockTemplate(privR* pv)
@@ -3306,7 +3306,7 @@ internal unsafe partial class Module1
         *(int*)((nint)strm + 48) = 1;
         *(int*)((nint)state + 32) = 0;
         _tr_init(state);
-        cfv(state);
+        lm_init(state);
         return 0;
     }
 

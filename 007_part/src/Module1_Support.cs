@@ -15,7 +15,7 @@ internal unsafe partial class Module1
         return failWithLastError(writer);
     }
 
-    internal static unsafe void btc(CPdfWrite* writer, olnodeR* node)
+    internal static unsafe void outlineNodeInit(CPdfWrite* writer, olnodeR* node)
     {
         memset(node, 0, 60u);
     }
@@ -23,14 +23,14 @@ internal unsafe partial class Module1
     /// <summary>
     /// A new node with a copy of the text, linked as the last child of the current node.
     /// </summary>
-    internal static unsafe olnodeR* btd(CPdfWrite* writer, sbyte* desc)
+    internal static unsafe olnodeR* outlineNewNode(CPdfWrite* writer, sbyte* desc)
     {
         olnodeR* node = (olnodeR*)malloc(60u);
         if (node == null)
         {
             return null;
         }
-        btc(writer, node);
+        outlineNodeInit(writer, node);
         uint length = desc != null ? strlen(desc) : 0u;
         sbyte* text = (sbyte*)malloc(length + 1u);
         if (text == null)
@@ -58,7 +58,7 @@ internal unsafe partial class Module1
         return node;
     }
 
-    internal static unsafe int bsu(CPdfWrite* writer)
+    internal static unsafe int outlineCloseCurrent(CPdfWrite* writer)
     {
         nint current = *(int*)((nint)writer + 355840);
         if (current == (nint)writer + 355780)
@@ -73,7 +73,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Appends a message, with its terminator, growing the buffer as needed.
     /// </summary>
-    internal static unsafe void bso(LogLines* log, sbyte* msg)
+    internal static unsafe void logAppend(LogLines* log, sbyte* msg)
     {
         if (log == null || msg == null)
         {
@@ -106,7 +106,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Returns the next message not yet read, or null when all have been read.
     /// </summary>
-    internal static unsafe sbyte* bsp(LogLines* log)
+    internal static unsafe sbyte* logNext(LogLines* log)
     {
         sbyte* msg = logCurrent(log);
         if (msg != null)
@@ -116,12 +116,12 @@ internal unsafe partial class Module1
         return msg;
     }
 
-    internal static uint bra(uint v)
+    internal static uint swapBytes32(uint v)
     {
         return v >> 24 | v >> 8 & 0xFF00u | v << 8 & 0xFF0000u | v << 24;
     }
 
-    internal static unsafe void brd(Bits256* bits)
+    internal static unsafe void bitsClear(Bits256* bits)
     {
         memset(bits, 0, 4u);
         memset((void*)((nint)bits + 12), 0, 32u);
@@ -130,12 +130,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// The FF1 character-code table is data these files do not hold, so no code has an entry.
     /// </summary>
-    internal static unsafe charcodeMapR* bpm(short ff1val)
+    internal static unsafe charcodeMapR* allsymsFindFF1(short ff1val)
     {
         return null;
     }
 
-    internal static unsafe int bxa(CPdfWrite* writer, _iobuf* f, int flen)
+    internal static unsafe int passFileToStream(CPdfWrite* writer, _iobuf* f, int flen)
     {
         byte* chunk = stackalloc byte[4096];
         while (flen > 0)
@@ -150,7 +150,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static unsafe int bqv(CPdfWrite* writer, int flen, int flag)
+    internal static unsafe int passFontBytes(CPdfWrite* writer, int flen, int flag)
     {
         byte* chunk = stackalloc byte[4096];
         for (int oset = 0; oset < flen; oset += 4096)
@@ -164,7 +164,7 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    internal static unsafe int bqw(CPdfWrite* writer, int flen, int flag, sbyte* pDst, int maxlen)
+    internal static unsafe int readFontBytesInto(CPdfWrite* writer, int flen, int flag, sbyte* pDst, int maxlen)
     {
         int n = flen < maxlen ? flen : maxlen;
         return n > 0 && readFontBytes(writer, 0, pDst, n) == 1 ? n : 0;
@@ -173,7 +173,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Embeds a TrueType file (the whole file when flen is 0) as the font's FontFile2 stream.
     /// </summary>
-    internal static unsafe int bvm(CPdfWrite* writer, int inx, sbyte* name, int oset, int flen, int bWin)
+    internal static unsafe int embedFontFile(CPdfWrite* writer, int inx, sbyte* name, int oset, int flen, int bWin)
     {
         sbyte* rec = inx >= 0 && inx < *(int*)((nint)writer + 352080) ? fontRecord(writer, inx) : null;
         sbyte* mode = stackalloc sbyte[3];
@@ -205,7 +205,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// A TrueType file is embeddable unless its OS/2 fsType has the restricted-licence bit (2).
     /// </summary>
-    internal static unsafe int bxe(CPdfWrite* writer, sbyte* name, int* rLen)
+    internal static unsafe int fontEmbeddable(CPdfWrite* writer, sbyte* name, int* rLen)
     {
         sbyte* mode = stackalloc sbyte[3];
         mode[0] = 114;
@@ -233,7 +233,7 @@ internal unsafe partial class Module1
                 }
                 if (head[0] == 79 && head[1] == 83 && head[2] == 47 && head[3] == 50)
                 {
-                    fseek(f, (int)bra(*(uint*)(head + 8)) + 8, 0);
+                    fseek(f, (int)swapBytes32(*(uint*)(head + 8)) + 8, 0);
                     embeddable = fread(head, 2u, 1u, f) == 1u && (head[1] & 2) == 0 ? 1 : 0;
                     break;
                 }
@@ -246,7 +246,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The manager's first list holds the fonts whose stream is already written.
     /// </summary>
-    internal static unsafe int bsb(FntCsMgr* mgr, int refinx, sbyte* pname, int bWin)
+    internal static unsafe int csMgrFontWritten(FntCsMgr* mgr, int refinx, sbyte* pname, int bWin)
     {
         if (mgr == null)
         {
@@ -263,7 +263,7 @@ internal unsafe partial class Module1
         return 0;
     }
 
-    internal static unsafe void bqp(CPdfCrypt* crypt, byte* dst32, byte* pw)
+    internal static unsafe void cryptPadPassword(CPdfCrypt* crypt, byte* dst32, byte* pw)
     {
         int n = 0;
         while (pw != null && n < 32 && pw[n] != 0)
@@ -277,32 +277,32 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static unsafe int bpo(CPdfCrypt* crypt)
+    internal static unsafe int cryptAcquire(CPdfCrypt* crypt)
     {
-        return acquireCryptContext(crypt, (uint*)crypt, null) != 0 ? 1 : bpr(crypt, (int)GetLastError());
+        return acquireCryptContext(crypt, (uint*)crypt, null) != 0 ? 1 : cryptSetError(crypt, (int)GetLastError());
     }
 
-    internal static unsafe int bpr(CPdfCrypt* crypt, int code)
+    internal static unsafe int cryptSetError(CPdfCrypt* crypt, int code)
     {
         *(int*)((nint)crypt + 20) = code;
         return 0;
     }
 
-    internal static unsafe int bpz(CPdfCrypt* crypt, byte* dst16, MD5_CTX* context)
+    internal static unsafe int md5Final(CPdfCrypt* crypt, byte* dst16, MD5_CTX* context)
     {
         uint length = 16u;
         uint hash = (uint)*(int*)context;
         int ok = CryptGetHashParam(hash, 2u, dst16, &length, 0u);
         CryptDestroyHash(hash);
         *(int*)context = 0;
-        return ok != 0 ? 1 : bpr(crypt, 8);
+        return ok != 0 ? 1 : cryptSetError(crypt, 8);
     }
 
     /// <summary>
     /// Builds the PTC: its error and system objects and the run-code object, which starts with
     /// no pipe, no job and its own context.
     /// </summary>
-    internal static unsafe PTC* cap(PTC* ptc)
+    internal static unsafe PTC* ptcConstruct(PTC* ptc)
     {
         *(int*)ptc = (int)errConstruct((CErr*)@new(1u));
         *(int*)((nint)ptc + 4) = (int)sysConstruct((CSys*)@new(1u));
@@ -431,7 +431,7 @@ internal unsafe partial class Module1
     /// Adds a control to the in-memory dialog template: DWORD aligned, class atom cls, the title
     /// in UTF-16 and no creation data.
     /// </summary>
-    internal static unsafe int cfq(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id, int cls, int style)
+    internal static unsafe int inmemdlgAddItem(void* pHandle, tagRECT* pR, sbyte* pszTitle, int id, int cls, int style)
     {
         privR* pv = (privR*)pHandle;
         if (pv == null)
@@ -468,7 +468,7 @@ internal unsafe partial class Module1
     }
 
     // zlib's lm_init over the 1.1.x deflate_state layout.
-    internal static unsafe void cfv(internal_state* s)
+    internal static unsafe void lm_init(internal_state* s)
     {
         int[] good = { 0, 4, 4, 4, 4, 8, 8, 8, 32, 32 };
         int[] lazy = { 0, 4, 5, 6, 4, 16, 16, 32, 128, 258 };
