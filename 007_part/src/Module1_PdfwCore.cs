@@ -267,7 +267,7 @@ internal unsafe partial class Module1
                 delete(ptcMemory);
             }
         }
-        fl = ptc;
+        sharedPtc = ptc;
         // The writer block is 396964 bytes, so every fixed offset used on the writer must stay
         // below that size.
         CPdfWrite* writerMemory = (CPdfWrite*)@new(396964u);
@@ -277,7 +277,7 @@ internal unsafe partial class Module1
         {
             if (writerMemory != null)
             {
-                writer = writerConstruct(writerMemory, fl);
+                writer = writerConstruct(writerMemory, sharedPtc);
             }
             writerBuilt = true;
         }
@@ -288,7 +288,7 @@ internal unsafe partial class Module1
                 delete(writerMemory);
             }
         }
-        fj = writer;
+        pdfWriter = writer;
         return writer == null ? 0 : 1;
     }
 
@@ -298,544 +298,544 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe int pdfwOpenNewDoc(sbyte* fname)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return openDocument(fj, fname);
+        return openDocument(pdfWriter, fname);
     }
 
     internal static unsafe int pdfwSetInfo(pdfInfoR* pInfo)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return setDocInfo(fj, pInfo);
+        return setDocInfo(pdfWriter, pInfo);
     }
 
     internal static unsafe int pdfwCloseDoc()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return closeDocument(fj);
+        return closeDocument(pdfWriter);
     }
 
     internal static unsafe void pdfwDoneDoc()
     {
-        if (!(0 == (nint)fj))
+        if (!(0 == (nint)pdfWriter))
         {
-            writerDone(fj);
+            writerDone(pdfWriter);
         }
     }
 
     internal static unsafe int pdfwOpenPage()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return openPageLetter(fj);
+        return openPageLetter(pdfWriter);
     }
 
     internal static unsafe int pdfwOpenPageDims(int ptwidth, int ptheight)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return openPageDims(fj, ptwidth, ptheight);
+        return openPageDims(pdfWriter, ptwidth, ptheight);
     }
 
     internal static unsafe int pdfwClosePage()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return closePage(fj);
+        return closePage(pdfWriter);
     }
 
     internal static unsafe int pdfwOpenOLNode(sbyte* desc, int bOpen)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return openOutlineNode(fj, desc, bOpen);
+        return openOutlineNode(pdfWriter, desc, bOpen);
     }
 
     internal static unsafe int pdfwCloseOLNode()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return closeOutlineNode(fj);
+        return closeOutlineNode(pdfWriter);
     }
 
     internal static unsafe int pdfwAddOLLeaf(sbyte* desc)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return addOutlineLeaf(fj, desc);
+        return addOutlineLeaf(pdfWriter, desc);
     }
 
     internal static unsafe int pdfwColorAware()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return colorAware(fj);
+        return colorAware(pdfWriter);
     }
 
     internal static unsafe int pdfwOpenTiff(int width, int height, int length, int K)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return openTiff(fj, width, height, length, K);
+        return openTiff(pdfWriter, width, height, length, K);
     }
 
     internal static unsafe int pdfwCloseTiff()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return closeTiff(fj);
+        return closeTiff(pdfWriter);
     }
 
     internal static unsafe int pdfwOpenTfRsrc(int width, int height, int K, int bColor)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return openTiffResource(fj, width, height, K, bColor);
+        return openTiffResource(pdfWriter, width, height, K, bColor);
     }
 
     internal static unsafe int pdfwCloseTfRsrc(int* rId)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return closeTiffResource(fj, rId);
+        return closeTiffResource(pdfWriter, rId);
     }
 
     internal static unsafe int pdfwCloseTiffRsrc(int* rId, int bPerm)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return closeTiffResourcePerm(fj, rId, bPerm);
+        return closeTiffResourcePerm(pdfWriter, rId, bPerm);
     }
 
     internal static unsafe int pdfwSetTfRes(int wres, int hres)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return setImageResolution(fj, wres, hres);
+        return setImageResolution(pdfWriter, wres, hres);
     }
 
     internal static unsafe int pdfwPlaceTfRsrc(int id, int ptX100, int ptY100, int degCCW)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return placeTiffResource(fj, id, ptX100, ptY100, degCCW);
+        return placeTiffResource(pdfWriter, id, ptX100, ptY100, degCCW);
     }
 
     internal static unsafe int pdfwPassBytes(void* p, int nBytes)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return passBytes(fj, p, nBytes);
+        return passBytes(pdfWriter, p, nBytes);
     }
 
     internal static unsafe void pdfwJBigDoc()
     {
-        if (!(0 == (nint)fj))
+        if (!(0 == (nint)pdfWriter))
         {
-            reserveJBigGlobals(fj);
+            reserveJBigGlobals(pdfWriter);
         }
     }
 
     internal static unsafe int pdfwAddJBig2(void* p, int nBytes, int width, int height, int ptX100, int ptY100)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return addJBig2(fj, p, nBytes, width, height, ptX100, ptY100);
+        return addJBig2(pdfWriter, p, nBytes, width, height, ptX100, ptY100);
     }
 
     internal static unsafe int pdfwAddJBig2_Res(void* p, int nBytes, int width, int height, int ptX100, int ptY100, int resw, int resh)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return addJBig2Res(fj, p, nBytes, width, height, ptX100, ptY100, resw, resh);
+        return addJBig2Res(pdfWriter, p, nBytes, width, height, ptX100, ptY100, resw, resh);
     }
 
     internal static unsafe int pdfwReserveJBig2_Res(int width, int height, int ptX100, int ptY100, int resw, int resh, int* rObjId)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return reserveJBig2Res(fj, width, height, ptX100, ptY100, resw, resh, rObjId);
+        return reserveJBig2Res(pdfWriter, width, height, ptX100, ptY100, resw, resh, rObjId);
     }
 
     internal static unsafe int pdfwDefReservedJBig(int objId, void* p, int nBytes)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return defineReservedJBig2(fj, objId, p, nBytes);
+        return defineReservedJBig2(pdfWriter, objId, p, nBytes);
     }
 
     internal static unsafe int pdfwJBigGlobals(void* p, int nBytes)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return addJBigGlobals(fj, p, nBytes);
+        return addJBigGlobals(pdfWriter, p, nBytes);
     }
 
     internal static unsafe int pdfwOpenText()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return openText(fj);
+        return openText(pdfWriter);
     }
 
     internal static unsafe int pdfwCloseText()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return closeText(fj);
+        return closeText(pdfWriter);
     }
 
     internal static unsafe int pdfwSetFont(int ptSize)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return setFontSize(fj, ptSize);
+        return setFontSize(pdfWriter, ptSize);
     }
 
     internal static unsafe int pdfwSetTextShade(int pctBlack)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return setTextShade(fj, pctBlack);
+        return setTextShade(pdfWriter, pctBlack);
     }
 
     internal static unsafe int pdfwSetTextRGB(int r255, int g255, int b255)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return setTextRgb(fj, r255, g255, b255);
+        return setTextRgb(pdfWriter, r255, g255, b255);
     }
 
     internal static unsafe int pdfwAddText(int ptX, int ptY, sbyte* pText)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return addText(fj, ptX, ptY, pText);
+        return addText(pdfWriter, ptX, ptY, pText);
     }
 
     internal static unsafe int pdfwAddTextExt(int ptX100, int ptY100, sbyte* pText)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return addTextExt(fj, ptX100, ptY100, pText);
+        return addTextExt(pdfWriter, ptX100, ptY100, pText);
     }
 
     internal static unsafe int pdfwTextMode(int mode)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return setTextMode(fj, mode);
+        return setTextMode(pdfWriter, mode);
     }
 
     internal static unsafe int pdfwTextDir(int degCCW)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return setTextDirection(fj, degCCW);
+        return setTextDirection(pdfWriter, degCCW);
     }
 
     internal static unsafe int pdfwTextAttrib(int bFixed, int hmi_7200)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return setTextAttrib(fj, bFixed, hmi_7200);
+        return setTextAttrib(pdfWriter, bFixed, hmi_7200);
     }
 
     internal static unsafe int pdfwShadedRect(int ptX100, int ptY100, int wid100, int ht100, int wpct)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return shadedRect(fj, ptX100, ptY100, wid100, ht100, wpct);
+        return shadedRect(pdfWriter, ptX100, ptY100, wid100, ht100, wpct);
     }
 
     internal static unsafe int pdfwDeclareFont(pdfwFontR* pF, ushort* pWid, int* rInx)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return declareFont(fj, pF, pWid, rInx);
+        return declareFont(pdfWriter, pF, pWid, rInx);
     }
 
     internal static unsafe int pdfwAllocFontId(int* rInx)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return allocFontIndex(fj, rInx);
+        return allocFontIndex(pdfWriter, rInx);
     }
 
     internal static unsafe int pdfwDecAllocFont(pdfwFontR* pF, ushort* pWid, int refinx, int* pNullOrSid)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return defineFont(fj, pF, pWid, refinx, pNullOrSid);
+        return defineFont(pdfWriter, pF, pWid, refinx, pNullOrSid);
     }
 
     internal static unsafe int pdfwFontStream(int refinx, sbyte* pname, int oset, int flen)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return fontStream(fj, refinx, pname, oset, flen);
+        return fontStream(pdfWriter, refinx, pname, oset, flen);
     }
 
     internal static unsafe int pdfwSelectFont(int refinx, int ptsize_x_100)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return selectFont(fj, refinx, ptsize_x_100);
+        return selectFont(pdfWriter, refinx, ptsize_x_100);
     }
 
     internal static unsafe sbyte* pdfwGetError()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return null;
         }
-        return getError(fj);
+        return getError(pdfWriter);
     }
 
     internal static unsafe void pdfwSysDate(sbyte* pszDext)
     {
-        if (!(0 == (nint)fj))
+        if (!(0 == (nint)pdfWriter))
         {
-            sysDate(fj, pszDext);
+            sysDate(pdfWriter, pszDext);
         }
     }
 
     internal static unsafe int pdfwCharsetDefined(int refid)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return charsetDefined(fj, refid);
+        return charsetDefined(pdfWriter, refid);
     }
 
     internal static unsafe int pdfwAddCharset(ushort* p256UniCodes, int refid)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return addCharset(fj, p256UniCodes, refid);
+        return addCharset(pdfWriter, p256UniCodes, refid);
     }
 
     internal static unsafe int pdfwSetCharset(int refid)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return setCharset(fj, refid);
+        return setCharset(pdfWriter, refid);
     }
 
     internal static unsafe int pdfwPathBegin(pdfwPathR* pp)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return pathBegin(fj, pp);
+        return pathBegin(pdfWriter, pp);
     }
 
     internal static unsafe int pdfwPathAddPt(int ptX100, int ptY100, int bPenDown)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return pathAddPoint(fj, ptX100, ptY100, bPenDown);
+        return pathAddPoint(pdfWriter, ptX100, ptY100, bPenDown);
     }
 
     internal static unsafe int pdfwPathEnd()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return pathEnd(fj);
+        return pathEnd(pdfWriter);
     }
 
     internal static unsafe int pdfwPattHatch(pdfwPattHatchR* pHatch)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return patternHatch(fj, pHatch);
+        return patternHatch(pdfWriter, pHatch);
     }
 
     internal static unsafe int pdfwPattBitmap(pdfwPattBMapR* pBMap)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return patternBitmap(fj, pBMap);
+        return patternBitmap(pdfWriter, pBMap);
     }
 
     internal static unsafe int pdfwPattSolid()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return patternSolid(fj);
+        return patternSolid(pdfWriter);
     }
 
     internal static unsafe int pdfwSetPattRef(int refid)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return setPatternRef(fj, refid);
+        return setPatternRef(pdfWriter, refid);
     }
 
     internal static unsafe void pdfwSetAttrib(int attrid, int val)
     {
-        if (!(0 == (nint)fj))
+        if (!(0 == (nint)pdfWriter))
         {
-            setAttrib(fj, attrid, val);
+            setAttrib(pdfWriter, attrid, val);
         }
     }
 
     internal static unsafe int pdfwGetAttrib(int attrid)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return getAttrib(fj, attrid);
+        return getAttrib(pdfWriter, attrid);
     }
 
     internal static unsafe void pdfwSetEncrypt(sbyte* powner, sbyte* puser, int flags, int bits)
     {
-        if (!(0 == (nint)fj))
+        if (!(0 == (nint)pdfWriter))
         {
-            setEncrypt(fj, powner, puser, flags, bits);
+            setEncrypt(pdfWriter, powner, puser, flags, bits);
         }
     }
 
     internal static unsafe void pdfwSetPreferences(pdfPrefsR* pPrefs)
     {
-        if (!(0 == (nint)fj))
+        if (!(0 == (nint)pdfWriter))
         {
-            setPreferences(fj, pPrefs);
+            setPreferences(pdfWriter, pPrefs);
         }
     }
 
     internal static unsafe int pdfwFontEmbeddable(sbyte* pName, int* rLen)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return fontEmbeddable(fj, pName, rLen);
+        return fontEmbeddable(pdfWriter, pName, rLen);
     }
 
     internal static unsafe void pdfwSetPdfA(int pdfa_level)
     {
-        if (!(0 == (nint)fj))
+        if (!(0 == (nint)pdfWriter))
         {
-            setPdfALevel(fj, pdfa_level);
+            setPdfALevel(pdfWriter, pdfa_level);
         }
     }
 
     internal static unsafe int pdfwGetPdfALevel()
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return getPdfALevel(fj);
+        return getPdfALevel(pdfWriter);
     }
 
     internal static unsafe int pdfwMiscDebug(sbyte* pszName, void* pStrm, int nStrm, void* pGlob, int nGlob)
     {
-        if (!(0 != (nint)fj))
+        if (!(0 != (nint)pdfWriter))
         {
             return 0;
         }
-        return miscDebug(fj, pszName, pStrm, nStrm, pGlob, nGlob);
+        return miscDebug(pdfWriter, pszName, pStrm, nStrm, pGlob, nGlob);
     }
 
     /// <summary>
