@@ -298,7 +298,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe int pdfwOpenNewDoc(sbyte* fname)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -307,7 +307,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwSetInfo(pdfInfoR* pInfo)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -316,7 +316,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwCloseDoc()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -325,7 +325,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void pdfwDoneDoc()
     {
-        if (!(0 == (nint)pdfWriter))
+        if (pdfWriter != null)
         {
             writerDone(pdfWriter);
         }
@@ -333,7 +333,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwOpenPage()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -342,7 +342,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwOpenPageDims(int ptwidth, int ptheight)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -351,7 +351,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwClosePage()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -360,7 +360,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwOpenOLNode(sbyte* desc, int bOpen)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -369,7 +369,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwCloseOLNode()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -378,7 +378,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwAddOLLeaf(sbyte* desc)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -387,7 +387,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwColorAware()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -396,7 +396,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwOpenTiff(int width, int height, int length, int K)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -405,7 +405,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwCloseTiff()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -414,7 +414,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwOpenTfRsrc(int width, int height, int K, int bColor)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -423,7 +423,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwCloseTfRsrc(int* rId)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -432,7 +432,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwCloseTiffRsrc(int* rId, int bPerm)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -441,7 +441,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwSetTfRes(int wres, int hres)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -450,7 +450,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwPlaceTfRsrc(int id, int ptX100, int ptY100, int degCCW)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -459,7 +459,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwPassBytes(void* p, int nBytes)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -468,7 +468,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void pdfwJBigDoc()
     {
-        if (!(0 == (nint)pdfWriter))
+        if (pdfWriter != null)
         {
             reserveJBigGlobals(pdfWriter);
         }
@@ -476,7 +476,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwAddJBig2(void* p, int nBytes, int width, int height, int ptX100, int ptY100)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -485,7 +485,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwAddJBig2_Res(void* p, int nBytes, int width, int height, int ptX100, int ptY100, int resw, int resh)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -494,7 +494,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwReserveJBig2_Res(int width, int height, int ptX100, int ptY100, int resw, int resh, int* rObjId)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -503,7 +503,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwDefReservedJBig(int objId, void* p, int nBytes)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -512,7 +512,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwJBigGlobals(void* p, int nBytes)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -521,7 +521,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwOpenText()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -530,7 +530,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwCloseText()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -539,7 +539,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwSetFont(int ptSize)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -548,7 +548,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwSetTextShade(int pctBlack)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -557,7 +557,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwSetTextRGB(int r255, int g255, int b255)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -566,7 +566,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwAddText(int ptX, int ptY, sbyte* pText)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -575,7 +575,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwAddTextExt(int ptX100, int ptY100, sbyte* pText)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -584,7 +584,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwTextMode(int mode)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -593,7 +593,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwTextDir(int degCCW)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -602,7 +602,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwTextAttrib(int bFixed, int hmi_7200)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -611,7 +611,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwShadedRect(int ptX100, int ptY100, int wid100, int ht100, int wpct)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -620,7 +620,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwDeclareFont(pdfwFontR* pF, ushort* pWid, int* rInx)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -629,7 +629,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwAllocFontId(int* rInx)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -638,7 +638,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwDecAllocFont(pdfwFontR* pF, ushort* pWid, int refinx, int* pNullOrSid)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -647,7 +647,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwFontStream(int refinx, sbyte* pname, int oset, int flen)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -656,7 +656,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwSelectFont(int refinx, int ptsize_x_100)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -665,7 +665,7 @@ internal unsafe partial class Module1
 
     internal static unsafe sbyte* pdfwGetError()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return null;
         }
@@ -674,7 +674,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void pdfwSysDate(sbyte* pszDext)
     {
-        if (!(0 == (nint)pdfWriter))
+        if (pdfWriter != null)
         {
             sysDate(pdfWriter, pszDext);
         }
@@ -682,7 +682,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwCharsetDefined(int refid)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -691,7 +691,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwAddCharset(ushort* p256UniCodes, int refid)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -700,7 +700,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwSetCharset(int refid)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -709,7 +709,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwPathBegin(pdfwPathR* pp)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -718,7 +718,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwPathAddPt(int ptX100, int ptY100, int bPenDown)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -727,7 +727,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwPathEnd()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -736,7 +736,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwPattHatch(pdfwPattHatchR* pHatch)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -745,7 +745,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwPattBitmap(pdfwPattBMapR* pBMap)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -754,7 +754,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwPattSolid()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -763,7 +763,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwSetPattRef(int refid)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -772,7 +772,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void pdfwSetAttrib(int attrid, int val)
     {
-        if (!(0 == (nint)pdfWriter))
+        if (pdfWriter != null)
         {
             setAttrib(pdfWriter, attrid, val);
         }
@@ -780,7 +780,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwGetAttrib(int attrid)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -789,7 +789,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void pdfwSetEncrypt(sbyte* powner, sbyte* puser, int flags, int bits)
     {
-        if (!(0 == (nint)pdfWriter))
+        if (pdfWriter != null)
         {
             setEncrypt(pdfWriter, powner, puser, flags, bits);
         }
@@ -797,7 +797,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void pdfwSetPreferences(pdfPrefsR* pPrefs)
     {
-        if (!(0 == (nint)pdfWriter))
+        if (pdfWriter != null)
         {
             setPreferences(pdfWriter, pPrefs);
         }
@@ -805,7 +805,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwFontEmbeddable(sbyte* pName, int* rLen)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -814,7 +814,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void pdfwSetPdfA(int pdfa_level)
     {
-        if (!(0 == (nint)pdfWriter))
+        if (pdfWriter != null)
         {
             setPdfALevel(pdfWriter, pdfa_level);
         }
@@ -822,7 +822,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwGetPdfALevel()
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
@@ -831,7 +831,7 @@ internal unsafe partial class Module1
 
     internal static unsafe int pdfwMiscDebug(sbyte* pszName, void* pStrm, int nStrm, void* pGlob, int nGlob)
     {
-        if (!(0 != (nint)pdfWriter))
+        if (pdfWriter == null)
         {
             return 0;
         }
