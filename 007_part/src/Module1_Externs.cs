@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using System.Security;
 
+// The Windows API and C runtime functions the part calls.
 internal unsafe partial class Module1
 {
     [DllImport("kernel32.dll", EntryPoint = "LocalFree", SetLastError = true, CallingConvention = CallingConvention.StdCall), SuppressUnmanagedCodeSecurity]

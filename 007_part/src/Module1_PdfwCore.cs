@@ -1,3 +1,6 @@
+// The pdfw* entry points and the CPdfWrite members beneath them, with the crypt, font, log and
+// outline helpers, the PTC (error, system and run-code objects), the in-memory dialog template and
+// the zlib deflate pieces.
 internal unsafe partial class Module1
 {
     /// <summary>
