@@ -11,15 +11,15 @@ unsafe internal partial class Module1
 public static extern void * GetProcAddress(HINSTANCE__ * p0, sbyte * p1);
 
     // The PT viewer/converter DLL and its 32 entry points (filled by the loader, cleared by UnlinkFromPtViewer).
-    internal static HINSTANCE__* qk;
+    internal static HINSTANCE__* hPtViewer;
     internal static void* pb, pc, pd, pe, pf, ph, pi, pj, pk, pl, pm, pn, po, pq, pr, pt, pu, pw, px, py, pz;
     internal static void* qa, qb, qc, qd, qe, qf, qg, qh, qi, qj, ql;
 
     // Printer device name and DEVMODE for GetPrinterDC32.
-    internal static sbyte* uk;
-    internal static void* vt;
+    internal static sbyte* pszPrinterName;
+    internal static _devicemodeA* pPrinterDevMode;
     // First message kept by setFirstMessage.
-    internal static sbyte* vo;
+    internal static sbyte* pszFirstMessage;
     // Status window, its Cancel (abort) flag and quiet mode.
     internal static HWND__* hStatusDlg;
     internal static int we;
@@ -66,9 +66,9 @@ public static extern void * GetProcAddress(HINSTANCE__ * p0, sbyte * p1);
     }
 
     /// <summary>
-    /// storeBuffWrite: appends nbytes when they fit; 1 when written, 0 when there is no room.
+    /// Appends nbytes when they fit; 1 when written, 0 when there is no room.
     /// </summary>
-    internal static int aei(storeBuffR* pS, void* pbuff, int nbytes)
+    internal static int storeBuffWrite(storeBuffR* pS, void* pbuff, int nbytes)
     {
         if (0 == storeBuffHasRoom(pS, nbytes))
         {
@@ -84,21 +84,21 @@ public static extern void * GetProcAddress(HINSTANCE__ * p0, sbyte * p1);
     /// The loader behind LinkToPtCnvrt. The converter DLL's name is not in the files, so nothing is
     /// loaded here: 1 only when the library is already linked.
     /// </summary>
-    internal static int aeu(int pszPath)
+    internal static int LinkToPtViewerWithPath(sbyte* pszPath)
     {
-        return null != qk ? 1 : 0;
+        return null != hPtViewer ? 1 : 0;
     }
 
     /// <summary>
-    /// The data-path file name: the module's file name in the common (agh) or the user's (agi)
-    /// application-data folder. Returns its length, 0 when it can't be made.
+    /// The data-path file name: the module's file name in the common or the user's application-data
+    /// folder. Returns its length, 0 when it can't be made.
     /// </summary>
-    internal static uint agh(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
+    internal static uint appdataGetCommonFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
         return dataPathFileName(hModule, lpFilename, nSize, 35);
     }
 
-    internal static uint agi(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
+    internal static uint appdataGetUserFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
         return dataPathFileName(hModule, lpFilename, nSize, 26);
     }

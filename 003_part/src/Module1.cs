@@ -962,7 +962,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     
     internal static unsafe int storeBuffWriteProc(void* param, void* pbuff, int nbytes)
     {
-        return Module1.aei((storeBuffR*)(param), pbuff, nbytes);
+        return Module1.storeBuffWrite((storeBuffR*)(param), pbuff, nbytes);
     }
     
     internal static unsafe int setError(int* rErr, int errval)
@@ -1129,11 +1129,11 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     }
     
     /// <summary>
-    /// Always delegates with argument 0.
+    /// Always delegates with a null path.
     /// </summary>
     internal static int LinkToPtCnvrt()
     {
-        return Module1.aeu(0);
+        return Module1.LinkToPtViewerWithPath(null);
     }
     
     internal static unsafe void* offsetDib(void* hDib, int xoset, int yoset)
@@ -1147,10 +1147,10 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// </summary>
     internal static unsafe void UnlinkFromPtViewer()
     {
-        if ((Module1.qk != null))
+        if ((Module1.hPtViewer != null))
         {
-            FreeLibrary(Module1.qk);
-            Module1.qk = null;
+            FreeLibrary(Module1.hPtViewer);
+            Module1.hPtViewer = null;
         }
         Module1.pd = null;
         Module1.qf = null;
@@ -1285,7 +1285,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     
     internal static unsafe HDC__* GetPrinterDC32()
     {
-        return CreateDCA(null, (SByte *)(Module1.uk), null, (_devicemodeA *)(Module1.vt));
+        return CreateDCA(null, Module1.pszPrinterName, null, Module1.pPrinterDevMode);
     }
     
     /// <summary>
@@ -1408,13 +1408,13 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     }
     
     /// <summary>
-    /// Only the first message is kept; later calls are ignored until vo is cleared.
+    /// Only the first message is kept; later calls are ignored until pszFirstMessage is cleared.
     /// </summary>
     internal static unsafe void setFirstMessage(sbyte* msg)
     {
-        if (0 == (nint)Module1.vo)
+        if (0 == (nint)Module1.pszFirstMessage)
         {
-            Module1.vo = msg;
+            Module1.pszFirstMessage = msg;
         }
         return;
     }
@@ -1509,11 +1509,11 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
         uint n4;
         if (0 == bAsUser)
         {
-            n4 =(uint)(Module1.agh(hModule, lpFilename, nSize));
+            n4 = Module1.appdataGetCommonFileName(hModule, lpFilename, nSize);
         }
         else
         {
-            n4 =(uint)(Module1.agi(hModule, lpFilename, nSize));
+            n4 = Module1.appdataGetUserFileName(hModule, lpFilename, nSize);
         }
         return n4;
     }
