@@ -675,27 +675,27 @@ public static extern void Sleep(uint p0);
 [DllImportAttribute("msvcm90.dll", EntryPoint="ThrowModuleLoadException", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
-public static extern void ald (string p0, System.Exception p1);
+public static extern void ThrowModuleLoadException(string p0, System.Exception p1);
 
 [DllImportAttribute("msvcm90.dll", EntryPoint="ThrowModuleLoadException", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
-public static extern void ald (string p0);
+public static extern void ThrowModuleLoadException(string p0);
 
 [DllImportAttribute("msvcm90.dll", EntryPoint="DoDllLanguageSupportValidation", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
-public static extern void ale ();
+public static extern void DoDllLanguageSupportValidation();
 
 [DllImportAttribute("msvcm90.dll", EntryPoint="ThrowNestedModuleLoadException", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
-public static extern void alf (System.Exception p0, System.Exception p1);
+public static extern void ThrowNestedModuleLoadException(System.Exception p0, System.Exception p1);
 
 [DllImportAttribute("msvcm90.dll", EntryPoint="RegisterModuleUninitializer", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
 [MethodImplAttribute(MethodImplOptions.Unmanaged)]
-public static extern void alg (System.EventHandler p0);
+public static extern void RegisterModuleUninitializer(System.EventHandler p0);
 
 [DllImportAttribute("msvcrt.dll", EntryPoint="_cexit", CallingConvention=CallingConvention.Cdecl, SetLastError=true)]
 [SuppressUnmanagedCodeSecurityAttribute()]
@@ -2397,7 +2397,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool isInitPending()
     {
-        return (Module1.ajp() && !Module1.adi) || (Module1.ajq() && !Module1.adk && 0 == (int)Module1.__native_startup_state);
+        return (Module1.hasPerProcess() && !Module1.perProcessInitialized) || (Module1.hasNative() && !Module1.nativeInitialized && 0 == (int)Module1.__native_startup_state);
     }
     
     internal static void resetAppDomainInitialized()
@@ -2444,7 +2444,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     
     internal static unsafe void initializeDefaultDomain(d.LanguageSupport* a)
     {
-        Module1.handleSet(((de*)(a)), "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        Module1.handleSet(((gcrootString*)(a)), "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         Module1.ajs();
         return;
     }
@@ -2452,10 +2452,10 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static unsafe void registerUnload(d.LanguageSupport* a)
     {
-        Module1.handleSet(((de*)(a)), "The C++ module failed to load during registration for the unload events.\n");
+        Module1.handleSet(((gcrootString*)(a)), "The C++ module failed to load during registration for the unload events.\n");
         System.EventHandler n2;
         n2 = new System.EventHandler(Module1.domainUnload);
-        Module1.alg(n2);
+        Module1.RegisterModuleUninitializer(n2);
         return;
     }
     
@@ -2466,20 +2466,20 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     }
     
     /// <summary>
-    /// _cexit and the startup-state reset run only when ado is set, so native termination is not
-    /// repeated. The flags are cleared so a later initialisation starts fresh.
+    /// _cexit and the startup-state reset run only when nativeFromCctorInitialized is set, so native
+    /// termination is not repeated. The flags are cleared so a later initialisation starts fresh.
     /// </summary>
     internal static unsafe int uninitializeDefaultDomain(void* cookie)
     {
         Module1._exit_callback();
-        Module1.adi = false;
-        if (Module1.ado)
+        Module1.perProcessInitialized = false;
+        if (Module1.nativeFromCctorInitialized)
         {
             Module1._cexit();
             Module1.__native_startup_state = default(__enative_startup_state);
-            Module1.ado = false;
+            Module1.nativeFromCctorInitialized = false;
         }
-        Module1.adk = false;
+        Module1.nativeInitialized = false;
         return 0;
     }
 
@@ -2488,10 +2488,10 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     internal static void domainUnload(object source, EventArgs arguments)
     {
         // Interlocked.Exchange lets only the first unload of an initialised domain run the exit
-        // callbacks. Only the domain that brings adl to zero runs akj.
+        // callbacks. Only the domain that brings domainCount to zero runs akj.
         if (0 != Module1.appDomainInitialized && Interlocked.Exchange(ref Module1.appDomainUninitialized, 1) == 0)
         {
-            bool lastDomain = Interlocked.Decrement(ref Module1.adl) == 0;
+            bool lastDomain = Interlocked.Decrement(ref Module1.domainCount) == 0;
             Module1._app_exit_callback();
             if (lastDomain)
             {
@@ -2509,7 +2509,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
         {
             // The domain count is decremented before the callbacks run, so whichever path sees
             // zero does the final cleanup exactly once.
-            bool lastDomain = Interlocked.Decrement(ref Module1.adl) == 0;
+            bool lastDomain = Interlocked.Decrement(ref Module1.domainCount) == 0;
             Module1.uninitializeAppDomain();
             if (lastDomain)
             {
@@ -2518,11 +2518,11 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
         }
         catch (System.Exception ex)
         {
-            Module1.alf(innerException, ex);
+            Module1.ThrowNestedModuleLoadException(innerException, ex);
         }
         catch
         {
-            Module1.alf(innerException, null);
+            Module1.ThrowNestedModuleLoadException(innerException, null);
         }
     }
 
@@ -2534,7 +2534,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            Module1.handleSet(((de*)(a)), "The C++ module failed to load.\n");
+            Module1.handleSet(((gcrootString*)(a)), "The C++ module failed to load.\n");
             // The increment is placed in a finally block of a constrained region so it cannot be
             // split from setting n9 by an asynchronous abort. cleanup then runs only if the count
             // was really raised.
@@ -2544,7 +2544,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
             }
             finally
             {
-                Interlocked.Increment(ref Module1.adl);
+                Interlocked.Increment(ref Module1.domainCount);
                 n9 = true;
             }
             Module1.akg(a);
@@ -2557,7 +2557,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
             }
             // The message most recently stored with handleSet names the stage that failed; it is
             // passed on with the exception.
-            Module1.ald(Module1.handleGet(((de*)(a))), ex);
+            Module1.ThrowModuleLoadException(Module1.handleGet(((gcrootString*)(a))), ex);
         }
         catch
         {
@@ -2565,19 +2565,19 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
             {
                 Module1.cleanup(a, null);
             }
-            Module1.ald(Module1.handleGet(((de*)(a))), (System.Exception)null);
+            Module1.ThrowModuleLoadException(Module1.handleGet(((gcrootString*)(a))), null);
         }
     }
     
     internal static unsafe d.LanguageSupport* construct(d.LanguageSupport* a)
     {
-        Module1.handleAlloc((de*)(a));
+        Module1.handleAlloc((gcrootString*)(a));
         return a;
     }
     
     internal static unsafe void dispose(d.LanguageSupport* a)
     {
-        Module1.handleFree((de*)(a));
+        Module1.handleFree((gcrootString*)(a));
         return;
     }
 
@@ -2585,7 +2585,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// The GCHandle value is stored in a 32-bit field, so this layout assumes 32-bit pointers.
     /// </summary>
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    internal static unsafe de* handleAlloc(de* a)
+    internal static unsafe gcrootString* handleAlloc(gcrootString* a)
     {
         System.IntPtr intPtr = (System.IntPtr)GCHandle.Alloc(null);
         *(int*)a = intPtr.ToInt32();
@@ -2593,7 +2593,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    internal static unsafe void handleFree(de* a)
+    internal static unsafe void handleFree(gcrootString* a)
     {
         // After Free the field is zeroed, so any stale handle value is visibly 0 rather than a
         // dangling one.
@@ -2604,14 +2604,14 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    internal static unsafe de* handleSet(de* a, string t)
+    internal static unsafe gcrootString* handleSet(gcrootString* a, string t)
     {
         GCHandle gCHandle = (GCHandle)new System.IntPtr(*(int*)a);
         gCHandle.Target = t;
         return a;
     }
     
-    internal static unsafe string handleGet(de* a)
+    internal static unsafe string handleGet(gcrootString* a)
     {
         GCHandle gCHandle = (GCHandle)new System.IntPtr(*(int*)a);
         return (string)gCHandle.Target;
@@ -2635,7 +2635,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static bool isLockCreated()
     {
-        return Module1.akv() != null;
+        return Module1.getLock() != null;
     }
 
     /// <summary>
@@ -2649,7 +2649,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
         {
             object cookie = new object();
             Module1.lockHandle = null;
-            Module1.aku(cookie);
+            Module1.constructLock(cookie);
             Module1.lockRefCount = 0;
         }
         Module1.lockRefCount = Module1.lockRefCount + 1;
@@ -2665,7 +2665,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     }
 
     /// <summary>
-    /// akw runs when the count drops to zero.
+    /// destructLock runs when the count drops to zero.
     /// </summary>
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static void releaseLockRef()
@@ -2673,7 +2673,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
         Module1.lockRefCount = Module1.lockRefCount - 1;
         if (Module1.lockRefCount == 0)
         {
-            Module1.akw();
+            Module1.destructLock();
         }
         return;
     }
@@ -2687,9 +2687,9 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
             // 128 bytes give 32 pointer slots, matching the size of 32 set next. The stored
             // pointer is encoded and begin equals end, so the list starts empty.
             System.IntPtr value = Marshal.AllocHGlobal(128);
-            Module1.adt = ((delegate *<void>*) Module1._encode_pointer(value.ToPointer()));
-            Module1.adu = Module1.adt;
-            Module1.ads = 32u;
+            Module1.__onexitbegin_m = ((delegate *<void>*) Module1._encode_pointer(value.ToPointer()));
+            Module1.__onexitend_m = Module1.__onexitbegin_m;
+            Module1.__exit_list_size = 32u;
             n4 = 1;
         }
         return n4;

@@ -21,27 +21,27 @@ namespace d
     }
 }
 
-internal struct de
+internal struct gcrootString
 {
     internal int handle;
 }
 
 internal partial class Module1
 {
-    internal static bool adi;
-    internal static bool adk;
-    internal static bool ado;
-    internal static int adl;
-    internal static uint ads;
-    internal static unsafe delegate*<void>* adt;
-    internal static unsafe delegate*<void>* adu;
+    internal static bool perProcessInitialized;
+    internal static bool nativeInitialized;
+    internal static bool nativeFromCctorInitialized;
+    internal static int domainCount;
+    internal static uint __exit_list_size;
+    internal static unsafe delegate*<void>* __onexitbegin_m;
+    internal static unsafe delegate*<void>* __onexitend_m;
 
-    internal static bool ajp()
+    internal static bool hasPerProcess()
     {
         return false;
     }
 
-    internal static bool ajq()
+    internal static bool hasNative()
     {
         return false;
     }
@@ -58,17 +58,17 @@ internal partial class Module1
     {
     }
 
-    internal static void aku(object o)
+    internal static void constructLock(object o)
     {
         moduleCookieObject = o;
     }
 
-    internal static object akv()
+    internal static object getLock()
     {
         return moduleCookieObject;
     }
 
-    internal static void akw()
+    internal static void destructLock()
     {
         moduleCookieObject = null;
     }
