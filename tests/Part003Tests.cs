@@ -17,7 +17,7 @@ public unsafe class Part003Tests
         return r;
     }
 
-    // The classes of escParse that the PCL conversion (J2) steps by: command, raster data length,
+    // The classes of escParse that the PCL conversion steps by: command, raster data length,
     // universal exit, reset and plain text.
     [Fact]
     public void EscParseClassifiesTheSequencesTheConversionStepsBy()

@@ -860,8 +860,8 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     }
     
     /// <summary>
-    /// Returns 1 on failure and 0 on success, which is the opposite of fnext (0 means success, as
-    /// with _findnext64i32). The find handle is stored at +0 and the find data at +8. The pointer
+    /// Returns 1 on failure and 0 on success; fnext also gives 0 on success but -1 on failure (as
+    /// _findnext64i32 does). The find handle is stored at +0 and the find data at +8. The pointer
     /// at +304 is refreshed to pR+44 after every find.
     /// </summary>
     internal static unsafe int ffirst(sbyte* wpath, filefindRec* pR)
@@ -1125,7 +1125,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     
     internal static unsafe void* getFunction(HINSTANCE__* hD, sbyte* pszFxnName)
     {
-        return (void*)GetProcAddress(hD, pszFxnName);
+        return GetProcAddress(hD, pszFxnName);
     }
     
     /// <summary>
@@ -1314,7 +1314,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
         sbyte n4 = *(sbyte*)pc5;
         if (n4 != 0)
         {
-            while ((sbyte)((sbyte)(32)) == n4)
+            while (32 == n4)
             {
                 pc5 = ((sbyte*)(pc5 + 1));
                 n4 = *(sbyte*)pc5;
@@ -1341,7 +1341,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
         sbyte n4 = *(sbyte*)pc5;
         if (n4 != 0)
         {
-            while ((sbyte)((sbyte)(32)) == n4)
+            while (32 == n4)
             {
                 pc5 = ((sbyte*)(pc5 + 1));
                 n4 = *(sbyte*)pc5;
@@ -1370,7 +1370,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
         sbyte n5 = *(sbyte*)pc7;
         if (n5 != 0)
         {
-            while ((sbyte)((sbyte)(32)) == n5)
+            while (32 == n5)
             {
                 pc7 = ((sbyte*)(pc7 + 1));
                 n5 = *(sbyte*)pc7;
@@ -1456,7 +1456,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     {
         if (null != p)
         {
-            Module1.free(((void*)(p)));
+            Module1.free(p);
         }
         return;
     }
@@ -1479,8 +1479,8 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     
     /// <summary>
     /// Percent sent to the status dialog. fmax &lt;= 0, or fnow &gt;= fmax, reports 100. Worked
-    /// example: 3 of 12 gives 25. Message 2048 is WM_USER. DoPeeks keeps the dialog responsive
-    /// during long jobs.
+    /// example: 3 of 12 gives 25. Message 2048 is WM_USER + 0x400. DoPeeks keeps the dialog
+    /// responsive during long jobs.
     /// </summary>
     internal static unsafe void statFrac(int fnow, int fmax)
     {
