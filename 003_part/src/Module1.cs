@@ -866,10 +866,10 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// </summary>
     internal static unsafe int ffirst(sbyte* wpath, filefindRec* pR)
     {
-        int n2 = Module1._findfirst64i32((wpath), (_finddata64i32_t*)((byte*)pR + 8));
-        *(int*)pR = n2;
+        int hFind = Module1._findfirst64i32((wpath), (_finddata64i32_t*)((byte*)pR + 8));
+        *(int*)pR = hFind;
         *(int*)((byte*)pR + 304) = (int)((byte*)pR + 44);
-        return -1 == n2 ? 1 : 0;
+        return -1 == hFind ? 1 : 0;
     }
     
     internal static unsafe int fnext(filefindRec* pR)
@@ -914,9 +914,9 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// </summary>
     internal static unsafe int storeBuffInit(storeBuffR* pS, int nbytes)
     {
-        void* pv8 = Module1.malloc(((uint)(nbytes)));
-        *(int*)pS = (int)pv8;
-        if (null == pv8)
+        void* pBuf = Module1.malloc(((uint)(nbytes)));
+        *(int*)pS = (int)pBuf;
+        if (null == pBuf)
         {
             return 0;
         }
@@ -931,10 +931,10 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// </summary>
     internal static unsafe void storeBuffFree(storeBuffR* pS)
     {
-        uint n5 = ((uint)(*(int*)pS));
-        if (0u != n5)
+        uint pBuf = ((uint)(*(int*)pS));
+        if (0u != pBuf)
         {
-            Module1.free((void*)n5);
+            Module1.free((void*)pBuf);
             *(int*)pS = 0;
         }
         *(int*)((byte*)pS + 4) = 0;
@@ -948,16 +948,16 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// </summary>
     internal static unsafe int storeBuffHasRoom(storeBuffR* pS, int nbytes)
     {
-        int n5;
+        int hasRoom;
         if ((*(int*)((byte*)pS + 8) + nbytes) > *(int*)((byte*)pS + 4))
         {
-            n5 = 0;
+            hasRoom = 0;
         }
         else
         {
-            n5 = 1;
+            hasRoom = 1;
         }
-        return n5;
+        return hasRoom;
     }
     
     internal static unsafe int storeBuffWriteProc(void* param, void* pbuff, int nbytes)
@@ -1231,29 +1231,29 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// </summary>
     internal static unsafe int matchPrefixNoCase(sbyte** pp, sbyte* pstart)
     {
-        sbyte* pc6;
-        pc6 = *(sbyte**)pp;
-        sbyte n7 = *(sbyte*)pc6;
-        while (n7 != 0)
+        sbyte* p;
+        p = *(sbyte**)pp;
+        sbyte c = *(sbyte*)p;
+        while (c != 0)
         {
-            sbyte n5 = *(sbyte*)pstart;
-            if (n5 == 0)
+            sbyte cPrefix = *(sbyte*)pstart;
+            if (cPrefix == 0)
             {
                 break;
             }
-            if (Module1.toLowerAscii(n7) != Module1.toLowerAscii(n5))
+            if (Module1.toLowerAscii(c) != Module1.toLowerAscii(cPrefix))
             {
                 return 0;
             }
-            pc6 = ((sbyte*)(pc6 + 1));
+            p = ((sbyte*)(p + 1));
             pstart = ((sbyte*)(pstart + 1));
-            n7 = *(sbyte*)pc6;
+            c = *(sbyte*)p;
         }
         if (*(sbyte*)pstart != 0)
         {
             return 0;
         }
-        *(sbyte**)pp = pc6;
+        *(sbyte**)pp = p;
         return 1;
     }
     
@@ -1310,25 +1310,25 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// </summary>
     internal static unsafe short skipOpenBrace(sbyte** ppszStr)
     {
-        sbyte* pc5 = *(sbyte**)ppszStr;
-        sbyte n4 = *(sbyte*)pc5;
-        if (n4 != 0)
+        sbyte* p = *(sbyte**)ppszStr;
+        sbyte c = *(sbyte*)p;
+        if (c != 0)
         {
-            while (32 == n4)
+            while (32 == c)
             {
-                pc5 = ((sbyte*)(pc5 + 1));
-                n4 = *(sbyte*)pc5;
-                if (n4 == 0)
+                p = ((sbyte*)(p + 1));
+                c = *(sbyte*)p;
+                if (c == 0)
                 {
                     break;
                 }
             }
         }
-        if (123 != *(sbyte*)pc5)
+        if (123 != *(sbyte*)p)
         {
             return 0;
         }
-        *(sbyte**)ppszStr = (sbyte*)(pc5 + 1);
+        *(sbyte**)ppszStr = (sbyte*)(p + 1);
         return 1;
     }
     
@@ -1337,25 +1337,25 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// </summary>
     internal static unsafe short skipCloseBrace(sbyte** ppszStr)
     {
-        sbyte* pc5 = *(sbyte**)ppszStr;
-        sbyte n4 = *(sbyte*)pc5;
-        if (n4 != 0)
+        sbyte* p = *(sbyte**)ppszStr;
+        sbyte c = *(sbyte*)p;
+        if (c != 0)
         {
-            while (32 == n4)
+            while (32 == c)
             {
-                pc5 = ((sbyte*)(pc5 + 1));
-                n4 = *(sbyte*)pc5;
-                if (n4 == 0)
+                p = ((sbyte*)(p + 1));
+                c = *(sbyte*)p;
+                if (c == 0)
                 {
                     break;
                 }
             }
         }
-        if (125 != *(sbyte*)pc5)
+        if (125 != *(sbyte*)p)
         {
             return 0;
         }
-        *(sbyte**)ppszStr = (sbyte*)(pc5 + 1);
+        *(sbyte**)ppszStr = (sbyte*)(p + 1);
         return 1;
     }
     
@@ -1365,45 +1365,45 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// </summary>
     internal static unsafe short parseNumber(sbyte** ppszStr, int* rNum)
     {
-        sbyte* pc7 = *(sbyte**)ppszStr;
-        sbyte n13;
-        sbyte n5 = *(sbyte*)pc7;
-        if (n5 != 0)
+        sbyte* p = *(sbyte**)ppszStr;
+        sbyte cDigit;
+        sbyte c = *(sbyte*)p;
+        if (c != 0)
         {
-            while (32 == n5)
+            while (32 == c)
             {
-                pc7 = ((sbyte*)(pc7 + 1));
-                n5 = *(sbyte*)pc7;
-                if (n5 == 0)
+                p = ((sbyte*)(p + 1));
+                c = *(sbyte*)p;
+                if (c == 0)
                 {
                     break;
                 }
             }
         }
-        int n19;
-        int n8 = 0;
-        n19 = 0;
-        n13 = *(sbyte*)pc7;
-        if (n13 >= (sbyte)48)
+        int ndigits;
+        int num = 0;
+        ndigits = 0;
+        cDigit = *(sbyte*)p;
+        if (cDigit >= (sbyte)48)
         {
-            while (n13 <= (sbyte)57)
+            while (cDigit <= (sbyte)57)
             {
-                n8 = n13 + (n8 * 10) - 48;
-                pc7 = ((sbyte*)(pc7 + 1));
-                n19 = n19 + 1;
-                n13 = *(sbyte*)pc7;
-                if (n13 < 48)
+                num = cDigit + (num * 10) - 48;
+                p = ((sbyte*)(p + 1));
+                ndigits = ndigits + 1;
+                cDigit = *(sbyte*)p;
+                if (cDigit < 48)
                 {
                     break;
                 }
             }
         }
-        if (0 == n19)
+        if (0 == ndigits)
         {
             return 0;
         }
-        *(sbyte**)ppszStr = pc7;
-        *(int*)rNum = n8;
+        *(sbyte**)ppszStr = p;
+        *(int*)rNum = num;
         return 1;
     }
     
@@ -1438,13 +1438,13 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
             *(sbyte*)(p + 2) = 0;
             return;
         }
-        sbyte n6 = 0;
+        sbyte last = 0;
         while (*(sbyte*)p != 0)
         {
-            n6 = *(sbyte*)p;
+            last = *(sbyte*)p;
             p = ((sbyte*)(p + 1));
         }
-        if (n6 == 58 || n6 == 92 || n6 == 47)
+        if (last == 58 || last == 92 || last == 47)
         {
             return;
         }
@@ -1486,16 +1486,16 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     {
         if (Module1.bQuiet == 0 && null != Module1.hStatusDlg)
         {
-            int n4;
+            int percent;
             if (fmax > 0 && fmax > fnow)
             {
-                n4 = ((fnow * 100) / fmax);
+                percent = ((fnow * 100) / fmax);
             }
             else
             {
-                n4 = 100;
+                percent = 100;
             }
-            SendMessageA(Module1.hStatusDlg, 2048, 4, n4);
+            SendMessageA(Module1.hStatusDlg, 2048, 4, percent);
             DoPeeks();
         }
         return;
@@ -1506,16 +1506,16 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// </summary>
     internal static unsafe uint appdataGetDataPathFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize, int bAsUser)
     {
-        uint n4;
+        uint len;
         if (0 == bAsUser)
         {
-            n4 = Module1.appdataGetCommonFileName(hModule, lpFilename, nSize);
+            len = Module1.appdataGetCommonFileName(hModule, lpFilename, nSize);
         }
         else
         {
-            n4 = Module1.appdataGetUserFileName(hModule, lpFilename, nSize);
+            len = Module1.appdataGetUserFileName(hModule, lpFilename, nSize);
         }
-        return n4;
+        return len;
     }
     
     internal static int appdataDataPathAsUser()
