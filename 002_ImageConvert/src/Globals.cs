@@ -1,14 +1,14 @@
 // The part's native globals (their initialisers lived in the DLL's start-up code).
 internal unsafe partial class Module1
 {
-    // imgcvt state: gn init done, he document open (ConvertBegin), gr/gs input/output type set,
-    // gq/gz source offsets x100, hg id, hf licence checked, go/gp preferences.
-    internal static int gn;
-    internal static int he;
-    internal static int gr;
-    internal static int gs;
-    internal static int gq;
-    internal static int gz;
+    // imgcvt state: init done, document open (ConvertBegin), input/output type set, source offsets
+    // in 1/100 inch; hg id, hf licence checked, go/gp preferences.
+    internal static int cvtInitDone;
+    internal static int cvtDocOpen;
+    internal static int cvtInType;
+    internal static int cvtOutType;
+    internal static int cvtOffsetX100;
+    internal static int cvtOffsetY100;
     internal static int hg;
     internal static int hf;
     internal static int go;

@@ -26,10 +26,10 @@ internal unsafe partial class Module1
 
     internal static int imgcvtInit()
     {
-        if (0 == gn)
+        if (0 == cvtInitDone)
         {
             asm();
-            gn = 1;
+            cvtInitDone = 1;
         }
 
         return 1;
@@ -65,7 +65,7 @@ internal unsafe partial class Module1
     {
         if (1 != intype && 2 != intype) return 0;
 
-        gr = intype;
+        cvtInType = intype;
         return 1;
     }
 
@@ -73,7 +73,7 @@ internal unsafe partial class Module1
     {
         if (0 > outtype || 2 < outtype) return 0;
 
-        gs = outtype;
+        cvtOutType = outtype;
         return 1;
     }
 
@@ -107,13 +107,13 @@ internal unsafe partial class Module1
     internal static int cvtBegin(sbyte* szDst, uint flags)
     {
         imgcvtInit();
-        if (0 != he) return 0;
+        if (0 != cvtDocOpen) return 0;
 
         cvtFlags = flags;
         *cvtError = 0;
         int ok;
         void* ctx = null;
-        switch (gs)
+        switch (cvtOutType)
         {
             case 0:
                 ok = pclwOpen(szDst, flags, cvtError, &ctx);
@@ -127,8 +127,8 @@ internal unsafe partial class Module1
         }
 
         cvtCtx = ctx;
-        he = ok;
-        if (0 == ok && 0 == gs) pclwClose(ctx);
+        cvtDocOpen = ok;
+        if (0 == ok && 0 == cvtOutType) pclwClose(ctx);
 
         return ok;
     }
@@ -136,7 +136,7 @@ internal unsafe partial class Module1
     internal static int imgcvtConvertNext(sbyte* szSrc)
     {
         int intype, present, npages;
-        if (0 == he || 0 == imgcvtTest(szSrc, &intype, &present) || (0 != gr && gr != intype)) return 0;
+        if (0 == cvtDocOpen || 0 == imgcvtTest(szSrc, &intype, &present) || (0 != cvtInType && cvtInType != intype)) return 0;
 
         void* rdctx = null;
         if (0 == tiffrdOpen(szSrc, &npages, 0, &rdctx, cvtError)) return 0;
@@ -150,9 +150,9 @@ internal unsafe partial class Module1
 
     internal static int imgcvtConvertFinish()
     {
-        if (0 == he) return 0;
+        if (0 == cvtDocOpen) return 0;
 
-        switch (gs)
+        switch (cvtOutType)
         {
             case 0:
                 pclwEndDoc(cvtCtx);
@@ -170,7 +170,7 @@ internal unsafe partial class Module1
         imgolayQuit();
         rcsvcPgLimJobDone();
         cvtCtx = null;
-        he = 0;
+        cvtDocOpen = 0;
         return 1;
     }
 
@@ -185,7 +185,7 @@ internal unsafe partial class Module1
         var height = *(int*)((int)ppg + 856);
         var res = *(int*)((int)ppg + 836);
         var dim = 1;
-        if (0 == gs)
+        if (0 == cvtOutType)
         {
             if (0 != ctype && 0 != (cvtFlags & FlagDitherX2)) dim = 2;
 
@@ -201,15 +201,15 @@ internal unsafe partial class Module1
         }
 
         var outtype = 4 == ctype ? 3 : ctype;
-        if (0 == gs) outtype = 1;
+        if (0 == cvtOutType) outtype = 1;
 
         *(int*)((int)ppg + 844) = width * dim;
         setPageSize7200(cvtJob, ppg);
         var pagew = *(int*)((int)ppg + 812) * res / 7200;
         var pageh = *(int*)((int)ppg + 816) * res / 7200;
         int x = 0, y = 0, skipl, skipr, skipt, skipb;
-        do_dest_fit(&x, pagew, 0, width * dim, 0, &skipl, &skipr, gq * res / 100);
-        do_dest_fit(&y, pageh, 0, height * dim, 0, &skipt, &skipb, gz * res / 100);
+        do_dest_fit(&x, pagew, 0, width * dim, 0, &skipl, &skipr, cvtOffsetX100 * res / 100);
+        do_dest_fit(&y, pageh, 0, height * dim, 0, &skipt, &skipb, cvtOffsetY100 * res / 100);
         var outw = width * dim - skipl - skipr;
         var outh = height * dim - skipt - skipb;
         int bpp;
@@ -219,7 +219,7 @@ internal unsafe partial class Module1
         if (0 >= outw || 0 >= outh) return 1;
 
         int ok;
-        switch (gs)
+        switch (cvtOutType)
         {
             case 0:
                 ok = pclwCanWrite(outtype) != 0 ? pclwStartPage(cvtCtx, ppg, x, y, outw, outh, res) : 0;
@@ -255,7 +255,7 @@ internal unsafe partial class Module1
             var n = (width * (0 == ctype ? 1 : 24) + 7) / 8;
             if (4 == ctype) swapRedBlue(cvtJob, ppg);
 
-            if (0 == gs)
+            if (0 == cvtOutType)
             {
                 if (0 == ctype)
                 {
@@ -278,7 +278,7 @@ internal unsafe partial class Module1
                 if (rowinx < skipt || rowinx >= skipt + outh) continue;
 
                 imgolayMergeRow(p, n, rowinx - skipt);
-                switch (gs)
+                switch (cvtOutType)
                 {
                     case 0:
                         ok = pclwWriteRow(cvtCtx, p, n);

@@ -741,8 +741,8 @@ internal partial class Module1
 
     internal static void imgcvtSetSrcOffsets(int offsetX100, int offsetY100)
     {
-        gq = offsetX100;
-        gz = offsetY100;
+        cvtOffsetX100 = offsetX100;
+        cvtOffsetY100 = offsetY100;
     }
 
     internal static int imgcvtSetConvertTypes(int intype, int outtype)
@@ -759,10 +759,10 @@ internal partial class Module1
 
     internal static unsafe void imgcvtQuit()
     {
-        gn = 0;
-        he = 0;
-        gr = 0;
-        gs = 0;
+        cvtInitDone = 0;
+        cvtDocOpen = 0;
+        cvtInType = 0;
+        cvtOutType = 0;
     }
 
     internal static int imgcvtSetId(int id)
