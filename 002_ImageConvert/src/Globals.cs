@@ -15,7 +15,7 @@ internal unsafe partial class Module1
     internal static int gp;
 
     internal static int jh;
-    internal static sbyte* lc;
+    internal static sbyte* tiffrdErrBuf;
     internal static int sk;
     internal static uint TlsIndex;
 

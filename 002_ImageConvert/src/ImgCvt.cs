@@ -179,7 +179,7 @@ internal unsafe partial class Module1
         var ppg = cvtPage;
         memset(ppg, 0, (uint)sizeof(imgWritePageInfoR));
         var ctype = tiffreadSetPage(pg, ppg);
-        if (0 > ctype) return atr();
+        if (0 > ctype) return tiffrdFail();
 
         var width = *(int*)((int)ppg + 852);
         var height = *(int*)((int)ppg + 856);

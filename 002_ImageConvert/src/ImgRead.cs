@@ -114,17 +114,17 @@ internal unsafe partial class Module1
         return 0;
     }
 
-    internal static int auj(sbyte** rstr)
+    internal static int tiffreadGetLastError(sbyte** rstr)
     {
         *rstr = (sbyte*)rdErrorText;
         return rdError;
     }
 
-    internal static int atr()
+    internal static int tiffrdFail()
     {
         sbyte* text;
         tiffreadLastError(&text);
-        if (lc != null && text != null) strcpy(lc, text);
+        if (tiffrdErrBuf != null && text != null) strcpy(tiffrdErrBuf, text);
 
         return 0;
     }

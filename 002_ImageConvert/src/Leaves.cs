@@ -57,7 +57,7 @@ internal unsafe partial class Module1
     }
 
     // CCITT modified Huffman / Group 3 rows: 008's unCCITTG3.
-    internal static int auh(tagFileStruct* fs, byte* row, int width)
+    internal static int unCCITT1D(tagFileStruct* fs, byte* row, int width)
     {
         int keep;
         var rc = unCCITTG3(imdlTo008(fs, &keep), row, width);
@@ -74,7 +74,7 @@ internal unsafe partial class Module1
     }
 
     // The read buffer's bits reversed (FillOrder 2), by 008's TifReverseBits.
-    internal static void aue(tagFileStruct* fs)
+    internal static void reverseBufferBits(tagFileStruct* fs)
     {
         TifReverseBits((byte*)fs + 220, *(int*)((int)fs + 216));
     }

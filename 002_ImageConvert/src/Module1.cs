@@ -1209,15 +1209,15 @@ internal partial class Module1
 
     internal static unsafe int tiffrdOpen(sbyte* pszSrcImg, int* rnpages, int dcbits, void** rpContext, sbyte* perrbuf)
     {
-        lc = perrbuf;
-        if (0 == tiffreadOpenDoc(pszSrcImg, rnpages)) return atr();
+        tiffrdErrBuf = perrbuf;
+        if (0 == tiffreadOpenDoc(pszSrcImg, rnpages)) return tiffrdFail();
 
         return 1;
     }
 
     internal static unsafe int tiffrdGetRow(void* pContext, byte* pbuf, int mxbytes)
     {
-        if (0 == tiffreadGetRow(pbuf, mxbytes)) return atr();
+        if (0 == tiffreadGetRow(pbuf, mxbytes)) return tiffrdFail();
 
         return 1;
     }
@@ -1225,7 +1225,7 @@ internal partial class Module1
     internal static unsafe void tiffrdClose(void* pContext)
     {
         tiffreadClose();
-        lc = null;
+        tiffrdErrBuf = null;
     }
 
     internal static unsafe int imgSetPage(void* hImage, int nPage)
@@ -1442,13 +1442,13 @@ internal partial class Module1
 
                 if (1 == *(int*)((int)fs + 60)) *(int*)((int)fs + 60) = 0;
 
-                rc = auh(fs, scratch, *(int*)((int)fs + 20));
+                rc = unCCITT1D(fs, scratch, *(int*)((int)fs + 20));
                 break;
             }
             case 3U:
                 if (1 == *(int*)((int)fs + 60)) *(int*)((int)fs + 60) = 0;
 
-                rc = auh(fs, scratch, *(int*)((int)fs + 20));
+                rc = unCCITT1D(fs, scratch, *(int*)((int)fs + 20));
                 break;
             case 4U:
                 if (1 == *(int*)((int)fs + 60)) *(int*)((int)fs + 60) = 0;
@@ -1607,7 +1607,7 @@ internal partial class Module1
         {
             _lread(*(int*)((int)fs + 4), (byte*)fs + 220, (uint)size);
             *(int*)((int)fs + 212) = 0;
-            if (2 == *(int*)((int)fs + 84)) aue(fs);
+            if (2 == *(int*)((int)fs + 84)) reverseBufferBits(fs);
         }
 
         *(int*)((int)fs + 212) = *(int*)((int)fs + 212) + 2;
@@ -1622,7 +1622,7 @@ internal partial class Module1
         {
             _lread(*(int*)((int)cData + 4), (byte*)cData + 220, (uint)size);
             *(int*)((int)cData + 212) = 0;
-            if (2 == *(int*)((int)cData + 84)) aue((tagFileStruct*)cData);
+            if (2 == *(int*)((int)cData + 84)) reverseBufferBits((tagFileStruct*)cData);
         }
 
         *(int*)((int)cData + 212) = *(int*)((int)cData + 212) + 4;
@@ -1758,7 +1758,7 @@ internal partial class Module1
 
     internal static unsafe int tiffreadLastError(sbyte** rstr)
     {
-        return auj(rstr);
+        return tiffreadGetLastError(rstr);
     }
 
     internal static unsafe int LZWResetContext(tagLZWCONTEXT* lpLZW)
