@@ -136,7 +136,8 @@ internal unsafe partial class Module1
     internal static int imgcvtConvertNext(sbyte* szSrc)
     {
         int intype, present, npages;
-        if (0 == cvtDocOpen || 0 == imgcvtTest(szSrc, &intype, &present) || (0 != cvtInType && cvtInType != intype)) return 0;
+        if (0 == cvtDocOpen || 0 == imgcvtTest(szSrc, &intype, &present) || (0 != cvtInType && cvtInType != intype))
+            return 0;
 
         void* rdctx = null;
         if (0 == tiffrdOpen(szSrc, &npages, 0, &rdctx, cvtError)) return 0;

@@ -79,26 +79,28 @@ internal unsafe partial class Module1
         TifReverseBits((byte*)fs + 220, *(int*)((int)fs + 216));
     }
 
-    internal static void avc(byte* dst, byte* src)
+    internal static void ovdibMergeRow(byte* dst, byte* src)
     {
-        var scaled = stackalloc byte[nf + 1];
+        var scaled = stackalloc byte[ovDestBytes + 1];
         var count = 0;
-        bitWriterInit(nf, scaled, &count);
-        for (var i = 0; i < lw * 8 && my < me; i++) bitWriterScaled(src[i >> 3] >> 7 - (i & 7) & 1);
+        bitWriterInit(ovDestBytes, scaled, &count);
+        for (var i = 0; i < ovSrcBytes * 8 && bitWriterCount < bitWriterMax; i++)
+            bitWriterScaled(src[i >> 3] >> 7 - (i & 7) & 1);
 
         bitWriterFlush();
         for (var i = 0; i < count; i++)
         {
-            var ink = (byte)(0 == mt ? ~scaled[i] : scaled[i]);
-            if (0 != nn)
+            var ink = (byte)(0 == ovDibOnesInk ? ~scaled[i] : scaled[i]);
+            if (0 != ovDestPixBits)
             {
                 for (var bit = 0; bit < 8; bit++)
                 {
-                    var at = ((nh + i) * 8 + bit) * nn / 8 - nh;
-                    if ((ink >> 7 - bit & 1) != 0 && at + nn / 8 <= mm - nh) memset(dst + at, 0, (uint)(nn / 8));
+                    var at = ((ovDestOffset + i) * 8 + bit) * ovDestPixBits / 8 - ovDestOffset;
+                    if ((ink >> 7 - bit & 1) != 0 && at + ovDestPixBits / 8 <= ovDestRowBytes - ovDestOffset)
+                        memset(dst + at, 0, (uint)(ovDestPixBits / 8));
                 }
             }
-            else if (0 != ne)
+            else if (0 != ovDestBlack1)
             {
                 dst[i] |= ink;
             }

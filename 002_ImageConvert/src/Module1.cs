@@ -2092,14 +2092,14 @@ internal partial class Module1
             return null;
         }
 
-        var previous = nl;
-        ng = 0;
-        nl = hDib;
-        mm = 0;
-        lx = xoset;
-        mb = yoset;
-        mc = 300;
-        nr = 300;
+        var previous = ovDib;
+        ovDibOk = 0;
+        ovDib = hDib;
+        ovDestRowBytes = 0;
+        ovDibX = xoset;
+        ovDibY = yoset;
+        ovDibXRes = 300;
+        ovDibYRes = 300;
         if (hDib == null) return previous;
 
         var dibSize = (int)GlobalSize(hDib);
@@ -2111,23 +2111,23 @@ internal partial class Module1
         }
 
         var width = *(int*)((int)header + 4);
-        mk = width;
-        mg = (width + 7) / 8;
-        ly = mg;
-        var pad = mg % 4;
+        ovDibWidth = width;
+        ovDibRowBytes = (width + 7) / 8;
+        ovDibStride = ovDibRowBytes;
+        var pad = ovDibRowBytes % 4;
         if (0 != pad)
         {
-            ly = mg - pad + 4;
+            ovDibStride = ovDibRowBytes - pad + 4;
         }
 
-        nq = *(int*)((int)header + 8);
+        ovDibHeight = *(int*)((int)header + 8);
         var headerSize = *(int*)header;
-        mf = colors * 4 + headerSize;
-        mt = *((sbyte*)header + headerSize) == 0 ? 0 : 1;
-        ms = (byte)(mt == 0 ? 255 : 0);
+        ovDibBitsOffset = colors * 4 + headerSize;
+        ovDibOnesInk = *((sbyte*)header + headerSize) == 0 ? 0 : 1;
+        ovDibBlankByte = (byte)(ovDibOnesInk == 0 ? 255 : 0);
         if (1 == *(ushort*)((int)header + 12) && 1 == *(ushort*)((int)header + 14) && 0 == *(int*)((int)header + 16) &&
-            1 < nq && dibSize >= nq * ly + mf)
-            ng = 1;
+            1 < ovDibHeight && dibSize >= ovDibHeight * ovDibStride + ovDibBitsOffset)
+            ovDibOk = 1;
 
         GlobalUnlock(hDib);
         return previous;
@@ -2136,7 +2136,7 @@ internal partial class Module1
     internal static unsafe int ovdibHasDib()
     {
         int result;
-        if (nl != null && 0 != ng && 0 == md)
+        if (ovDib != null && 0 != ovDibOk && 0 == md)
             result = 1;
         else
             result = 0;
@@ -2152,61 +2152,61 @@ internal partial class Module1
         else
             num = 0;
 
-        nn = num;
+        ovDestPixBits = num;
     }
 
     internal static int ovdibOpen(int destwidth, int bBlack1, int dxres, int dyres)
     {
         if (ovdibHasDib() == 0) return 0;
 
-        mm = destwidth;
-        ne = 0 == bBlack1 ? 0 : 1;
-        mo = dxres;
-        nm = dyres;
+        ovDestRowBytes = destwidth;
+        ovDestBlack1 = 0 == bBlack1 ? 0 : 1;
+        ovDestXRes = dxres;
+        ovDestYRes = dyres;
         if (0 == dxres || 0 == dyres) return 0;
 
-        var byteOffset = (lx + 4) / 8;
+        var byteOffset = (ovDibX + 4) / 8;
         if (byteOffset >= 0)
         {
-            mz = 0;
-            lw = mg;
-            nh = byteOffset * dxres / mc;
+            ovSrcSkipBytes = 0;
+            ovSrcBytes = ovDibRowBytes;
+            ovDestOffset = byteOffset * dxres / ovDibXRes;
         }
         else
         {
-            mz = -byteOffset;
-            lw = mz >= mg ? 0 : mg - mz;
-            nh = 0;
+            ovSrcSkipBytes = -byteOffset;
+            ovSrcBytes = ovSrcSkipBytes >= ovDibRowBytes ? 0 : ovDibRowBytes - ovSrcSkipBytes;
+            ovDestOffset = 0;
         }
 
-        nf = lw * dxres / mc;
-        if (nf + nh > destwidth)
+        ovDestBytes = ovSrcBytes * dxres / ovDibXRes;
+        if (ovDestBytes + ovDestOffset > destwidth)
         {
-            nf = nh >= destwidth ? 0 : destwidth - nh;
+            ovDestBytes = ovDestOffset >= destwidth ? 0 : destwidth - ovDestOffset;
         }
 
-        if (mb > 0)
+        if (ovDibY > 0)
         {
-            ml = 0;
-            mi = nq;
-            nc = mb * dyres / nr;
+            ovSrcSkipRows = 0;
+            ovSrcRows = ovDibHeight;
+            ovDestFirstRow = ovDibY * dyres / ovDibYRes;
         }
         else
         {
-            ml = -mb;
-            mi = ml >= nq ? 0 : nq - ml;
-            nc = 0;
+            ovSrcSkipRows = -ovDibY;
+            ovSrcRows = ovSrcSkipRows >= ovDibHeight ? 0 : ovDibHeight - ovSrcSkipRows;
+            ovDestFirstRow = 0;
         }
 
-        if (mk / 8 < mg)
+        if (ovDibWidth / 8 < ovDibRowBytes)
         {
-            na = unchecked((byte)((1U << 8 - mk % 8) - 1U));
-            mq = (byte)(0 != mt ? 0 : na);
-            na = unchecked((byte)(~na));
+            ovDibLastMask = unchecked((byte)((1U << 8 - ovDibWidth % 8) - 1U));
+            ovDibLastFill = (byte)(0 != ovDibOnesInk ? 0 : ovDibLastMask);
+            ovDibLastMask = unchecked((byte)(~ovDibLastMask));
         }
         else
         {
-            na = 0;
+            ovDibLastMask = 0;
         }
 
         return 1;
@@ -2214,41 +2214,41 @@ internal partial class Module1
 
     internal static unsafe void bitWriterInit(int mx, byte* p, int* pI)
     {
-        nj = 0;
-        np = 128;
-        me = mx;
-        mw = p;
-        nk = pI;
-        mj = 0;
-        my = 0;
+        bitWriterByte = 0;
+        bitWriterBit = 128;
+        bitWriterMax = mx;
+        bitWriterOut = p;
+        bitWriterCountOut = pI;
+        bitWriterAcc = 0;
+        bitWriterCount = 0;
     }
 
     internal static unsafe void bitWriterPut(int bSet)
     {
         if (0 != bSet)
         {
-            nj |= np;
+            bitWriterByte |= bitWriterBit;
         }
 
-        np >>= 1;
-        if (0 == np)
+        bitWriterBit >>= 1;
+        if (0 == bitWriterBit)
         {
-            np = 128;
-            *mw = nj;
-            mw++;
-            nj = 0;
-            my++;
-            *nk = my;
+            bitWriterBit = 128;
+            *bitWriterOut = bitWriterByte;
+            bitWriterOut++;
+            bitWriterByte = 0;
+            bitWriterCount++;
+            *bitWriterCountOut = bitWriterCount;
         }
     }
 
     internal static void bitWriterScaled(int bSet)
     {
-        mj -= mo;
-        while (mj < 0)
+        bitWriterAcc -= ovDestXRes;
+        while (bitWriterAcc < 0)
         {
             bitWriterPut(bSet);
-            mj += mc;
+            bitWriterAcc += ovDibXRes;
         }
     }
 
@@ -2257,7 +2257,7 @@ internal partial class Module1
         while (0 != n)
         {
             n--;
-            if (my >= me) break;
+            if (bitWriterCount >= bitWriterMax) break;
 
             bitWriterScaled(bSet);
         }
@@ -2265,27 +2265,27 @@ internal partial class Module1
 
     internal static unsafe void bitWriterFlush()
     {
-        if (my >= me)
+        if (bitWriterCount >= bitWriterMax)
         {
-            my = me;
-            *nk = me;
+            bitWriterCount = bitWriterMax;
+            *bitWriterCountOut = bitWriterMax;
         }
         else
         {
-            while (128 != np)
+            while (128 != bitWriterBit)
             {
-                bitWriterPut(0 == mt ? 1 : 0);
+                bitWriterPut(0 == ovDibOnesInk ? 1 : 0);
             }
         }
     }
 
     internal static unsafe int rowIsBlank(byte* s)
     {
-        var count = lw;
+        var count = ovSrcBytes;
         while (0 != count)
         {
             count--;
-            if (ms != *s) return 0;
+            if (ovDibBlankByte != *s) return 0;
 
             s++;
         }
@@ -2295,51 +2295,51 @@ internal partial class Module1
 
     internal static unsafe void ovdibMerge(void* p, int y, int h)
     {
-        if (ovdibHasDib() == 0 || 0 >= lw || 0 >= nf) return;
+        if (ovdibHasDib() == 0 || 0 >= ovSrcBytes || 0 >= ovDestBytes) return;
 
         var skipRows = 0;
         var rows = h;
-        if (y < nc)
+        if (y < ovDestFirstRow)
         {
-            skipRows = nc - y;
-            rows = nc >= y + h ? 0 : y - nc + h;
-            y = nc;
+            skipRows = ovDestFirstRow - y;
+            rows = ovDestFirstRow >= y + h ? 0 : y - ovDestFirstRow + h;
+            y = ovDestFirstRow;
         }
 
         if (rows <= 0) return;
 
-        var srcRow = (y - nc) * nr / nm + ml;
-        if (srcRow >= nq) return;
+        var srcRow = (y - ovDestFirstRow) * ovDibYRes / ovDestYRes + ovSrcSkipRows;
+        if (srcRow >= ovDibHeight) return;
 
-        var dib = (byte*)GlobalLock(nl);
-        var dst = (byte*)p + mm * skipRows + nh;
-        var src = dib + (nq - srcRow) * ly + mz + mf;
+        var dib = (byte*)GlobalLock(ovDib);
+        var dst = (byte*)p + ovDestRowBytes * skipRows + ovDestOffset;
+        var src = dib + (ovDibHeight - srcRow) * ovDibStride + ovSrcSkipBytes + ovDibBitsOffset;
         var acc = 0;
         for (var n = rows; n > 0; n--)
         {
-            acc -= nr;
+            acc -= ovDibYRes;
             while (acc < 0)
             {
-                src -= ly;
-                acc += nm;
+                src -= ovDibStride;
+                acc += ovDestYRes;
                 srcRow++;
             }
 
-            if (srcRow <= nq)
+            if (srcRow <= ovDibHeight)
             {
-                if (0 != na)
+                if (0 != ovDibLastMask)
                 {
-                    var last = src + (mg - mz) - 1;
-                    *last = (byte)(*last & na | mq);
+                    var last = src + (ovDibRowBytes - ovSrcSkipBytes) - 1;
+                    *last = (byte)(*last & ovDibLastMask | ovDibLastFill);
                 }
 
-                if (0 == rowIsBlank(src)) avc(dst, src);
+                if (0 == rowIsBlank(src)) ovdibMergeRow(dst, src);
             }
 
-            dst += mm;
+            dst += ovDestRowBytes;
         }
 
-        GlobalUnlock(nl);
+        GlobalUnlock(ovDib);
     }
 
     internal static void ovdibClose()
