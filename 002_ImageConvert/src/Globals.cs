@@ -14,12 +14,12 @@ internal unsafe partial class Module1
     internal static int go;
     internal static int gp;
 
-    internal static int jh;
+    internal static int winHelpOpen;
     internal static sbyte* tiffrdErrBuf;
-    internal static int sk;
+    internal static int pclMacroId;
     internal static uint TlsIndex;
 
-    internal static void* aot;
+    internal static void* xpswPackage;
 
     internal static void* lt;
     internal static sbyte* lv;
@@ -64,7 +64,7 @@ internal unsafe partial class Module1
     internal static int bitWriterAcc;
     internal static int bitWriterCount;
 
-    internal static HINSTANCE__* qn;
+    internal static HINSTANCE__* ptViewerModule;
     internal static int pf, qi, po, pb, pi, pl, qb, qk, pz, pe, pj, pk, pt, qo, ph, pu, ql, qm, qa, pm, pw, pr, qd,
         qj, qf, qg, qc, pq, py, qh, px, qe;
 

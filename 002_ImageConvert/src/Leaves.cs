@@ -125,12 +125,12 @@ internal unsafe partial class Module1
         return (uint)lstrlenA(lpOutDataDir);
     }
 
-    internal static uint asa(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
+    internal static uint appdataCommonFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
         return appDataFileName(hModule, lpFilename, nSize, 0x23);
     }
 
-    internal static uint asb(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
+    internal static uint appdataUserFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
         return appDataFileName(hModule, lpFilename, nSize, 0x1A);
     }
@@ -154,7 +154,7 @@ internal unsafe partial class Module1
         return (uint)lstrlenA(lpFilename);
     }
 
-    internal static void asd(pmC* a)
+    internal static void pmCDestruct(pmC* a)
     {
         var elems = (sbyte**)*(int*)((int)a + 4);
         for (var i = 0; i < *(int*)((int)a + 8) * 3; i++)
@@ -163,7 +163,7 @@ internal unsafe partial class Module1
         delete(elems);
     }
 
-    internal static void asf(pmC* a, sbyte* pszName, sbyte* pszMeans, int flags)
+    internal static void pmCAdd(pmC* a, sbyte* pszName, sbyte* pszMeans, int flags)
     {
         var count = *(int*)((int)a + 8);
         if (count >= *(int*)((int)a + 12)) return;
@@ -175,7 +175,7 @@ internal unsafe partial class Module1
         *(int*)((int)a + 8) = count + 1;
     }
 
-    internal static int asg(pmC* a, sbyte* pszName, sbyte** rpszMeans)
+    internal static int pmCLookup(pmC* a, sbyte* pszName, sbyte** rpszMeans)
     {
         for (var i = 0; i < *(int*)((int)a + 8); i++)
         {

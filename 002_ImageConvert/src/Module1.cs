@@ -620,9 +620,9 @@ internal partial class Module1
     {
         uint result;
         if (bAsUser != 0)
-            result = asb(hModule, lpFilename, nSize);
+            result = appdataUserFileName(hModule, lpFilename, nSize);
         else
-            result = asa(hModule, lpFilename, nSize);
+            result = appdataCommonFileName(hModule, lpFilename, nSize);
         return result;
     }
 
@@ -674,7 +674,7 @@ internal partial class Module1
     {
         if (Ctx != null && *(int*)Ctx == 313249076)
         {
-            asf((pmC*)Ctx, pszName, pszMeans, 0);
+            pmCAdd((pmC*)Ctx, pszName, pszMeans, 0);
             return 1;
         }
 
@@ -696,7 +696,7 @@ internal partial class Module1
 
     internal static unsafe void* pmCDelete(pmC* a, uint b)
     {
-        asd(a);
+        pmCDestruct(a);
         if ((b & 1U) != 0U) delete(a);
 
         return a;
@@ -723,7 +723,7 @@ internal partial class Module1
             {
                 var saved = *end;
                 *end = 0;
-                if (0 == asg(pC, p, ppx)) *ppx = null;
+                if (0 == pmCLookup(pC, p, ppx)) *ppx = null;
 
                 *end = saved;
                 *pps = end;
@@ -930,10 +930,10 @@ internal partial class Module1
 
     internal static unsafe void htmlhelpUtilClose()
     {
-        if (0 == jh) return;
+        if (0 == winHelpOpen) return;
 
         WinHelpA(null, null, 2U, 0U);
-        jh = 0;
+        winHelpOpen = 0;
     }
 
     internal static unsafe sbyte* copyStringToAnsi(sbyte* pd, string pS, int nmax)
@@ -2348,10 +2348,10 @@ internal partial class Module1
 
     internal static unsafe void UnlinkFromPtViewer()
     {
-        if (qn != null)
+        if (ptViewerModule != null)
         {
-            FreeLibrary(qn);
-            qn = null;
+            FreeLibrary(ptViewerModule);
+            ptViewerModule = null;
         }
 
         pf = 0;
@@ -2419,7 +2419,7 @@ internal partial class Module1
 
     internal static void set_pcl_macro_id(int id)
     {
-        sk = id;
+        pclMacroId = id;
     }
 
     internal static int pclwCanWrite(int ctype)
@@ -2529,7 +2529,7 @@ internal partial class Module1
 
     internal static unsafe int pclwWriteString(ctxR* p, sbyte* pmsg)
     {
-        return awd(p, pmsg, (int)strlen(pmsg));
+        return pclwWriteBytes(p, pmsg, (int)strlen(pmsg));
     }
 
     internal static unsafe int rleEncode(byte* ps, int nb, byte* pd, int nmeet, int* rnneed)
@@ -4008,15 +4008,15 @@ internal partial class Module1
 
     internal static unsafe void xpswEndDoc(void* pContext)
     {
-        xpswEndPackage(aot);
+        xpswEndPackage(xpswPackage);
     }
 
     internal static unsafe void xpswClose(void* pContext)
     {
-        if (aot != null)
+        if (xpswPackage != null)
         {
-            xpswQuit(aot);
-            aot = null;
+            xpswQuit(xpswPackage);
+            xpswPackage = null;
         }
     }
 

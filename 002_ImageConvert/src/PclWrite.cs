@@ -1,7 +1,7 @@
 using System.Text;
 
 // The PCL writer's missing entries (open, start page, write row, end of document and the byte
-// writer awd), written with the standard PCL 5 raster commands; rows go out in the smallest of
+// writer pclwWriteBytes), written with the standard PCL 5 raster commands; rows go out in the smallest of
 // modes 0-3 by the part's rleEncode / packBitsEncode / deltaRowEncode. Context (ctxR, 160 bytes):
 // +4 output file, +8 flags, +12 raster width in bytes, +16 rows left on the page, +20 current
 // compression mode, +24 error buffer, +64 seed row, +68 encode buffer (owned: +76).
@@ -26,7 +26,7 @@ internal unsafe partial class Module1
         if (0 == (flags & FlagNoLang)) head.Append("\x1B%-12345X@PJL ENTER LANGUAGE=PCL\r\n");
 
         head.Append("\x1B" + "E");
-        if (0 != (flags & FlagMacro)) head.Append("\x1B&f" + sk + "y0X");
+        if (0 != (flags & FlagMacro)) head.Append("\x1B&f" + pclMacroId + "y0X");
 
         if (0 != (flags & FlagDuplex)) head.Append("\x1B&l1S");
 
@@ -122,7 +122,7 @@ internal unsafe partial class Module1
         memcpy(seed, row, (uint)rowbytes);
         var cmd = mode != *(int*)((int)ctx + 20) ? "\x1B*b" + mode + "m" + need + "W" : "\x1B*b" + need + "W";
         *(int*)((int)ctx + 20) = mode;
-        if (0 == pclwPut(ctx, cmd) || 0 == awd(ctx, (sbyte*)enc, need)) return 0;
+        if (0 == pclwPut(ctx, cmd) || 0 == pclwWriteBytes(ctx, (sbyte*)enc, need)) return 0;
 
         *(int*)((int)ctx + 16) = *(int*)((int)ctx + 16) - 1;
         if (0 != *(int*)((int)ctx + 16)) return 1;
@@ -140,7 +140,7 @@ internal unsafe partial class Module1
                             (0 == (flags & FlagNoLang) ? "\x1B%-12345X" : ""));
     }
 
-    internal static int awd(ctxR* p, sbyte* pd, int n)
+    internal static int pclwWriteBytes(ctxR* p, sbyte* pd, int n)
     {
         if (0 == *(int*)((int)p + 4)) return 0;
 

@@ -9,7 +9,7 @@ using System.Text;
 
 // The XPS writer behind the part's xpsw* glue, which no part holds: a plain XPS package
 // (FixedDocumentSequence, one FixedDocument, one FixedPage per page with its image as a PNG part),
-// written with System.IO.Packaging. The package handle aot is a GCHandle to its state.
+// written with System.IO.Packaging. The package handle xpswPackage is a GCHandle to its state.
 // The PNG is stored at 96 dpi (libgdiplus writes no resolution into it), so the brush's Viewbox, in 1/96 inch
 // at the image's stored resolution, is its pixel size; the Viewport gives its size on the page at the source's.
 internal unsafe partial class Module1
@@ -36,7 +36,7 @@ internal unsafe partial class Module1
         try
         {
             var state = new XpsPackage { Package = Package.Open(new string(szDst), FileMode.Create) };
-            aot = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(state));
+            xpswPackage = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(state));
             return 1;
         }
         catch (Exception e)
@@ -49,7 +49,7 @@ internal unsafe partial class Module1
     internal static int xpswStartPage(imgWritePageInfoR* ppg, int ctype, int x, int y, int w, int h, int pagew,
         int pageh)
     {
-        var s = xpswState(aot);
+        var s = xpswState(xpswPackage);
         s.Res = *(int*)((int)ppg + 836);
         s.X = x;
         s.Y = y;
@@ -64,7 +64,7 @@ internal unsafe partial class Module1
 
     internal static int xpswWriteRow(byte* p, int n)
     {
-        var s = xpswState(aot);
+        var s = xpswState(xpswPackage);
         var dst = (byte*)s.Data.Scan0 + s.Row * s.Data.Stride;
         memcpy(dst, p, (uint)n);
         if (PixelFormat.Format24bppRgb == s.Data.PixelFormat) swapRgbTriplets(dst, n, 24);

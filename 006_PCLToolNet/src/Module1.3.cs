@@ -213,7 +213,7 @@ unsafe internal partial class Module1
 
     internal static uint appdataGetAppDataFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
-        return asb(hModule, lpFilename, nSize);
+        return appdataUserFileName(hModule, lpFilename, nSize);
     }
 
     /// <summary>
