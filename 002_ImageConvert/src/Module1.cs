@@ -12,22 +12,22 @@ internal partial class Module1
     internal static int domainUninitialized;
 
     [FixedAddressValueType]
-    internal static e.Progress.State initializedVtables;
+    internal static CrtImplementationDetails.Progress.State initializedVtables;
 
     [FixedAddressValueType]
     internal static bool isDefaultDomain;
 
     [FixedAddressValueType]
-    internal static e.Progress.State initializedNative;
+    internal static CrtImplementationDetails.Progress.State initializedNative;
 
     [FixedAddressValueType]
     internal static int domainInitialized;
 
     [FixedAddressValueType]
-    internal static e.Progress.State initializedPerProcess;
+    internal static CrtImplementationDetails.Progress.State initializedPerProcess;
 
     [FixedAddressValueType]
-    internal static e.Progress.State initializedPerAppDomain;
+    internal static CrtImplementationDetails.Progress.State initializedPerAppDomain;
 
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
@@ -549,27 +549,27 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("msvcm90.dll", EntryPoint = "ThrowModuleLoadException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    public static extern void biu(string p0, Exception p1);
+    public static extern void ThrowModuleLoadException(string p0, Exception p1);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("msvcm90.dll", EntryPoint = "ThrowModuleLoadException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    public static extern void biu(string p0);
+    public static extern void ThrowModuleLoadException(string p0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("msvcm90.dll", EntryPoint = "ThrowNestedModuleLoadException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    public static extern void biv();
+    public static extern void ThrowNestedModuleLoadException();
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("msvcm90.dll", EntryPoint = "ThrowNestedModuleLoadException", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    public static extern void biw(Exception p0, Exception p1);
+    public static extern void ThrowNestedModuleLoadException(Exception p0, Exception p1);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [DllImport("msvcm90.dll", EntryPoint = "RegisterModuleUninitializer", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    public static extern void bix(EventHandler p0);
+    public static extern void RegisterModuleUninitializer(EventHandler p0);
 
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -4058,7 +4058,8 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool needsInitialization()
     {
-        return (bhe() && !arh) || (bhf() && !arj && (int)__native_startup_state == 0);
+        return (hasPerProcess() && !defaultInitializedPerProcess) ||
+               (hasNative() && !defaultInitializedNative && (int)__native_startup_state == 0);
     }
 
     internal static void resetDomainInitialized()
@@ -4096,17 +4097,17 @@ internal partial class Module1
         initializedVtables = 0;
     }
 
-    internal static unsafe void initializeDefaultAppDomain(e.LanguageSupport* a)
+    internal static unsafe void initializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* a)
     {
-        gcrootAssign((fp*)a, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        bhh();
+        gcrootAssign((GcrootString*)a, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        defaultDomainInitialize();
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void initializeUninitializer(e.LanguageSupport* a)
+    internal static unsafe void initializeUninitializer(CrtImplementationDetails.LanguageSupport* a)
     {
-        gcrootAssign((fp*)a, "The C++ module failed to load during registration for the unload events.\n");
-        bix(new EventHandler(domainUnload));
+        gcrootAssign((GcrootString*)a, "The C++ module failed to load during registration for the unload events.\n");
+        RegisterModuleUninitializer(new EventHandler(domainUnload));
     }
 
     internal static void callAppExit()
@@ -4117,15 +4118,15 @@ internal partial class Module1
     internal static unsafe int processExit(void* cookie)
     {
         _exit_callback();
-        arh = false;
-        if (arn)
+        defaultInitializedPerProcess = false;
+        if (initializedNativeFromCctor)
         {
             _cexit();
             __native_startup_state = (__enative_startup_state)0;
-            arn = false;
+            initializedNativeFromCctor = false;
         }
 
-        arj = false;
+        defaultInitializedNative = false;
         return 0;
     }
 
@@ -4135,80 +4136,81 @@ internal partial class Module1
     {
         if (0 != domainInitialized && 0 == Interlocked.Exchange(ref domainUninitialized, 1))
         {
-            var last = 0 == Interlocked.Decrement(ref ark);
+            var last = 0 == Interlocked.Decrement(ref domainCount);
             _app_exit_callback();
-            if (last) bhy();
+            if (last) defaultDomainUninitialize();
         }
     }
 
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void cleanup(e.LanguageSupport* a, Exception innerException)
+    internal static unsafe void cleanup(CrtImplementationDetails.LanguageSupport* a, Exception innerException)
     {
         try
         {
-            var last = 0 == Interlocked.Decrement(ref ark);
+            var last = 0 == Interlocked.Decrement(ref domainCount);
             callAppExit();
-            if (last) bhy();
+            if (last) defaultDomainUninitialize();
         }
         catch (Exception innerException2)
         {
-            biw(innerException, innerException2);
+            ThrowNestedModuleLoadException(innerException, innerException2);
         }
         catch
         {
-            biw(innerException, null);
+            ThrowNestedModuleLoadException(innerException, null);
         }
     }
 
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void initialize(e.LanguageSupport* a)
+    internal static unsafe void initialize(CrtImplementationDetails.LanguageSupport* a)
     {
         var counted = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            gcrootAssign((fp*)a, "The C++ module failed to load.\n");
+            gcrootAssign((GcrootString*)a, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
             }
             finally
             {
-                Interlocked.Increment(ref ark);
+                Interlocked.Increment(ref domainCount);
                 counted = true;
             }
 
-            bhv(a);
+            initializeModule(a);
         }
         catch (Exception innerException)
         {
             if (counted) cleanup(a, innerException);
 
-            biu(gcrootGet((fp*)a), innerException);
+            ThrowModuleLoadException(gcrootGet((GcrootString*)a), innerException);
         }
         catch
         {
             if (counted) cleanup(a, null);
 
-            biu(gcrootGet((fp*)a), (Exception)null);
+            ThrowModuleLoadException(gcrootGet((GcrootString*)a), (Exception)null);
         }
     }
 
-    internal static unsafe e.LanguageSupport* languageSupportInit(e.LanguageSupport* a)
+    internal static unsafe CrtImplementationDetails.LanguageSupport* languageSupportInit(
+        CrtImplementationDetails.LanguageSupport* a)
     {
-        gcrootInit((fp*)a);
+        gcrootInit((GcrootString*)a);
         return a;
     }
 
-    internal static unsafe void languageSupportDispose(e.LanguageSupport* a)
+    internal static unsafe void languageSupportDispose(CrtImplementationDetails.LanguageSupport* a)
     {
-        gcrootDispose((fp*)a);
+        gcrootDispose((GcrootString*)a);
     }
 
     [DebuggerStepThrough]
-    internal static unsafe fp* gcrootInit(fp* a)
+    internal static unsafe GcrootString* gcrootInit(GcrootString* a)
     {
         var address = (IntPtr)GCHandle.Alloc(null);
         *(void**)a = address.ToPointer();
@@ -4216,7 +4218,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe void gcrootDispose(fp* a)
+    internal static unsafe void gcrootDispose(GcrootString* a)
     {
         var value = new IntPtr(*(void**)a);
         var handle = (GCHandle)value;
@@ -4225,7 +4227,7 @@ internal partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static unsafe fp* gcrootAssign(fp* a, string t)
+    internal static unsafe GcrootString* gcrootAssign(GcrootString* a, string t)
     {
         var value = new IntPtr(*(void**)a);
         var handle = (GCHandle)value;
@@ -4233,7 +4235,7 @@ internal partial class Module1
         return a;
     }
 
-    internal static unsafe string gcrootGet(fp* a)
+    internal static unsafe string gcrootGet(GcrootString* a)
     {
         var value = new IntPtr(*(void**)a);
         var handle = (GCHandle)value;
@@ -4256,7 +4258,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool hasModuleCookie()
     {
-        return bik() != null;
+        return getModuleCookieObject() != null;
     }
 
     [DebuggerStepThrough]
@@ -4266,7 +4268,7 @@ internal partial class Module1
         {
             var o = new object();
             moduleCookie = null;
-            bij(o);
+            setModuleCookieObject(o);
             moduleCookieCount = 0;
         }
 
@@ -4285,7 +4287,7 @@ internal partial class Module1
     internal static void releaseModuleCookie()
     {
         moduleCookieCount = moduleCookieCount - 1;
-        if (0 == moduleCookieCount) bil();
+        if (0 == moduleCookieCount) clearModuleCookieObject();
     }
 
     [DebuggerStepThrough]
@@ -4295,9 +4297,9 @@ internal partial class Module1
         if (ensureModuleCookie())
         {
             var intPtr = Marshal.AllocHGlobal(128);
-            aru = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
-            arv = aru;
-            art = 32U;
+            __onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32U;
             result = 1;
         }
 
@@ -4321,7 +4323,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle getModuleHandle()
     {
-        return typeof(e.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     [DebuggerStepThrough]

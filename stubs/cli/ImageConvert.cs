@@ -4,7 +4,7 @@
 // Plain: the start-up code is never run here.
 using System;
 
-namespace e
+namespace CrtImplementationDetails
 {
     internal static class Progress
     {
@@ -21,54 +21,54 @@ namespace e
     }
 }
 
-internal struct fp
+internal struct GcrootString
 {
     internal IntPtr handle;
 }
 
 internal partial class Module1
 {
-    internal static bool arh;
-    internal static bool arj;
-    internal static bool arn;
-    internal static int ark;
-    internal static uint art;
-    internal static unsafe delegate*<void>* aru;
-    internal static unsafe delegate*<void>* arv;
+    internal static bool defaultInitializedPerProcess;
+    internal static bool defaultInitializedNative;
+    internal static bool initializedNativeFromCctor;
+    internal static int domainCount;
+    internal static uint __exit_list_size;
+    internal static unsafe delegate*<void>* __onexitbegin_m;
+    internal static unsafe delegate*<void>* __onexitend_m;
 
-    internal static bool bhe()
+    internal static bool hasPerProcess()
     {
         return false;
     }
 
-    internal static bool bhf()
+    internal static bool hasNative()
     {
         return false;
     }
 
-    internal static void bhh()
+    internal static void defaultDomainInitialize()
     {
     }
 
-    internal static unsafe void bhv(e.LanguageSupport* a)
+    internal static unsafe void initializeModule(CrtImplementationDetails.LanguageSupport* a)
     {
     }
 
-    internal static void bhy()
+    internal static void defaultDomainUninitialize()
     {
     }
 
-    internal static void bij(object o)
+    internal static void setModuleCookieObject(object o)
     {
         moduleCookieObject = o;
     }
 
-    internal static object bik()
+    internal static object getModuleCookieObject()
     {
         return moduleCookieObject;
     }
 
-    internal static void bil()
+    internal static void clearModuleCookieObject()
     {
         moduleCookieObject = null;
     }
