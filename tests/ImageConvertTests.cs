@@ -85,8 +85,8 @@ public unsafe class ImageConvertTests : IDisposable
     {
         sbyte* s = Ansi(src), d = Ansi(dst);
         var rv = P002::Module1.cvtConvert(s, d, flags);
-        P002::Module1.bis(d);
-        P002::Module1.bis(s);
+        P002::Module1.deleteBuffer(d);
+        P002::Module1.deleteBuffer(s);
         return rv;
     }
 
@@ -94,14 +94,14 @@ public unsafe class ImageConvertTests : IDisposable
     {
         var d = Ansi(dst);
         var rv = P002::Module1.cvtBegin(d, flags);
-        P002::Module1.bis(d);
+        P002::Module1.deleteBuffer(d);
         return rv;
     }
 
     private static sbyte* Ansi(string s)
     {
         var n = Encoding.Default.GetByteCount(s) + 1;
-        return P002::Module1.copyStringToAnsi((sbyte*)P002::Module1.bit((uint)n), s, n);
+        return P002::Module1.copyStringToAnsi((sbyte*)P002::Module1.newBuffer((uint)n), s, n);
     }
 
     private string Out(string name)
@@ -119,7 +119,7 @@ public unsafe class ImageConvertTests : IDisposable
         return Regex.Matches(text, pattern).Count;
     }
 
-    // J3: the file's signature tells TIFF from JPEG; a file that is not there is reported absent.
+    // The file's signature tells TIFF from JPEG; a file that is not there is reported absent.
     [Fact]
     public void TestTellsTiffFromJpegAndPresence()
     {
@@ -138,7 +138,7 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.Equal((2, 1), (type, present));
     }
 
-    // J4: TIFF pages become 1-bit image masks and JPEG an RGB image in the PDF writer's output.
+    // TIFF pages become 1-bit image masks and JPEG an RGB image in the PDF writer's output.
     [Fact]
     public void ConvertWritesPdf()
     {
@@ -152,7 +152,7 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.Equal(1, Count(Text(Out("j.pdf")), @"/Width 48 /Height 32 /ColorSpace /DeviceRGB /BitsPerComponent 8"));
     }
 
-    // J5: PCL raster graphics, one transfer per row, from page start to end with a form feed.
+    // PCL raster graphics, one transfer per row, from page start to end with a form feed.
     [Fact]
     public void ConvertWritesPclRaster()
     {
@@ -169,7 +169,7 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.StartsWith("\x1B" + "E\x1B&l2a0o0E\x1B*t100R", Text(Out("j.pcl")));
     }
 
-    // J6: an XPS package with its fixed document sequence, one fixed page per page and the page images; a page's
+    // An XPS package with its fixed document sequence, one fixed page per page and the page images; a page's
     // ImageBrush takes the whole image as stored (Viewbox, 1/96 inch at the PNG's own resolution) and draws it at
     // its size at the source's 200 dpi (Viewport).
     [Fact]
@@ -196,7 +196,7 @@ public unsafe class ImageConvertTests : IDisposable
         }
     }
 
-    // J7: several sources, one output: the two TIFF pages and the JPEG page in one PCL job.
+    // Several sources, one output: the two TIFF pages and the JPEG page in one PCL job.
     [Fact]
     public void ConvertBeginNextFinishJoinsSources()
     {
@@ -212,7 +212,7 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.Equal(0, cvt.ConvertNext(Tiff()));
     }
 
-    // J8: the licence check runs and, with no run code here, refuses: SetId, and the public conversions write nothing.
+    // The licence check runs and, with no run code here, refuses: SetId, and the public conversions write nothing.
     [Fact]
     public void SetIdAndConversionsRefuseWithoutRunCode()
     {
@@ -225,7 +225,7 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.False(File.Exists(Out("r.pdf")) || File.Exists(Out("b.pdf")));
     }
 
-    // J9: type setters refuse unknown types; the source offsets (1/100 inch) move the image on the page.
+    // Type setters refuse unknown types; the source offsets (1/100 inch) move the image on the page.
     [Fact]
     public void SettersRefuseUnknownTypesAndOffsetsMoveTheImage()
     {
@@ -282,7 +282,7 @@ public unsafe class ImageConvertTests : IDisposable
     public void InMemoryDialogTakesItsControls()
     {
         // the rectangle in the part's heap: inmemdlgOpen reads it through a 32-bit address
-        var r = (tagRECT*)P002::Module1.bit(16);
+        var r = (tagRECT*)P002::Module1.newBuffer(16);
         r->right = 200;
         r->bottom = 100;
         var h = P002::Module1.inmemdlgOpen(r, Ansi("T"));
@@ -295,7 +295,7 @@ public unsafe class ImageConvertTests : IDisposable
         Assert.Equal((1, 0xFFFF, 0x80), (*(short*)(t + 44), *(ushort*)(t + 46), *(ushort*)(t + 48)));
         Assert.Equal("OK", new string((char*)(t + 50), 0, 2));
         P002::Module1.inmemdlgDispose(h);
-        P002::Module1.bis(r);
+        P002::Module1.deleteBuffer(r);
     }
 
     // The IMDL reader over its own state block: imgSetPage reads each page's directory and readRowPart gives

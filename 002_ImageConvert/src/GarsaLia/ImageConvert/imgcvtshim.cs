@@ -280,7 +280,7 @@ namespace GarsaLia.ImageConvert
 			// valid for the native call to write through.
 			sbyte *szSrc8 = get_charstr(szSrc);
 			int rv = ImgCvtMod.imgcvtTest(szSrc8, r_intype, r_bpresent);
-			ImgCvtMod.bis(szSrc8);
+			ImgCvtMod.deleteBuffer(szSrc8);
 			return rv;
 		}
 
@@ -320,8 +320,8 @@ namespace GarsaLia.ImageConvert
 			sbyte *szSrc8	= get_charstr(szSrc);
 			sbyte *szDst8	= get_charstr(szDst);
 			int rv			= ImgCvtMod.imgcvtConvert(szSrc8, szDst8, flags);
-			ImgCvtMod.bis(szDst8);
-			ImgCvtMod.bis(szSrc8);
+			ImgCvtMod.deleteBuffer(szDst8);
+			ImgCvtMod.deleteBuffer(szSrc8);
 			return rv;
 		}
 
@@ -333,7 +333,7 @@ namespace GarsaLia.ImageConvert
 		{
 			sbyte *szDst8 = get_charstr(szDst);
 			int rv = ImgCvtMod.imgcvtConvertBegin(szDst8, flags);
-			ImgCvtMod.bis(szDst8);
+			ImgCvtMod.deleteBuffer(szDst8);
 			return rv;
 		}
 
@@ -341,7 +341,7 @@ namespace GarsaLia.ImageConvert
 		{
 			sbyte *szSrc8 = get_charstr(szSrc);
 			int rv = ImgCvtMod.imgcvtConvertNext(szSrc8);
-			ImgCvtMod.bis(szSrc8);
+			ImgCvtMod.deleteBuffer(szSrc8);
 			return rv;
 		}
 
@@ -354,12 +354,12 @@ namespace GarsaLia.ImageConvert
 		/// <summary>
 		/// Allocates the ANSI byte count + 1 bytes to leave room for a terminator. A null string counts as zero
 		/// characters and still gets a 1-byte buffer. The caller owns the buffer and must release
-		/// it with bis.
+		/// it with deleteBuffer.
 		/// </summary>
 		private unsafe sbyte *get_charstr(string pS)
 		{
 			  int nsrc_chars = (pS == null) ? 0 : System.Text.Encoding.Default.GetByteCount(pS) ;
-			  sbyte *pdest8 = (sbyte *)ImgCvtMod.bit((uint)(nsrc_chars + 1));
+			  sbyte *pdest8 = (sbyte *)ImgCvtMod.newBuffer((uint)(nsrc_chars + 1));
 			  sbyte *rv_str8 = ImgCvtMod.copyStringToAnsi(pdest8, pS, nsrc_chars + 1);
 			  return rv_str8;
 		}
