@@ -598,21 +598,18 @@ internal partial class Module1
 
     internal static unsafe uint GetPrivateProfileInt(sbyte* lpAppName, sbyte* lpKeyName, int nDefault, sbyte* lpFileName)
     {
-        var result = GetPrivateProfileIntA(lpAppName, lpKeyName, nDefault, lpFileName);
-        return result;
+        return GetPrivateProfileIntA(lpAppName, lpKeyName, nDefault, lpFileName);
     }
 
     internal static unsafe uint GetPrivateProfileString(sbyte* lpAppName, sbyte* lpKeyName, sbyte* lpDefault,
         sbyte* lpReturnedString, uint nSize, sbyte* lpFileName)
     {
-        var result = GetPrivateProfileStringA(lpAppName, lpKeyName, lpDefault, lpReturnedString, nSize, lpFileName);
-        return result;
+        return GetPrivateProfileStringA(lpAppName, lpKeyName, lpDefault, lpReturnedString, nSize, lpFileName);
     }
 
     internal static unsafe uint appdataDataPathFromExePath(sbyte* lpOutDataDir, uint nSize, sbyte* lpInExeDir)
     {
-        var result = appdataDataPathFromExePathEx(lpOutDataDir, nSize, lpInExeDir, 1, 0);
-        return result;
+        return appdataDataPathFromExePathEx(lpOutDataDir, nSize, lpInExeDir, 1, 0);
     }
 
     internal static unsafe uint appdataGetDataPathFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize,
@@ -633,8 +630,7 @@ internal partial class Module1
 
     internal static unsafe uint appdataGetAppDataFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
-        var result = appdataGetDataPathFileName(hModule, lpFilename, nSize, appdataDataPathAsUser());
-        return result;
+        return appdataGetDataPathFileName(hModule, lpFilename, nSize, appdataDataPathAsUser());
     }
 
     internal static unsafe pmC* pmCConstruct(pmC* a)
@@ -735,8 +731,7 @@ internal partial class Module1
 
     internal static unsafe int MessageBox(HWND__* hWnd, sbyte* lpText, sbyte* lpCaption, uint uType)
     {
-        var result = MessageBoxA(hWnd, lpText, lpCaption, uType);
-        return result;
+        return MessageBoxA(hWnd, lpText, lpCaption, uType);
     }
 
     internal static void imgcvtSetSrcOffsets(int offsetX100, int offsetY100)
@@ -753,8 +748,7 @@ internal partial class Module1
         else
             num = 0;
 
-        var result = num;
-        return result;
+        return num;
     }
 
     internal static unsafe void imgcvtQuit()
@@ -826,8 +820,7 @@ internal partial class Module1
 
     internal static unsafe sbyte* strrchr(sbyte* _Str, int _Ch)
     {
-        var result = biz(_Str, _Ch);
-        return result;
+        return biz(_Str, _Ch);
     }
 
     internal static unsafe void netnameReportError(sbyte* pMsg, sbyte* pHdr)
