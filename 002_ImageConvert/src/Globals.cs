@@ -21,8 +21,8 @@ internal unsafe partial class Module1
 
     internal static void* xpswPackage;
 
-    internal static void* lt;
-    internal static sbyte* lv;
+    internal static void* demoOverlayDib;
+    internal static sbyte* demoOverlayTiffName;
 
     // The overlay DIB (pclSetOverlayDib) and its placement on the output page (ovdibOpen).
     internal static void* ovDib;

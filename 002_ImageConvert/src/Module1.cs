@@ -2065,17 +2065,17 @@ internal partial class Module1
     internal static unsafe void quitDemoOverlay()
     {
         pclSetOverlayG4TiffName(0, 0);
-        if (lv != null && 0 != *lv)
+        if (demoOverlayTiffName != null && 0 != *demoOverlayTiffName)
         {
-            _unlink(lv);
+            _unlink(demoOverlayTiffName);
         }
 
-        lv = null;
+        demoOverlayTiffName = null;
         pclSetOverlayDib(null, 0, 0);
-        if (lt == null) return;
+        if (demoOverlayDib == null) return;
 
-        GlobalFree(lt);
-        lt = null;
+        GlobalFree(demoOverlayDib);
+        demoOverlayDib = null;
     }
 
     internal static unsafe void* pclSetOverlayDib(void* hDib, int xoset, int yoset)
