@@ -11,7 +11,7 @@ unsafe internal partial class Module1
     internal static int appDomainUninitialized;
     
     [FixedAddressValueType]
-    internal static d.Progress.State vtablesProgress;
+    internal static CrtImplementationDetails.Progress.State vtablesProgress;
     
     [FixedAddressValueType]
     internal static int appDomainInitialized;
@@ -20,13 +20,13 @@ unsafe internal partial class Module1
     internal static bool isDefaultDomain;
     
     [FixedAddressValueType]
-    internal static d.Progress.State nativeProgress;
+    internal static CrtImplementationDetails.Progress.State nativeProgress;
     
     [FixedAddressValueType]
-    internal static d.Progress.State perProcessProgress;
+    internal static CrtImplementationDetails.Progress.State perProcessProgress;
     
     [FixedAddressValueType]
-    internal static d.Progress.State nativeFromCctorProgress;
+    internal static CrtImplementationDetails.Progress.State nativeFromCctorProgress;
     
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
@@ -2420,39 +2420,39 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     
     internal static void resetPerProcessProgress()
     {
-        Module1.perProcessProgress = default(d.Progress.State);
+        Module1.perProcessProgress = default(CrtImplementationDetails.Progress.State);
         return;
     }
     
     internal static void resetNativeProgress()
     {
-        Module1.nativeProgress = default(d.Progress.State);
+        Module1.nativeProgress = default(CrtImplementationDetails.Progress.State);
         return;
     }
     
     internal static void resetNativeFromCctorProgress()
     {
-        Module1.nativeFromCctorProgress = default(d.Progress.State);
+        Module1.nativeFromCctorProgress = default(CrtImplementationDetails.Progress.State);
         return;
     }
     
     internal static void resetVtablesProgress()
     {
-        Module1.vtablesProgress = default(d.Progress.State);
+        Module1.vtablesProgress = default(CrtImplementationDetails.Progress.State);
         return;
     }
     
-    internal static unsafe void initializeDefaultDomain(d.LanguageSupport* a)
+    internal static unsafe void initializeDefaultDomain(CrtImplementationDetails.LanguageSupport* a)
     {
-        Module1.handleSet(((gcrootString*)(a)), "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        Module1.handleSet(((GcrootString*)(a)), "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         Module1.ajs();
         return;
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    internal static unsafe void registerUnload(d.LanguageSupport* a)
+    internal static unsafe void registerUnload(CrtImplementationDetails.LanguageSupport* a)
     {
-        Module1.handleSet(((gcrootString*)(a)), "The C++ module failed to load during registration for the unload events.\n");
+        Module1.handleSet(((GcrootString*)(a)), "The C++ module failed to load during registration for the unload events.\n");
         System.EventHandler n2;
         n2 = new System.EventHandler(Module1.domainUnload);
         Module1.RegisterModuleUninitializer(n2);
@@ -2503,7 +2503,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
 
     [ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    internal static unsafe void cleanup(d.LanguageSupport* a, Exception innerException)
+    internal static unsafe void cleanup(CrtImplementationDetails.LanguageSupport* a, Exception innerException)
     {
         try
         {
@@ -2528,13 +2528,13 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
 
     [ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    internal static unsafe void initialize(d.LanguageSupport* a)
+    internal static unsafe void initialize(CrtImplementationDetails.LanguageSupport* a)
     {
         bool n9 = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            Module1.handleSet(((gcrootString*)(a)), "The C++ module failed to load.\n");
+            Module1.handleSet(((GcrootString*)(a)), "The C++ module failed to load.\n");
             // The increment is placed in a finally block of a constrained region so it cannot be
             // split from setting n9 by an asynchronous abort. cleanup then runs only if the count
             // was really raised.
@@ -2557,7 +2557,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
             }
             // The message most recently stored with handleSet names the stage that failed; it is
             // passed on with the exception.
-            Module1.ThrowModuleLoadException(Module1.handleGet(((gcrootString*)(a))), ex);
+            Module1.ThrowModuleLoadException(Module1.handleGet(((GcrootString*)(a))), ex);
         }
         catch
         {
@@ -2565,19 +2565,19 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
             {
                 Module1.cleanup(a, null);
             }
-            Module1.ThrowModuleLoadException(Module1.handleGet(((gcrootString*)(a))), null);
+            Module1.ThrowModuleLoadException(Module1.handleGet(((GcrootString*)(a))), null);
         }
     }
     
-    internal static unsafe d.LanguageSupport* construct(d.LanguageSupport* a)
+    internal static unsafe CrtImplementationDetails.LanguageSupport* construct(CrtImplementationDetails.LanguageSupport* a)
     {
-        Module1.handleAlloc((gcrootString*)(a));
+        Module1.handleAlloc((GcrootString*)(a));
         return a;
     }
     
-    internal static unsafe void dispose(d.LanguageSupport* a)
+    internal static unsafe void dispose(CrtImplementationDetails.LanguageSupport* a)
     {
-        Module1.handleFree((gcrootString*)(a));
+        Module1.handleFree((GcrootString*)(a));
         return;
     }
 
@@ -2585,7 +2585,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     /// The GCHandle value is stored in a 32-bit field, so this layout assumes 32-bit pointers.
     /// </summary>
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    internal static unsafe gcrootString* handleAlloc(gcrootString* a)
+    internal static unsafe GcrootString* handleAlloc(GcrootString* a)
     {
         System.IntPtr intPtr = (System.IntPtr)GCHandle.Alloc(null);
         *(int*)a = intPtr.ToInt32();
@@ -2593,7 +2593,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    internal static unsafe void handleFree(gcrootString* a)
+    internal static unsafe void handleFree(GcrootString* a)
     {
         // After Free the field is zeroed, so any stale handle value is visibly 0 rather than a
         // dangling one.
@@ -2604,14 +2604,14 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    internal static unsafe gcrootString* handleSet(gcrootString* a, string t)
+    internal static unsafe GcrootString* handleSet(GcrootString* a, string t)
     {
         GCHandle gCHandle = (GCHandle)new System.IntPtr(*(int*)a);
         gCHandle.Target = t;
         return a;
     }
     
-    internal static unsafe string handleGet(gcrootString* a)
+    internal static unsafe string handleGet(GcrootString* a)
     {
         GCHandle gCHandle = (GCHandle)new System.IntPtr(*(int*)a);
         return (string)gCHandle.Target;
@@ -2711,7 +2711,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static System.ModuleHandle currentModuleHandle()
     {
-        return (typeof(d.ThisModule)).Module.ModuleHandle;
+        return (typeof(CrtImplementationDetails.ThisModule)).Module.ModuleHandle;
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]

@@ -4,7 +4,7 @@
 // Plain: the start-up code is never run here.
 using System;
 
-namespace d
+namespace CrtImplementationDetails
 {
     internal static class Progress
     {
@@ -21,7 +21,7 @@ namespace d
     }
 }
 
-internal struct gcrootString
+internal struct GcrootString
 {
     internal int handle;
 }
@@ -50,7 +50,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe void akg(d.LanguageSupport* a)
+    internal static unsafe void akg(CrtImplementationDetails.LanguageSupport* a)
     {
     }
 
