@@ -16,7 +16,7 @@ internal unsafe partial class Module1
     **  Pack a row of one-byte components into ncbits bits per component
     **  (1, 2 or 4), high bits first; src and dst may be the same buffer.
     */
-    internal static unsafe void gjr(byte* src, byte* dst, Int32 w, Int32 tw, Int32 ncbits)
+    internal static unsafe void pclpdfPackComponents(byte* src, byte* dst, Int32 w, Int32 tw, Int32 ncbits)
     {
         Int32 i, nbit = 0;
         Int32 acc = 0, mask = (1 << ncbits) - 1;

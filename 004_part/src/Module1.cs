@@ -30,7 +30,7 @@ internal partial class Module1
 	internal unsafe static short allsymsFF1toMSL(short ff1val)
 	{
 		short result;
-		charcodeMapR* charCode = gbf((short)ff1val);
+		charcodeMapR* charCode = allsymsLookupFF1((short)ff1val);
 		// A code with no map entry gives -1.
 		if (!(0 != (nint)charCode))
 			result = -1;
@@ -41,7 +41,7 @@ internal partial class Module1
 	internal unsafe static short allsymsFF1toMAC(short ff1val)
 	{
 		short result;
-		charcodeMapR* charCode = gbf((short)ff1val);
+		charcodeMapR* charCode = allsymsLookupFF1((short)ff1val);
 		if (!(0 != (nint)charCode))
 			result = -1;
 		else
@@ -51,7 +51,7 @@ internal partial class Module1
 	internal unsafe static int allsymsFF1toUnicode(short ff1val)
 	{
 		int result;
-		charcodeMapR* charCode = gbf((short)ff1val);
+		charcodeMapR* charCode = allsymsLookupFF1((short)ff1val);
 		if (!(0 != (nint)charCode))
 			result = -1;
 		else
@@ -79,7 +79,7 @@ internal partial class Module1
 		n = 0;
 		while (n < 256)
 		{
-			charCode = gbf((short)(*(short*)((nint)pSet + 8 + n * 2)));
+			charCode = allsymsLookupFF1((short)(*(short*)((nint)pSet + 8 + n * 2)));
 			if (!(0 != (nint)charCode))
 				*(short*)((nint)pDst + n * 2) = -1;
 			else
@@ -97,7 +97,7 @@ internal partial class Module1
 		n = 0;
 		while (n < 256)
 		{
-			charCode = gbf((short)(*(short*)((nint)pSet + 8 + n * 2)));
+			charCode = allsymsLookupFF1((short)(*(short*)((nint)pSet + 8 + n * 2)));
 			if (!(0 != (nint)charCode))
 				*(int*)((nint)pDst + n * 4) = -1;
 			else
@@ -107,7 +107,7 @@ internal partial class Module1
 		result = 1;
 		return result;
 	}
-	internal unsafe static int gbg(int nb)
+	internal unsafe static int amapmgrReserve(int nb)
 	{
 		int success;
 		// The scratch buffer is reused while it is big enough; otherwise it is replaced with 512
@@ -149,10 +149,10 @@ internal partial class Module1
 	internal unsafe static int amapmgrMapStream(void* pmem, int len, int* rval)
 	{
 		int result;
-		result = gbh(pmem, len, rval, 1);
+		result = amapmgrMapStreamEx(pmem, len, rval, 1);
 		return result;
 	}
-	internal static int gbi(byte a, byte b)
+	internal static int countBitDiffs(byte a, byte b)
 	{
 		byte mask;
 		int nerr;
@@ -187,7 +187,7 @@ internal partial class Module1
 		mk = -1;
 		mi = -1;
 		mh = -1;
-		gbj();
+		amapoutCacheReset();
 	}
 	internal static int amapoutIsAvailExplicit(int bExplicit)
 	{
@@ -210,8 +210,8 @@ internal partial class Module1
 	internal static int amapoutClose()
 	{
 		int result;
-		gbp();
-		gbl();
+		amapoutCloseFile();
+		amapoutCacheFree();
 		result = 1;
 		return result;
 	}
@@ -225,7 +225,7 @@ internal partial class Module1
 		result = r;
 		return result;
 	}
-	internal unsafe static void gbj()
+	internal unsafe static void amapoutCacheReset()
 	{
 		ml = null;
 		ne = null;
@@ -233,7 +233,7 @@ internal partial class Module1
 		mj = 0;
 		mt = 0;
 	}
-	internal unsafe static int gbk(byte* p, int nbytes)
+	internal unsafe static int amapoutCacheAdd(byte* p, int nbytes)
 	{
 		int n;
 		int il;
@@ -283,24 +283,24 @@ internal partial class Module1
 			*(byte*)((nint)ml + (cbo + n)) = p[n];
 		return 1;
 	}
-	internal unsafe static void gbl()
+	internal unsafe static void amapoutCacheFree()
 	{
 		if (0 != (nint)ml)
 			free((void*)ml);
 		if (0 != (nint)ne)
 			free((void*)ne);
-		gbj();
+		amapoutCacheReset();
 	}
-	internal unsafe static int gbq(void* pmem, int nb)
+	internal unsafe static int amapoutWrite(void* pmem, int nb)
 	{
 		int result;
 		result = ((0 != (nint)mq && 0 != fwrite(pmem, (uint)nb, 1u, mq)) ? 1 : 0);
 		return result;
 	}
-	internal unsafe static int gbr(sbyte* p)
+	internal unsafe static int amapoutWriteStr(sbyte* p)
 	{
 		int result;
-		result = gbq(p, (int)strlen(p));
+		result = amapoutWrite(p, (int)strlen(p));
 		return result;
 	}
 	internal unsafe static sbyte* strrchr(sbyte* _Str, int _Ch)
@@ -318,7 +318,7 @@ internal partial class Module1
 		uint result = GetPrivateProfileStringA(lpAppName, lpKeyName, lpDefault, lpReturnedString, nSize, lpFileName);
 		return result;
 	}
-	internal unsafe static void gbu(sbyte* d, sbyte* s, int dlen)
+	internal unsafe static void strCopyBounded(sbyte* d, sbyte* s, int dlen)
 	{
 		// Room is kept for the terminator, so at most dlen - 1 characters are copied and the
 		// result always ends in a null.
@@ -334,17 +334,17 @@ internal partial class Module1
 	{
 		// The whole block is zeroed first, so any field not copied below reads as an empty string.
 		memset((void*)pA, 0, 2304u);
-		gbu((sbyte*)pA, pszFile, 256);
-		gbu((sbyte*)((nint)pA + 256), (sbyte*)((nint)pI + 832), 256);
-		gbu((sbyte*)((nint)pA + 512), (sbyte*)((nint)pI + 576), 256);
-		gbu((sbyte*)((nint)pA + 1024), (sbyte*)pI, 256);
-		gbu((sbyte*)((nint)pA + 1536), (sbyte*)((nint)pI + 1088), 256);
-		gbu((sbyte*)((nint)pA + 1792), (sbyte*)((nint)pI + 1344), 256);
-		gbu((sbyte*)((nint)pA + 1280), (sbyte*)((nint)pI + 320), 256);
+		strCopyBounded((sbyte*)pA, pszFile, 256);
+		strCopyBounded((sbyte*)((nint)pA + 256), (sbyte*)((nint)pI + 832), 256);
+		strCopyBounded((sbyte*)((nint)pA + 512), (sbyte*)((nint)pI + 576), 256);
+		strCopyBounded((sbyte*)((nint)pA + 1024), (sbyte*)pI, 256);
+		strCopyBounded((sbyte*)((nint)pA + 1536), (sbyte*)((nint)pI + 1088), 256);
+		strCopyBounded((sbyte*)((nint)pA + 1792), (sbyte*)((nint)pI + 1344), 256);
+		strCopyBounded((sbyte*)((nint)pA + 1280), (sbyte*)((nint)pI + 320), 256);
 		*(sbyte*)((nint)pA + 2048) = 0;
 		*(sbyte*)((nint)pA + 768) = 0;
 	}
-	internal unsafe static sbyte* gbv(sbyte* p)
+	internal unsafe static sbyte* addTrailingBackslash(sbyte* p)
 	{
 		sbyte result;
 		sbyte* retval = null;
@@ -366,7 +366,7 @@ internal partial class Module1
 		// Returns a pointer to the terminator, where a file name can be appended.
 		return p;
 	}
-	internal unsafe static void gbw(sbyte* rpath, int len)
+	internal unsafe static void getAppDataFolder(sbyte* rpath, int len)
 	{
 		sbyte* p;
 		appdataGetAppDataFileName(null, rpath, unchecked((uint)len));
@@ -396,7 +396,7 @@ internal partial class Module1
 		}
 		Array_Init();
 	}
-	internal unsafe static int gcc(asctabR* aptr)
+	internal unsafe static int asctabReadLine(asctabR* aptr)
 	{
 		int result;
 		if (0 == (nint)fgets((sbyte*)((nint)aptr + 4), 1024, *(_iobuf**)aptr))
@@ -408,7 +408,7 @@ internal partial class Module1
 		}
 		return result;
 	}
-	internal static int gcd(sbyte cc)
+	internal static int isNonBlankChar(sbyte cc)
 	{
 		int result;
 		result = ((32 != cc && '\t' != cc && '\r' != cc && '\n' != cc && '\0' != cc) ? 1 : 0);
@@ -422,9 +422,9 @@ internal partial class Module1
 	}
 	internal unsafe static void bmptraceRelease(srchR* psrch)
 	{
-		gcf(psrch);
+		bmptraceFree(psrch);
 	}
-	internal unsafe static void gcf(srchR* ps)
+	internal unsafe static void bmptraceFree(srchR* ps)
 	{
 		srchR* pkid;
 		srchR* pnext;
@@ -434,17 +434,17 @@ internal partial class Module1
 		{
 			pnext = *(srchR**)((nint)pkid + 4);
 			*(srchR**)((nint)pkid + 4) = null;
-			gcf(pkid);
+			bmptraceFree(pkid);
 		}
 		for (pkid = *(srchR**)ps; 0 != (nint)pkid; pkid = pnext)
 		{
 			pnext = *(srchR**)pkid;
 			*(srchR**)pkid = null;
-			gcf(pkid);
+			bmptraceFree(pkid);
 		}
 		free((void*)ps);
 	}
-	internal unsafe static void gcj(bmppR* pb, int bedgeset, srchR* pouter, int y, int* pxmin, int* pxmax, srchR** pphead, srchR*** pppnext, int rdepth)
+	internal unsafe static void bmptraceScanRow(bmppR* pb, int bedgeset, srchR* pouter, int y, int* pxmin, int* pxmax, srchR** pphead, srchR*** pppnext, int rdepth)
 	{
 		int x;
 		srchR** pnext = *pppnext;
@@ -454,15 +454,15 @@ internal partial class Module1
 		{
 			*pxmin = -2;
 			*pxmax = -2;
-			segmore = gch(pxmin, pxmax, y, pouter, 0);
+			segmore = bmptraceOuterSpan(pxmin, pxmax, y, pouter, 0);
 		}
 		while (moreseg != 0 || 0 != segmore)
 		{
 			for (x = *pxmin; x < *pxmax; x++)
 			{
-				if (0 != gci(pb, x, y, bedgeset, *pphead))
+				if (0 != bmptraceIsNewStart(pb, x, y, bedgeset, *pphead))
 				{
-					*pnext = gcg(pb, x, y, bedgeset, rdepth);
+					*pnext = bmptraceTraceAt(pb, x, y, bedgeset, rdepth);
 					if (0 != (nint)(*pnext))
 					{
 						pnext = (srchR**)(*pnext);
@@ -472,7 +472,7 @@ internal partial class Module1
 			moreseg = 0;
 			if (0 != segmore)
 			{
-				segmore = gch(pxmin, pxmax, y, pouter, 0);
+				segmore = bmptraceOuterSpan(pxmin, pxmax, y, pouter, 0);
 			}
 		}
 		*pppnext = pnext;
@@ -501,7 +501,7 @@ internal partial class Module1
 			int nclr = *(int*)((nint)pHead + 32);
 			palp = (tagRGBQUAD*)((nint)pHead + *(int*)pHead);
 			sbits = (byte*)((nint)palp + nclr * 4);
-			dstbits = gcu(rows, cols);
+			dstbits = bmputilAlloc(rows, cols);
 			if (0 != (nint)dstbits)
 			{
 				// DIB rows are padded to 32-bit boundaries: 33 columns give 8 bytes per source
@@ -542,7 +542,7 @@ internal partial class Module1
 	internal unsafe static int bmputilWrite(sbyte* pszFilename, bmpMonoR* pbm)
 	{
 		int result;
-		result = gct((byte*)*(int*)((nint)pbm + 12), *(int*)((nint)pbm + 4), *(int*)((nint)pbm + 8), *(int*)pbm, 300, 300, pszFilename);
+		result = tiffwritBitmap((byte*)*(int*)((nint)pbm + 12), *(int*)((nint)pbm + 4), *(int*)((nint)pbm + 8), *(int*)pbm, 300, 300, pszFilename);
 		return result;
 	}
 	internal unsafe static void bmputilDispose(bmpMonoR* pbm)
@@ -737,7 +737,7 @@ internal partial class Module1
 		}
 		return 1;
 	}
-	internal unsafe static int gco(int t_start, int t_n, int maxd, int i_start, int i_n, int* r_start, int* r_n)
+	internal unsafe static int searchWindow(int t_start, int t_n, int maxd, int i_start, int i_n, int* r_start, int* r_n)
 	{
 		int result;
 		int nd, smx;
@@ -769,7 +769,7 @@ internal partial class Module1
 		}
 		return result;
 	}
-	internal unsafe static int gcp(bmpMonoR* pbm, int y, int* r_x, int* r_w)
+	internal unsafe static int bmputilRowInk(bmpMonoR* pbm, int y, int* r_x, int* r_w)
 	{
 		int nc;
 		int nbw;
@@ -820,7 +820,7 @@ internal partial class Module1
 		}
 		return nc;
 	}
-	internal unsafe static int gcq(bmpMonoR* pbm, int* r_ystart, int* r_nrows)
+	internal unsafe static int bmputilInkRows(bmpMonoR* pbm, int* r_ystart, int* r_nrows)
 	{
 		int ny0;
 		int ny;
@@ -831,7 +831,7 @@ internal partial class Module1
 		// blank rows between them are counted.
 		for (y = 0; y < *(int*)pbm; y++)
 		{
-			if (gcp(pbm, y, null, null) != 0)
+			if (bmputilRowInk(pbm, y, null, null) != 0)
 			{
 				if (0 == ny)
 					ny0 = y;
@@ -844,7 +844,7 @@ internal partial class Module1
 			*r_nrows = ny;
 		return ny;
 	}
-	internal unsafe static int gcr(bmpMonoR* pbmdst, int t_y, int t_x, int t_w, bmpMonoR* pbmsrc, int i_y, int dx)
+	internal unsafe static int bmputilRowCovered(bmpMonoR* pbmdst, int t_y, int t_x, int t_w, bmpMonoR* pbmsrc, int i_y, int dx)
 	{
 		int n;
 		byte* spr;
@@ -873,7 +873,7 @@ internal partial class Module1
 		for (n = 0; n < 16; n++)
 			bmpsvcDispose(n);
 	}
-	internal unsafe static bmpMonoR* gcu(int rows, int cols)
+	internal unsafe static bmpMonoR* bmputilAlloc(int rows, int cols)
 	{
 		bmpMonoR* pb;
 		int n;
@@ -893,28 +893,28 @@ internal partial class Module1
 		}
 		return pb;
 	}
-	internal static int gcv(sbyte cc)
+	internal static int isLineEndChar(sbyte cc)
 	{
 		int result;
 		result = ((13 != cc && '\n' != cc && '\0' != cc) ? 0 : 1);
 		return result;
 	}
-	internal static int gcw(sbyte cc)
+	internal static int isFieldEndChar(sbyte cc)
 	{
 		int result;
-		result = ((0 != gcv(cc) || '\t' == cc || ' ' == cc || ';' == cc) ? 1 : 0);
+		result = ((0 != isLineEndChar(cc) || '\t' == cc || ' ' == cc || ';' == cc) ? 1 : 0);
 		return result;
 	}
-	internal static int gcx(sbyte cc)
+	internal static int isDigitChar(sbyte cc)
 	{
 		int result;
 		result = ((cc >= 48 && (int)cc <= 57) ? 1 : 0);
 		return result;
 	}
-	internal unsafe static int gcy(sbyte cc, int* rv)
+	internal unsafe static int hexDigitValue(sbyte cc, int* rv)
 	{
 		int result;
-		if (0 != gcx(cc))
+		if (0 != isDigitChar(cc))
 		{
 			*rv = (int)cc - 48;
 			result = 1;
@@ -930,7 +930,7 @@ internal partial class Module1
 		}
 		return result;
 	}
-	internal unsafe static int gdb(sbyte* pStr, sbyte* pMatch, int llen)
+	internal unsafe static int strEqualNoCaseN(sbyte* pStr, sbyte* pMatch, int llen)
 	{
 		int n;
 		sbyte cch;
@@ -948,7 +948,7 @@ internal partial class Module1
 		result = ((n >= llen) ? 1 : 0);
 		return result;
 	}
-	internal unsafe static void gde(cMacroGpps* a)
+	internal unsafe static void macroGppsDestruct(cMacroGpps* a)
 	{
 		if (0 != *(int*)((nint)a + 4))
 		{

@@ -12,18 +12,18 @@ internal unsafe partial class Module1
     /*--symbol sets and the glyph database----------------------------------*/
 
     /* FF1 code -> map entry; the 406-entry table's data is in no file */
-    internal static unsafe charcodeMapR* gbf(short ff1val)
+    internal static unsafe charcodeMapR* allsymsLookupFF1(short ff1val)
     {
         return null;
     }
 
     /* map a glyph stream (16-byte header, rows) to a code through the database */
-    internal static unsafe int gbh(void* pmem, int len, int* rval, int bAdd)
+    internal static unsafe int amapmgrMapStreamEx(void* pmem, int len, int* rval, int bAdd)
     {
         ushort val = 0;
         if (0 == my || 0 == fsdbaseGetFirstCharDesc(mp, len, (sbyte*)pmem, &val))
         {
-            if (0 != bAdd && 0 != amapoutIsAvail() && 0 != gbk((byte*)pmem, len))
+            if (0 != bAdd && 0 != amapoutIsAvail() && 0 != amapoutCacheAdd((byte*)pmem, len))
             {
                 mg = mg + 1;
             }
@@ -34,7 +34,7 @@ internal unsafe partial class Module1
     }
 
     /* close the amap debug PCL file */
-    internal static unsafe void gbp()
+    internal static unsafe void amapoutCloseFile()
     {
         if (null != mq)
         {
@@ -115,7 +115,7 @@ internal unsafe partial class Module1
     internal static unsafe int qrastchrLookupGlyph(byte* pb, int rows, int bpr, int x, int w, sbyte* rch)
     {
         int nb = 0, nbot = 0, nrows = 0, code = 0;
-        if (0 == gbg(16 + ((w + 7) / 8) * rows * 2))
+        if (0 == amapmgrReserve(16 + ((w + 7) / 8) * rows * 2))
         {
             return 0;
         }
@@ -189,7 +189,7 @@ internal unsafe partial class Module1
         return gmq(w, h, (w + 7) >> 3, p, pDst, maxchrs, dpi);
     }
 
-    /*--outline search: one node per 8-connected group of marked pixels, found row by row (gcj)--*/
+    /*--outline search: one node per 8-connected group of marked pixels, found row by row (bmptraceScanRow)--*/
 
     private static byte* bmptraceSeen;
 
@@ -207,7 +207,7 @@ internal unsafe partial class Module1
         {
             xmin = 0;
             xmax = pixwd;
-            gcj((bmppR*)map, flags, null, y, &xmin, &xmax, &head, &pnext, 0);
+            bmptraceScanRow((bmppR*)map, flags, null, y, &xmin, &xmax, &head, &pnext, 0);
         }
         free(bmptraceSeen);
         bmptraceSeen = null;
@@ -215,7 +215,7 @@ internal unsafe partial class Module1
     }
 
     /* a new outline starts at a marked pixel that no outline holds yet */
-    internal static unsafe int gci(bmppR* pb, int x, int y, int bedgeset, srchR* phead)
+    internal static unsafe int bmptraceIsNewStart(bmppR* pb, int x, int y, int bedgeset, srchR* phead)
     {
         int* m = (int*)pb;
         byte* bits = (byte*)m[3];
@@ -223,7 +223,7 @@ internal unsafe partial class Module1
     }
 
     /* the outline of the group at (x, y): its corners at double resolution, as glz reads them */
-    internal static unsafe srchR* gcg(bmppR* pb, int x, int y, int bedgeset, int rdepth)
+    internal static unsafe srchR* bmptraceTraceAt(bmppR* pb, int x, int y, int bedgeset, int rdepth)
     {
         int* m = (int*)pb;
         int pixwd = m[0], rows = m[1], bpr = m[2];
@@ -262,7 +262,7 @@ internal unsafe partial class Module1
     }
 
     /* the span of an outer outline on row y, once */
-    internal static unsafe int gch(int* pxmin, int* pxmax, int y, srchR* pouter, int flags)
+    internal static unsafe int bmptraceOuterSpan(int* pxmin, int* pxmax, int y, srchR* pouter, int flags)
     {
         if (-2 != *pxmin || null == pouter) { return 0; }
         olrectR o;

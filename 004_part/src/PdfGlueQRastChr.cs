@@ -348,7 +348,7 @@ internal partial class Module1
         p = ptr;
         for (h = height; h-- != 0; ptr += width, p += tw)
         {
-            gjr(ptr, p, width, tw, ncbits);
+            pclpdfPackComponents(ptr, p, width, tw, ncbits);
         }
     }
     /* pclpdfCompressImage */
@@ -437,7 +437,7 @@ internal partial class Module1
             /* Restore BitsPerComponent data */
             if (ncbits < 8)
             {
-                gjr(
+                pclpdfPackComponents(
                       bptr,
                       /* src, dst */
                       bptr,

@@ -120,7 +120,7 @@ internal unsafe partial class Module1
     }
 
     /* a mono bitmap (cols wide, rows high, bpr bytes a row) to a one-page G4 TIFF */
-    internal static unsafe int gct(byte* bits, int cols, int bpr, int rows, int xdpi, int ydpi, sbyte* pszName)
+    internal static unsafe int tiffwritBitmap(byte* bits, int cols, int bpr, int rows, int xdpi, int ydpi, sbyte* pszName)
     {
         int ok = (tiffwritInit(pszName, 1, 0) != 0 && tiffwritOpenDoc(xdpi, ydpi, 0, 0, 2) != 0 && tiffwritOpenPage(cols, rows, 0) != 0) ? 1 : 0;
         for (int y = 0; ok != 0 && y < rows; y++)
