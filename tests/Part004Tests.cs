@@ -286,7 +286,7 @@ public unsafe class Part004Tests
         int[] lr = { 0, 10, 1, 10, 2, 10, 20, 30, 21, 30 };
         for (int i = 0; i < 5; i++) { ol[i * 7 + 3] = lr[2 * i]; ol[i * 7 + 5] = lr[2 * i + 1]; }
         int n;
-        fixed (int* p = ol) M4.gmc((P004::olrectR*)p, 5, &n);
+        fixed (int* p = ol) M4.groupOverlappingBoxes((P004::olrectR*)p, 5, &n);
         Assert.Equal((2, 0, 3), (n, ol[1], ol[8]));
         Assert.Equal(new[] { 1, 2, -1, 4, -1 }, new[] { ol[2], ol[9], ol[16], ol[23], ol[30] });
     }

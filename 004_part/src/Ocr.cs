@@ -2,7 +2,7 @@
 using System;
 
 /*
-** The raster character pieces that no file holds: glyph segmentation and lookup (gmq, gms, gmr),
+** The raster character pieces that no file holds: glyph segmentation and lookup (qrastchrTextOfBand, qrastchrOneChar, qrastchrTextOfPacked),
 ** the symbol-set and glyph-database lookups, outline search, bitmap pixels, slant dividers, the
 ** raster grid and the Code 39 reader. The symbol tables' data and the glyph database's records are
 ** in no file: the lookups find nothing until a database is opened.
@@ -80,7 +80,7 @@ internal unsafe partial class Module1
     }
 
     /* pointer idx of the table: 4-byte offsets after the 24-byte header */
-    internal static unsafe int hln(_iobuf* dbfile, HDR* pHdr, DBPOINTER* pDBPointer, uint idx)
+    internal static unsafe int db_read_pointer(_iobuf* dbfile, HDR* pHdr, DBPOINTER* pDBPointer, uint idx)
     {
         uint os = 0;
         if (vfseek(dbfile, 24u + idx * 4u, 0) != 0 || fread(&os, 4u, 1u, dbfile) != 1u)
@@ -97,7 +97,7 @@ internal unsafe partial class Module1
     }
 
     /* the next object of the same chain: its link is the object's first word */
-    internal static unsafe int hlo(_iobuf* dbfile, HDR* pHdr, DBPOINTER* pDBPointer)
+    internal static unsafe int db_next_in_chain(_iobuf* dbfile, HDR* pHdr, DBPOINTER* pDBPointer)
     {
         DBOBJECT o;
         if (0 == db_read_object(dbfile, pHdr, pDBPointer, &o))
@@ -120,7 +120,7 @@ internal unsafe partial class Module1
             return 0;
         }
         memset(mn, 0, 16u);
-        glh(pb, rows, bpr, x, w, mn, &nb, null, &nbot, &nrows);
+        glyphCutStrip(pb, rows, bpr, x, w, mn, &nb, null, &nbot, &nrows);
         cuk = cuk + 1;
         if (0 != amapmgrMapStream(mn, nb, &code) && code > 0 && code < 256)
         {
@@ -136,7 +136,7 @@ internal unsafe partial class Module1
     **  least the space width (cue) gives a space. Unknown glyphs are skipped.
     **  Returns the number of characters written (at most maxchrs).
     */
-    internal static unsafe int gmq(int pw, int h, int bpr, byte* pb, sbyte* pDst, int maxchrs, int dpi)
+    internal static unsafe int qrastchrTextOfBand(int pw, int h, int bpr, byte* pb, sbyte* pDst, int maxchrs, int dpi)
     {
         int n = 0, x = 0, lastEnd = -1;
         int spw = (0 != cue) ? cue : dpi / 12;
@@ -167,7 +167,7 @@ internal unsafe partial class Module1
     }
 
     /* one character: the marked columns of the region as one glyph */
-    internal static unsafe int gms(int pw, int h, int bpr, byte* pb, sbyte* pDst, int maxchrs, int dpi)
+    internal static unsafe int qrastchrOneChar(int pw, int h, int bpr, byte* pb, sbyte* pDst, int maxchrs, int dpi)
     {
         int x0 = 0, x1 = pw;
         sbyte ch;
@@ -184,9 +184,9 @@ internal unsafe partial class Module1
     }
 
     /* text of a packed bitmap ((w+7)/8 bytes a row) */
-    internal static unsafe int gmr(int w, int h, byte* p, sbyte* pDst, int maxchrs, int dpi)
+    internal static unsafe int qrastchrTextOfPacked(int w, int h, byte* p, sbyte* pDst, int maxchrs, int dpi)
     {
-        return gmq(w, h, (w + 7) >> 3, p, pDst, maxchrs, dpi);
+        return qrastchrTextOfBand(w, h, (w + 7) >> 3, p, pDst, maxchrs, dpi);
     }
 
     /*--outline search: one node per 8-connected group of marked pixels, found row by row (bmptraceScanRow)--*/
@@ -222,7 +222,7 @@ internal unsafe partial class Module1
         return (0 == bmptraceSeen[y * m[0] + x] && 0 != (bits[y * m[2] + (x >> 3)] & (128 >> (x & 7)))) ? 1 : 0;
     }
 
-    /* the outline of the group at (x, y): its corners at double resolution, as glz reads them */
+    /* the outline of the group at (x, y): its corners at double resolution, as outlineBounds reads them */
     internal static unsafe srchR* bmptraceTraceAt(bmppR* pb, int x, int y, int bedgeset, int rdepth)
     {
         int* m = (int*)pb;
@@ -266,7 +266,7 @@ internal unsafe partial class Module1
     {
         if (-2 != *pxmin || null == pouter) { return 0; }
         olrectR o;
-        glz(pouter, &o);
+        outlineBounds(pouter, &o);
         int* r = (int*)&o;
         if (y < r[4] || y >= r[6]) { return 0; }
         *pxmin = r[3];
@@ -276,14 +276,14 @@ internal unsafe partial class Module1
 
     /*--bitmaps---------------------------------------------------------------*/
 
-    internal static unsafe int gnr(bmR* pMap, int x, int y)
+    internal static unsafe int bmGetPixel(bmR* pMap, int x, int y)
     {
         if (x < 0 || y < 0 || x >= *(int*)pMap || y >= *(int*)((byte*)pMap + 4)) { return 0; }
         byte* row = (byte*)*(int*)((byte*)pMap + 16) + y * *(int*)((byte*)pMap + 8);
         return (0 != (row[x >> 3] & (128 >> (x & 7)))) ? 1 : 0;
     }
 
-    internal static unsafe void gns(bmR* pMap, int x, int y)
+    internal static unsafe void bmSetPixel(bmR* pMap, int x, int y)
     {
         if (x < 0 || y < 0 || x >= *(int*)pMap || y >= *(int*)((byte*)pMap + 4)) { return; }
         byte* row = (byte*)*(int*)((byte*)pMap + 16) + y * *(int*)((byte*)pMap + 8);
@@ -291,7 +291,7 @@ internal unsafe partial class Module1
     }
 
     /* a slanted divider is clear when no row has a marked pixel on it; bWide also tests x+1 */
-    internal static unsafe int gne(slCtxR* pC, slantDivR* pD, int bWide)
+    internal static unsafe int slDivIsClear(slCtxR* pC, slantDivR* pD, int bWide)
     {
         int rows = *(int*)((byte*)pC + 4);
         int pixw = *(int*)((byte*)pC + 8);
@@ -310,13 +310,13 @@ internal unsafe partial class Module1
     }
 
     /* move the lagging end toward the leading one while the divider stays clear */
-    internal static unsafe int gng(slCtxR* pC, slantDivR* pD, int* pLead, int* pLag)
+    internal static unsafe int slDivTighten(slCtxR* pC, slantDivR* pD, int* pLead, int* pLag)
     {
-        if (0 == gne(pC, pD, 0)) { return 0; }
+        if (0 == slDivIsClear(pC, pD, 0)) { return 0; }
         while (*pLag < *pLead)
         {
             *pLag = *pLag + 1;
-            if (0 == gne(pC, pD, 0))
+            if (0 == slDivIsClear(pC, pD, 0))
             {
                 *pLag = *pLag - 1;
                 break;

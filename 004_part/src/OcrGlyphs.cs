@@ -2,7 +2,7 @@ using System;
 
 internal partial class Module1
 {
-	internal unsafe static int glb(byte* pa, int nba)
+	internal unsafe static int countBufferBits(byte* pa, int nba)
 	{
 		int nsum = 0;
 		for (; nba > 0; nba = nba - 1, pa = pa + 1)
@@ -24,7 +24,7 @@ internal partial class Module1
 	/// The shorter body is padded with zero bytes, so extra bytes in the longer one count every set
 	/// bit as a difference.
 	/// </summary>
-	internal unsafe static int glc(byte* pa, byte* pb, int nba, int nbb, int bDC)
+	internal unsafe static int glyphDiffCount(byte* pa, byte* pb, int nba, int nbb, int bDC)
 	{
 		nba = nba - 16;
 		nbb = nbb - 16;
@@ -73,10 +73,10 @@ internal partial class Module1
 		return ndiff;
 	}
 	/// <summary>
-	/// Same walk as glc, but counts only pixels set in pa and clear in pb, so it is one-sided:
+	/// Same walk as glyphDiffCount, but counts only pixels set in pa and clear in pb, so it is one-sided:
 	/// swapping the arguments changes the result.
 	/// </summary>
-	internal unsafe static int gld(byte* pa, byte* pb, int nba, int nbb, int bDC)
+	internal unsafe static int glyphExtraCount(byte* pa, byte* pb, int nba, int nbb, int bDC)
 	{
 		nba = nba - 16;
 		nbb = nbb - 16;
@@ -121,7 +121,7 @@ internal partial class Module1
 	/// <summary>
 	/// Header bytes 10-11 hold the width and 12-13 the height, both big-endian.
 	/// </summary>
-	internal unsafe static void gle(byte* pb, int* r_rows, int* r_cols)
+	internal unsafe static void glyphGetSize(byte* pb, int* r_rows, int* r_cols)
 	{
 		*r_cols = (*(pb + 10) << 8) + *(pb + 11);
 		*r_rows = (*(pb + 12) << 8) + *(pb + 13);
@@ -130,7 +130,7 @@ internal partial class Module1
 	/// Trims blank margins in place and rewrites the header size. The returned byte count includes
 	/// the 16-byte header, e.g. 10x5 after trimming gives 5*2+16 = 26.
 	/// </summary>
-	internal unsafe static void glf(byte* pb, int* r_rows, int* r_cols, int* r_nbytes)
+	internal unsafe static void glyphTrim(byte* pb, int* r_rows, int* r_cols, int* r_nbytes)
 	{
 		int widl = (*(pb + 10) << 8) + *(pb + 11);
 		int highl = (*(pb + 12) << 8) + *(pb + 13);
@@ -227,7 +227,7 @@ internal partial class Module1
 	/// dropping leading rows that qrastchrIsRangeClearMasked treats as blank. Trailing blank rows are copied but left out
 	/// of the stored height.
 	/// </summary>
-	internal unsafe static void glh(byte* pb, int rows, int bpr, int x, int w, byte* pcharmap, int* r_nbytes, byte* pdc, int* r_nbotwhite, int* r_nrows)
+	internal unsafe static void glyphCutStrip(byte* pb, int rows, int bpr, int x, int w, byte* pcharmap, int* r_nbytes, byte* pdc, int* r_nbotwhite, int* r_nrows)
 	{
 		int j;
 		int y;
@@ -278,7 +278,7 @@ internal partial class Module1
 		if (pdc != null)
 		{
 			// The mask plane begins right after the image body, with the same row width and
-			// starting row imat, which is the layout glc and gld read.
+			// starting row imat, which is the layout glyphDiffCount and glyphExtraCount read.
 			byte* pbdoc = pcharmap + h2;
 			int imsk = nbytw << 3;
 			for (j = 0; j < whiH; j = j + 1)
@@ -287,15 +287,15 @@ internal partial class Module1
 			}
 		}
 	}
-	internal unsafe static int gli(byte* p, int w, int h, int cbpr, int x, int y)
+	internal unsafe static int bitmapGetPixel(byte* p, int w, int h, int cbpr, int x, int y)
 	{
 		return (*(p + (y * cbpr + x / 8)) & (byte)(128 >> (x & 7))) != 0 ? 1 : 0;
 	}
-	internal unsafe static void glj(byte* p, int w, int h, int cbpr, int x, int y)
+	internal unsafe static void bitmapClearPixel(byte* p, int w, int h, int cbpr, int x, int y)
 	{
 		*(p + (y * cbpr + x / 8)) = (byte)(*(p + (y * cbpr + x / 8)) & ~(128 >> (x & 7)));
 	}
-	internal unsafe static void glk(byte* p, int w, int h, int cbpr, int x, int y)
+	internal unsafe static void bitmapSetPixel(byte* p, int w, int h, int cbpr, int x, int y)
 	{
 		*(p + (y * cbpr + x / 8)) = (byte)(*(p + (y * cbpr + x / 8)) | (128 >> (x & 7)));
 	}
@@ -303,7 +303,7 @@ internal partial class Module1
 	/// Finds the first set pixel in raster order. Returns 0 if the bitmap is empty, in which case
 	/// rx and ry are left untouched.
 	/// </summary>
-	internal unsafe static int gll(byte* p, int w, int h, int cbpr, int* rx, int* ry)
+	internal unsafe static int bitmapFirstPixel(byte* p, int w, int h, int cbpr, int* rx, int* ry)
 	{
 		int i;
 		byte b;
@@ -333,19 +333,19 @@ internal partial class Module1
 	/// Moves one pixel from pe to pt if it is in range and set. Out-of-range coordinates are
 	/// ignored, so callers can pass neighbours at the edge.
 	/// </summary>
-	internal unsafe static void glm(byte* pe, byte* pt, int w, int h, int cbpr, int x, int y)
+	internal unsafe static void bitmapMovePixel(byte* pe, byte* pt, int w, int h, int cbpr, int x, int y)
 	{
-		if (((x >= 0 && x < w) && (y >= 0 && y < h)) && gli(pe, w, h, cbpr, x, y) != 0)
+		if (((x >= 0 && x < w) && (y >= 0 && y < h)) && bitmapGetPixel(pe, w, h, cbpr, x, y) != 0)
 		{
-			glj(pe, w, h, cbpr, x, y);
-			glk(pt, w, h, cbpr, x, y);
+			bitmapClearPixel(pe, w, h, cbpr, x, y);
+			bitmapSetPixel(pt, w, h, cbpr, x, y);
 
 		}
 	}
 	/// <summary>
 	/// Returns 1 if any of the cols pixels from x is set.
 	/// </summary>
-	internal unsafe static int gls(byte* pb, int bpr, int y, int x, int cols)
+	internal unsafe static int rowRangeHasInk(byte* pb, int bpr, int y, int x, int cols)
 	{
 		int n;
 		pb = pb + bpr * y;
@@ -359,7 +359,7 @@ internal partial class Module1
 	/// Clears page pixels wherever the packed glyph ps has a set pixel, with ps rows (pw+7)/8 bytes
 	/// wide.
 	/// </summary>
-	internal unsafe static void glt(byte* pd, int dbpr, int x, byte* ps, int pw, int ph)
+	internal unsafe static void eraseGlyphPixels(byte* pd, int dbpr, int x, byte* ps, int pw, int ph)
 	{
 		int j, imat, s2;
 		int s2bpr = (pw + 7) / 8;
@@ -376,7 +376,7 @@ internal partial class Module1
 
 		}
 	}
-	internal unsafe static void glx(byte* pd, int dx, byte* ps, int sx, int w)
+	internal unsafe static void copySetBits(byte* pd, int dx, byte* ps, int sx, int w)
 	{
 		for (; w-- != 0; sx = sx + 1, dx = dx + 1)
 		{
@@ -390,7 +390,7 @@ internal partial class Module1
 	/// Sets the bounding box of the point list, then halves it. The extent is rounded up, e.g. x
 	/// 3..8 becomes left 2, right 2+3 = 5.
 	/// </summary>
-	internal unsafe static void glz(srchR* pw, olrectR* po)
+	internal unsafe static void outlineBounds(srchR* pw, olrectR* po)
 	{
 		int j;
 		ptR* pt;
@@ -425,7 +425,7 @@ internal partial class Module1
 	/// Returns 1 when the overlap of the two ranges is more than half of either length. Disjoint
 	/// ranges give a negative overlap, so the result is 0.
 	/// </summary>
-	internal static int gmb(int l1, int r1, int l2, int r2)
+	internal static int rangesOverlapHalf(int l1, int r1, int l2, int r2)
 	{
 		int bisov;
 		int len1p, ml2, isect;
@@ -441,7 +441,7 @@ internal partial class Module1
 	/// field at +8, each from its head, whose index goes to the +4 field of box g for group g. The
 	/// merged range widens as members join. The group count goes to r_nchars.
 	/// </summary>
-	internal unsafe static void gmc(olrectR* pol, int nol, int* r_nchars)
+	internal unsafe static void groupOverlappingBoxes(olrectR* pol, int nol, int* r_nchars)
 	{
 		byte* pb = (byte*)pol;
 		int i;
@@ -462,7 +462,7 @@ internal partial class Module1
 				int right = *(int*)(pb + n * 28 + 20);
 				for (int k = n + 1; k < nol; k++)
 				{
-					if (*(int*)(pb + k * 28 + 4) < 0 && gmb(left, right, *(int*)(pb + k * 28 + 12), *(int*)(pb + k * 28 + 20)) != 0)
+					if (*(int*)(pb + k * 28 + 4) < 0 && rangesOverlapHalf(left, right, *(int*)(pb + k * 28 + 12), *(int*)(pb + k * 28 + 20)) != 0)
 					{
 						*(int*)(pb + k * 28 + 4) = 100;
 						*(int*)(pb + tmp * 28 + 8) = k;
@@ -488,7 +488,7 @@ internal partial class Module1
 	/// <summary>
 	/// Writes "X" to pDst only if any body byte is set; otherwise pDst is left as it was.
 	/// </summary>
-	internal unsafe static int gmd(int pixw, int rows, byte* pb, SByte* pDst)
+	internal unsafe static int markIfInked(int pixw, int rows, byte* pb, SByte* pDst)
 	{
 		int b;
 		int i, n;
@@ -509,7 +509,7 @@ internal partial class Module1
 	/// <summary>
 	/// Height from the first to the last row that qrastchrIsRangeClear does not call blank; 0 if all rows are blank.
 	/// </summary>
-	internal unsafe static int gme(byte* pb, int rows, int bpr, int x, int w)
+	internal unsafe static int inkHeight(byte* pb, int rows, int bpr, int x, int w)
 	{
 		int y;
 		for (y = 0; y < rows && qrastchrIsRangeClear(pb, bpr, y, x, w, rows) != 0; y = y + 1)
@@ -529,7 +529,7 @@ internal partial class Module1
 	/// Sets rw bits from rx: first the unaligned head, then whole bytes, then the tail from bit 7
 	/// of the next byte.
 	/// </summary>
-	internal unsafe static void gmf(byte* pd, int rx, int rw)
+	internal unsafe static void setBitRun(byte* pd, int rx, int rw)
 	{
 		pd = pd + (rx / 8);
 		if (rx % 8 != 0)
@@ -557,7 +557,7 @@ internal partial class Module1
 			rw = rw - 1;
 		}
 	}
-	internal static int gmg(byte bt)
+	internal static int countByteBits(byte bt)
 	{
 		int isum;
 		byte bv;
@@ -574,7 +574,7 @@ internal partial class Module1
 	/// Counts set pixels with padding bits past pixw ignored, e.g. pixw 10 gives mask 0xC0 on the
 	/// second byte.
 	/// </summary>
-	internal unsafe static int gmh(int pixw, int rows, byte* pbo)
+	internal unsafe static int countPixels(int pixw, int rows, byte* pbo)
 	{
 		int nsum = 0;
 		int nbytw;
@@ -590,11 +590,11 @@ internal partial class Module1
 			int n;
 			for (n = 0, pb = pbo; n < nfbytes; n = n + 1, pb = pb + 1)
 			{
-				nsum = nsum + gmg(*pb);
+				nsum = nsum + countByteBits(*pb);
 			}
 			if (msk != 0)
 			{
-				nsum = nsum + gmg((byte)(*pb & msk));
+				nsum = nsum + countByteBits((byte)(*pb & msk));
 			}
 		}
 		return nsum;
@@ -637,7 +637,7 @@ internal partial class Module1
 	/// Returns 1 if pixels x..x+w-1 of row y are all clear. The run is clipped to pixw, and a run
 	/// fully outside counts as blank.
 	/// </summary>
-	internal unsafe static int gmi(byte* pb, int pixw, int rows, int bpr, int y, int x, int w)
+	internal unsafe static int isRunClear(byte* pb, int pixw, int rows, int bpr, int y, int x, int w)
 	{
 		int imsk;
 		byte mask;
@@ -705,9 +705,9 @@ internal partial class Module1
 		return 1;
 	}
 	/// <summary>
-	/// Same walk as gmi, but tests that every pixel in the run is set.
+	/// Same walk as isRunClear, but tests that every pixel in the run is set.
 	/// </summary>
-	internal unsafe static int gmj(byte* pb, int pixw, int rows, int bpr, int y, int x, int w)
+	internal unsafe static int isRunSet(byte* pb, int pixw, int rows, int bpr, int y, int x, int w)
 	{
 		int imsk;
 		byte msk;
@@ -774,7 +774,7 @@ internal partial class Module1
 		}
 		return 1;
 	}
-	internal unsafe static void gmk(byte* pb, int bpr, int x, int rows)
+	internal unsafe static void setColumnBits(byte* pb, int bpr, int x, int rows)
 	{
 		int y;
 		byte* pbu = pb + (x >> 3);
@@ -799,7 +799,7 @@ internal partial class Module1
 		return i >= rows ? 1 : 0;
 
 	}
-	internal unsafe static int gml(byte* pb, int pixw, int rows, int bpr, int x)
+	internal unsafe static int is_col_full(byte* pb, int pixw, int rows, int bpr, int x)
 	{
 		int i;
 		byte* pbu = pb + (x / 8);
@@ -816,7 +816,7 @@ internal partial class Module1
 	/// Counts runs of non-empty columns at least dpi/42 wide, e.g. 300 dpi needs 7 columns. A run
 	/// reaching the right edge is counted too.
 	/// </summary>
-	internal unsafe static int gmm(int pixw, int rows, byte* pbo, int dpi)
+	internal unsafe static int countColumnRuns(int pixw, int rows, byte* pbo, int dpi)
 	{
 		int f = 0;
 		int nColn;
@@ -890,7 +890,7 @@ internal partial class Module1
 	/// Removes only the first blank-row gap found by shifting the next non-blank row up into it;
 	/// the last byte of each row is not checked.
 	/// </summary>
-	internal unsafe static void gmn(byte* pbo, int pixw, int bpr, int rows)
+	internal unsafe static void closeFirstBlankGap(byte* pbo, int pixw, int bpr, int rows)
 	{
 		int del;
 		byte* pb, pbn = null;
@@ -930,7 +930,7 @@ internal partial class Module1
 	/// Fails once a white run goes past maxwhiterun, or when the white share is above
 	/// 100-minpctblack percent. rows must not be zero.
 	/// </summary>
-	internal unsafe static int gmp(byte* pb, int bpr, int x, int rows, int minpctblack, int maxwhiterun, int* rnrows, int* rnwhite)
+	internal unsafe static int columnIsSolid(byte* pb, int bpr, int x, int rows, int minpctblack, int maxwhiterun, int* rnrows, int* rnwhite)
 	{
 		int n, nb = 0, nw = 0;
 		byte* pbi;
@@ -973,15 +973,15 @@ internal partial class Module1
 
 		return szok;
 	}
-	internal static int gmt(SByte cc)
+	internal static int isUpperAscii(SByte cc)
 	{
 		return cc >= 'A' && cc <= 'Z' ? 1 : 0;
 	}
-	internal static int gmu(SByte cc)
+	internal static int isLowerAscii(SByte cc)
 	{
 		return cc >= 'a' && cc <= 'z' ? 1 : 0;
 	}
-	internal static int gmv(SByte cc)
+	internal static int isDigitAscii(SByte cc)
 	{
 		return cc >= '0' && cc <= '9' ? 1 : 0;
 	}
@@ -989,7 +989,7 @@ internal partial class Module1
 	/// Inserts cc at p, shifting the NUL-terminated rest right by one; the buffer needs room for
 	/// one more byte.
 	/// </summary>
-	internal unsafe static void gmw(SByte* p, SByte cc)
+	internal unsafe static void insertChar(SByte* p, SByte cc)
 	{
 		while (cc != 0)
 		{
@@ -1003,7 +1003,7 @@ internal partial class Module1
 	/// <summary>
 	/// Deletes the character at p, shifting the tail, including the NUL, left.
 	/// </summary>
-	internal unsafe static void gmx(SByte* p)
+	internal unsafe static void deleteChar(SByte* p)
 	{
 		while (*p != 0)
 		{

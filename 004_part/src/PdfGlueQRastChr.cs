@@ -845,7 +845,7 @@ internal partial class Module1
         Int32 maxchrs)
     {
         byte* pch = pb + (Int32)(y * bpr);
-        return gmq(
+        return qrastchrTextOfBand(
                    pw,
                    h,
                    bpr,
@@ -1027,8 +1027,8 @@ internal partial class Module1
                 }
             }
 
-            ok = (bOne != 0) ? gms(ncols, h, bpr2, m, pDst, 1, dpi) :
-                                    gmq(
+            ok = (bOne != 0) ? qrastchrOneChar(ncols, h, bpr2, m, pDst, 1, dpi) :
+                                    qrastchrTextOfBand(
                                         ncols,
                                         h,
                                         bpr2,
@@ -1201,7 +1201,7 @@ internal partial class Module1
 
         for (y2 = y; y2 < ph; ++y2)
         {
-            if (gmi(pb, pw, ph, bpr, y2, x, w) != 0)
+            if (isRunClear(pb, pw, ph, bpr, y2, x, w) != 0)
             {
                 break;
             }
@@ -1239,7 +1239,7 @@ internal partial class Module1
 
         for (y2 = y; y2 < ph; ++y2)
         {
-            if (gmi(pb, pw, ph, bpr, y2, x, w) == 0)
+            if (isRunClear(pb, pw, ph, bpr, y2, x, w) == 0)
             {
                 break;
             }
@@ -1421,7 +1421,7 @@ internal partial class Module1
         save_cug = cug;
         cug = 16384 + 8192 + 128 + 64;
 
-        ok = gmr(
+        ok = qrastchrTextOfPacked(
                  ww8,
                  hh8,
                  ptmp,

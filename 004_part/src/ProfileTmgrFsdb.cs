@@ -1451,7 +1451,7 @@ internal partial class Module1
 		while ((a < ((((uint)(*((int*)((nint)pHdr + 8)))) 
 					/ 4))))
 		{
-			if ((hln(
+			if ((db_read_pointer(
 						dbfile, 
 						pHdr, 
 						pDBPointer, 
@@ -1470,7 +1470,7 @@ internal partial class Module1
 	{
 		int a;
 		
-		if ((hlo(dbfile, pHdr, pDBPointer) != 0))
+		if ((db_next_in_chain(dbfile, pHdr, pDBPointer) != 0))
 		{
 			return 1;
 		}
@@ -1479,7 +1479,7 @@ internal partial class Module1
 		while ((a < ((((uint)(*((int*)((nint)pHdr + 8)))) 
 					/ 4))))
 		{
-			if ((hln(
+			if ((db_read_pointer(
 						dbfile, 
 						pHdr, 
 						pDBPointer, 

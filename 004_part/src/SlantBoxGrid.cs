@@ -16,7 +16,7 @@ internal partial class Module1
 				int run = 0;
 				// The character is read before run + i < len is tested, so the scan looks one byte
 				// past the end when a run reaches it.
-				while (gmt(ps[run + i]) != 0 && run + i < len)
+				while (isUpperAscii(ps[run + i]) != 0 && run + i < len)
 				{
 					run++;
 				}
@@ -24,7 +24,7 @@ internal partial class Module1
 				{
 					if (i > 0)
 					{
-						gmw(ps + i, 32);
+						insertChar(ps + i, 32);
 						len++;
 						// The inserted space and the run are skipped whole.
 						i += run;
@@ -46,7 +46,7 @@ internal partial class Module1
 					// already followed by a space is left alone.
 					if (ps[i + 1] != ' ' && ps[i + 1] != ps[i])
 					{
-						gmw(ps + i + 1, 32);
+						insertChar(ps + i + 1, 32);
 						// Steps over the inserted space so it is not examined again as the
 						// following character.
 						i++;
@@ -61,7 +61,7 @@ internal partial class Module1
 			{
 				if (ps[i] == '&' && ps[i - 1] != ' ')
 				{
-					gmw(ps + i, 32);
+					insertChar(ps + i, 32);
 					i++;
 					len++;
 				}
@@ -71,11 +71,11 @@ internal partial class Module1
 		{
 			for (i = 1; i < len; i++)
 			{
-				// A space goes between a character accepted by gmu and one accepted by gmv; i is
+				// A space goes between a character accepted by isLowerAscii and one accepted by isDigitAscii; i is
 				// advanced past the inserted space so one boundary gets one space.
-				if (gmv(ps[i]) != 0 && gmu(ps[i - 1]) != 0)
+				if (isDigitAscii(ps[i]) != 0 && isLowerAscii(ps[i - 1]) != 0)
 				{
-					gmw(ps + i, 32);
+					insertChar(ps + i, 32);
 					i++;
 					len++;
 				}
@@ -186,7 +186,7 @@ internal partial class Module1
 
 	/// <summary>
 	/// Moves the right divider (offsets 36 and 40) one step at a time, advancing the lagging end
-	/// first so the slant evens out, until gne accepts it or both ends pass the width.
+	/// first so the slant evens out, until slDivIsClear accepts it or both ends pass the width.
 	/// </summary>
 	internal static unsafe int slFindFirstDiv(slCtxR* pC)
 	{
@@ -200,7 +200,7 @@ internal partial class Module1
 			{
 				searching = 0;
 			}
-			else if (gne(pC, (slantDivR*)divTop, 0) != 0)
+			else if (slDivIsClear(pC, (slantDivR*)divTop, 0) != 0)
 			{
 				searching = 0;
 				found = 1;
@@ -237,7 +237,7 @@ internal partial class Module1
 			}
 			else if (*divTop < *divBottom)
 			{
-				found = gng(pC, (slantDivR*)divTop, divBottom, divTop);
+				found = slDivTighten(pC, (slantDivR*)divTop, divBottom, divTop);
 				if (found == 0)
 				{
 					*divTop = *divTop + 1;
@@ -245,7 +245,7 @@ internal partial class Module1
 			}
 			else if (*divTop > *divBottom)
 			{
-				found = gng(pC, (slantDivR*)divTop, divTop, divBottom);
+				found = slDivTighten(pC, (slantDivR*)divTop, divTop, divBottom);
 				if (found == 0)
 				{
 					*divBottom = *divBottom + 1;
@@ -253,7 +253,7 @@ internal partial class Module1
 			}
 			else
 			{
-				found = gne(pC, (slantDivR*)divTop, 0);
+				found = slDivIsClear(pC, (slantDivR*)divTop, 0);
 				if (found == 0)
 				{
 					// With the ends level, top and bottom are stepped in turn so the divider moves
@@ -414,7 +414,7 @@ internal partial class Module1
 			int dy = y * num / den;
 			for (int x = 0; x < srcWidth; x++)
 			{
-				if (gnr(pSrc, x, y) != 0)
+				if (bmGetPixel(pSrc, x, y) != 0)
 				{
 					int dx = x * num / den;
 					// Each source pixel becomes a penwidth-by-penwidth square, which thickens the
@@ -423,7 +423,7 @@ internal partial class Module1
 					{
 						for (int px = 0; px < penwidth; px++)
 						{
-							gns(pDst, dx + offsetX + px, dy + offsetY + py);
+							bmSetPixel(pDst, dx + offsetX + px, dy + offsetY + py);
 						}
 					}
 				}
