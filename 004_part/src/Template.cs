@@ -262,13 +262,13 @@ internal unsafe partial class Module1
     }
 
     /* overlay and ASCII page init for a new page */
-    internal static void gtc()
+    internal static void overlayPageInit()
     {
         asciipageFree();
         dgm = 0;
     }
 
-    internal static unsafe int gri(sbyte* p)
+    internal static unsafe int fileExists(sbyte* p)
     {
         return (null != p && System.IO.File.Exists(new string(p))) ? 1 : 0;
     }

@@ -1,6 +1,6 @@
 internal partial class Module1
 {
-    internal static unsafe int grn(int x, int y, int h)
+    internal static unsafe int pageColumnHasInk(int x, int y, int h)
     {
         int row;
         byte* bits;
@@ -165,7 +165,7 @@ internal partial class Module1
                     int firstCol = 0;
                     while (col < width)
                     {
-                        if (grn(left + col, top, height) != 0)
+                        if (pageColumnHasInk(left + col, top, height) != 0)
                         {
                             if (foundCol == 0)
                             {
@@ -208,58 +208,58 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe int gro(int ybmp)
+    internal static unsafe int asciiGridYFromBmp(int ybmp)
     {
         int result = ybmp * dfd / djj->drb;
         return result;
     }
     
-    internal static unsafe int grp(int yuser)
+    internal static unsafe int bmpYFromAsciiGrid(int yuser)
     {
         int result = yuser * djj->drb / dfd;
         return result;
     }
     
-    internal static unsafe int grq(int xbmp)
+    internal static unsafe int asciiGridXFromBmp(int xbmp)
     {
         int result = xbmp * dfd / djj->dra;
         return result;
     }
     
-    internal static unsafe int grr(int xuser)
+    internal static unsafe int bmpXFromAsciiGrid(int xuser)
     {
         int result = xuser * djj->dra / dfd;
         return result;
     }
     
-    internal static int grs(int n)
+    internal static int squareOf(int n)
     {
         int result = n * n;
         return result;
     }
     
-    internal static unsafe int grt(int* psrc, int* pdst, int inx, int dim)
+    internal static unsafe int smoothSquaresAt(int* psrc, int* pdst, int inx, int dim)
     {
         int distance;
-        int sum = grs(psrc[inx]);
+        int sum = squareOf(psrc[inx]);
         for (distance = 1; distance <= 3; distance++)
         {
-            sum += grs(psrc[(inx + distance) % dim]) >> distance;
-            sum += grs(psrc[(inx + dim - distance) % dim]) >> distance;
+            sum += squareOf(psrc[(inx + distance) % dim]) >> distance;
+            sum += squareOf(psrc[(inx + dim - distance) % dim]) >> distance;
         }
         pdst[inx] = sum;
         int result = sum;
         return result;
     }
     
-    internal static unsafe int gru(int* psrc, int* pdst, int dim)
+    internal static unsafe int smoothedPeakIndex(int* psrc, int* pdst, int dim)
     {
         int index = 0;
         int bestIndex = 0;
         int bestValue = 0;
         while (index < dim)
         {
-            int value = grt(psrc, pdst, index, dim);
+            int value = smoothSquaresAt(psrc, pdst, index, dim);
             if (value >= bestValue)
             {
                 bestIndex = index;
@@ -271,7 +271,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe void grv(int* psrc, int dim, int nmax)
+    internal static unsafe void invertAndScale(int* psrc, int dim, int nmax)
     {
         int index = 0;
         int maxValue = 0;
@@ -311,7 +311,7 @@ internal partial class Module1
         }
     }
     
-    internal static unsafe int grw(memMonoBitmapR* pBig, memMonoBitmapR* pSub, int x, int y)
+    internal static unsafe int bitmapMatchesAt(memMonoBitmapR* pBig, memMonoBitmapR* pSub, int x, int y)
     {
         int result;
         if (pBig == null || pSub == null || x < 0 || y < 0 || pBig->v16 != pSub->v16 || pBig->v20 != pSub->v20 || x + pSub->v4 > pBig->v4 || y + pSub->v8 > pBig->v8)
@@ -366,7 +366,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe int gry(byte* pbm, int x, int dim, int* rx, int* rwidth)
+    internal static unsafe int nextInkRun(byte* pbm, int x, int dim, int* rx, int* rwidth)
     {
         while (x < dim && ((*(pbm + x / 8) & (0x80 >> (x & 7))) == 0))
         {
@@ -466,7 +466,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe int gsa(int uv, int udpi, int bup)
+    internal static unsafe int userToBmpX(int uv, int udpi, int bup)
     {
         int rounding;
         if (bup != 0)
@@ -481,7 +481,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe int gsb(int uv, int udpi, int bup)
+    internal static unsafe int userToBmpY(int uv, int udpi, int bup)
     {
         int rounding;
         if (bup != 0)
@@ -496,7 +496,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe int gsc(int bv, int udpi, int bup)
+    internal static unsafe int bmpToUserX(int bv, int udpi, int bup)
     {
         int rounding;
         if (bup != 0)
@@ -511,7 +511,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe int gsd(int bv, int udpi, int bup)
+    internal static unsafe int bmpToUserY(int bv, int udpi, int bup)
     {
         int rounding;
         if (bup != 0)
@@ -526,7 +526,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe int gse(memMonoBitmapR* pM, int y, int xl, int xr)
+    internal static unsafe int bitmapRowSpanClear(memMonoBitmapR* pM, int y, int xl, int xr)
     {
         byte* line = pM->v24 + y * pM->v12;
         int col = xl;
@@ -765,7 +765,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe void gsh(memMonoBitmapR* pB, int x, int y, int w, int h)
+    internal static unsafe void bitmapClearRect(memMonoBitmapR* pB, int x, int y, int w, int h)
     {
         if (x < 0)
         {
@@ -838,7 +838,7 @@ internal partial class Module1
         }
     }
     
-    internal static int gsj(int val, int delta, int limit)
+    internal static int stepDownClamped(int val, int delta, int limit)
     {
         int step;
         if (val - delta >= limit)
@@ -862,7 +862,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static int gsk(int val, int delta, int limit)
+    internal static int stepUpClamped(int val, int delta, int limit)
     {
         int step;
         if (val + delta <= limit)
@@ -886,7 +886,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe void gsm(byte* pd, int dx, byte* ps, int sx, int npix)
+    internal static unsafe void copyInkBits(byte* pd, int dx, byte* ps, int sx, int npix)
     {
         while (npix > 0)
         {
@@ -900,7 +900,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe int gso(memMonoBitmapR* pB, yhtR* plines, int nlines, int rx, int rw, int rngmax, int rngmin, int* rxoset, int* rdelta, int* rndo, int bforced)
+    internal static unsafe int findCharPitch(memMonoBitmapR* pB, yhtR* plines, int nlines, int rx, int rw, int rngmax, int rngmin, int* rxoset, int* rdelta, int* rndo, int bforced)
     {
         int bestOffset = 0;
         int bestDelta = 0;
@@ -1004,7 +1004,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe void gsp(memMonoBitmapR* pB, yhtR* plines, int nlines, int rx, int rw, int ascii_x, int ascii_y, int spwd, sbyte* pszStr, int nStr)
+    internal static unsafe void storeLinesText(memMonoBitmapR* pB, yhtR* plines, int nlines, int rx, int rw, int ascii_x, int ascii_y, int spwd, sbyte* pszStr, int nStr)
     {
         qrastchrSetSpaceWidth(spwd);
         int line = 0;
@@ -1023,7 +1023,7 @@ internal partial class Module1
         }
     }
     
-    internal static int gss(sbyte cc)
+    internal static int lowerAsciiChar(sbyte cc)
     {
         int lower;
         if (cc >= 0x41 && cc <= 90)
@@ -1038,7 +1038,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe int gst(sbyte* pstr, sbyte* pmatch)
+    internal static unsafe int matchIgnoringSpaces(sbyte* pstr, sbyte* pmatch)
     {
         int result = 1;
         while (result != 0 && *pmatch != 0)
@@ -1047,7 +1047,7 @@ internal partial class Module1
             {
                 pstr++;
             }
-            if (gss(*pstr) != gss(*pmatch))
+            if (lowerAsciiChar(*pstr) != lowerAsciiChar(*pmatch))
             {
                 result = 0;
             }
@@ -1060,7 +1060,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe void gsu(byte* pb, int bpr, int pw, int ph)
+    internal static unsafe void eraseThinVerticalLines(byte* pb, int bpr, int pw, int ph)
     {
         byte* below;
         byte* current;
@@ -1113,7 +1113,7 @@ internal partial class Module1
         }
     }
     
-    internal static int gsv(sbyte cc)
+    internal static int isNotLineEnd(sbyte cc)
     {
         int result;
         switch (cc)
@@ -1130,7 +1130,7 @@ internal partial class Module1
         return result;
     }
     
-    internal static unsafe void gsw(sbyte** pps)
+    internal static unsafe void skipLineBreak(sbyte** pps)
     {
         sbyte* ptr = *pps;
         if (13 == *ptr)
@@ -1187,11 +1187,11 @@ internal partial class Module1
     
     internal static unsafe int tptmain_file_exists(sbyte* p)
     {
-        int result = gri(p);
+        int result = fileExists(p);
         return result;
     }
     
-    internal static unsafe int gsx(sbyte** pp, sbyte* pmatch)
+    internal static unsafe int skipPastNoCase(sbyte** pp, sbyte* pmatch)
     {
         int found;
         sbyte* ptr = *pp;
@@ -1218,7 +1218,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void gsy()
+    internal static unsafe void overlayInit()
     {
         dji = null;
         dgm = 0;
@@ -1227,10 +1227,10 @@ internal partial class Module1
             return;
         }
 
-        gtc();
+        overlayPageInit();
     }
 
-    internal static unsafe void gta()
+    internal static unsafe void overlayDispose()
     {
         if (dji != null)
         {
@@ -1242,8 +1242,8 @@ internal partial class Module1
         dgm = 0;
     }
 
-    internal static void gtb()
+    internal static void overlayQuit()
     {
-        gta();
+        overlayDispose();
     }
 }
