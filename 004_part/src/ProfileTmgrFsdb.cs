@@ -57,7 +57,7 @@ internal partial class Module1
 
 	internal static unsafe void gpps(sbyte* sect, sbyte* key, sbyte* dflt, sbyte* dst, int sz, sbyte* fname)
 	{
-		hib(
+		gpps_worker(
 				sect, 
 				key, 
 				dflt, 
@@ -69,7 +69,7 @@ internal partial class Module1
 
 	internal static unsafe void gpps_src(sbyte* sect, sbyte* key, sbyte* dflt, sbyte* dst, int sz, sbyte* psrc)
 	{
-		hib(
+		gpps_worker(
 				sect, 
 				key, 
 				dflt, 
@@ -81,13 +81,13 @@ internal partial class Module1
 
 	internal static unsafe int gppi(sbyte* sect, sbyte* key, int dflt, sbyte* fname)
 	{
-		int a = hid(sect, key, dflt, fname, null, 0);
+		int a = gppi_worker(sect, key, dflt, fname, null, 0);
 		return a;
 	}
 
 	internal static unsafe int gppi_src(sbyte* sect, sbyte* key, int dflt, sbyte* psrc)
 	{
-		int a = hid(sect, key, dflt, null, psrc, 0);
+		int a = gppi_worker(sect, key, dflt, null, psrc, 0);
 		return a;
 	}
 
@@ -270,7 +270,7 @@ internal partial class Module1
 
 	internal static unsafe void tptParseAddErrMsg(sbyte* pmsg)
 	{
-		hjc(pmsg);
+		errListAdd(pmsg);
 	}
 
 	/// <summary>
@@ -378,7 +378,7 @@ internal partial class Module1
 			a = *((uivItemR**)((nint)pS + 4));
 			while ((b < *((int*)pS)))
 			{
-				hjk(a);
+				tptuivarFreeItem(a);
 				b = (b + 1);
 				a = ((uivItemR*)((nint)a + 52));
 			}

@@ -11,7 +11,7 @@ internal unsafe partial class Module1
     /*--stream editor------------------------------------------------------*/
 
     /* write to the sed output stream */
-    public static unsafe int gtp(void* p, int nbytes)
+    public static unsafe int sedWrite(void* p, int nbytes)
     {
         if (null == dib) { return 0; }
         if (nbytes <= 0) { return 1; }
@@ -19,7 +19,7 @@ internal unsafe partial class Module1
     }
 
     /* copy n bytes (or all that is left when bAll) of f to the sed output */
-    public static unsafe int gtq(_iobuf* f, uint n, int bAll)
+    public static unsafe int sedCopyFile(_iobuf* f, uint n, int bAll)
     {
         if (null == f) { return 0; }
         byte* buf = (byte*)malloc(0x8000u);
@@ -32,7 +32,7 @@ internal unsafe partial class Module1
                 if (0 == bAll) { ok = 0; }
                 break;
             }
-            ok = gtp(buf, (int)got);
+            ok = sedWrite(buf, (int)got);
             if (0 == bAll) { n -= got; }
         }
         free(buf);
@@ -42,16 +42,16 @@ internal unsafe partial class Module1
     /* before the first copy: save the interpreter environment of the region start */
     private static void* sedEnv;
 
-    public static unsafe void gts()
+    public static unsafe void sedSaveRegionEnv()
     {
         void* p = sedEnv;
-        gto(&p);
+        sedSaveEnviron(&p);
         sedEnv = p;
     }
 
     public static unsafe void tptmain_sed_closedest()
     {
-        gtg();
+        sedDestClose();
         dio = 0;
         dha = esed_stage.esed_none;
     }
@@ -95,7 +95,7 @@ internal unsafe partial class Module1
     /* the IBL placement offsets (1/1000 inch) changed: move the fields (1/100 inch) by the change */
     private static int iblAppliedX, iblAppliedY;
 
-    public static unsafe void gqn()
+    public static unsafe void moveFieldsByIbl()
     {
         int dx = (dgz - iblAppliedX) / 10, dy = (dgq - iblAppliedY) / 10;
         for (int i = 0; i < feo; i++) {
@@ -108,7 +108,7 @@ internal unsafe partial class Module1
     }
 
     /* build "path\base.ext" into pDst; create the folder when asked */
-    public static unsafe int gty(SByte* pDst, SByte* path, SByte* basename, SByte* pExt, int bCreateDir)
+    public static unsafe int buildOutputPath(SByte* pDst, SByte* path, SByte* basename, SByte* pExt, int bCreateDir)
     {
         string p = (null == path) ? "" : new string(path);
         string b = (null == basename) ? "" : new string(basename);
@@ -129,15 +129,15 @@ internal unsafe partial class Module1
     }
 
     /* record a template error; the job stops on it when bFatal */
-    public static unsafe int gvr(SByte* msg, int bFatal)
+    public static unsafe int tptSetError(SByte* msg, int bFatal)
     {
-        hjc(msg);
+        errListAdd(msg);
         if (0 != bFatal) { evh = 1; }
         return 0;
     }
 
     /* add an error message to the list at exm (exh bytes used), one line each */
-    internal static unsafe void hjc(sbyte* pmsg)
+    internal static unsafe void errListAdd(sbyte* pmsg)
     {
         if (null == pmsg) { return; }
         int n = (int)strlen(pmsg);
@@ -151,7 +151,7 @@ internal unsafe partial class Module1
     }
 
     /* parse cleanup: drop the error list and the open template file */
-    public static unsafe void hjb()
+    public static unsafe void tptParseCleanup()
     {
         close_file_handle();
         evh = 0;
@@ -159,7 +159,7 @@ internal unsafe partial class Module1
     }
 
     /* free one UI variable: its value string @4 */
-    internal static unsafe void hjk(uivItemR* a)
+    internal static unsafe void tptuivarFreeItem(uivItemR* a)
     {
         sbyte* p = (sbyte*)*((int*)((nint)a + 4));
         if (null != p) { free(p); }
@@ -170,10 +170,10 @@ internal unsafe partial class Module1
     **  Run the template segment of one stage. The statement keywords are among the part's hidden
     **  strings, so a loaded template cannot be read here; with no template every stage passes.
     */
-    public static unsafe int hhb(eSegType seg, int bExec)
+    public static unsafe int tptRunSegment(eSegType seg, int bExec)
     {
         if ((SByte*)0 == ewl || 0 == eve) { return 1; }
-        gvr(null, 1);
+        tptSetError(null, 1);
         exn = 1;
         return 0;
     }
@@ -307,7 +307,7 @@ internal unsafe partial class Module1
         return null;
     }
 
-    internal static unsafe void hib(sbyte* sect, sbyte* key, sbyte* dflt, sbyte* dst, int sz, sbyte* fname, sbyte* psrc)
+    internal static unsafe void gpps_worker(sbyte* sect, sbyte* key, sbyte* dflt, sbyte* dst, int sz, sbyte* fname, sbyte* psrc)
     {
         string v = iniValue(sect, key, fname, psrc);
         if (null == v) {
@@ -321,7 +321,7 @@ internal unsafe partial class Module1
         dst[n] = 0;
     }
 
-    internal static unsafe int hid(sbyte* sect, sbyte* key, int dflt, sbyte* fname, sbyte* psrc, int bHex)
+    internal static unsafe int gppi_worker(sbyte* sect, sbyte* key, int dflt, sbyte* fname, sbyte* psrc, int bHex)
     {
         string v = iniValue(sect, key, fname, psrc);
         int r;

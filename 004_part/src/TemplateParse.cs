@@ -39,7 +39,7 @@ partial class Module1 {
 
 
 
-    public static unsafe void gtd () {
+    public static unsafe void sedDestReset () {
         dib = null;    // stream
         dft = 0;       // file descriptor
     }
@@ -49,27 +49,27 @@ partial class Module1 {
     /// <summary>
     /// The stream is closed and then both the stream and the descriptor are reset.
     /// </summary>
-    public static unsafe void gtg () {
+    public static unsafe void sedDestClose () {
         if (null != dib) {
             fclose (dib);
         }
 
-        gtd ();
+        sedDestReset ();
 
         return;
     }
 
 
 
-    public static uint gti () {
+    public static uint sedRegionStart () {
         return (did);
     }  //*******************************************************************
 
-    public static void gtn () {
+    public static void sedDeactivate () {
         dio = 0;
     }
 
-    public static unsafe void gto (void** pp) {
+    public static unsafe void sedSaveEnviron (void** pp) {
         if (null == *pp) {
             // The buffer is allocated only once, while *pp is still null, and is reused on later
             // calls.
@@ -83,11 +83,11 @@ partial class Module1 {
 
     /*============================================================================*/
 
-    /* int gtr (unsigned int lfrom, unsigned int lto)
+    /* int sedCopyRegion (unsigned int lfrom, unsigned int lto)
      * returns: nonzero on success, 0 if error (returns 1 if lto <= lfrom.)
      */
 
-    public static unsafe int gtr (uint lfrom, uint lto) {
+    public static unsafe int sedCopyRegion (uint lfrom, uint lto) {
         // An empty or reversed range counts as success with nothing copied.
         if (lto <= lfrom) {
             return (1/* NO_ERROR */);
@@ -97,7 +97,7 @@ partial class Module1 {
             uint lregion = (uint)(lto - lfrom);     // number of bytes to transfer
 
             fseeku64 (djm, lfrom, 0/* SEEK_SET */);
-            return gtq(djm, lregion, 0);
+            return sedCopyFile(djm, lregion, 0);
         }
     }
 
@@ -114,7 +114,7 @@ partial class Module1 {
 
 
 
-    public static unsafe int gtw (void* p, int nbytes, int bNoAdv) {
+    public static unsafe int sedPut (void* p, int nbytes, int bNoAdv) {
         if (0 == diz || dio == 0) {
             return (1);
         }
@@ -125,10 +125,10 @@ partial class Module1 {
             // does the stage move to reading, so that region comes before the new data.
             if (esed_stage.esed_firstread == dha) {
                 if (0 != dfi) {
-                    gts ();
+                    sedSaveRegionEnv ();
                 }
 
-                if (0 == gtr (did, dja)) {
+                if (0 == sedCopyRegion (did, dja)) {
                     return (0);
                 }
 
@@ -139,13 +139,13 @@ partial class Module1 {
             bPut = (esed_stage.esed_reading == dha) ? 1 : 0;
         }
 
-        if (0 != bPut && 0 == gtp (p, nbytes)) {
+        if (0 != bPut && 0 == sedWrite (p, nbytes)) {
             return (0);
         }
         return 1/* NO_ERROR */;
     }
 
-    public static unsafe int gtx (_iobuf*f, int bBefore) {
+    public static unsafe int sedPutFile (_iobuf*f, int bBefore) {
         if (0 == diz || dio == 0) {
             return (1);
         }
@@ -154,7 +154,7 @@ partial class Module1 {
             // A write made before the point is allowed while still in the first-read stage or in
             // no stage at all.
             if (esed_stage.esed_firstread == dha || esed_stage.esed_none == dha) {
-                if (0 == gtq (f, 0, 1)) {
+                if (0 == sedCopyFile (f, 0, 1)) {
                     return (0);
                 }
             }
@@ -162,26 +162,26 @@ partial class Module1 {
         else {
             if (esed_stage.esed_firstread == dha) {
                 if (0 != dfi) {
-                    gts ();
+                    sedSaveRegionEnv ();
                 }
 
-                if (0 == gtr (did, dja)) {
+                if (0 == sedCopyRegion (did, dja)) {
                     return (0);
                 }
 
                 dha = esed_stage.esed_reading;
             }
-            if (esed_stage.esed_reading == dha && 0 == gtq (f, 0, 1)) {
+            if (esed_stage.esed_reading == dha && 0 == sedCopyFile (f, 0, 1)) {
                 return (0);
             }
         }
         return (1);/* NO_ERROR */
     }  //*******************************************************************
 
-    public static unsafe int gtz (SByte* pDst, infoSrcR* pPath, infoSrcR* pBase, SByte* pExt, int  /* BOOL  */ bCreateDir) {
+    public static unsafe int buildOutputPathInfo (SByte* pDst, infoSrcR* pPath, infoSrcR* pBase, SByte* pExt, int  /* BOOL  */ bCreateDir) {
         SByte* path = (0 == *(int*)((SByte*)pPath + 4/* path.exists */)) ? (SByte*)0 : *(SByte**)pPath;
         SByte* basename = (0 == *(int*)((SByte*)pBase + 4/* base.exists */)) ? (SByte*)0 : *(SByte**)pBase;
-        return gty (pDst, path, basename, pExt, bCreateDir);
+        return buildOutputPath (pDst, path, basename, pExt, bCreateDir);
     }
 
     public static unsafe int errors_silent () {
@@ -189,7 +189,7 @@ partial class Module1 {
         return (null == dig) ? dgh : *(int*)((SByte*)dig + 344);
     }
 
-    public static unsafe void gui (SByte* pfrom, SByte* pto, SByte* pName) {
+    public static unsafe void replaceExtension (SByte* pfrom, SByte* pto, SByte* pName) {
         SByte* p = pName;
         SByte* dot = (SByte*)0;
 
@@ -205,14 +205,14 @@ partial class Module1 {
 
 
 
-    public static int guk (int retcode) {
+    public static int retcodeIsOk (int retcode) {
         // Return codes 0 and 1 both count as success.
         return (0 == retcode || 1 == retcode) ? 1 : 0;
     }
 
 
 
-    public static unsafe int gul (SByte** rp, SByte* p) {
+    public static unsafe int storeResultPos (SByte** rp, SByte* p) {
         // char **rp;      // program result will be stored in *rp
         // char *p;        // int: current position in input
 
@@ -223,7 +223,7 @@ partial class Module1 {
 
 
 
-    public static unsafe int gun (SByte* p) {
+    public static unsafe int isCommentLine (SByte* p) {
         // char *p;        // in: p[0] should point to a comment if we are in comment mode
 
         while (' ' == *p || '\t' == *p) { p++; }   // always ignore leading spaces
@@ -240,7 +240,7 @@ partial class Module1 {
 
 
 
-    public static unsafe SByte* guq (SByte* pstr) {
+    public static unsafe SByte* strDupMalloc (SByte* pstr) {
         SByte* pt = (SByte*)malloc ((uint)(strlen (pstr)+1));
         if (null != pt) { strcpy (pt, pstr); }
 
@@ -276,12 +276,12 @@ partial class Module1 {
         // 300 gives (150000 + 150) / 300 = 500.
         int l_ibly10 = ((dy * 1000) + (dpi / 2)) / dpi;
 
-        // gqn runs only when either offset actually changes, so repeating the same offsets costs
+        // moveFieldsByIbl runs only when either offset actually changes, so repeating the same offsets costs
         // nothing.
         if (l_iblx10 != dgz || l_ibly10 != dgq) {
             dgz = l_iblx10;
             dgq = l_ibly10;
-            gqn ();
+            moveFieldsByIbl ();
         }
     }  // tptmain_apply_ibl_offsets
 
@@ -294,10 +294,10 @@ partial class Module1 {
 
 
 
-    /* int gus (char *ps, char *pm)
+    /* int containsNoCase (char *ps, char *pm)
      * Returns 1 if pm occurs in ps, ignoring case (or if pm is empty) */
 
-    public static unsafe int gus (SByte* ps, SByte* pm) {
+    public static unsafe int containsNoCase (SByte* ps, SByte* pm) {
         int len = (int)strlen (pm);
         int ret = 0;
 
@@ -366,7 +366,7 @@ partial class Module1 {
 
 
     public static unsafe void tptParseQuit () {
-        hjb ();
+        tptParseCleanup ();
 
         formmgrQuit ();
         tmgrQuit ();
@@ -398,7 +398,7 @@ partial class Module1 {
         // buffer.
         if ((SByte*)0 == ewl || nbytes > eve) { return 0; }
         eve = nbytes;
-        // The text ends with ^Z followed by NUL, and gvb and gvc both stop at either one. The two
+        // The text ends with ^Z followed by NUL, and lineEnd and nextInstruction both stop at either one. The two
         // extra bytes from tptParseAllocTPT make room for them.
         ewl[eve] = 26;  ewl[eve + 1] = 0;
 
@@ -411,8 +411,8 @@ partial class Module1 {
         ewd = 0;
         exl = GetTickCount ();
 
-        // A start that hhb accepted still fails if either flag was raised during it.
-        if (0 != hhb (eSegType.tpt_start_job, 1) && 0 == exn && 0 == evh) {
+        // A start that tptRunSegment accepted still fails if either flag was raised during it.
+        if (0 != tptRunSegment (eSegType.tpt_start_job, 1) && 0 == exn && 0 == evh) {
             return 1; /* tpt_ok */
         }
         return 0;
@@ -428,8 +428,8 @@ partial class Module1 {
         if (null != rbDelete) { *rbDelete = 0  /* FALSE */; }
 
 
-        int iret = hhb (eSegType.tpt_start_file, 1);
-        // A hhb failure asks the caller to exit. A success that flagged exn or evh turns into
+        int iret = tptRunSegment (eSegType.tpt_start_file, 1);
+        // A tptRunSegment failure asks the caller to exit. A success that flagged exn or evh turns into
         // failure and reports the skip-job and delete flags.
         if (0 != iret) {
             if (0 != exn || 0 != evh) {
@@ -444,7 +444,7 @@ partial class Module1 {
     }
 
     // flags 1: trims leading and trailing blanks; flags 2: removes runs of two or more underscores.
-    public static unsafe void guw (int flags, SByte* p) {
+    public static unsafe void tidyFieldText (int flags, SByte* p) {
         SByte* src;
         SByte* dst;
 
@@ -500,7 +500,7 @@ partial class Module1 {
     public static unsafe int tptParseRunPage (int* rbSkipFile, int* rbSkipJob) {
         evs = evs + 1;                /* file page count */
 
-        int ret = hhb (eSegType.tpt_run_page, 1);
+        int ret = tptRunSegment (eSegType.tpt_run_page, 1);
         int nrectsin = get_nrects ();
         for (int rectsinx= 0;rectsinx < nrectsin;rectsinx++) {
             rectR* prect= get_rect (rectsinx);
@@ -525,13 +525,13 @@ partial class Module1 {
 
     public static unsafe int tptParseEndFile (int* rbSkipJob) {
         if (null != rbSkipJob) { *rbSkipJob = 0; }
-        int iret = hhb (eSegType.tpt_end_file, 1);
+        int iret = tptRunSegment (eSegType.tpt_end_file, 1);
 
         if (0 != evh && null != rbSkipJob) { *rbSkipJob = 1; }
         return iret;
     }
 
-    public static int tptParseEndJob () { return hhb (eSegType.tpt_end_job, 1); }
+    public static int tptParseEndJob () { return tptRunSegment (eSegType.tpt_end_job, 1); }
 
     public static int tptParseGetNFields () { return get_nrects (); }
 
@@ -551,7 +551,7 @@ partial class Module1 {
     //*********************************************************************
     //*********************************************************************
 
-    public static unsafe void gux (SByte** pps, int* plen, int bNull, int* pinx) {
+    public static unsafe void skipToNextLine (SByte** pps, int* plen, int bNull, int* pinx) {
         int linx = (null != pinx) ? *pinx : 0;  // if null, use 0.
 
         SByte* p = *pps;
@@ -585,13 +585,13 @@ partial class Module1 {
 
 
 
-    public static unsafe int guy (SByte* pstr, SByte* psub) {
+    public static unsafe int hasPrefixNoCase (SByte* pstr, SByte* psub) {
         return (0 == _strnicmp (pstr, psub, strlen (psub))) ? 1 : 0;
     }
 
 
 
-    public static unsafe int guz (SByte* pstr, SByte* psub, int* rlen) {
+    public static unsafe int hasPrefixNoCaseLen (SByte* pstr, SByte* psub, int* rlen) {
         int len = (int)strlen (psub);
         int iret = (0 == _strnicmp (pstr, psub, (uint)len)) ? 1 : 0;
         if (0 != iret && null != rlen) { *rlen = len; }
@@ -599,7 +599,7 @@ partial class Module1 {
         return iret;
     }
     // \n, \r, ^Z and \0 end a line
-    public static unsafe SByte* gvb (SByte* s) {
+    public static unsafe SByte* lineEnd (SByte* s) {
         // returns the end of the current line
 
         while ('\r' != *s && '\n' != *s && 26 != *s && '\0' != *s) { s++; }
@@ -610,7 +610,7 @@ partial class Module1 {
     /* Skips blank lines and ';' comment lines.  On success *pps is the start of the next
      * instruction, *ppe the end of its line, and 1 is returned;  0 at end of text.
      */
-    public static unsafe int gvc (SByte** pps, SByte** ppe, int* pinx) {
+    public static unsafe int nextInstruction (SByte** pps, SByte** ppe, int* pinx) {
         SByte* pend = null;
         SByte* p = *pps;
         int linx = *pinx;
@@ -624,11 +624,11 @@ partial class Module1 {
                 return 0; // tpt_fail;
             }
             // A comment is skipped to its line end. The next pass then eats the line break.
-            if (';' == *p) { p = gvb (p + 1); }   // comment
+            if (';' == *p) { p = lineEnd (p + 1); }   // comment
 
             else {
                 bSkip = 0;
-                pend = gvb (p + 1);
+                pend = lineEnd (p + 1);
             }
         }
 
@@ -639,8 +639,8 @@ partial class Module1 {
     }
 
     // Returns 1 and moves *pp past the word if the next word equals pkey, ignoring case.
-    public static unsafe int gvm (SByte** pp, SByte* pkey) {
-        SByte* start = gvz (pp);
+    public static unsafe int matchKeyword (SByte** pp, SByte* pkey) {
+        SByte* start = nextToken (pp);
         if (null == start) { return 0; }
 
         int len = 0;
@@ -657,10 +657,10 @@ partial class Module1 {
     }
 
 
-    public static unsafe int seterr (SByte* msg) { return gvr (msg, 1 /* TRUE */); }
+    public static unsafe int seterr (SByte* msg) { return tptSetError (msg, 1 /* TRUE */); }
 
-    public static unsafe int gvs (SByte** pp, SByte tok) {
-        SByte* p = gvz (pp);
+    public static unsafe int expectToken (SByte** pp, SByte tok) {
+        SByte* p = nextToken (pp);
 
         if (null == p || *p != tok) {
             return 0; // tpt_fail;
@@ -672,7 +672,7 @@ partial class Module1 {
     /* Retrieves a hex constant beginning with "0x". */
 
     public static unsafe int parse_hex_const (SByte** pp, int* rval) {
-        SByte* hstart = gvz (pp);
+        SByte* hstart = nextToken (pp);
         // A missing "0x" or "0X" prefix fails and leaves *pp only advanced past blanks.
         if (hstart == null || '0' != *hstart || 'x' != hstart[1] && 'X' != hstart[1]) {
             return 0;
@@ -701,12 +701,12 @@ partial class Module1 {
         return 0;
     }
 
-    public static unsafe int gvx (SByte** pp) {
-        SByte* endp = gvz (pp);
+    public static unsafe int atStatementEnd (SByte** pp) {
+        SByte* endp = nextToken (pp);
         return (endp == null || ';' == *endp) ? 1 /* tpt_ok */ : 0 /*tpt_fail */;
     }
     // skips blanks; returns start of the next token, or null at the end of the statement
-    public static unsafe SByte* gvz (SByte** pp) {
+    public static unsafe SByte* nextToken (SByte** pp) {
         SByte* cur = *pp;
 
         while (' ' == *cur || '\t' == *cur) { cur++; }
@@ -719,7 +719,7 @@ partial class Module1 {
 
 
 
-    public static unsafe int gwg (SByte* ps, SByte* pm, SByte** rp) {
+    public static unsafe int findNoCase (SByte* ps, SByte* pm, SByte** rp) {
         // returns: true if found; rp is set to point immediately after the match
         int len = (int)strlen (pm);
         if (0 == len) { return 0; }
@@ -734,44 +734,44 @@ partial class Module1 {
         return 0;
     }
 
-    public static unsafe int gwr (SByte** pp, int bExec) {
+    public static unsafe int stmtGridKeepPage (SByte** pp, int bExec) {
         // Each of these statements accepts only empty parentheses "()". The action runs only when
         // bExec is set, so a parse-only pass checks syntax without side effects.
-        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
+        if (0 == expectToken (pp, 0x28) || 0 == expectToken (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { tnxextractGridKeepPage (); }
         return 1;   // tpt_ok
     }
 
-    public static unsafe int gww (SByte** pp, int bExec) {
-        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
+    public static unsafe int stmtFreeAsciiPage (SByte** pp, int bExec) {
+        if (0 == expectToken (pp, 0x28) || 0 == expectToken (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { tptmain_FreeAsciiPage (); }
         return 1;   // tpt_ok
     }
 
-    public static unsafe int gxa (SByte** pp, int bExec, int* rbFnd) {
+    public static unsafe int stmtCloseRasterPage (SByte** pp, int bExec, int* rbFnd) {
         *rbFnd = 0;
 
-        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
+        if (0 == expectToken (pp, 0x28) || 0 == expectToken (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { *rbFnd = tptmain_CloseRasterPage (); }
         return 1;   // tpt_ok
     }
 
-    public static unsafe int gxs (SByte** pp, int bExec) {
-        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
+    public static unsafe int stmtOcrQuit (SByte** pp, int bExec) {
+        if (0 == expectToken (pp, 0x28) || 0 == expectToken (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { qrastchrQuit (); }
         return 1;   // tpt_ok
     }
 
-    public static unsafe int gyd (SByte** pp, int bExec) {
-        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
+    public static unsafe int stmtGridProcessCells (SByte** pp, int bExec) {
+        if (0 == expectToken (pp, 0x28) || 0 == expectToken (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         // The grid is used only when it exists.
@@ -781,8 +781,8 @@ partial class Module1 {
         return 1;   // tpt_ok
     }
 
-    public static unsafe int gye (SByte** pp, int bExec) {
-        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
+    public static unsafe int stmtGridDispose (SByte** pp, int bExec) {
+        if (0 == expectToken (pp, 0x28) || 0 == expectToken (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec && null != euz) {
@@ -794,15 +794,15 @@ partial class Module1 {
     }
 
     public static unsafe int hah (SByte** pp, int bExec) {
-        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
+        if (0 == expectToken (pp, 0x28) || 0 == expectToken (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { evc = 1; }
 
         return 1;
     }
-    public static unsafe int hak (SByte** pp, int bExec, int* rbIfTrue) {
-        if (0 == gvs(pp, 0x28) || 0 == gvs(pp, 0x29)) {
+    public static unsafe int stmtWinFontsUsed (SByte** pp, int bExec, int* rbIfTrue) {
+        if (0 == expectToken(pp, 0x28) || 0 == expectToken(pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) {
@@ -813,7 +813,7 @@ partial class Module1 {
 
 
     public static unsafe int hbn (SByte** pp, int bExec) {
-        if (0 == gvs(pp, 0x28) || 0 == gvs(pp, 0x29)) {
+        if (0 == expectToken(pp, 0x28) || 0 == expectToken(pp, 0x29)) {
             return 0; // tpt_fail;
         }
         if (0 != bExec && null != evz) {
@@ -824,7 +824,7 @@ partial class Module1 {
     }
 
     public static unsafe int hbp (SByte** pp, int bExec) {
-        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
+        if (0 == expectToken (pp, 0x28) || 0 == expectToken (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec && null != exg) {
@@ -833,7 +833,7 @@ partial class Module1 {
         return 1;   // tpt_ok;
     }
 
-    public static unsafe int hbs (SByte* ps, SByte* pm, int* rinx) {
+    public static unsafe int findCharInSet (SByte* ps, SByte* pm, int* rinx) {
         int inx = 0;
         while (0 != ps[inx]) {
             SByte* pchk = pm;
@@ -849,7 +849,7 @@ partial class Module1 {
         return (0 != ps[inx]) ? 1 /* tpt_ok */ : 0; /* tpt_fail */
     }
 
-    public static unsafe int hbt (SByte* ps, SByte* pm, int* rinx) {
+    public static unsafe int findSubstring (SByte* ps, SByte* pm, int* rinx) {
         // An empty pattern is never found, and *rinx is set to the end of ps.
         if ((SByte*)0 == pm || 0 == *pm) { *rinx = (int)strlen (ps); return 0; /* tpt_fail */ }
 
@@ -870,7 +870,7 @@ partial class Module1 {
         return (0 != ps[inx]) ? 1 /* tpt_ok */ : 0; /* tpt_fail */
     }
 
-    public static unsafe void hby (int cval, SByte* pd) {
+    public static unsafe void postnetDigitBars (int cval, SByte* pd) {
         // All five slots are cleared first, because the code below only ever sets bars.
         for (int ncharsentered = 0; ncharsentered < 5; ncharsentered++) { pd[ncharsentered] = 0; }
         {
@@ -914,7 +914,7 @@ partial class Module1 {
      *     required by the data string.  Each digit is 5 bars.  The bars begin and
      *     end with a single 1.
      */
-    public static unsafe int hbz (SByte* ps, int bchk, SByte* pd, int* rnbars) {
+    public static unsafe int postnetBars (SByte* ps, int bchk, SByte* pd, int* rnbars) {
         // The output is one frame bar, 5 bars per digit, 5 more for a check digit, and a closing
         // frame bar. For "12345" with a check digit that is 1 + 25 + 5 + 1 = 32 bars.
         int inx = 0;
@@ -931,13 +931,13 @@ partial class Module1 {
             if ('0' > sval || '9' < sval) { return 0 /* tpt_fail */; }   // bad input character
             int bVal = sval - '0';
             chksum = (chksum + bVal) % 10;
-            hby (bVal, &pd[inx]);
+            postnetDigitBars (bVal, &pd[inx]);
             inx = inx + 5;
         }
         if (0 != bchk) {
             // The check digit brings the digit sum to a multiple of 10. A digit sum of 23 gives
             // chksum 3 and a check digit of 7, and a sum of 20 gives 0.
-            hby ((10 - chksum) % 10, &pd[inx]);
+            postnetDigitBars ((10 - chksum) % 10, &pd[inx]);
             inx = inx + 5;
         }
 
@@ -947,10 +947,10 @@ partial class Module1 {
         return 1/* tpt_ok */;
     }
 
-    public static unsafe int hco (SByte** pp, int bExec, int* rbFnd) {
+    public static unsafe int stmtZumboxClose (SByte** pp, int bExec, int* rbFnd) {
         *rbFnd = 0;
 
-        if (0 == gvs(pp, 0x28  /* ( */) || 0 == gvs(pp, 0x29  /* ) */)) {
+        if (0 == expectToken(pp, 0x28  /* ( */) || 0 == expectToken(pp, 0x29  /* ) */)) {
             return 0; // tpt_fail;
         }
 
@@ -962,8 +962,8 @@ partial class Module1 {
         return 1/* tpt_ok */;
     }
 
-    public static unsafe int hcq (SByte** pp, int bExec) {
-        if (0 == gvs(pp, 0x28) || 0 == gvs(pp, 0x29)) {
+    public static unsafe int stmtPrint2allQuit (SByte** pp, int bExec) {
+        if (0 == expectToken(pp, 0x28) || 0 == expectToken(pp, 0x29)) {
             return 0; // tpt_fail;
         }
         if (0 != bExec) { print2allQuit (); }
@@ -972,8 +972,8 @@ partial class Module1 {
 
 
 
-    public static unsafe int hcy (SByte** pp, int bExec) {
-        if (0 == gvs(pp, 0x28  /* ( */) || 0 == gvs(pp, 0x29  /* ) */)) {
+    public static unsafe int stmtSobjfreeDispose (SByte** pp, int bExec) {
+        if (0 == expectToken(pp, 0x28  /* ( */) || 0 == expectToken(pp, 0x29  /* ) */)) {
             return 0; // tpt_fail;
         }
         if (0 != bExec && null != ewu) {
@@ -988,31 +988,31 @@ partial class Module1 {
 
 
     // Returns the string of pInfo, or null if it is not present.
-    public static unsafe SByte* hee (infoSrcR* pInfo) {
+    public static unsafe SByte* infoSrcString (infoSrcR* pInfo) {
         return (0 == *(int*)((SByte*)pInfo + 4)) ? (SByte*)0 : *(SByte**)pInfo;
     }
-    public static unsafe int hef (infoSrcR* pInfo) {
+    public static unsafe int infoSrcInt (infoSrcR* pInfo) {
         return (0 == *(int*)((SByte*)pInfo + 4)) ? 0 : *(int*)pInfo;
     }
 
-    public static unsafe int hes (SByte** pp, int  /* BOOL */ bExec) {
-        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
+    public static unsafe int stmtSedUseTiff (SByte** pp, int  /* BOOL */ bExec) {
+        if (0 == expectToken (pp, 0x28) || 0 == expectToken (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { tptmain_sed_use_tiff (); }
         return 1;
     }
 
-    public static unsafe int het (SByte** pp, int bExec) {
-        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
+    public static unsafe int stmtRepeatFile (SByte** pp, int bExec) {
+        if (0 == expectToken (pp, 0x28) || 0 == expectToken (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) { tptmain_set_repeat (1); }
         return 1;  // tpt_ok
     }
 
-    public static unsafe int heu (SByte** pp, int bExec) {
-        if (0 == gvs (pp, 0x28) || 0 == gvs (pp, 0x29)) {
+    public static unsafe int stmtSedCloseDest (SByte** pp, int bExec) {
+        if (0 == expectToken (pp, 0x28) || 0 == expectToken (pp, 0x29)) {
             return 0; /* tpt_fail */
         }
         if (0 != bExec) {
@@ -1022,11 +1022,11 @@ partial class Module1 {
         return 1;  // tpt_ok
     }
 
-    public static unsafe int hhl(SByte* pname, int* pinx) {
+    public static unsafe int findRecipeName(SByte* pname, int* pinx) {
         return (find_named_type(elemType.tpt_et_recipe, pname, pinx) != 0 || find_named_type(elemType.tpt_et_recipe_var, pname, pinx) != 0) ? 1 /* tpt_ok */ : 0 /* tpt_fail */;
     }
 
-    public static unsafe int hhm(SByte* pname, int* pinx) {
+    public static unsafe int findGraphName(SByte* pname, int* pinx) {
         return (find_named_type(elemType.tpt_et_graph, pname, pinx) != 0 || find_named_type(elemType.tpt_et_lex, pname, pinx) != 0 || find_named_type(elemType.tpt_et_desc, pname, pinx) != 0) ? 1 /* tpt_ok */ : 0 /* tpt_fail */;
     }
 

@@ -160,12 +160,12 @@ internal unsafe partial class Module1
         return 1;
     }
 
-    /* POSTNET: the bar pattern of the digits (hbz), one rectangle per bar, bottoms aligned at y */
+    /* POSTNET: the bar pattern of the digits (postnetBars), one rectangle per bar, bottoms aligned at y */
     internal static unsafe int hqo(CXLEmit* a, sbyte* pstr, int x, int y)
     {
         sbyte* bars = stackalloc sbyte[512];
         int nbars = 0;
-        if (hbz(pstr, *((int*)((byte*)a + 1080)), bars, &nbars) == 0)
+        if (postnetBars(pstr, *((int*)((byte*)a + 1080)), bars, &nbars) == 0)
         {
             return 0;
         }
