@@ -1099,7 +1099,7 @@ internal partial class Module1
 		if ((((value < 256)) 
 					&& ((a == 0))))
 		{
-			hkm(pO, 192, 1);
+			xl_write_value(pO, 192, 1);
 			b = 1;
 		}
 		else
@@ -1115,7 +1115,7 @@ internal partial class Module1
 					d = 193;
 				}
 
-				hkm(pO, d, 1);
+				xl_write_value(pO, d, 1);
 				b = 2;
 			}
 			else
@@ -1129,12 +1129,12 @@ internal partial class Module1
 					c = 194;
 				}
 
-				hkm(pO, c, 1);
+				xl_write_value(pO, c, 1);
 				b = 4;
 			}
 		}
 
-		hkm(pO, value, b);
+		xl_write_value(pO, value, b);
 		int n;
 		
 		if ((0 == *((int*)((nint)pO + 68))))
@@ -1161,8 +1161,8 @@ internal partial class Module1
 		
 		if ((attr < 256))
 		{
-			if (((hkm(pO, 248, 1) != 0) 
-						&& ((hkm(pO, attr, 1) != 0))))
+			if (((xl_write_value(pO, 248, 1) != 0) 
+						&& ((xl_write_value(pO, attr, 1) != 0))))
 			{
 				c = 1;
 			}
@@ -1175,8 +1175,8 @@ internal partial class Module1
 		}
 		else
 		{
-			if (((hkm(pO, 249, 1) != 0) 
-						&& ((hkm(pO, attr, 2) != 0))))
+			if (((xl_write_value(pO, 249, 1) != 0) 
+						&& ((xl_write_value(pO, attr, 2) != 0))))
 			{
 				a = 1;
 			}

@@ -1079,7 +1079,7 @@ internal partial class Module1
     {
         if (0 != (nint)pCtx)
         {
-            return hqe((CXLEmit*)pCtx, pname, size, sset, rotcw);
+            return xlSetFont((CXLEmit*)pCtx, pname, size, sset, rotcw);
         }
         return 0;
     }
@@ -1135,7 +1135,7 @@ internal partial class Module1
     {
         if (0 != (nint)pCtx)
         {
-            return hql((CXLEmit*)pCtx, barwd, spacewd, tallht, shortht, bcheck);
+            return xlPostnetDims((CXLEmit*)pCtx, barwd, spacewd, tallht, shortht, bcheck);
         }
         return 0;
     }
@@ -1143,7 +1143,7 @@ internal partial class Module1
     {
         if (0 != (nint)pCtx)
         {
-            return hqo((CXLEmit*)pCtx, pstr, x, y);
+            return xlPostnet((CXLEmit*)pCtx, pstr, x, y);
         }
         return 0;
     }
@@ -1151,7 +1151,7 @@ internal partial class Module1
     {
         if (0 != (nint)pCtx)
         {
-            return hqp((CXLEmit*)pCtx, narrow, thick, len, ulx, uly, nrotcw, bcheck);
+            return xlBC39Dims((CXLEmit*)pCtx, narrow, thick, len, ulx, uly, nrotcw, bcheck);
         }
         return 0;
     }
@@ -1159,7 +1159,7 @@ internal partial class Module1
     {
         if (0 != (nint)pCtx)
         {
-            return hqs((CXLEmit*)pCtx, pszEncode);
+            return xlBC39((CXLEmit*)pCtx, pszEncode);
         }
         return 0;
     }
@@ -1262,30 +1262,30 @@ internal partial class Module1
     }
     internal static unsafe int xlComment(CXLEmit *a, sbyte *pComment)
     {
-        hqx(a, pComment);
-        hqy(a, 129);
-        hqz(a, 71);
+        xlCommentData(a, pComment);
+        xlAttr(a, 129);
+        xlOp(a, 71);
         return 1;
     }
     internal static unsafe int xlPushGS(CXLEmit *a)
     {
-        hqz(a, 97);
-        hqz(a, 116);
-        hre(a, 0x64, 0x64);
-        hqy(a, 42);
-        hqz(a, 117);
-        hrb(a, 0);
-        hqy(a, 41);
-        hqz(a, 118);
-        hrf(a);
-        hqy(a, 43);
-        hqz(a, 119);
-        hqz(a, 105);
+        xlOp(a, 97);
+        xlOp(a, 116);
+        xlSInt16XY(a, 0x64, 0x64);
+        xlAttr(a, 42);
+        xlOp(a, 117);
+        xlSInt16(a, 0);
+        xlAttr(a, 41);
+        xlOp(a, 118);
+        xlScaleOne(a);
+        xlAttr(a, 43);
+        xlOp(a, 119);
+        xlOp(a, 105);
         return 1;
     }
     internal static unsafe int xlPopGS(CXLEmit* a)
     {
-        hqz(a, 96);
+        xlOp(a, 96);
         return 1;
     }
     internal static unsafe int xlTextFill(CXLEmit *a, int bBlack)
@@ -1318,23 +1318,23 @@ internal partial class Module1
                 break;
         }
 
-        hre(a, x, y);
-        hqy(a, 76);
-        hqz(a, 107);
-        hrg(a, pstr);
-        hqy(a, 171);
-        hrh(a, pstr, sizes_1);
-        hqy(a, t);
-        hqz(a, 168);
+        xlSInt16XY(a, x, y);
+        xlAttr(a, 76);
+        xlOp(a, 107);
+        xlUByteArray(a, pstr);
+        xlAttr(a, 171);
+        xlSpacingArray(a, pstr, sizes_1);
+        xlAttr(a, t);
+        xlOp(a, 168);
         return 1;
     }
     internal static unsafe int xlFill(CXLEmit *a, int bBlack)
     {
         int gray;
 
-        hra(a, 1);
-        hqy(a, 3);
-        hqz(a, 106);
+        xlUByte(a, 1);
+        xlAttr(a, 3);
+        xlOp(a, 106);
         if (bBlack == 0)
         {
             gray = 255;
@@ -1343,27 +1343,27 @@ internal partial class Module1
         {
             gray = 0;
         }
-        hra(a, gray);
-        hqy(a, 9);
-        hqz(a, 99);
-        hra(a, 0);
-        hqy(a, 45);
-        hqz(a, 120);
-        hra(a, 0);
-        hqy(a, 45);
-        hqz(a, 124);
-        hra(a, 252);
-        hqy(a, 44);
-        hqz(a, 123);
+        xlUByte(a, gray);
+        xlAttr(a, 9);
+        xlOp(a, 99);
+        xlUByte(a, 0);
+        xlAttr(a, 45);
+        xlOp(a, 120);
+        xlUByte(a, 0);
+        xlAttr(a, 45);
+        xlOp(a, 124);
+        xlUByte(a, 252);
+        xlAttr(a, 44);
+        xlOp(a, 123);
         return 1;
     }
     internal static unsafe int xlRect(CXLEmit *a, int x, int y, int w, int h)
     {
-        hqz(a, 0x85);
-        hrd(a, x, y, x + w, y + h);
-        hqy(a, 66);
-        hqz(a, 161);
-        hqz(a, 134);
+        xlOp(a, 0x85);
+        xlSInt16Box(a, x, y, x + w, y + h);
+        xlAttr(a, 66);
+        xlOp(a, 161);
+        xlOp(a, 134);
         return 1;
     }
     internal static unsafe int xlOmrDims(CXLEmit* a, int width, int thickness, int xleft, int ytop, int yspacing, int num_marks)

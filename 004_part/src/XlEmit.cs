@@ -2,13 +2,14 @@
 using System;
 
 /*
-** The PCL XL writers that no file holds: the stream writer hkm and the emitter's data-type writers
-** (hq*, hr*), little-endian as the emitter sets up (bBigEndian 0), into the CEmit buffer.
+** The PCL XL writers that no file holds: the stream writer xl_write_value and the emitter's operator,
+** attribute and data-type writers (xlOp, xlAttr, xlUByte, ...), little-endian as the emitter sets up
+** (bBigEndian 0), into the CEmit buffer.
 */
 internal unsafe partial class Module1
 {
     /* write the low nbytes of value to the XL stream, byte-swapped when @72 is set */
-    internal static unsafe int hkm(xl_opR* pO, int value, int nbytes)
+    internal static unsafe int xl_write_value(xl_opR* pO, int value, int nbytes)
     {
         byte* b = stackalloc byte[4];
         int i;
@@ -55,44 +56,44 @@ internal unsafe partial class Module1
     }
 
     /* operator byte */
-    internal static unsafe int hqz(CXLEmit* a, int op)
+    internal static unsafe int xlOp(CXLEmit* a, int op)
     {
         return xlPutValue(a, op, 1);
     }
 
     /* attribute id: 0xF8 and the id byte */
-    internal static unsafe int hqy(CXLEmit* a, int attr)
+    internal static unsafe int xlAttr(CXLEmit* a, int attr)
     {
         return (xlPutValue(a, 0xF8, 1) != 0 && xlPutValue(a, attr, 1) != 0) ? 1 : 0;
     }
 
     /* ubyte */
-    internal static unsafe int hra(CXLEmit* a, int v)
+    internal static unsafe int xlUByte(CXLEmit* a, int v)
     {
         return (xlPutValue(a, 0xC0, 1) != 0 && xlPutValue(a, v, 1) != 0) ? 1 : 0;
     }
 
     /* sint16 */
-    internal static unsafe int hrb(CXLEmit* a, int v)
+    internal static unsafe int xlSInt16(CXLEmit* a, int v)
     {
         return (xlPutValue(a, 0xC3, 1) != 0 && xlPutValue(a, v, 2) != 0) ? 1 : 0;
     }
 
     /* sint16_xy */
-    internal static unsafe int hre(CXLEmit* a, int x, int y)
+    internal static unsafe int xlSInt16XY(CXLEmit* a, int x, int y)
     {
         return (xlPutValue(a, 0xD3, 1) != 0 && xlPutValue(a, x, 2) != 0 && xlPutValue(a, y, 2) != 0) ? 1 : 0;
     }
 
     /* sint16_box */
-    internal static unsafe int hrd(CXLEmit* a, int x0, int y0, int x1, int y1)
+    internal static unsafe int xlSInt16Box(CXLEmit* a, int x0, int y0, int x1, int y1)
     {
         return (xlPutValue(a, 0xE3, 1) != 0 && xlPutValue(a, x0, 2) != 0 && xlPutValue(a, y0, 2) != 0 &&
                 xlPutValue(a, x1, 2) != 0 && xlPutValue(a, y1, 2) != 0) ? 1 : 0;
     }
 
     /* real32_xy page scale 1.0, 1.0 */
-    internal static unsafe int hrf(CXLEmit* a)
+    internal static unsafe int xlScaleOne(CXLEmit* a)
     {
         float one = 1.0f;
         int v = *(int*)&one;
@@ -100,7 +101,7 @@ internal unsafe partial class Module1
     }
 
     /* ubyte_array of a string: 0xC8, uint16 length, the bytes */
-    internal static unsafe int hrg(CXLEmit* a, sbyte* pstr)
+    internal static unsafe int xlUByteArray(CXLEmit* a, sbyte* pstr)
     {
         int n = (int)strlen(pstr);
         return (xlPutValue(a, 0xC8, 1) != 0 && xlPutValue(a, 0xC1, 1) != 0 && xlPutValue(a, n, 2) != 0 &&
@@ -108,13 +109,13 @@ internal unsafe partial class Module1
     }
 
     /* comment data: the string as a ubyte_array */
-    internal static unsafe int hqx(CXLEmit* a, sbyte* pComment)
+    internal static unsafe int xlCommentData(CXLEmit* a, sbyte* pComment)
     {
-        return hrg(a, pComment);
+        return xlUByteArray(a, pComment);
     }
 
     /* spacing array: sint16_array of the font's advance (@16) for each character, signed by dir */
-    internal static unsafe int hrh(CXLEmit* a, sbyte* pstr, int dir)
+    internal static unsafe int xlSpacingArray(CXLEmit* a, sbyte* pstr, int dir)
     {
         int n = (int)strlen(pstr);
         int adv = dir * *((int*)((byte*)a + 16));
@@ -133,24 +134,24 @@ internal unsafe partial class Module1
     }
 
     /* set the font: FontName, CharSize, SymbolSet, SetFont; the orientation from the rotation */
-    internal static unsafe int hqe(CXLEmit* a, sbyte* pname, int size, int sset, int rotcw)
+    internal static unsafe int xlSetFont(CXLEmit* a, sbyte* pname, int size, int sset, int rotcw)
     {
         *((int*)((byte*)a + 12)) = (rotcw / 90) & 3;
         *((int*)((byte*)a + 16)) = size * 6 / 10;
-        hrg(a, pname);
-        hqy(a, 168);
+        xlUByteArray(a, pname);
+        xlAttr(a, 168);
         xlPutValue(a, 0xC5, 1);
         float fs = size;
         xlPutValue(a, *(int*)&fs, 4);
-        hqy(a, 101);
+        xlAttr(a, 101);
         xlPutValue(a, 0xC1, 1);
         xlPutValue(a, sset, 2);
-        hqy(a, 129);
-        return hqz(a, 111);
+        xlAttr(a, 129);
+        return xlOp(a, 111);
     }
 
     /* POSTNET bar dimensions @1064..1080 */
-    internal static unsafe int hql(CXLEmit* a, int barwd, int spacewd, int tallht, int shortht, int bcheck)
+    internal static unsafe int xlPostnetDims(CXLEmit* a, int barwd, int spacewd, int tallht, int shortht, int bcheck)
     {
         *((int*)((byte*)a + 1064)) = barwd;
         *((int*)((byte*)a + 1068)) = spacewd;
@@ -161,7 +162,7 @@ internal unsafe partial class Module1
     }
 
     /* POSTNET: the bar pattern of the digits (postnetBars), one rectangle per bar, bottoms aligned at y */
-    internal static unsafe int hqo(CXLEmit* a, sbyte* pstr, int x, int y)
+    internal static unsafe int xlPostnet(CXLEmit* a, sbyte* pstr, int x, int y)
     {
         sbyte* bars = stackalloc sbyte[512];
         int nbars = 0;
@@ -183,7 +184,7 @@ internal unsafe partial class Module1
     }
 
     /* Code 39 dimensions @1084..1108 */
-    internal static unsafe int hqp(CXLEmit* a, int narrow, int thick, int len, int ulx, int uly, int nrotcw, int bcheck)
+    internal static unsafe int xlBC39Dims(CXLEmit* a, int narrow, int thick, int len, int ulx, int uly, int nrotcw, int bcheck)
     {
         *((int*)((byte*)a + 1084)) = narrow;
         *((int*)((byte*)a + 1088)) = thick;
@@ -210,7 +211,7 @@ internal unsafe partial class Module1
     };
 
     /* Code 39: start and stop '*', optional mod-43 check character, bars drawn as rectangles */
-    internal static unsafe int hqs(CXLEmit* a, sbyte* pszEncode)
+    internal static unsafe int xlBC39(CXLEmit* a, sbyte* pszEncode)
     {
         string s = new string(pszEncode).ToUpperInvariant();
         if (*((int*)((byte*)a + 1108)) != 0)
