@@ -921,54 +921,54 @@ internal partial class Module1 {
     /// col).
     /// </summary>
     internal static void PlaceUtah(int row, int col, int chr) {
-        ghw(row - 2, col - 2, chr, 1);
-        ghw(row - 2, col - 1, chr, 2);
-        ghw(row - 1, col - 2, chr, 3);
-        ghw(row - 1, col - 1, chr, 4);
-        ghw(row - 1, col, chr, 5);
-        ghw(row, col - 2, chr, 6);
-        ghw(row, col - 1, chr, 7);
-        ghw(row, col, chr, 8);
+        PlaceModule(row - 2, col - 2, chr, 1);
+        PlaceModule(row - 2, col - 1, chr, 2);
+        PlaceModule(row - 1, col - 2, chr, 3);
+        PlaceModule(row - 1, col - 1, chr, 4);
+        PlaceModule(row - 1, col, chr, 5);
+        PlaceModule(row, col - 2, chr, 6);
+        PlaceModule(row, col - 1, chr, 7);
+        PlaceModule(row, col, chr, 8);
     }
     internal static void PlaceCorner1(int chr) {
-        ghw(bqu - 1, 0, chr, 1);
-        ghw(bqu - 1, 1, chr, 2);
-        ghw(bqu - 1, 2, chr, 3);
-        ghw(0, bqw - 2, chr, 4);
-        ghw(0, bqw - 1, chr, 5);
-        ghw(1, bqw - 1, chr, 6);
-        ghw(2, bqw - 1, chr, 7);
-        ghw(3, bqw - 1, chr, 8);
+        PlaceModule(bqu - 1, 0, chr, 1);
+        PlaceModule(bqu - 1, 1, chr, 2);
+        PlaceModule(bqu - 1, 2, chr, 3);
+        PlaceModule(0, bqw - 2, chr, 4);
+        PlaceModule(0, bqw - 1, chr, 5);
+        PlaceModule(1, bqw - 1, chr, 6);
+        PlaceModule(2, bqw - 1, chr, 7);
+        PlaceModule(3, bqw - 1, chr, 8);
     }
     internal static void PlaceCorner2(int chr) {
-        ghw(bqu - 3, 0, chr, 1);
-        ghw(bqu - 2, 0, chr, 2);
-        ghw(bqu - 1, 0, chr, 3);
-        ghw(0, bqw - 4, chr, 4);
-        ghw(0, bqw - 3, chr, 5);
-        ghw(0, bqw - 2, chr, 6);
-        ghw(0, bqw - 1, chr, 7);
-        ghw(1, bqw - 1, chr, 8);
+        PlaceModule(bqu - 3, 0, chr, 1);
+        PlaceModule(bqu - 2, 0, chr, 2);
+        PlaceModule(bqu - 1, 0, chr, 3);
+        PlaceModule(0, bqw - 4, chr, 4);
+        PlaceModule(0, bqw - 3, chr, 5);
+        PlaceModule(0, bqw - 2, chr, 6);
+        PlaceModule(0, bqw - 1, chr, 7);
+        PlaceModule(1, bqw - 1, chr, 8);
     }
     internal static void PlaceCorner3(int chr) {
-        ghw(bqu - 3, 0, chr, 1);
-        ghw(bqu - 2, 0, chr, 2);
-        ghw(bqu - 1, 0, chr, 3);
-        ghw(0, bqw - 2, chr, 4);
-        ghw(0, bqw - 1, chr, 5);
-        ghw(1, bqw - 1, chr, 6);
-        ghw(2, bqw - 1, chr, 7);
-        ghw(3, bqw - 1, chr, 8);
+        PlaceModule(bqu - 3, 0, chr, 1);
+        PlaceModule(bqu - 2, 0, chr, 2);
+        PlaceModule(bqu - 1, 0, chr, 3);
+        PlaceModule(0, bqw - 2, chr, 4);
+        PlaceModule(0, bqw - 1, chr, 5);
+        PlaceModule(1, bqw - 1, chr, 6);
+        PlaceModule(2, bqw - 1, chr, 7);
+        PlaceModule(3, bqw - 1, chr, 8);
     }
     internal static void PlaceCorner4(int chr) {
-        ghw(bqu - 1, 0, chr, 1);
-        ghw(bqu - 1, bqw - 1, chr, 2);
-        ghw(0, bqw - 3, chr, 3);
-        ghw(0, bqw - 2, chr, 4);
-        ghw(0, bqw - 1, chr, 5);
-        ghw(1, bqw - 3, chr, 6);
-        ghw(1, bqw - 2, chr, 7);
-        ghw(1, bqw - 1, chr, 8);
+        PlaceModule(bqu - 1, 0, chr, 1);
+        PlaceModule(bqu - 1, bqw - 1, chr, 2);
+        PlaceModule(0, bqw - 3, chr, 3);
+        PlaceModule(0, bqw - 2, chr, 4);
+        PlaceModule(0, bqw - 1, chr, 5);
+        PlaceModule(1, bqw - 3, chr, 6);
+        PlaceModule(1, bqw - 2, chr, 7);
+        PlaceModule(1, bqw - 1, chr, 8);
     }
     /// <summary>
     /// Sets a square matrix size of at most 32 and then rebuilds the placement.
@@ -980,7 +980,7 @@ internal partial class Module1 {
         } else {
             bqu = ncolrows;
             bqw = ncolrows;
-            gid();
+            PlaceCodewords();
             result = 1;
         }
         return result;
@@ -1051,7 +1051,7 @@ internal partial class Module1 {
         if (0 != byf) {
             result = 1;
         } else {
-            byj = LoadLibraryA(gin());
+            byj = LoadLibraryA(print2allLibName());
             int loaded;
             // LoadLibrary values of 32 and below are treated as failure. A successful load is
             // cached, so later calls do not load again.
@@ -1070,7 +1070,7 @@ internal partial class Module1 {
         if (0 != bzf) {
             result = 1;
         } else {
-            bzg = LoadLibraryA(gip());
+            bzg = LoadLibraryA(ptqrcodeLibName());
             int loaded;
             if (!((nuint)(nint)bzg <= unchecked((nuint)(nint)32))) {
                 loaded = 1;

@@ -26,12 +26,12 @@ internal unsafe partial class Module1
         return n;
     }
 
-    internal static unsafe uint hlw(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
+    internal static unsafe uint appdataModuleFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
         return putPath(typeof(Module1).Assembly.Location, lpFilename, nSize);
     }
 
-    internal static unsafe uint hlx(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
+    internal static unsafe uint appdataUserFileName(HINSTANCE__* hModule, sbyte* lpFilename, uint nSize)
     {
         string dir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         return putPath(System.IO.Path.Combine(dir, System.IO.Path.GetFileName(typeof(Module1).Assembly.Location)), lpFilename, nSize);
@@ -39,7 +39,7 @@ internal unsafe partial class Module1
 
     /*--path macros: 12-byte entries {name, means, flag} at @4 (kept in 32 bits), count @8, room @12--*/
 
-    internal static unsafe void hmb(pmC* pC, sbyte* pszName, sbyte* pszMeans, int flags)
+    internal static unsafe void pathmacro_add_entry(pmC* pC, sbyte* pszName, sbyte* pszMeans, int flags)
     {
         int n = *((int*)((nint)pC + 8));
         int room = *((int*)((nint)pC + 12));
@@ -68,7 +68,7 @@ internal unsafe partial class Module1
         *((int*)((nint)pC + 8)) = n + 1;
     }
 
-    internal static unsafe int hmc(pmC* pC, sbyte* pszName, sbyte** ppx)
+    internal static unsafe int pathmacro_lookup(pmC* pC, sbyte* pszName, sbyte** ppx)
     {
         int n = *((int*)((nint)pC + 8));
         int* e = (int*)*((int*)((nint)pC + 4));
@@ -83,7 +83,7 @@ internal unsafe partial class Module1
         return 0;
     }
 
-    internal static unsafe void hlz(pmC* pC)
+    internal static unsafe void pathmacro_destruct(pmC* pC)
     {
         int n = *((int*)((nint)pC + 8));
         int* e = (int*)*((int*)((nint)pC + 4));
@@ -102,7 +102,7 @@ internal unsafe partial class Module1
 
     internal static int[] bqv = new int[32 * 32];
 
-    internal static void ghw(int row, int col, int chr, int bit)
+    internal static void PlaceModule(int row, int col, int chr, int bit)
     {
         if (row < 0)
         {
@@ -117,7 +117,7 @@ internal unsafe partial class Module1
         bqv[row * bqw + col] = 10 * chr + bit;
     }
 
-    internal static void gid()
+    internal static void PlaceCodewords()
     {
         int row, col, chr;
         Array.Clear(bqv, 0, bqv.Length);
@@ -156,7 +156,7 @@ internal unsafe partial class Module1
 
     /*--file assembly sets: {files (32-bit pointer to CFaSrcFile* slots), count} and {name}--*/
 
-    internal static unsafe void gdt(CFaSrcSet* pSet)
+    internal static unsafe void srcSetDestruct(CFaSrcSet* pSet)
     {
         int* files = (int*)*(int*)pSet;
         int n = *(int*)((byte*)pSet + 4);
@@ -175,7 +175,7 @@ internal unsafe partial class Module1
         *(int*)((byte*)pSet + 4) = 0;
     }
 
-    internal static unsafe void gdz(CFaDstSet* pSet)
+    internal static unsafe void dstSetDestruct(CFaDstSet* pSet)
     {
         if (0 != *(int*)pSet)
         {
@@ -185,7 +185,7 @@ internal unsafe partial class Module1
     }
 
     /* drop n tokens at inx, moving the rest of the nmax 12-byte slots down */
-    internal static unsafe void gek(tokenR* ptokens, int inx, int n, int nmax)
+    internal static unsafe void tokensRemove(tokenR* ptokens, int inx, int n, int nmax)
     {
         byte* p = (byte*)ptokens;
         for (int i = inx; i + n < nmax; i++)
@@ -359,7 +359,7 @@ internal unsafe partial class Module1
 
     /* a moveable block with the header, the palette and the rows (bottom-up) of the bitmap, 1 bit per
     ** pixel when bMono; null when the bitmap cannot be read or no memory is left */
-    internal static unsafe void* hkd(HDC__* hdc, void* hbm, int bMono, int flags)
+    internal static unsafe void* dibFromMemDC(HDC__* hdc, void* hbm, int bMono, int flags)
     {
         tagBITMAP bm;
         if (0 == GetObjectA(hbm, sizeof(tagBITMAP), &bm))

@@ -46,18 +46,18 @@ internal unsafe partial class Module1
     /*--outside libraries: the links fail----------------------------------*/
 
     /* the print2all and PTQRCode library names are hidden strings: none is given */
-    internal static unsafe sbyte* gin()
+    internal static unsafe sbyte* print2allLibName()
     {
         return null;
     }
 
-    internal static unsafe sbyte* gip()
+    internal static unsafe sbyte* ptqrcodeLibName()
     {
         return null;
     }
 
     /* PtCnvrt: load it from the given path (or the default name, hidden) */
-    internal static unsafe Int32 gki(sbyte* fullpath, sbyte* name)
+    internal static unsafe Int32 ptcnvrtLoad(sbyte* fullpath, sbyte* name)
     {
         if (fullpath == null)
         {
@@ -73,7 +73,7 @@ internal unsafe partial class Module1
     }
 
     /* address check: one '@' with text before it and a '.' after it */
-    internal static unsafe int gnv(sbyte* pAddr)
+    internal static unsafe int smtpxformAddrOk(sbyte* pAddr)
     {
         sbyte* at = null;
         sbyte* p;
@@ -104,7 +104,7 @@ internal unsafe partial class Module1
     }
 
     /* start the SMTP session once: link the library (it cannot be had here) */
-    internal static int gnw()
+    internal static int smtpxformStart()
     {
         if (cvl == 0)
         {
@@ -115,7 +115,7 @@ internal unsafe partial class Module1
     }
 
     /* netsmtp result: nonzero is success */
-    internal static int gnx(int rc)
+    internal static int smtpxformResultOk(int rc)
     {
         if (rc == 0)
         {

@@ -614,7 +614,7 @@ internal partial class Module1
 
     internal static unsafe Int32 LinkToPtCnvrtWithPath(sbyte* fullpath)
     {
-        return gki(fullpath, null);
+        return ptcnvrtLoad(fullpath, null);
     }
     /* LinkToPtCnvrtWithPath */
 

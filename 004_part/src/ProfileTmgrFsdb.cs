@@ -587,7 +587,7 @@ internal partial class Module1
 	{
 		if ((rDib != null))
 		{
-			*rDib = hkd(fbu, fca, 1, 0);
+			*rDib = dibFromMemDC(fbu, fca, 1, 0);
 		}
 
 		DeleteDC(fbu);
@@ -1661,11 +1661,11 @@ internal partial class Module1
 		
 		if ((bAsUser != 0))
 		{
-			a = hlx(hModule, lpFilename, nSize);
+			a = appdataUserFileName(hModule, lpFilename, nSize);
 		}
 		else
 		{
-			a = hlw(hModule, lpFilename, nSize);
+			a = appdataModuleFileName(hModule, lpFilename, nSize);
 		}
 
 		return a;
@@ -1737,7 +1737,7 @@ internal partial class Module1
 		if (((0 != ((uint)Ctx)) 
 							&& ((313249076 == *((int*)Ctx)))))
 		{
-			hmb(((pmC*)(Ctx)), pszName, pszMeans, 0);
+			pathmacro_add_entry(((pmC*)(Ctx)), pszName, pszMeans, 0);
 			return 1;
 		}
 
@@ -1749,7 +1749,7 @@ internal partial class Module1
 		if (((0 != ((uint)Ctx)) 
 							&& ((313249076 == *((int*)Ctx)))))
 		{
-			hlz(((pmC*)(Ctx)));
+			pathmacro_destruct(((pmC*)(Ctx)));
 			delete(Ctx);
 			return 1;
 		}

@@ -4,7 +4,7 @@ internal partial class Module1
 {
     /// <summary>
     /// Recognises "($NAME)" at *pps, where NAME is one or more of [A-Za-z0-9_]. On success *pps is
-    /// left on the closing ')', not past it, and *ppx gets the hmc result or null. The input is
+    /// left on the closing ')', not past it, and *ppx gets the pathmacro_lookup result or null. The input is
     /// briefly written to, so it must be writable.
     /// </summary>
     internal static unsafe int parseVariableRef(pmC* pC, sbyte** pps, sbyte** ppx)
@@ -41,7 +41,7 @@ internal partial class Module1
                 result = 1;
 
                 *sn = (sbyte)'\x0000';
-                if (0 == hmc(pC, tcSave, ppx))
+                if (0 == pathmacro_lookup(pC, tcSave, ppx))
                 {
                     *((sbyte**)ppx) = null;
                 }

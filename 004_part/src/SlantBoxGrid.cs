@@ -493,7 +493,7 @@ internal partial class Module1
 
 	internal static unsafe int smtpxform_Add_Recipient(eEAddrType addrtype, sbyte* pAddr)
 	{
-		if (gnw() != 0 && gnv(pAddr) != 0 && gnx(netsmtp_AddAddress(addrtype, pAddr)) != 0)
+		if (smtpxformStart() != 0 && smtpxformAddrOk(pAddr) != 0 && smtpxformResultOk(netsmtp_AddAddress(addrtype, pAddr)) != 0)
 		{
 			return 1;
 		}
@@ -502,7 +502,7 @@ internal partial class Module1
 
 	internal static unsafe int smtpxform_Add_Text(sbyte* pText)
 	{
-		if (gnw() != 0 && gnx(netsmtp_AddBodyText(pText)) != 0)
+		if (smtpxformStart() != 0 && smtpxformResultOk(netsmtp_AddBodyText(pText)) != 0)
 		{
 			return 1;
 		}
@@ -511,7 +511,7 @@ internal partial class Module1
 
 	internal static unsafe int smtpxform_Attach(sbyte* pPathfilename)
 	{
-		if (gnw() != 0 && gnx(netsmtp_AddAttachment(pPathfilename, 0)) != 0)
+		if (smtpxformStart() != 0 && smtpxformResultOk(netsmtp_AddAttachment(pPathfilename, 0)) != 0)
 		{
 			return 1;
 		}
@@ -521,7 +521,7 @@ internal partial class Module1
 	internal static int smtpxform_Send()
 	{
 		int sent;
-		if (gnw() != 0 && gnx(netsmtp_Send()) != 0)
+		if (smtpxformStart() != 0 && smtpxformResultOk(netsmtp_Send()) != 0)
 		{
 			sent = 1;
 		}

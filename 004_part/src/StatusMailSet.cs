@@ -419,7 +419,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void* srcSetDestroy(CFaSrcSet* pSet, uint flags)
     {
-        gdt(pSet);
+        srcSetDestruct(pSet);
         if ((flags & 1u) != 0u)
         {
             delete((void*)pSet);
@@ -429,7 +429,7 @@ internal partial class Module1
 
     internal static unsafe void* dstSetDestroy(CFaDstSet* pSet, uint flags)
     {
-        gdz(pSet);
+        dstSetDestruct(pSet);
         if ((flags & 1u) != 0u)
         {
             delete((void*)pSet);
@@ -771,11 +771,11 @@ internal partial class Module1
                 {
                     len = len + 1;
                 }
-                // When full, gek is called on the array and count is stepped back one, so the
+                // When full, tokensRemove is called on the array and count is stepped back one, so the
                 // newest token takes the last slot.
                 if (count >= nmax)
                 {
-                    gek(ptokens, 0, 1, nmax);
+                    tokensRemove(ptokens, 0, 1, nmax);
                     count = count - 1;
                 }
                 // token's pointer, length and trailing-comma flag
