@@ -8,7 +8,7 @@ using Xunit;
 using M4 = P004::Module1;
 using M7 = P007::Module1;
 
-// The PDF glue of the conversion library (004) that J2 rests on: PackBits rows passed to the writer,
+// The PDF glue of the conversion library (004) that the PCL to PDF conversion rests on: PackBits rows passed to the writer,
 // memory passed in chunks, the page size holder.
 public unsafe class Part004Tests
 {

@@ -30,7 +30,7 @@ internal partial class Module1
 	internal unsafe static short allsymsFF1toMSL(short ff1val)
 	{
 		short result;
-		charcodeMapR* charCode = allsymsLookupFF1((short)ff1val);
+		charcodeMapR* charCode = allsymsLookupFF1(ff1val);
 		// A code with no map entry gives -1.
 		if (!(0 != (nint)charCode))
 			result = -1;
@@ -41,7 +41,7 @@ internal partial class Module1
 	internal unsafe static short allsymsFF1toMAC(short ff1val)
 	{
 		short result;
-		charcodeMapR* charCode = allsymsLookupFF1((short)ff1val);
+		charcodeMapR* charCode = allsymsLookupFF1(ff1val);
 		if (!(0 != (nint)charCode))
 			result = -1;
 		else
@@ -51,7 +51,7 @@ internal partial class Module1
 	internal unsafe static int allsymsFF1toUnicode(short ff1val)
 	{
 		int result;
-		charcodeMapR* charCode = allsymsLookupFF1((short)ff1val);
+		charcodeMapR* charCode = allsymsLookupFF1(ff1val);
 		if (!(0 != (nint)charCode))
 			result = -1;
 		else
@@ -79,7 +79,7 @@ internal partial class Module1
 		n = 0;
 		while (n < 256)
 		{
-			charCode = allsymsLookupFF1((short)(*(short*)((nint)pSet + 8 + n * 2)));
+			charCode = allsymsLookupFF1(*(short*)((nint)pSet + 8 + n * 2));
 			if (!(0 != (nint)charCode))
 				*(short*)((nint)pDst + n * 2) = -1;
 			else
@@ -97,7 +97,7 @@ internal partial class Module1
 		n = 0;
 		while (n < 256)
 		{
-			charCode = allsymsLookupFF1((short)(*(short*)((nint)pSet + 8 + n * 2)));
+			charCode = allsymsLookupFF1(*(short*)((nint)pSet + 8 + n * 2));
 			if (!(0 != (nint)charCode))
 				*(int*)((nint)pDst + n * 4) = -1;
 			else

@@ -303,7 +303,7 @@ internal partial class Module1
     /* PDF_DIRECT interface functions */
     internal static Int32 pdf_direct_init()
     {
-        cio = eTPdf.E_PDF_TEXTMODE;
+        pdfDirectMode = eTPdf.E_PDF_TEXTMODE;
         ciw = 0;
         pclpdfClearPageSize();
         cix = 0;
@@ -313,12 +313,12 @@ internal partial class Module1
 
     internal static Int32 pdf_direct_init_mode(eTPdf mode)
     {
-        cio = mode;
+        pdfDirectMode = mode;
         ciw = 0;
         cix = 0;
 
         Int32 ok = pdfwInit();
-        if ((ok != 0) && (cio != eTPdf.E_PDF_IMAGEMODEVECT))
+        if ((ok != 0) && (pdfDirectMode != eTPdf.E_PDF_IMAGEMODEVECT))
         {
             pdfwTextMode(3);
         }
@@ -344,7 +344,7 @@ internal partial class Module1
         byte* p;
 
         Int32 tw = (width * ncbits + 7) / 8;
-        *rsize = (Int32)(tw * height);
+        *rsize = tw * height;
         p = ptr;
         for (h = height; h-- != 0; ptr += width, p += tw)
         {
@@ -366,14 +366,14 @@ internal partial class Module1
         Int32 n, fail;
         Int32 nr, nt;
 
-        nr = (Int32)((width * ncbits + 7) / 8);
+        nr = (width * ncbits + 7) / 8;
         if (ncbits < 8)
         {
-            nt = (Int32)(width);
+            nt = width;
         }
         else
         {
-            nt = (Int32)(nr);
+            nt = nr;
         }
 
         /* allocate the row buffer with room to spare */
@@ -386,7 +386,7 @@ internal partial class Module1
         while (height-- > 0)
         {
             tptr = bptr;
-            n = (Int32)(nt);
+            n = nt;
 
             /* for (nbits) */
             while (n > 0)
@@ -447,7 +447,7 @@ internal partial class Module1
             }
 
             /* write nr bytes */
-            fail = pdfwPassBytes((void*)(bptr), (Int32)(nr));
+            fail = pdfwPassBytes(bptr, nr);
             if (fail == 0)
             {
                 /* pdfwPassBytes failed */
@@ -463,31 +463,31 @@ internal partial class Module1
     /* set/clear page size functions */
     internal static void pclpdfClearPageSize()
     {
-        cjp = 0;
+        pclpdfPageSizeValid = 0;
     }
     /* pclpdfClearPageSize */
 
     internal static void pclpdfSetPageSize(Int32 dpi, Int32 w, Int32 h)
     {
-        cjc = (Int32)(dpi);
-        cjo = (Int32)(w);
-        cjg = (Int32)(h);
-        cjp = 1;
+        pclpdfPageDpi = dpi;
+        pclpdfPageWidth = w;
+        pclpdfPageHeight = h;
+        pclpdfPageSizeValid = 1;
     }
     /* pclpdfSetPageSize */
 
     internal static void pclpdfSetPageSizeFalse()
     {
-        cjp = 0;
+        pclpdfPageSizeValid = 0;
     }
     /* pclpdfSetPageSizeFalse */
 
     internal static unsafe Int32 pclpdfGetPageDims(Int32* rDpi, Int32* rWidth, Int32* rHeight)
     {
-        *rDpi = cjc;
-        *rWidth = cjo;
-        *rHeight = cjg;
-        return cjp;
+        *rDpi = pclpdfPageDpi;
+        *rWidth = pclpdfPageWidth;
+        *rHeight = pclpdfPageHeight;
+        return pclpdfPageSizeValid;
     }
     /*  pclpdfGetPageDims */
 
@@ -564,11 +564,11 @@ internal partial class Module1
             }
             else
             {
-                nbw = (Int32)nb;
+                nbw = nb;
             }
-            ok = pdfwPassBytes((void*)pmem, nbw);
-            nb = (Int32)(nb - nbw);
-            pmem += (Int32)(nbw);
+            ok = pdfwPassBytes(pmem, nbw);
+            nb = nb - nbw;
+            pmem += nbw;
         }
         return ok;
     }
