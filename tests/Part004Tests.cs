@@ -166,7 +166,7 @@ public unsafe class Part004Tests
         var bm = (P004::memMonoBitmapR*)M4.malloc(24);
         byte* bits = (byte*)M4.malloc(4);
         bits[ink / 8] = (byte)(0x80 >> ink % 8);
-        *bm = new P004::memMonoBitmapR { pbits = (int)bits, v4 = 32, v8 = 1, v12 = 4, v16 = 100, v20 = 100 };
+        *bm = new P004::memMonoBitmapR { pbits = (int)bits, pixWidth = 32, pixHeight = 1, rowStride = 4, dpiX = 100, dpiY = 100 };
         M4.djj = bm;
         int y = 0, h = 1;
         int r = M4.tptmain_fitrasterrect(&x, &y, &w, &h, 100);

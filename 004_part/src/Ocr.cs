@@ -348,14 +348,14 @@ internal unsafe partial class Module1
         if (null == ctx) { return 0; }
         memset(ctx, 0, 16u + 12u * 1024u);
         int* map = stackalloc int[4];
-        map[0] = djj->dqu; map[1] = djj->dqv; map[2] = djj->dqw; map[3] = djj->pbits;
+        map[0] = djj->pixWidth; map[1] = djj->pixHeight; map[2] = djj->rowStride; map[3] = djj->pbits;
         int y = 0, nrows = 0;
         while (nrows < 1024 && 0 != rastgridNextBand((bmapR*)map, &y, (rastgridAxisR*)(ctx + 4 + nrows * 3)))
         {
             nrows++;
         }
         int ncols = 0, inCol = 0;
-        for (int x = 0; x < djj->dqu; x++)
+        for (int x = 0; x < djj->pixWidth; x++)
         {
             int empty = bmapColumnBitEmpty((bmapR*)map, x, (byte)(128 >> (x & 7)));
             if (0 == empty && 0 == inCol) { ncols++; }

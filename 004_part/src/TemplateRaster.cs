@@ -5,18 +5,18 @@ internal partial class Module1
         int row;
         byte* bits;
         int found;
-        if (djj == null || x < 0 || x >= djj->dqu || y < 0 || y >= djj->dqv)
+        if (djj == null || x < 0 || x >= djj->pixWidth || y < 0 || y >= djj->pixHeight)
         {
             found = 0;
         }
         else
         {
-            if (y + h > djj->dqv)
+            if (y + h > djj->pixHeight)
             {
-                h = djj->dqv - y;
+                h = djj->pixHeight - y;
             }
             row = 0;
-            bits = djj->dqq + y * djj->dqw + x / 8;
+            bits = djj->bitsPtr + y * djj->rowStride + x / 8;
             byte mask = (byte)(0x80 >> x % 8);
             found = 0;
             while (row < h)
@@ -27,7 +27,7 @@ internal partial class Module1
                     break;
                 }
                 ++row;
-                bits += djj->dqw;
+                bits += djj->rowStride;
             }
         }
         return found;
@@ -46,14 +46,14 @@ internal partial class Module1
             int userY = *py;
             int userW = *pw;
             int userH = *ph;
-            int left = userX * djj->dra / dpi;
-            int top = userY * djj->drb / dpi;
-            int width = (userW * djj->dra + dpi - 1) / dpi;
-            int height = (userH * djj->drb + dpi - 1) / dpi;
-            byte* line = djj->dqq;
-            int bmWidth = djj->dqu;
-            int bmHeight = djj->dqv;
-            int bytesPerRow = djj->dqw;
+            int left = userX * djj->dpiX / dpi;
+            int top = userY * djj->dpiY / dpi;
+            int width = (userW * djj->dpiX + dpi - 1) / dpi;
+            int height = (userH * djj->dpiY + dpi - 1) / dpi;
+            byte* line = djj->bitsPtr;
+            int bmWidth = djj->pixWidth;
+            int bmHeight = djj->pixHeight;
+            int bytesPerRow = djj->rowStride;
             if (left < 0)
             {
                 width += left;
@@ -149,7 +149,7 @@ internal partial class Module1
                         {
                             found = 1;
                             firstRow = row;
-                            *py = (top + row) * dpi / djj->drb;
+                            *py = (top + row) * dpi / djj->dpiY;
                         }
                         lastRow = row + 1;
                     }
@@ -158,7 +158,7 @@ internal partial class Module1
                 }
                 if (found != 0)
                 {
-                    *ph = ((lastRow - firstRow + 2) * dpi + djj->drb - 1) / djj->drb;
+                    *ph = ((lastRow - firstRow + 2) * dpi + djj->dpiY - 1) / djj->dpiY;
                     int foundCol = 0;
                     int col = 0;
                     int lastCol = 0;
@@ -171,13 +171,13 @@ internal partial class Module1
                             {
                                 foundCol = 1;
                                 firstCol = col;
-                                *px = (left + col) * dpi / djj->dra;
+                                *px = (left + col) * dpi / djj->dpiX;
                             }
                             lastCol = col + 1;
                         }
                         ++col;
                     }
-                    *pw = ((lastCol - firstCol + 2) * dpi + djj->dra - 1) / djj->dra;
+                    *pw = ((lastCol - firstCol + 2) * dpi + djj->dpiX - 1) / djj->dpiX;
                 }
                 result = found;
             }
@@ -210,25 +210,25 @@ internal partial class Module1
     
     internal static unsafe int asciiGridYFromBmp(int ybmp)
     {
-        int result = ybmp * dfd / djj->drb;
+        int result = ybmp * dfd / djj->dpiY;
         return result;
     }
     
     internal static unsafe int bmpYFromAsciiGrid(int yuser)
     {
-        int result = yuser * djj->drb / dfd;
+        int result = yuser * djj->dpiY / dfd;
         return result;
     }
     
     internal static unsafe int asciiGridXFromBmp(int xbmp)
     {
-        int result = xbmp * dfd / djj->dra;
+        int result = xbmp * dfd / djj->dpiX;
         return result;
     }
     
     internal static unsafe int bmpXFromAsciiGrid(int xuser)
     {
-        int result = xuser * djj->dra / dfd;
+        int result = xuser * djj->dpiX / dfd;
         return result;
     }
     
@@ -314,23 +314,23 @@ internal partial class Module1
     internal static unsafe int bitmapMatchesAt(memMonoBitmapR* pBig, memMonoBitmapR* pSub, int x, int y)
     {
         int result;
-        if (pBig == null || pSub == null || x < 0 || y < 0 || pBig->v16 != pSub->v16 || pBig->v20 != pSub->v20 || x + pSub->v4 > pBig->v4 || y + pSub->v8 > pBig->v8)
+        if (pBig == null || pSub == null || x < 0 || y < 0 || pBig->dpiX != pSub->dpiX || pBig->dpiY != pSub->dpiY || x + pSub->pixWidth > pBig->pixWidth || y + pSub->pixHeight > pBig->pixHeight)
         {
             result = 0;
         }
         else
         {
-            byte* bigRow = pBig->v24 + (y * pBig->v12 + x / 8);
+            byte* bigRow = pBig->bitsPtr + (y * pBig->rowStride + x / 8);
             int bitOffset = x % 8;
-            byte* subRow = pSub->v24;
+            byte* subRow = pSub->bitsPtr;
             int row = 0;
-            int rows = pSub->v8;
+            int rows = pSub->pixHeight;
             int match = 1;
-            for (; match != 0 && row < rows; subRow += pSub->v12)
+            for (; match != 0 && row < rows; subRow += pSub->rowStride)
             {
                 int bigCol = bitOffset;
                 int subCol = 0;
-                int cols = pSub->v4;
+                int cols = pSub->pixWidth;
                 while (subCol < cols)
                 {
                     int bigBit;
@@ -359,7 +359,7 @@ internal partial class Module1
                     ++bigCol;
                 }
                 ++row;
-                bigRow += pBig->v12;
+                bigRow += pBig->rowStride;
             }
             result = match;
         }
@@ -423,13 +423,13 @@ internal partial class Module1
             if (dhh != null)
             {
                 memset((void*)dhh, 0, (uint)size);
-                dhh->v24 = (byte*)dhh + 24;
-                dhh->v4 = xpix;
-                dhh->v8 = ypix;
-                dhh->v12 = bytesPerRow;
-                dhh->v16 = dpi;
-                dhh->v20 = dpi;
-                byte* line = dhh->v24;
+                dhh->bitsPtr = (byte*)dhh + 24;
+                dhh->pixWidth = xpix;
+                dhh->pixHeight = ypix;
+                dhh->rowStride = bytesPerRow;
+                dhh->dpiX = dpi;
+                dhh->dpiY = dpi;
+                byte* line = dhh->bitsPtr;
                 sbyte* src = pbits;
                 for (row = 0; row < ypix; line += bytesPerRow, row++)
                 {
@@ -477,7 +477,7 @@ internal partial class Module1
         {
             rounding = 0;
         }
-        int result = (uv * djj->dra + rounding) / udpi;
+        int result = (uv * djj->dpiX + rounding) / udpi;
         return result;
     }
     
@@ -492,7 +492,7 @@ internal partial class Module1
         {
             rounding = 0;
         }
-        int result = (uv * djj->drb + rounding) / udpi;
+        int result = (uv * djj->dpiY + rounding) / udpi;
         return result;
     }
     
@@ -501,13 +501,13 @@ internal partial class Module1
         int rounding;
         if (bup != 0)
         {
-            rounding = djj->dra - 1;
+            rounding = djj->dpiX - 1;
         }
         else
         {
             rounding = 0;
         }
-        int result = (bv * udpi + rounding) / djj->dra;
+        int result = (bv * udpi + rounding) / djj->dpiX;
         return result;
     }
     
@@ -516,19 +516,19 @@ internal partial class Module1
         int rounding;
         if (bup != 0)
         {
-            rounding = djj->drb - 1;
+            rounding = djj->dpiY - 1;
         }
         else
         {
             rounding = 0;
         }
-        int result = (bv * udpi + rounding) / djj->drb;
+        int result = (bv * udpi + rounding) / djj->dpiY;
         return result;
     }
     
     internal static unsafe int bitmapRowSpanClear(memMonoBitmapR* pM, int y, int xl, int xr)
     {
-        byte* line = pM->v24 + y * pM->v12;
+        byte* line = pM->bitsPtr + y * pM->rowStride;
         int col = xl;
         int remaining = xr - xl;
         int blank = 1;
@@ -590,14 +590,14 @@ internal partial class Module1
         }
         else
         {
-            byte* bits = djj->dqq;
-            int bmWidth = djj->dqu;
-            int bmHeight = djj->dqv;
-            int bytesPerRow = djj->dqw;
-            int left = x * djj->dra / dpi;
-            int top = y * djj->drb / dpi;
-            int width = w * djj->dra / dpi;
-            int height = h * djj->drb / dpi;
+            byte* bits = djj->bitsPtr;
+            int bmWidth = djj->pixWidth;
+            int bmHeight = djj->pixHeight;
+            int bytesPerRow = djj->rowStride;
+            int left = x * djj->dpiX / dpi;
+            int top = y * djj->dpiY / dpi;
+            int width = w * djj->dpiX / dpi;
+            int height = h * djj->dpiY / dpi;
             if (left < 0)
             {
                 width += left;
@@ -638,20 +638,20 @@ internal partial class Module1
     internal static unsafe int tptmain_fillbmaprect(int x, int y, int w, int h, int dpi, int berase)
     {
         int result;
-        if (djj == null || djj->drb <= 0 || djj->dra <= 0 || dpi <= 0)
+        if (djj == null || djj->dpiY <= 0 || djj->dpiX <= 0 || dpi <= 0)
         {
             result = 0;
         }
         else
         {
-            byte* line = djj->dqq;
-            int bmWidth = djj->dqu;
-            int bmHeight = djj->dqv;
-            int bytesPerRow = djj->dqw;
-            int top = y * djj->drb / dpi;
-            int height = h * djj->drb / dpi;
-            int left = x * djj->dra / dpi;
-            int width = w * djj->dra / dpi;
+            byte* line = djj->bitsPtr;
+            int bmWidth = djj->pixWidth;
+            int bmHeight = djj->pixHeight;
+            int bytesPerRow = djj->rowStride;
+            int top = y * djj->dpiY / dpi;
+            int height = h * djj->dpiY / dpi;
+            int left = x * djj->dpiX / dpi;
+            int width = w * djj->dpiX / dpi;
             if (left < 0)
             {
                 width += left;
@@ -777,18 +777,18 @@ internal partial class Module1
             h += y;
             y = 0;
         }
-        if (x + w > pB->v4)
+        if (x + w > pB->pixWidth)
         {
-            w = pB->v4 - x;
+            w = pB->pixWidth - x;
         }
-        if (y + h > pB->v8)
+        if (y + h > pB->pixHeight)
         {
-            h = pB->v8 - y;
+            h = pB->pixHeight - y;
         }
         if (w > 0 && h > 0)
         {
-            int bytesPerRow = pB->v12;
-            byte* line = pB->v24 + (y * bytesPerRow + x / 8);
+            int bytesPerRow = pB->rowStride;
+            byte* line = pB->bitsPtr + (y * bytesPerRow + x / 8);
             byte leadMask = 0;
             int bits = x % 8;
             if (bits != 0)
@@ -906,7 +906,7 @@ internal partial class Module1
         int bestDelta = 0;
         int acceptedOffset = 0;
         int acceptedDelta = 0;
-        int bytesPerRow = pB->v12;
+        int bytesPerRow = pB->rowStride;
         int size = rw * 4 * nlines;
         int* counts = (int*)malloc((uint)size);
         memset((void*)counts, 0, (uint)size);
@@ -914,7 +914,7 @@ internal partial class Module1
         int slot = 0;
         for (line = 0; line < nlines; line++)
         {
-            byte* rowStart = pB->v24 + bytesPerRow * plines[line].v4;
+            byte* rowStart = pB->bitsPtr + bytesPerRow * plines[line].v4;
             int lineHeight = plines[line].v8;
             for (int col = 0, xpos = rx; col < rw; col++, xpos++, slot++)
             {
@@ -1011,7 +1011,7 @@ internal partial class Module1
         while (line < nlines)
         {
             *pszStr = 0;
-            if (qrastchrGetTextFromBMRect(pB->v24, pB->v4, pB->v8, pB->v12, plines[line].v4, plines[line].v8, rx, rw, pB->v16, pszStr, nStr, 0, 0, 0) != 0)
+            if (qrastchrGetTextFromBMRect(pB->bitsPtr, pB->pixWidth, pB->pixHeight, pB->rowStride, plines[line].v4, plines[line].v8, rx, rw, pB->dpiX, pszStr, nStr, 0, 0, 0) != 0)
             {
                 if (*pszStr != 0)
                 {

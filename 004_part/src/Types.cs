@@ -231,24 +231,18 @@ internal struct yhtR
 
 /*
 ** The page bitmap header, 24 bytes as on 32-bit (bits are allocated at base+24): the bits pointer
-** is kept in 32 bits (heap memory lies below 2 GiB); the code names the fields two ways.
+** is kept in 32 bits (heap memory lies below 2 GiB).
 */
 [StructLayout(LayoutKind.Sequential)]
 internal unsafe struct memMonoBitmapR
 {
     internal int pbits;
-    internal int v4;
-    internal int v8;
-    internal int v12;
-    internal int v16;
-    internal int v20;
-    internal byte* v24 { get { return (byte*)pbits; } set { pbits = (int)value; } }
-    internal byte* dqq { get { return (byte*)pbits; } set { pbits = (int)value; } }
-    internal int dqu { get { return v4; } set { v4 = value; } }
-    internal int dqv { get { return v8; } set { v8 = value; } }
-    internal int dqw { get { return v12; } set { v12 = value; } }
-    internal int dra { get { return v16; } set { v16 = value; } }
-    internal int drb { get { return v20; } set { v20 = value; } }
+    internal int pixWidth;
+    internal int pixHeight;
+    internal int rowStride;
+    internal int dpiX;
+    internal int dpiY;
+    internal byte* bitsPtr { get { return (byte*)pbits; } set { pbits = (int)value; } }
 }
 
 [StructLayout(LayoutKind.Sequential)]
