@@ -167,10 +167,10 @@ public unsafe class Part004Tests
         byte* bits = (byte*)M4.malloc(4);
         bits[ink / 8] = (byte)(0x80 >> ink % 8);
         *bm = new P004::memMonoBitmapR { pbits = (int)bits, pixWidth = 32, pixHeight = 1, rowStride = 4, dpiX = 100, dpiY = 100 };
-        M4.djj = bm;
+        M4.pageBitmap = bm;
         int y = 0, h = 1;
         int r = M4.tptmain_fitrasterrect(&x, &y, &w, &h, 100);
-        M4.djj = null;
+        M4.pageBitmap = null;
         M4.free(bits);
         M4.free(bm);
         return (r, x);
@@ -295,14 +295,14 @@ public unsafe class Part004Tests
     [Fact]
     public void OneSpaceGoesBeforeACapitalRun()
     {
-        int save = M4.cug;
-        M4.cug = 4;
+        int save = M4.qrastchrFlags;
+        M4.qrastchrFlags = 4;
         var buf = new sbyte[16];
         byte[] text = Latin1.GetBytes("aBCd");
         for (int i = 0; i < 4; i++) buf[i] = (sbyte)text[i];
         int n = 4;
         fixed (sbyte* b = buf) M4.textInsertSpaces(b, &n, 0, 1);
-        M4.cug = save;
+        M4.qrastchrFlags = save;
         Assert.Equal((5, "a BCd"), (n, Latin1.GetString((byte[])(Array)buf, 0, n)));
     }
 

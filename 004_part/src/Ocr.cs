@@ -121,25 +121,25 @@ internal unsafe partial class Module1
         }
         memset(mn, 0, 16u);
         glyphCutStrip(pb, rows, bpr, x, w, mn, &nb, null, &nbot, &nrows);
-        cuk = cuk + 1;
+        qrastchrSeenCount = qrastchrSeenCount + 1;
         if (0 != amapmgrMapStream(mn, nb, &code) && code > 0 && code < 256)
         {
             *rch = (sbyte)code;
             return 1;
         }
-        cuh = cuh + 1;
+        qrastchrMissCount = qrastchrMissCount + 1;
         return 0;
     }
 
     /*
     **  Text of a band of rows: glyphs are runs of marked columns; a gap of at
-    **  least the space width (cue) gives a space. Unknown glyphs are skipped.
+    **  least the space width (qrastchrSpaceWidth) gives a space. Unknown glyphs are skipped.
     **  Returns the number of characters written (at most maxchrs).
     */
     internal static unsafe int qrastchrTextOfBand(int pw, int h, int bpr, byte* pb, sbyte* pDst, int maxchrs, int dpi)
     {
         int n = 0, x = 0, lastEnd = -1;
-        int spw = (0 != cue) ? cue : dpi / 12;
+        int spw = (0 != qrastchrSpaceWidth) ? qrastchrSpaceWidth : dpi / 12;
         sbyte ch;
         while (x < pw && n < maxchrs)
         {
@@ -147,7 +147,7 @@ internal unsafe partial class Module1
             if (x >= pw) { break; }
             int x0 = x;
             while (x < pw && 0 == is_col_blank(pb, pw, h, bpr, x)) { x++; }
-            if (lastEnd >= 0 && x0 - lastEnd >= spw + cul && n < maxchrs)
+            if (lastEnd >= 0 && x0 - lastEnd >= spw + qrastchrSpacePad && n < maxchrs)
             {
                 pDst[n++] = (sbyte)' ';
             }
@@ -158,7 +158,7 @@ internal unsafe partial class Module1
             }
         }
         pDst[n] = 0;
-        if (0 != (cug & (4 | 8 | 16 | 32)) && n > 0)
+        if (0 != (qrastchrFlags & (4 | 8 | 16 | 32)) && n > 0)
         {
             textInsertSpaces(pDst, &n, 0, 1);
             pDst[n] = 0;
@@ -343,19 +343,19 @@ internal unsafe partial class Module1
         *rpCtx = null;
         *rCols = 0;
         *rRows = 0;
-        if (null == djj) { return 0; }
+        if (null == pageBitmap) { return 0; }
         int* ctx = (int*)malloc(16u + 12u * 1024u);
         if (null == ctx) { return 0; }
         memset(ctx, 0, 16u + 12u * 1024u);
         int* map = stackalloc int[4];
-        map[0] = djj->pixWidth; map[1] = djj->pixHeight; map[2] = djj->rowStride; map[3] = djj->pbits;
+        map[0] = pageBitmap->pixWidth; map[1] = pageBitmap->pixHeight; map[2] = pageBitmap->rowStride; map[3] = pageBitmap->pbits;
         int y = 0, nrows = 0;
         while (nrows < 1024 && 0 != rastgridNextBand((bmapR*)map, &y, (rastgridAxisR*)(ctx + 4 + nrows * 3)))
         {
             nrows++;
         }
         int ncols = 0, inCol = 0;
-        for (int x = 0; x < djj->pixWidth; x++)
+        for (int x = 0; x < pageBitmap->pixWidth; x++)
         {
             int empty = bmapColumnBitEmpty((bmapR*)map, x, (byte)(128 >> (x & 7)));
             if (0 == empty && 0 == inCol) { ncols++; }

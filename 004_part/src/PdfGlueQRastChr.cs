@@ -746,23 +746,23 @@ internal partial class Module1
 
     internal static unsafe Int32 qrastchrInit(sbyte* pszAMP)
     {
-        cuk = 0;
-        cuh = 0;
-        cun = (Int32)(amapmgrInit(pszAMP));
-        return cun;
+        qrastchrSeenCount = 0;
+        qrastchrMissCount = 0;
+        qrastchrInited = (Int32)(amapmgrInit(pszAMP));
+        return qrastchrInited;
     }
 
     internal static void qrastchrQuit()
     {
-        if (cun != 0)
+        if (qrastchrInited != 0)
         {
             amapmgrQuit();
-            cun = 0;
+            qrastchrInited = 0;
         }
-        if (cuc != 0)
+        if (qrastchrDebugOn != 0)
         {
             amapoutClose();
-            cuc = 0;
+            qrastchrDebugOn = 0;
         }
     }
     /* qrastchrQuit */
@@ -770,12 +770,12 @@ internal partial class Module1
     /* return 0 if not initialized, 1 if yes */
     internal static Int32 qrastchrIsInit()
     {
-        return cun;
+        return qrastchrInited;
     }
 
     internal static unsafe void qrastchrSetDebug(sbyte* pszPCL, Int32 bAppend)
     {
-        cuc = 1;
+        qrastchrDebugOn = 1;
         cud = 0;
 
         amapoutInit(pszPCL, 1, bAppend);
@@ -783,50 +783,50 @@ internal partial class Module1
 
     internal static void qrastchrSuspendDebug()
     {
-        cuj = cuc;
-        cuc = 0;
+        qrastchrDebugSaved = qrastchrDebugOn;
+        qrastchrDebugOn = 0;
     }
     /* qrastchrSuspendDebug */
 
     internal static void qrastchrResumeDebug()
     {
-        cuc = cuj;
+        qrastchrDebugOn = qrastchrDebugSaved;
     }
     /* qrastchrResumeDebug */
 
     internal static void qrastchrSetSpaceWidth(Int32 pixwidth)
     {
-        cue = pixwidth;
+        qrastchrSpaceWidth = pixwidth;
     }
     /* qrastchrSetSpaceWidth */
 
     internal static void qrastchrSetSpaceWidthPad(Int32 pixwidth)
     {
-        cul = pixwidth;
+        qrastchrSpacePad = pixwidth;
     }
     /* qrastchrSetSpaceWidthPad */
 
     internal static void qrastchrSetRastFitWidth(Int32 pixwidth)
     {
-        cub = (Int32)pixwidth;
+        qrastchrFitWidth = (Int32)pixwidth;
     }
     /* qrastchrSetRastFitWidth */
 
     internal static Int32 qrastchrGetSpaceWidth()
     {
-        return cue;
+        return qrastchrSpaceWidth;
     }
     /* qrastchrGetSpaceWidth */
 
     internal static Int32 qrastchrGetSpaceWidthPad()
     {
-        return cul;
+        return qrastchrSpacePad;
     }
     /* qrastchrGetSpaceWidthPad */
 
     internal static Int32 qrastchrGetRastFitWidth()
     {
-        return cub;
+        return qrastchrFitWidth;
     }
     /* qrastchrGetRastFitWidth */
 
@@ -1331,24 +1331,24 @@ internal partial class Module1
         Int32* rUnrec,
         Int32 bReset)
     {
-        *rSeen = (Int32)(cuk);
-        *rUnrec = cuh;
+        *rSeen = (Int32)(qrastchrSeenCount);
+        *rUnrec = qrastchrMissCount;
         if (bReset != 0)
         {
-            cuk = 0;
-            cuh = 0;
+            qrastchrSeenCount = 0;
+            qrastchrMissCount = 0;
         }
     }
 
     internal static void qrastchrSetFlags(Int32 flagmask)
     {
-        cug = flagmask;
+        qrastchrFlags = flagmask;
     }
     /* qrastchrSetFlags */
 
     internal static Int32 qrastchrGetFlags()
     {
-        return cug;
+        return qrastchrFlags;
     }
     /* qrastchrGetFlags */
 
@@ -1418,8 +1418,8 @@ internal partial class Module1
             }
         }
 
-        save_cug = cug;
-        cug = 16384 + 8192 + 128 + 64;
+        save_cug = qrastchrFlags;
+        qrastchrFlags = 16384 + 8192 + 128 + 64;
 
         ok = qrastchrTextOfPacked(
                  ww8,
@@ -1429,7 +1429,7 @@ internal partial class Module1
                  nMax
                  , dpi);
 
-        cug = save_cug;
+        qrastchrFlags = save_cug;
         free((void*)ptmp);
 
         return (Int32)(ok);
@@ -1472,14 +1472,14 @@ internal partial class Module1
         p = psrc + ((y * bpr) + (x / 8));
         q = null;
         r = null;
-        if ((cug & 0x00002000) != 0)
+        if ((qrastchrFlags & 0x00002000) != 0)
         {
             q = (y > 0) ? (psrc + (((y - 1) * bpr) + (x / 8))) : null;
             r = (y < (Int32)(rows - 1)) ? (psrc + (((y + 1) * bpr) + (x / 8))) : null;
         }
         x = x % 8;
 
-        if ((cug & 0x00002000) != 0)
+        if ((qrastchrFlags & 0x00002000) != 0)
         {
             for (i = 0; i < w; ++i)
             {
@@ -1533,7 +1533,7 @@ internal partial class Module1
         byte* p, q, r;
         Int32 i;
 
-        if ((0 == (cug & 0x01000000)) || (pdc == null))
+        if ((0 == (qrastchrFlags & 0x01000000)) || (pdc == null))
         {
             return qrastchrIsRangeClear(
                        psrc,
@@ -1550,14 +1550,14 @@ internal partial class Module1
         p2 = pdc + ((y * bpr) + (x / 8));
         q = null;
         r = null;
-        if ((cug & 0x00002000) != 0)
+        if ((qrastchrFlags & 0x00002000) != 0)
         {
             q = (y > 0) ? (psrc + (((y - 1) * bpr) + (x / 8))) : null;
             r = (y < (Int32)(rows - 1)) ? (psrc + (((y + 1) * bpr) + (x / 8))) : null;
         }
         x = x % 8;
 
-        if ((cug & 0x00002000) != 0)
+        if ((qrastchrFlags & 0x00002000) != 0)
         {
             for (i = 0; i < w; ++i)
             {

@@ -2,14 +2,14 @@ internal partial class Module1
 {
 	/// <summary>
 	/// Inserts separator spaces in place into a text buffer of *pnc characters, each pass chosen by
-	/// a bit of cug; *pnc is updated to the grown length, so the buffer must have room for every
+	/// a bit of qrastchrFlags; *pnc is updated to the grown length, so the buffer must have room for every
 	/// inserted space.
 	/// </summary>
 	internal static unsafe void textInsertSpaces(sbyte* ps, int* pnc, int nuc, int nlc)
 	{
 		int i;
 		int len = *pnc;
-		if ((cug & 4) != 0 && nlc != 0)
+		if ((qrastchrFlags & 4) != 0 && nlc != 0)
 		{
 			for (i = 1; i < len; i++)
 			{
@@ -36,7 +36,7 @@ internal partial class Module1
 				}
 			}
 		}
-		if ((cug & 8) != 0)
+		if ((qrastchrFlags & 8) != 0)
 		{
 			for (i = 0; i < len - 1; i++)
 			{
@@ -55,7 +55,7 @@ internal partial class Module1
 				}
 			}
 		}
-		if ((cug & 16) != 0)
+		if ((qrastchrFlags & 16) != 0)
 		{
 			for (i = 1; i < len; i++)
 			{
@@ -67,7 +67,7 @@ internal partial class Module1
 				}
 			}
 		}
-		if ((cug & 32) != 0)
+		if ((qrastchrFlags & 32) != 0)
 		{
 			for (i = 1; i < len; i++)
 			{

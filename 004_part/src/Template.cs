@@ -79,8 +79,8 @@ internal unsafe partial class Module1
     /* the page bitmap is closed by the interpreter after the template ran; 1 when one was open */
     public static unsafe int tptmain_CloseRasterPage()
     {
-        int bOpen = (null != djj) ? 1 : 0;
-        djj = null;
+        int bOpen = (null != pageBitmap) ? 1 : 0;
+        pageBitmap = null;
         return bOpen;
     }
 

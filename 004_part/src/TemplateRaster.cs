@@ -5,18 +5,18 @@ internal partial class Module1
         int row;
         byte* bits;
         int found;
-        if (djj == null || x < 0 || x >= djj->pixWidth || y < 0 || y >= djj->pixHeight)
+        if (pageBitmap == null || x < 0 || x >= pageBitmap->pixWidth || y < 0 || y >= pageBitmap->pixHeight)
         {
             found = 0;
         }
         else
         {
-            if (y + h > djj->pixHeight)
+            if (y + h > pageBitmap->pixHeight)
             {
-                h = djj->pixHeight - y;
+                h = pageBitmap->pixHeight - y;
             }
             row = 0;
-            bits = djj->bitsPtr + y * djj->rowStride + x / 8;
+            bits = pageBitmap->bitsPtr + y * pageBitmap->rowStride + x / 8;
             byte mask = (byte)(0x80 >> x % 8);
             found = 0;
             while (row < h)
@@ -27,7 +27,7 @@ internal partial class Module1
                     break;
                 }
                 ++row;
-                bits += djj->rowStride;
+                bits += pageBitmap->rowStride;
             }
         }
         return found;
@@ -36,7 +36,7 @@ internal partial class Module1
     internal static unsafe int tptmain_fitrasterrect(int* px, int* py, int* pw, int* ph, int dpi)
     {
         int result;
-        if (djj == null || dpi <= 0)
+        if (pageBitmap == null || dpi <= 0)
         {
             result = 0;
         }
@@ -46,14 +46,14 @@ internal partial class Module1
             int userY = *py;
             int userW = *pw;
             int userH = *ph;
-            int left = userX * djj->dpiX / dpi;
-            int top = userY * djj->dpiY / dpi;
-            int width = (userW * djj->dpiX + dpi - 1) / dpi;
-            int height = (userH * djj->dpiY + dpi - 1) / dpi;
-            byte* line = djj->bitsPtr;
-            int bmWidth = djj->pixWidth;
-            int bmHeight = djj->pixHeight;
-            int bytesPerRow = djj->rowStride;
+            int left = userX * pageBitmap->dpiX / dpi;
+            int top = userY * pageBitmap->dpiY / dpi;
+            int width = (userW * pageBitmap->dpiX + dpi - 1) / dpi;
+            int height = (userH * pageBitmap->dpiY + dpi - 1) / dpi;
+            byte* line = pageBitmap->bitsPtr;
+            int bmWidth = pageBitmap->pixWidth;
+            int bmHeight = pageBitmap->pixHeight;
+            int bytesPerRow = pageBitmap->rowStride;
             if (left < 0)
             {
                 width += left;
@@ -149,7 +149,7 @@ internal partial class Module1
                         {
                             found = 1;
                             firstRow = row;
-                            *py = (top + row) * dpi / djj->dpiY;
+                            *py = (top + row) * dpi / pageBitmap->dpiY;
                         }
                         lastRow = row + 1;
                     }
@@ -158,7 +158,7 @@ internal partial class Module1
                 }
                 if (found != 0)
                 {
-                    *ph = ((lastRow - firstRow + 2) * dpi + djj->dpiY - 1) / djj->dpiY;
+                    *ph = ((lastRow - firstRow + 2) * dpi + pageBitmap->dpiY - 1) / pageBitmap->dpiY;
                     int foundCol = 0;
                     int col = 0;
                     int lastCol = 0;
@@ -171,13 +171,13 @@ internal partial class Module1
                             {
                                 foundCol = 1;
                                 firstCol = col;
-                                *px = (left + col) * dpi / djj->dpiX;
+                                *px = (left + col) * dpi / pageBitmap->dpiX;
                             }
                             lastCol = col + 1;
                         }
                         ++col;
                     }
-                    *pw = ((lastCol - firstCol + 2) * dpi + djj->dpiX - 1) / djj->dpiX;
+                    *pw = ((lastCol - firstCol + 2) * dpi + pageBitmap->dpiX - 1) / pageBitmap->dpiX;
                 }
                 result = found;
             }
@@ -187,15 +187,15 @@ internal partial class Module1
     
     internal static int tptmain_ConfigAsciiBMPageGrid(int dpi, int w, int h, int xo, int yo, int xmargin, int ymargin)
     {
-        dfd = dpi;
-        djo = w;
-        dgw = h;
-        dgd = xo;
-        dhe = yo;
-        dfh = xmargin;
-        dfq = ymargin;
+        asciiGridDpi = dpi;
+        asciiGridWidth = w;
+        asciiGridHeight = h;
+        asciiGridXOff = xo;
+        asciiGridYOff = yo;
+        asciiGridXMargin = xmargin;
+        asciiGridYMargin = ymargin;
         int enabled;
-        if (dfd > 0)
+        if (asciiGridDpi > 0)
         {
             enabled = 1;
         }
@@ -203,32 +203,32 @@ internal partial class Module1
         {
             enabled = 0;
         }
-        djk = enabled;
+        asciiGridOn = enabled;
         int result = 1;
         return result;
     }
     
     internal static unsafe int asciiGridYFromBmp(int ybmp)
     {
-        int result = ybmp * dfd / djj->dpiY;
+        int result = ybmp * asciiGridDpi / pageBitmap->dpiY;
         return result;
     }
     
     internal static unsafe int bmpYFromAsciiGrid(int yuser)
     {
-        int result = yuser * djj->dpiY / dfd;
+        int result = yuser * pageBitmap->dpiY / asciiGridDpi;
         return result;
     }
     
     internal static unsafe int asciiGridXFromBmp(int xbmp)
     {
-        int result = xbmp * dfd / djj->dpiX;
+        int result = xbmp * asciiGridDpi / pageBitmap->dpiX;
         return result;
     }
     
     internal static unsafe int bmpXFromAsciiGrid(int xuser)
     {
-        int result = xuser * djj->dpiX / dfd;
+        int result = xuser * pageBitmap->dpiX / asciiGridDpi;
         return result;
     }
     
@@ -401,10 +401,10 @@ internal partial class Module1
     
     internal static unsafe int tptmain_set_search_pattern(int xpix, int ypix, int dpi, sbyte* pbits)
     {
-        if (dhh != null)
+        if (searchPattern != null)
         {
-            free((void*)dhh);
-            dhh = null;
+            free((void*)searchPattern);
+            searchPattern = null;
         }
         int col;
         int row;
@@ -419,17 +419,17 @@ internal partial class Module1
         {
             bytesPerRow = (xpix + 7) / 8;
             size = bytesPerRow * ypix + 24;
-            dhh = (memMonoBitmapR*)malloc((uint)size);
-            if (dhh != null)
+            searchPattern = (memMonoBitmapR*)malloc((uint)size);
+            if (searchPattern != null)
             {
-                memset((void*)dhh, 0, (uint)size);
-                dhh->bitsPtr = (byte*)dhh + 24;
-                dhh->pixWidth = xpix;
-                dhh->pixHeight = ypix;
-                dhh->rowStride = bytesPerRow;
-                dhh->dpiX = dpi;
-                dhh->dpiY = dpi;
-                byte* line = dhh->bitsPtr;
+                memset((void*)searchPattern, 0, (uint)size);
+                searchPattern->bitsPtr = (byte*)searchPattern + 24;
+                searchPattern->pixWidth = xpix;
+                searchPattern->pixHeight = ypix;
+                searchPattern->rowStride = bytesPerRow;
+                searchPattern->dpiX = dpi;
+                searchPattern->dpiY = dpi;
+                byte* line = searchPattern->bitsPtr;
                 sbyte* src = pbits;
                 for (row = 0; row < ypix; line += bytesPerRow, row++)
                 {
@@ -453,7 +453,7 @@ internal partial class Module1
                 }
             }
             int allocated;
-            if (dhh != null)
+            if (searchPattern != null)
             {
                 allocated = 1;
             }
@@ -477,7 +477,7 @@ internal partial class Module1
         {
             rounding = 0;
         }
-        int result = (uv * djj->dpiX + rounding) / udpi;
+        int result = (uv * pageBitmap->dpiX + rounding) / udpi;
         return result;
     }
     
@@ -492,7 +492,7 @@ internal partial class Module1
         {
             rounding = 0;
         }
-        int result = (uv * djj->dpiY + rounding) / udpi;
+        int result = (uv * pageBitmap->dpiY + rounding) / udpi;
         return result;
     }
     
@@ -501,13 +501,13 @@ internal partial class Module1
         int rounding;
         if (bup != 0)
         {
-            rounding = djj->dpiX - 1;
+            rounding = pageBitmap->dpiX - 1;
         }
         else
         {
             rounding = 0;
         }
-        int result = (bv * udpi + rounding) / djj->dpiX;
+        int result = (bv * udpi + rounding) / pageBitmap->dpiX;
         return result;
     }
     
@@ -516,13 +516,13 @@ internal partial class Module1
         int rounding;
         if (bup != 0)
         {
-            rounding = djj->dpiY - 1;
+            rounding = pageBitmap->dpiY - 1;
         }
         else
         {
             rounding = 0;
         }
-        int result = (bv * udpi + rounding) / djj->dpiY;
+        int result = (bv * udpi + rounding) / pageBitmap->dpiY;
         return result;
     }
     
@@ -584,20 +584,20 @@ internal partial class Module1
     internal static unsafe int tptmain_readbmapbarcode(int x, int y, int w, int h, int dpi, int fmt, sbyte* pDst, int nDst)
     {
         int result;
-        if (djj == null || dpi <= 0)
+        if (pageBitmap == null || dpi <= 0)
         {
             result = 0;
         }
         else
         {
-            byte* bits = djj->bitsPtr;
-            int bmWidth = djj->pixWidth;
-            int bmHeight = djj->pixHeight;
-            int bytesPerRow = djj->rowStride;
-            int left = x * djj->dpiX / dpi;
-            int top = y * djj->dpiY / dpi;
-            int width = w * djj->dpiX / dpi;
-            int height = h * djj->dpiY / dpi;
+            byte* bits = pageBitmap->bitsPtr;
+            int bmWidth = pageBitmap->pixWidth;
+            int bmHeight = pageBitmap->pixHeight;
+            int bytesPerRow = pageBitmap->rowStride;
+            int left = x * pageBitmap->dpiX / dpi;
+            int top = y * pageBitmap->dpiY / dpi;
+            int width = w * pageBitmap->dpiX / dpi;
+            int height = h * pageBitmap->dpiY / dpi;
             if (left < 0)
             {
                 width += left;
@@ -638,20 +638,20 @@ internal partial class Module1
     internal static unsafe int tptmain_fillbmaprect(int x, int y, int w, int h, int dpi, int berase)
     {
         int result;
-        if (djj == null || djj->dpiY <= 0 || djj->dpiX <= 0 || dpi <= 0)
+        if (pageBitmap == null || pageBitmap->dpiY <= 0 || pageBitmap->dpiX <= 0 || dpi <= 0)
         {
             result = 0;
         }
         else
         {
-            byte* line = djj->bitsPtr;
-            int bmWidth = djj->pixWidth;
-            int bmHeight = djj->pixHeight;
-            int bytesPerRow = djj->rowStride;
-            int top = y * djj->dpiY / dpi;
-            int height = h * djj->dpiY / dpi;
-            int left = x * djj->dpiX / dpi;
-            int width = w * djj->dpiX / dpi;
+            byte* line = pageBitmap->bitsPtr;
+            int bmWidth = pageBitmap->pixWidth;
+            int bmHeight = pageBitmap->pixHeight;
+            int bytesPerRow = pageBitmap->rowStride;
+            int top = y * pageBitmap->dpiY / dpi;
+            int height = h * pageBitmap->dpiY / dpi;
+            int left = x * pageBitmap->dpiX / dpi;
+            int width = w * pageBitmap->dpiX / dpi;
             if (left < 0)
             {
                 width += left;
