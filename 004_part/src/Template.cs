@@ -13,9 +13,9 @@ internal unsafe partial class Module1
     /* write to the sed output stream */
     public static unsafe int sedWrite(void* p, int nbytes)
     {
-        if (null == dib) { return 0; }
+        if (null == sedOut) { return 0; }
         if (nbytes <= 0) { return 1; }
-        return (fwrite(p, (uint)nbytes, 1u, dib) == 1u) ? 1 : 0;
+        return (fwrite(p, (uint)nbytes, 1u, sedOut) == 1u) ? 1 : 0;
     }
 
     /* copy n bytes (or all that is left when bAll) of f to the sed output */
@@ -52,8 +52,8 @@ internal unsafe partial class Module1
     public static unsafe void tptmain_sed_closedest()
     {
         sedDestClose();
-        dio = 0;
-        dha = esed_stage.esed_none;
+        sedActive = 0;
+        sedStage = esed_stage.esed_none;
     }
 
     /* the sed output goes to a TIFF: the page bitmap is written instead of the PCL */

@@ -40,8 +40,8 @@ partial class Module1 {
 
 
     public static unsafe void sedDestReset () {
-        dib = null;    // stream
-        dft = 0;       // file descriptor
+        sedOut = null;    // stream
+        sedOutFd = 0;       // file descriptor
     }
 
 
@@ -50,8 +50,8 @@ partial class Module1 {
     /// The stream is closed and then both the stream and the descriptor are reset.
     /// </summary>
     public static unsafe void sedDestClose () {
-        if (null != dib) {
-            fclose (dib);
+        if (null != sedOut) {
+            fclose (sedOut);
         }
 
         sedDestReset ();
@@ -62,11 +62,11 @@ partial class Module1 {
 
 
     public static uint sedRegionStart () {
-        return (did);
+        return (sedRegionFrom);
     }  //*******************************************************************
 
     public static void sedDeactivate () {
-        dio = 0;
+        sedActive = 0;
     }
 
     public static unsafe void sedSaveEnviron (void** pp) {
@@ -96,8 +96,8 @@ partial class Module1 {
         {
             uint lregion = (uint)(lto - lfrom);     // number of bytes to transfer
 
-            fseeku64 (djm, lfrom, 0/* SEEK_SET */);
-            return sedCopyFile(djm, lregion, 0);
+            fseeku64 (sedIn, lfrom, 0/* SEEK_SET */);
+            return sedCopyFile(sedIn, lregion, 0);
         }
     }
 
@@ -115,28 +115,28 @@ partial class Module1 {
 
 
     public static unsafe int sedPut (void* p, int nbytes, int bNoAdv) {
-        if (0 == diz || dio == 0) {
+        if (0 == diz || sedActive == 0) {
             return (1);
         }
 
         int bPut = bNoAdv;
         if (0 == bPut) {
-            // The first put starts by copying the pending region from did up to dja. Only then
+            // The first put starts by copying the pending region from sedRegionFrom up to sedRegionTo. Only then
             // does the stage move to reading, so that region comes before the new data.
-            if (esed_stage.esed_firstread == dha) {
+            if (esed_stage.esed_firstread == sedStage) {
                 if (0 != dfi) {
                     sedSaveRegionEnv ();
                 }
 
-                if (0 == sedCopyRegion (did, dja)) {
+                if (0 == sedCopyRegion (sedRegionFrom, sedRegionTo)) {
                     return (0);
                 }
 
-                dha = esed_stage.esed_reading;
+                sedStage = esed_stage.esed_reading;
             }
 
             // When bNoAdv is nonzero the data is written whatever the stage is.
-            bPut = (esed_stage.esed_reading == dha) ? 1 : 0;
+            bPut = (esed_stage.esed_reading == sedStage) ? 1 : 0;
         }
 
         if (0 != bPut && 0 == sedWrite (p, nbytes)) {
@@ -146,32 +146,32 @@ partial class Module1 {
     }
 
     public static unsafe int sedPutFile (_iobuf*f, int bBefore) {
-        if (0 == diz || dio == 0) {
+        if (0 == diz || sedActive == 0) {
             return (1);
         }
 
         if (0 != bBefore) {
             // A write made before the point is allowed while still in the first-read stage or in
             // no stage at all.
-            if (esed_stage.esed_firstread == dha || esed_stage.esed_none == dha) {
+            if (esed_stage.esed_firstread == sedStage || esed_stage.esed_none == sedStage) {
                 if (0 == sedCopyFile (f, 0, 1)) {
                     return (0);
                 }
             }
         }
         else {
-            if (esed_stage.esed_firstread == dha) {
+            if (esed_stage.esed_firstread == sedStage) {
                 if (0 != dfi) {
                     sedSaveRegionEnv ();
                 }
 
-                if (0 == sedCopyRegion (did, dja)) {
+                if (0 == sedCopyRegion (sedRegionFrom, sedRegionTo)) {
                     return (0);
                 }
 
-                dha = esed_stage.esed_reading;
+                sedStage = esed_stage.esed_reading;
             }
-            if (esed_stage.esed_reading == dha && 0 == sedCopyFile (f, 0, 1)) {
+            if (esed_stage.esed_reading == sedStage && 0 == sedCopyFile (f, 0, 1)) {
                 return (0);
             }
         }
