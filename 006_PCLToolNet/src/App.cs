@@ -153,7 +153,7 @@ internal static unsafe partial class Module1
         *(int*)((nint)pD + 8) = n;
         *(int*)((nint)pD + 12) = n;
         *(int*)((nint)pDoc + 84) = (int)pD;
-        return dir((CDocument*)pDoc, lpszPathName);
+        return CDocumentOnOpenDocument((CDocument*)pDoc, lpszPathName);
     }
 
     /// <summary>CTestMF3View constructor: no print view yet, 300 dpi, normal (not search) mode.</summary>
@@ -266,7 +266,7 @@ internal static unsafe partial class Module1
     {
         if (0 != *(int*)((nint)pDlg + 116) && 0 != *(int*)((nint)pDlg + 120))
         {
-            dfj((CWnd*)pDlg, 0);
+            CWndUpdateData((CWnd*)pDlg, 0);
             *(int*)((nint)pDlg + 116) = 0;
         }
         pumpMessages();
@@ -317,7 +317,7 @@ internal static unsafe partial class Module1
     /// <summary>The search dialog's file list: every path the dialog returned goes into the list.</summary>
     internal static void bzl(CSearchDialog* self, CStringList* pList)
     {
-        __POSITION* pos = (__POSITION*)(nint)(*(int*)((nint)dgn((CFileDialog*)self) + 28));
+        __POSITION* pos = (__POSITION*)(nint)(*(int*)((nint)CFileDialogGetOFN((CFileDialog*)self) + 28));
         int s = 0;
         while (null != pos && 0 != bzt(self, &pos, (ATL.az*)&s))
         {
@@ -331,7 +331,7 @@ internal static unsafe partial class Module1
     /// (pos becomes null after the last one).</summary>
     internal static int bzt(CSearchDialog* self, __POSITION** pos, ATL.az* CStr)
     {
-        sbyte* buf = (sbyte*)(nint)(*(int*)((nint)dgn((CFileDialog*)self) + 28));
+        sbyte* buf = (sbyte*)(nint)(*(int*)((nint)CFileDialogGetOFN((CFileDialog*)self) + 28));
         sbyte* p = (sbyte*)(nint)(*(int*)pos);
         if (null == p || null == buf || 0 == *p)
         {
@@ -358,7 +358,7 @@ internal static unsafe partial class Module1
             path[dirLen] = 92;
             memmove(path + dirLen + 1, p, (uint)n + 1u);
         }
-        dfx(CStr);
+        CStringDestruct(CStr);
         *(int*)CStr = (int)path;
         p = p + n + 1;
         *(int*)pos = (0 != *p && 0 != buf[dirLen + 1]) ? (int)p : 0;

@@ -42,11 +42,11 @@ internal partial class Module1 {
     }
 
     internal static unsafe CRuntimeClass* bwp() {
-        return dfh();
+        return CMDIChildWndGetThisClass();
     }
 
     internal static unsafe void bwu(CMDIChildWnd* self) {
-        dff((CFrameWnd*)self);
+        CFrameWndDestruct((CFrameWnd*)self);
     }
 
     /// <summary>
@@ -55,7 +55,7 @@ internal partial class Module1 {
     /// </summary>
     internal static unsafe int bww(CChildFrame* self, tagCREATESTRUCTA* cs) {
         *(int*)((nint)cs + 32) = *(int*)((nint)cs + 32) | 285212672;
-        return (dfe((CMDIChildWnd*)self, cs) != 0) ? 1 : 0;
+        return (CMDIChildWndPreCreateWindow((CMDIChildWnd*)self, cs) != 0) ? 1 : 0;
     }
 
     internal static unsafe void bwx(CWnd* self, CDataExchange* pDX) {
@@ -134,7 +134,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe CRuntimeClass* bxh() {
-        return dfq();
+        return CDialogGetThisClass();
     }
 
     internal static unsafe void bxm(CHitListScroll* self, CDataExchange* pDX) {
@@ -151,7 +151,7 @@ internal partial class Module1 {
 
     internal static unsafe void bxq(CHitListScroll* self, int inx) {
         SendMessageA(*(int*)((nint)self + 148), 390u, (uint)inx, 0);
-        dfj((CWnd*)self, 0);
+        CWndUpdateData((CWnd*)self, 0);
     }
 
     internal static unsafe void bxs(CHitListScroll* self) {
@@ -164,7 +164,7 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe int bxt(CDialog* self, uint nIDTemplate, CWnd* pParentWnd) {
+    internal static unsafe int CDialogCreateById(CDialog* self, uint nIDTemplate, CWnd* pParentWnd) {
         return CDialogCreate(self, (sbyte*)(ushort)nIDTemplate, pParentWnd);
     }
 
@@ -258,16 +258,16 @@ internal partial class Module1 {
     }
 
     internal static unsafe CRuntimeClass* byk() {
-        return dfw();
+        return CPrintDialogGetThisClass();
     }
 
     internal static unsafe int byq(CMyPrintDialog* self) {
-        dfs((CWnd*)self, 1199, dfr((ATL.ay*)((nint)self + 188)));
-        return dfk((CDialog*)self);
+        CWndSetDlgItemText((CWnd*)self, 1199, CStringGetText((ATL.ay*)((nint)self + 188)));
+        return CDialogOnInitDialog((CDialog*)self);
     }
 
     internal static unsafe CRuntimeClass* byu() {
-        return dgt();
+        return CFileDialogGetThisClass();
     }
 
     internal static unsafe AFX_MSGMAP* byw(CSearchDialog* self) {
@@ -291,7 +291,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe int bzm(CSearchDialog* self) {
-        dfj((CWnd*)self, 1);
+        CWndUpdateData((CWnd*)self, 1);
         // The string list is filled only when the flag at offset 10568 is clear.
         if (0 == *(int*)((nint)self + 10568)) {
             bzl(self, (CStringList*)((nint)self + 480));
@@ -304,28 +304,28 @@ internal partial class Module1 {
     }
 
     internal static unsafe int bzr(CSearchDialog* self) {
-        dfk((CDialog*)self);
+        CDialogOnInitDialog((CDialog*)self);
         bzx(self);
         return 1;
     }
 
     internal static unsafe int bzs(CSearchDialog* self, __POSITION** pos, ATL.az* CStr) {
-        *(int*)pos = *(int*)((nint)dgn((CFileDialog*)self) + 28);
+        *(int*)pos = *(int*)((nint)CFileDialogGetOFN((CFileDialog*)self) + 28);
         return bzt(self, pos, CStr);
     }
 
     internal static unsafe void bzu(CSearchDialog* self) {
-        dfj((CWnd*)self, 1);
+        CWndUpdateData((CWnd*)self, 1);
         bzx(self);
     }
 
     internal static unsafe void bzv(CSearchDialog* self) {
-        dfj((CWnd*)self, 1);
+        CWndUpdateData((CWnd*)self, 1);
         bzx(self);
     }
 
     internal static unsafe void bzw(CSearchDialog* self) {
-        dfj((CWnd*)self, 1);
+        CWndUpdateData((CWnd*)self, 1);
         bzx(self);
     }
 
@@ -339,15 +339,15 @@ internal partial class Module1 {
         ATL.ay* findText;
 
         findText = (ATL.ay*)((nint)self + 10556);
-        hasText = !dfz(findText) ? 1 : 0;
-        dgf(dgl((CWnd*)self, 1207), hasText);
-        if (!dfz(findText) && !dfz((ATL.ay*)((nint)self + 10560))) {
+        hasText = !CStringIsEmpty(findText) ? 1 : 0;
+        CWndEnableWindow(CWndGetDlgItem((CWnd*)self, 1207), hasText);
+        if (!CStringIsEmpty(findText) && !CStringIsEmpty((ATL.ay*)((nint)self + 10560))) {
             enable = 1;
         }
         else {
             enable = 0;
         }
-        dgf(dgl((CWnd*)self, 1208), enable);
+        CWndEnableWindow(CWndGetDlgItem((CWnd*)self, 1208), enable);
     }
 
     /// <summary>
@@ -360,13 +360,13 @@ internal partial class Module1 {
         *(int*)self = 0;
         ptr = (uint)*(int*)((nint)self + 12);
         if (ptr != 0u) {
-            dfi(ptr);
+            mfcDeleteArray(ptr);
             *(int*)((nint)self + 12) = 0;
         }
         *(int*)((nint)self + 8) = 0;
         ptr = (uint)*(int*)((nint)self + 4);
         if (ptr != 0u && 0 != *(int*)((nint)self + 16)) {
-            dfi(ptr);
+            mfcDeleteArray(ptr);
         }
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 16) = 0;
@@ -502,7 +502,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe CRuntimeClass* caq() {
-        return dfq();
+        return CDialogGetThisClass();
     }
 
     internal static unsafe void cav(CIndexDlg* self, CDataExchange* pDX) {
@@ -533,7 +533,7 @@ internal partial class Module1 {
         if (0 == *(int*)((nint)self + 208)) {
             *(int*)((nint)self + 208) = 1;
             *(int*)((nint)self + 212) = 2;
-            dgf(dgl((CWnd*)self, 9), 0);
+            CWndEnableWindow(CWndGetDlgItem((CWnd*)self, 9), 0);
         }
     }
 
@@ -558,12 +558,12 @@ internal partial class Module1 {
 
     internal static unsafe void cbf(CIndexDlg* self, uint pct) {
         SendMessageA(*(int*)((nint)self + 156), 1026u, pct, 0);
-        dfj((CWnd*)self, 0);
+        CWndUpdateData((CWnd*)self, 0);
         cbd(self);
     }
 
     internal static unsafe int cbg(CIndexDlg* self) {
-        dfk((CDialog*)self);
+        CDialogOnInitDialog((CDialog*)self);
         // 6553600 is 100 shifted left by 16 bits: high word 100, low word 0. This gives a 0..100
         // range, matching the percent values passed in later.
         SendMessageA(*(int*)((nint)self + 156), 1025u, 0u, 6553600);
@@ -571,7 +571,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe CRuntimeClass* cbi() {
-        return dhp();
+        return CMDIFrameWndGetThisClass();
     }
 
     internal static unsafe AFX_MSGMAP* cbk(CMainFrame* self) {
@@ -579,7 +579,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe void cbo(CMDIFrameWnd* self) {
-        dff((CFrameWnd*)self);
+        CFrameWndDestruct((CFrameWnd*)self);
     }
 
     /// <summary>
@@ -594,15 +594,15 @@ internal partial class Module1 {
     }
 
     internal static unsafe int cbv(CMainFrame* self, tagCREATESTRUCTA* cs) {
-        return (dhb((CMDIFrameWnd*)self, cs) != 0) ? 1 : 0;
+        return (CMDIFrameWndPreCreateWindow((CMDIFrameWnd*)self, cs) != 0) ? 1 : 0;
     }
 
     internal static unsafe void cby(CMainFrame* self, sbyte* pszText, int iPaneInx) {
-        dha((CStatusBar*)((nint)self + 236), iPaneInx, pszText, 1);
+        CStatusBarSetPaneText((CStatusBar*)((nint)self + 236), iPaneInx, pszText, 1);
     }
 
-    internal static unsafe int cbz(CMenu* self, void* lpMenuTemplate) {
-        return dhc(self, LoadMenuIndirectA(lpMenuTemplate));
+    internal static unsafe int CMenuLoadMenuIndirect(CMenu* self, void* lpMenuTemplate) {
+        return CMenuAttach(self, LoadMenuIndirectA(lpMenuTemplate));
     }
 
     /// <summary>
@@ -671,7 +671,7 @@ internal partial class Module1 {
 
     internal static unsafe void mfcMenuUtilDispose(void* pMenu) {
         if (null != pMenu) {
-            dfi(pMenu);
+            mfcDeleteArray(pMenu);
         }
     }
 
@@ -1012,7 +1012,7 @@ internal partial class Module1 {
             remaining = nlist;
             do {
                 controlId = *(int*)((nint)entry - 8);
-                if (0 == dht((CWnd*)self, controlId)) {
+                if (0 == CWndIsDlgButtonChecked((CWnd*)self, controlId)) {
                     isChecked = 0;
                 }
                 else {
@@ -1035,7 +1035,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe void ccm(CPdfPrefs* self) {
-        dfo((CDialog*)self);
+        CDialogOnOK((CDialog*)self);
     }
 
     internal static unsafe void ccn(CPdfPrefs* self, CDataExchange* pDX) {
@@ -1063,22 +1063,22 @@ internal partial class Module1 {
         int enabled;
         CWnd* wnd = (CWnd*)self;
 
-        enabled = (int)dht(wnd, 32862);
-        dgf(dgl(wnd, 32821), enabled);
-        dgf(dgl(wnd, 32822), enabled);
-        dgf(dgl(wnd, 1216), enabled);
-        dgf(dgl(wnd, 1217), enabled);
-        dgf(dgl(wnd, 32902), enabled);
-        dgf(dgl(wnd, 32825), enabled);
-        dgf(dgl(wnd, 32832), enabled);
-        dgf(dgl(wnd, 32826), enabled);
-        dgf(dgl(wnd, 32827), enabled);
-        dgf(dgl(wnd, 32828), enabled);
-        dgf(dgl(wnd, 32829), enabled);
-        dgf(dgl(wnd, 32830), enabled);
-        dgf(dgl(wnd, 32831), enabled);
-        dgf(dgl(wnd, 32855), (int)dht(wnd, 32854));
-        dgf(dgl(wnd, 32838), (int)dht(wnd, 32837));
+        enabled = (int)CWndIsDlgButtonChecked(wnd, 32862);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32821), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32822), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 1216), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 1217), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32902), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32825), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32832), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32826), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32827), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32828), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32829), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32830), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32831), enabled);
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32855), (int)CWndIsDlgButtonChecked(wnd, 32854));
+        CWndEnableWindow(CWndGetDlgItem(wnd, 32838), (int)CWndIsDlgButtonChecked(wnd, 32837));
     }
 
     internal static unsafe void ccs(CPdfPrefs* self) {
@@ -1114,26 +1114,26 @@ internal partial class Module1 {
     /// 32865. The next pair uses the same rule.
     /// </summary>
     internal static unsafe void cdb(CPdfPrefs* self) {
-        if (0 == dht((CWnd*)self, 32865)) {
-            dhs((CWnd*)self, 32866, 0u);
+        if (0 == CWndIsDlgButtonChecked((CWnd*)self, 32865)) {
+            CWndCheckDlgButton((CWnd*)self, 32866, 0u);
         }
     }
 
     internal static unsafe void cdc(CPdfPrefs* self) {
-        if (0 != dht((CWnd*)self, 32866)) {
-            dhs((CWnd*)self, 32865, 1u);
+        if (0 != CWndIsDlgButtonChecked((CWnd*)self, 32866)) {
+            CWndCheckDlgButton((CWnd*)self, 32865, 1u);
         }
     }
 
     internal static unsafe void cdd(CPdfPrefs* self) {
-        if (0 == dht((CWnd*)self, 32867)) {
-            dhs((CWnd*)self, 32871, 0u);
+        if (0 == CWndIsDlgButtonChecked((CWnd*)self, 32867)) {
+            CWndCheckDlgButton((CWnd*)self, 32871, 0u);
         }
     }
 
     internal static unsafe void cde(CPdfPrefs* self) {
-        if (0 != dht((CWnd*)self, 32871)) {
-            dhs((CWnd*)self, 32867, 1u);
+        if (0 != CWndIsDlgButtonChecked((CWnd*)self, 32871)) {
+            CWndCheckDlgButton((CWnd*)self, 32867, 1u);
         }
     }
 
@@ -1142,7 +1142,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe CRuntimeClass* cdg() {
-        return dfq();
+        return CDialogGetThisClass();
     }
 
     /// <summary>

@@ -1002,7 +1002,7 @@ internal partial class Module1
 
     internal static unsafe  CRuntimeClass* ceo()
     {
-        return dfq();
+        return CDialogGetThisClass();
     }
 
     internal static unsafe  void cet(CSetPage* pPage, CDataExchange*pDX)
@@ -1021,7 +1021,7 @@ internal partial class Module1
 
     internal static unsafe  CRuntimeClass* cew()
     {
-        return dfq();
+        return CDialogGetThisClass();
     }
 
     internal static unsafe  void cfb(CSetZoomPct* pDlg, CDataExchange*pDX)
@@ -1040,7 +1040,7 @@ internal partial class Module1
 
     internal static unsafe  CRuntimeClass* cfe()
     {
-        return dfq();
+        return CDialogGetThisClass();
     }
 
     internal static unsafe  void cfj(CStatusDlg* pDlg, CDataExchange* pDX)
@@ -1061,11 +1061,11 @@ internal partial class Module1
         internal static unsafe  void cfs(CStatusDlg*pDlg, uint iPage)
         {
             *(int*)((nint)pDlg + 140) = (int) iPage;
-            // When the flag at offset 120 is set, dfj is called and the flag at 116 is cleared.
+            // When the flag at offset 120 is set, CWndUpdateData is called and the flag at 116 is cleared.
             // Otherwise 116 is set. cfp is called in both cases.
             if (0 != (*(int*) ((nint)pDlg + 120)))
             {
-                dfj((CWnd *) pDlg, 0);
+                CWndUpdateData((CWnd *) pDlg, 0);
                 *(int*) ((nint)pDlg + 116) = 0;
             }
             else
@@ -1080,7 +1080,7 @@ internal partial class Module1
             *(int*) ((nint)pDlg + 144) = (int) iPage;
             if (0 != (*(int*) ((nint)pDlg + 120)))
             {
-                dfj((CWnd *) pDlg, 0);
+                CWndUpdateData((CWnd *) pDlg, 0);
                 *(int*) ((nint)pDlg + 116) = 0;
             }
             else
@@ -1095,7 +1095,7 @@ internal partial class Module1
             SendMessageA(*(int*) ((nint) pDlg + 272), 0x402, iPct, 0);
             if (0 != (*(int*) ((nint) pDlg + 120)))
             {
-                dfj((CWnd *) pDlg, 0);
+                CWndUpdateData((CWnd *) pDlg, 0);
                 *(int*) ((nint)pDlg + 116) = 0;
             }
             else
@@ -1110,7 +1110,7 @@ internal partial class Module1
             SendMessageA(*(int*) ((nint) pDlg + 188), 0x402, iPct, 0);
             if (0 != (*(int*) ((nint) pDlg + 120)))
             {
-                dfj((CWnd *) pDlg, 0);
+                CWndUpdateData((CWnd *) pDlg, 0);
                 *(int*) ((nint)pDlg + 116) = 0;
             }
             else
@@ -1150,7 +1150,7 @@ internal partial class Module1
 
         internal static unsafe  int cgi(CTestMF3App*pApp)
         {
-            dic((CWinApp *) pApp);
+            CWinAppExitInstance((CWinApp *) pApp);
             uint inst=*(uint*) ((nint)pApp + 168);
             if (0 != inst)
             {
@@ -1195,7 +1195,7 @@ internal partial class Module1
 
         internal static unsafe  void chm(CTestMF3App*pApp)
         {
-            dhx((CWinApp *) pApp, 0);
+            CWinAppCloseAllDocuments((CWinApp *) pApp, 0);
         }
 
         internal static unsafe  void cho(CTestMF3App*pApp)
@@ -1229,22 +1229,22 @@ internal partial class Module1
 
         internal static unsafe CRuntimeClass*cht()
         {
-            return div();
+            return CDocumentGetThisClass();
         }
 
         internal static unsafe  void chz(streamDocR*doc)
         {
-            dfx((ATL.az*) doc);
+            CStringDestruct((ATL.az*) doc);
         }
 
         internal static unsafe  int cib(CTestMF3Doc*pDoc)
         {
-            return (0 != dis((CDocument *) pDoc)) ? 1 : 0;
+            return (0 != CDocumentOnNewDocument((CDocument *) pDoc)) ? 1 : 0;
         }
 
         internal static unsafe  int cie(CTestMF3Doc*doc, sbyte*lpszPathName)
         {
-            return (0 != cic(doc, lpszPathName)) ? dir((CDocument *) doc, lpszPathName) : 0;
+            return (0 != cic(doc, lpszPathName)) ? CDocumentOnOpenDocument((CDocument *) doc, lpszPathName) : 0;
         }
 
         internal static unsafe  void cig(CTestMF3Doc*aDoc, CArchive* ar)
@@ -1283,12 +1283,12 @@ internal partial class Module1
 
             internal static unsafe CRuntimeClass*cik()
             {
-                return div();
+                return CDocumentGetThisClass();
             }
 
             internal static unsafe  int cir(CTestMF3ImgDoc* pDoc)
             {
-                return (0 != dis((CDocument *) pDoc)) ? 1 : 0;
+                return (0 != CDocumentOnNewDocument((CDocument *) pDoc)) ? 1 : 0;
             }
 
             internal static unsafe  void cis(CTestMF3ImgDoc* aDoc, CArchive* ar)

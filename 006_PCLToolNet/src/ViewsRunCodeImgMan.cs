@@ -99,7 +99,7 @@ unsafe internal partial class Module1
 
     internal static CRuntimeClass* TestViewGetBaseClass()
     {
-        return djj();
+        return CScrollViewGetThisClass();
     }
 
     internal static AFX_MSGMAP* TestViewGetMessageMap(CTestMF3View* view)
@@ -109,19 +109,19 @@ unsafe internal partial class Module1
 
     internal static int TestViewPreCreateWindow(CTestMF3View* view, tagCREATESTRUCTA* cs)
     {
-        return djf((CView*)view, cs);
+        return CViewPreCreateWindow((CView*)view, cs);
     }
 
     internal static HDC__* TestViewGetDC(CTestMF3View* view)
     {
         // Wraps the window's DC in a temporary CDC and returns the handle at offset 4 of that
         // wrapper.
-        return (HDC__*)(*(int*)((nint)dhw(GetDC(*(int*)((nint)view + 32))) + 4));
+        return (HDC__*)(*(int*)((nint)CDCFromHandle(GetDC(*(int*)((nint)view + 32))) + 4));
     }
 
     internal static void TestViewOnPrepareDC(CTestMF3View* view, CDC* pDC, CPrintInfo* pInfo)
     {
-        dix((CScrollView*)view, pDC, pInfo);
+        CScrollViewOnPrepareDC((CScrollView*)view, pDC, pInfo);
     }
 
     /// <summary>
@@ -158,7 +158,7 @@ unsafe internal partial class Module1
 
     internal static void TestViewRefresh(CTestMF3View* view)
     {
-        dji((CView*)view);
+        CWndInvalidate((CView*)view);
     }
 
     internal static void* TestViewOpenPage(CTestMF3View* view, void* pDoc, void* pLastView, viewPageR* pPg, int* rErr)
@@ -178,7 +178,7 @@ unsafe internal partial class Module1
 
     internal static CRuntimeClass* ViewPrefsGetBaseClass()
     {
-        return dfq();
+        return CDialogGetThisClass();
     }
 
     internal static void ViewPrefsDoDataExchange(CViewPrefs* prefs, CDataExchange* pDX)
@@ -205,8 +205,8 @@ unsafe internal partial class Module1
     {
         // The base OnInitDialog runs first, so the controls exist and DDX has loaded them before
         // control 1024 is adjusted.
-        dfk((CDialog*)prefs);
-        dgf(dgl((CWnd*)prefs, 1024), *(int*)((nint)prefs + 148));
+        CDialogOnInitDialog((CDialog*)prefs);
+        CWndEnableWindow(CWndGetDlgItem((CWnd*)prefs, 1024), *(int*)((nint)prefs + 148));
         // Returning 1 lets the system set the default focus.
         return 1;
     }

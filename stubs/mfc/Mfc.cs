@@ -1,9 +1,9 @@
 // Stand-in for MFC (the framework the viewer program is built on), which does not run here and is not
 // rebuilt: the MFC classes as opaque blocks with the x86 offsets the viewer's code reads (CWnd+32 m_hWnd,
 // CDC+4 m_hDC, CDC+12 m_bPrinting, CPrintInfo+16 m_bContinuePrinting, CDocument+72 m_bModified,
-// CString = one char pointer), and the members the code calls, under the names its import table gave
-// them (dfj = CWnd::UpdateData, dgl = CWnd::GetDlgItem, ...). Plain: each does the Win32 call the MFC
-// member wraps, or keeps the state it would keep.
+// CString = one char pointer), and the members the code calls, each named by its class and member
+// (CWndUpdateData = CWnd::UpdateData, CWndGetDlgItem = CWnd::GetDlgItem, ...). Plain: each does the
+// Win32 call the MFC member wraps, or keeps the state it would keep.
 using System;
 using System.Runtime.InteropServices;
 
@@ -62,53 +62,53 @@ internal static unsafe partial class Module1
 
     private static int rcMDIChildWnd, rcDialog, rcPrintDialog, rcFileDialog, rcMDIFrameWnd, rcDocument, rcScrollView;
 
-    internal static CRuntimeClass* dfh() { return runtimeClass(ref rcMDIChildWnd, "CMDIChildWnd", 196); }
-    internal static CRuntimeClass* dfq() { return runtimeClass(ref rcDialog, "CDialog", 116); }
-    internal static CRuntimeClass* dfw() { return runtimeClass(ref rcPrintDialog, "CPrintDialog", 188); }
-    internal static CRuntimeClass* dgt() { return runtimeClass(ref rcFileDialog, "CFileDialog", 480); }
-    internal static CRuntimeClass* dhp() { return runtimeClass(ref rcMDIFrameWnd, "CMDIFrameWnd", 236); }
-    internal static CRuntimeClass* div() { return runtimeClass(ref rcDocument, "CDocument", 84); }
-    internal static CRuntimeClass* djj() { return runtimeClass(ref rcScrollView, "CScrollView", 296); }
+    internal static CRuntimeClass* CMDIChildWndGetThisClass() { return runtimeClass(ref rcMDIChildWnd, "CMDIChildWnd", 196); }
+    internal static CRuntimeClass* CDialogGetThisClass() { return runtimeClass(ref rcDialog, "CDialog", 116); }
+    internal static CRuntimeClass* CPrintDialogGetThisClass() { return runtimeClass(ref rcPrintDialog, "CPrintDialog", 188); }
+    internal static CRuntimeClass* CFileDialogGetThisClass() { return runtimeClass(ref rcFileDialog, "CFileDialog", 480); }
+    internal static CRuntimeClass* CMDIFrameWndGetThisClass() { return runtimeClass(ref rcMDIFrameWnd, "CMDIFrameWnd", 236); }
+    internal static CRuntimeClass* CDocumentGetThisClass() { return runtimeClass(ref rcDocument, "CDocument", 84); }
+    internal static CRuntimeClass* CScrollViewGetThisClass() { return runtimeClass(ref rcScrollView, "CScrollView", 296); }
 
     private static HWND__* hwndOf(CWnd* wnd) { return (HWND__*)(nint)(*(int*)((nint)wnd + 32)); }
 
     /// <summary>CMDIChildWnd::PreCreateWindow / CMDIFrameWnd::PreCreateWindow / CView::PreCreateWindow.</summary>
-    internal static int dfe(CMDIChildWnd* self, tagCREATESTRUCTA* cs) { return 1; }
-    internal static int dhb(CMDIFrameWnd* self, tagCREATESTRUCTA* cs) { return 1; }
-    internal static int djf(CView* self, tagCREATESTRUCTA* cs) { return 1; }
+    internal static int CMDIChildWndPreCreateWindow(CMDIChildWnd* self, tagCREATESTRUCTA* cs) { return 1; }
+    internal static int CMDIFrameWndPreCreateWindow(CMDIFrameWnd* self, tagCREATESTRUCTA* cs) { return 1; }
+    internal static int CViewPreCreateWindow(CView* self, tagCREATESTRUCTA* cs) { return 1; }
 
     /// <summary>CFrameWnd::~CFrameWnd: the window is gone with the (not running) frame.</summary>
-    internal static void dff(CFrameWnd* self) { }
+    internal static void CFrameWndDestruct(CFrameWnd* self) { }
 
     /// <summary>operator delete[] of the MFC library.</summary>
-    internal static void dfi(void* p) { delete(p); }
-    internal static void dfi(uint p) { delete(p); }
+    internal static void mfcDeleteArray(void* p) { delete(p); }
+    internal static void mfcDeleteArray(uint p) { delete(p); }
 
     /// <summary>CWnd::UpdateData: the dialog's DoDataExchange is a virtual the viewer's class holds; the
     /// stand-in has no vtable to reach it, so it only reports success.</summary>
-    internal static int dfj(CWnd* self, int bSaveAndValidate) { return 1; }
+    internal static int CWndUpdateData(CWnd* self, int bSaveAndValidate) { return 1; }
 
     /// <summary>CDialog::OnInitDialog: loads the controls (UpdateData(FALSE)), default focus.</summary>
-    internal static int dfk(CDialog* self) { dfj((CWnd*)self, 0); return 1; }
+    internal static int CDialogOnInitDialog(CDialog* self) { CWndUpdateData((CWnd*)self, 0); return 1; }
 
     /// <summary>CDialog::OnOK: saves the controls and ends the dialog with IDOK.</summary>
-    internal static void dfo(CDialog* self)
+    internal static void CDialogOnOK(CDialog* self)
     {
-        if (0 != dfj((CWnd*)self, 1)) { EndDialog(hwndOf((CWnd*)self), 1); }
+        if (0 != CWndUpdateData((CWnd*)self, 1)) { EndDialog(hwndOf((CWnd*)self), 1); }
     }
 
     /// <summary>CString -> LPCTSTR (never null).</summary>
-    internal static sbyte* dfr(ATL.ay* s)
+    internal static sbyte* CStringGetText(ATL.ay* s)
     {
         sbyte* p = (sbyte*)(nint)(*(int*)s);
         return (null != p) ? p : (sbyte*)emptyString;
     }
     private static readonly nint emptyString = (nint)@new(4u);
 
-    internal static void dfs(CWnd* self, int nID, sbyte* text) { SetDlgItemTextA(hwndOf(self), nID, text); }
+    internal static void CWndSetDlgItemText(CWnd* self, int nID, sbyte* text) { SetDlgItemTextA(hwndOf(self), nID, text); }
 
     /// <summary>CString::~CString.</summary>
-    internal static void dfx(ATL.az* s)
+    internal static void CStringDestruct(ATL.az* s)
     {
         int p = *(int*)s;
         if (0 != p) { delete((uint)p); }
@@ -116,16 +116,16 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>CString::IsEmpty.</summary>
-    internal static bool dfz(ATL.ay* s)
+    internal static bool CStringIsEmpty(ATL.ay* s)
     {
         sbyte* p = (sbyte*)(nint)(*(int*)s);
         return null == p || 0 == *p;
     }
 
-    internal static void dgf(CWnd* self, int bEnable) { if (null != self) { EnableWindow(hwndOf(self), bEnable); } }
+    internal static void CWndEnableWindow(CWnd* self, int bEnable) { if (null != self) { EnableWindow(hwndOf(self), bEnable); } }
 
     /// <summary>CWnd::GetDlgItem: a temporary CWnd around the control's handle (null when there is none).</summary>
-    internal static CWnd* dgl(CWnd* self, int nID)
+    internal static CWnd* CWndGetDlgItem(CWnd* self, int nID)
     {
         HWND__* h = GetDlgItem(hwndOf(self), nID);
         if (null == h) { return null; }
@@ -136,28 +136,28 @@ internal static unsafe partial class Module1
     private static readonly nint tempWnd = (nint)@new(64u);
 
     /// <summary>CFileDialog::GetOFN: the OPENFILENAME right after the CDialog part.</summary>
-    internal static void* dgn(CFileDialog* self) { return (void*)((nint)self + 116); }
+    internal static void* CFileDialogGetOFN(CFileDialog* self) { return (void*)((nint)self + 116); }
 
     /// <summary>CStatusBar::SetPaneText (SB_SETTEXTA).</summary>
-    internal static int dha(CStatusBar* self, int nIndex, sbyte* text, int bUpdate)
+    internal static int CStatusBarSetPaneText(CStatusBar* self, int nIndex, sbyte* text, int bUpdate)
     {
         SendMessageA(*(int*)((nint)self + 32), 1025u, (uint)nIndex, (int)(nint)text);
         return 1;
     }
 
     /// <summary>CMenu::Attach.</summary>
-    internal static int dhc(CMenu* self, HMENU__* hMenu)
+    internal static int CMenuAttach(CMenu* self, HMENU__* hMenu)
     {
         if (null == hMenu) { return 0; }
         *(int*)((nint)self + 4) = (int)(nint)hMenu;
         return 1;
     }
 
-    internal static void dhs(CWnd* self, int nID, uint nCheck) { CheckDlgButton(hwndOf(self), nID, nCheck); }
-    internal static uint dht(CWnd* self, int nID) { return IsDlgButtonChecked(hwndOf(self), nID); }
+    internal static void CWndCheckDlgButton(CWnd* self, int nID, uint nCheck) { CheckDlgButton(hwndOf(self), nID, nCheck); }
+    internal static uint CWndIsDlgButtonChecked(CWnd* self, int nID) { return IsDlgButtonChecked(hwndOf(self), nID); }
 
     /// <summary>CDC::FromHandle: a temporary CDC around the handle.</summary>
-    internal static CDC* dhw(HDC__* hDC)
+    internal static CDC* CDCFromHandle(HDC__* hDC)
     {
         CDC* tmp = (CDC*)tempDC;
         *(int*)((nint)tmp + 4) = (int)(nint)hDC;
@@ -167,14 +167,14 @@ internal static unsafe partial class Module1
     private static readonly nint tempDC = (nint)@new(16u);
 
     /// <summary>CWinApp::CloseAllDocuments: no document templates are registered with the stand-in.</summary>
-    internal static void dhx(CWinApp* self, int bEndSession) { }
+    internal static void CWinAppCloseAllDocuments(CWinApp* self, int bEndSession) { }
 
     /// <summary>CWinApp::ExitInstance: the exit code.</summary>
-    internal static int dic(CWinApp* self) { return 0; }
+    internal static int CWinAppExitInstance(CWinApp* self) { return 0; }
 
     /// <summary>CDocument::OnOpenDocument: the file must open for reading; the document starts unmodified.
     /// (The documents' Serialize is empty.)</summary>
-    internal static int dir(CDocument* self, sbyte* lpszPathName)
+    internal static int CDocumentOnOpenDocument(CDocument* self, sbyte* lpszPathName)
     {
         int fh = _lopen(lpszPathName, 0);
         if (-1 == fh) { return 0; }
@@ -184,17 +184,17 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>CDocument::OnNewDocument.</summary>
-    internal static int dis(CDocument* self)
+    internal static int CDocumentOnNewDocument(CDocument* self)
     {
         *(int*)((nint)self + 72) = 0;
         return 1;
     }
 
     /// <summary>CScrollView::OnPrepareDC: the stand-in keeps the DC at its origin.</summary>
-    internal static void dix(CScrollView* self, CDC* pDC, CPrintInfo* pInfo) { }
+    internal static void CScrollViewOnPrepareDC(CScrollView* self, CDC* pDC, CPrintInfo* pInfo) { }
 
     /// <summary>CWnd::Invalidate.</summary>
-    internal static void dji(CView* self) { InvalidateRect(hwndOf((CWnd*)self), null, 1); }
+    internal static void CWndInvalidate(CView* self) { InvalidateRect(hwndOf((CWnd*)self), null, 1); }
 
     /// <summary>CDialog::Create(LPCTSTR template, CWnd* parent): modeless dialog from the template.</summary>
     internal static int CDialogCreate(CDialog* self, sbyte* lpszTemplateName, CWnd* pParentWnd)
@@ -227,10 +227,10 @@ internal static unsafe partial class Module1
             int n = GetWindowTextLengthA(h);
             sbyte* p = (sbyte*)@new((uint)n + 1u);
             GetWindowTextA(h, p, n + 1);
-            dfx(value);
+            CStringDestruct(value);
             *(int*)value = (int)(nint)p;
         }
-        else { SetDlgItemTextA(dxDlg(pDX), nIDC, dfr((ATL.ay*)value)); }
+        else { SetDlgItemTextA(dxDlg(pDX), nIDC, CStringGetText((ATL.ay*)value)); }
     }
 
     internal static void DDX_Check(CDataExchange* pDX, int nIDC, int* value)
