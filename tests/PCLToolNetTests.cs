@@ -241,10 +241,10 @@ public unsafe class PCLToolNetTests
         for (int i = 0; i < files.Length; i++)
         {
             string path = TempFile(files[i]);
-            try { Assert.Equal(pages[i], M6.cee(Str(path))); }
+            try { Assert.Equal(pages[i], M6.ptcPclFilePages(Str(path))); }
             finally { File.Delete(path); }
         }
-        Assert.Equal(0, M6.cee(Str("/nonexistent/none.pcl")));
+        Assert.Equal(0, M6.ptcPclFilePages(Str("/nonexistent/none.pcl")));
     }
 
     [Fact]
@@ -349,7 +349,7 @@ public unsafe class PCLToolNetTests
         // a view turned from 1 to 3 quarter turns with an image it cannot turn keeps its size
         byte* pv = Block(172), pg = Block(20), man = Block(216);
         *(int*)(pv + 4) = 10; *(int*)(pv + 8) = 20; *(int*)(pv + 16) = 1; *(int*)(pg + 16) = 6;
-        Assert.Equal(1, M6.cef((P006::privViewR*)pv, (P006::viewPageR*)pg, (P008::CImgMan*)man));
+        Assert.Equal(1, M6.ptcRotateImgView((P006::privViewR*)pv, (P006::viewPageR*)pg, (P008::CImgMan*)man));
         Assert.Equal(new[] { 10, 20, 2 }, new[] { *(int*)(pv + 4), *(int*)(pv + 8), *(int*)(pv + 16) });
     }
 
@@ -446,9 +446,9 @@ public unsafe class PCLToolNetTests
             *(int*)(fs + 4) = OpenFile(pcx);
             *(int*)(fs + 176) = 512;
             byte b;
-            Assert.Equal(3, M6.cxd((P008::tagPcxFileStruct*)fs, &b));
+            Assert.Equal(3, M6.PcxReadRunByte((P008::tagPcxFileStruct*)fs, &b));
             Assert.Equal((byte)'U', b);
-            Assert.Equal(1, M6.cxd((P008::tagPcxFileStruct*)fs, &b));
+            Assert.Equal(1, M6.PcxReadRunByte((P008::tagPcxFileStruct*)fs, &b));
             Assert.Equal(7, b);
             M6._lclose(*(int*)(fs + 4));
 
@@ -472,10 +472,10 @@ public unsafe class PCLToolNetTests
             M6._lclose(*(int*)(fs + 4));
 
             byte* dil = Block(8);
-            Assert.Equal(1, M6.cwd((P008::CBmpDil*)dil, (byte*)Str("BM6"), 0));
-            Assert.Equal(0, M6.cwd((P008::CBmpDil*)dil, (byte*)Str("MB"), 0));
-            Assert.Equal(1, M6.cwp((P008::CPcxDil*)dil, (byte*)Str("\n\x05\x01"), 0));
-            Assert.Equal(0, M6.cwp((P008::CPcxDil*)dil, (byte*)Str("\n\x05\x02"), 0));
+            Assert.Equal(1, M6.BmpVerification((P008::CBmpDil*)dil, (byte*)Str("BM6"), 0));
+            Assert.Equal(0, M6.BmpVerification((P008::CBmpDil*)dil, (byte*)Str("MB"), 0));
+            Assert.Equal(1, M6.PcxVerification((P008::CPcxDil*)dil, (byte*)Str("\n\x05\x01"), 0));
+            Assert.Equal(0, M6.PcxVerification((P008::CPcxDil*)dil, (byte*)Str("\n\x05\x02"), 0));
         }
         finally
         {
@@ -500,7 +500,7 @@ public unsafe class PCLToolNetTests
         {
             int* m = (int*)Block(12 + idFlags.Length * 6);
             for (int i = 0; i < idFlags.Length; i++) { m[3 + i / 2 * 3 + 1 + i % 2] = idFlags[i]; }
-            return M6.ccg((P006::mfcMenuUtilStructR*)m, (uint)(1 + idFlags.Length / 2), 0x10001u);
+            return M6.mfcMenuUtilTreeNoneIncluded((P006::mfcMenuUtilStructR*)m, (uint)(1 + idFlags.Length / 2), 0x10001u);
         }
         Assert.Equal(0, Check(5, 0x10001, -1, 0));
         Assert.Equal(0, Check(0, 0, 7, 0x10001, -1, 0, -1, 0));

@@ -137,14 +137,14 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>CTestMF3ImgDoc::OnOpenDocument: the image is opened through the app's image library
-    /// (cea) and its pages counted under the page limit; the PTC document (name, pages known) is kept
-    /// at +84 for the image view. Then CDocument::OnOpenDocument.</summary>
+    /// (ptcOpenImage) and its pages counted under the page limit; the PTC document (name, pages known)
+    /// is kept at +84 for the image view. Then CDocument::OnOpenDocument.</summary>
     internal static int ImgDocOnOpenDocument(CTestMF3ImgDoc* pDoc, sbyte* lpszPathName)
     {
         ptcInstR* pI = getPtcInst();
         privAppR* pA = (null != pI) ? (privAppR*)(nint)(*(int*)pI) : null;
         int n;
-        if (null == pA || null == cea(lpszPathName, pA->pImgMan, pA->pPTV, null, &n) || 0 == n)
+        if (null == pA || null == ptcOpenImage(lpszPathName, pA->pImgMan, pA->pPTV, null, &n) || 0 == n)
         {
             return 0;
         }
@@ -238,7 +238,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>Width in pixels of the first n characters of pStr on the DC.</summary>
-    internal static int cao(sbyte* pStr, int n, CDC* pDC)
+    internal static int fmtpathTextExtent(sbyte* pStr, int n, CDC* pDC)
     {
         tagSIZE size;
         GetTextExtentPoint32A((HDC__*)(nint)(*(int*)((nint)pDC + 4)), pStr, n, &size);

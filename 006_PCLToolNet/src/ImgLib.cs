@@ -4,13 +4,13 @@
 internal static unsafe partial class Module1
 {
     /// <summary>CImgMan destructor: the manager holds no open files of its own (status cleared).</summary>
-    internal static void cub(CImgMan* pIM)
+    internal static void ImgManDestruct(CImgMan* pIM)
     {
         *(int*)((nint)pIM + 8) = 0;
     }
 
     /// <summary>The opened image's page as a DIB handle (image data +8).</summary>
-    internal static void* cqs(CPtv* pPTV, void* hData)
+    internal static void* PtvGetImageDib(CPtv* pPTV, void* hData)
     {
         vpImageData* data = LockImageData(pPTV, hData);
         if (null == data)
@@ -23,7 +23,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>The image's bitmap info for page index when that page can be selected (null if not).</summary>
-    internal static void* cue(CImgMan* pIM, void* hImage, int index, uint flags, int bSelect)
+    internal static void* ImgManGetPageInfo(CImgMan* pIM, void* hImage, int index, uint flags, int bSelect)
     {
         int pages;
         if (0 == ImgManGetPageCount(pIM, hImage, &pages) || index < 0 || index >= pages)
@@ -42,7 +42,7 @@ internal static unsafe partial class Module1
     /// page is rendered (ImgManGetDib) and the turned DIB replaces the image's DIB (+28). 0 when the page can't
     /// be rendered or its depth is not 4, 8 or 24 bits.
     /// </summary>
-    internal static int cug(CImgMan* pIM, int img, int angle, int flags)
+    internal static int ImgManRotatePage(CImgMan* pIM, int img, int angle, int flags)
     {
         void* hImage = (void*)(nint)img;
         void* hDib = ImgManGetDib(pIM, hImage, 1, null);

@@ -114,7 +114,7 @@ internal partial class Module1
 	{
 		int found;
 
-		if (0 != (nint)cue(imgMan, hImage, index, flags, 1))
+		if (0 != (nint)ImgManGetPageInfo(imgMan, hImage, index, flags, 1))
 		{
 			found = 1;
 		}
@@ -766,7 +766,7 @@ internal partial class Module1
 			{
 				if (fields[33] == 2)
 				{
-					cwa(tifDil, fs, scratch);
+					TifDILReadPlanarRow(tifDil, fs, scratch);
 					if (fields[15] == 2)
 					{
 						return result;

@@ -15,7 +15,7 @@ internal partial class Module1 {
     /// '\' or ':'. It returns a pointer to the terminating zero, so callers can append straight
     /// after it. The buffer needs room for one more character plus the terminator.
     /// </summary>
-    internal static unsafe sbyte* bwm(sbyte* p) {
+    internal static unsafe sbyte* assureBackslashEnd(sbyte* p) {
         sbyte ch;
         int length;
 
@@ -472,7 +472,7 @@ internal partial class Module1 {
     /// rnpix. It stops at the first prefix that is too wide, or after ln characters. When ln is 0
     /// or less, the result is 0 and the width is 0.
     /// </summary>
-    internal static unsafe int cap(sbyte* pStr, int ln, int maxpix, CDC* pDC, int* rnpix) {
+    internal static unsafe int fmtpathFitChars(sbyte* pStr, int ln, int maxpix, CDC* pDC, int* rnpix) {
         int width;
         int count;
         int more;
@@ -483,7 +483,7 @@ internal partial class Module1 {
         more = 1;
         if (0 < ln) {
             while (more != 0) {
-                width = cao(pStr, count + 1, pDC);
+                width = fmtpathTextExtent(pStr, count + 1, pDC);
                 if (width <= maxpix) {
                     more = 1;
                     count++;
@@ -680,7 +680,7 @@ internal partial class Module1 {
     /// 2-byte header and no ID. Plain items have a 4-byte header with the ID. A separator is always
     /// 6 bytes with empty text.
     /// </summary>
-    internal static unsafe uint ccd(void* MenuTemplate, char* MenuString, ushort MenuID, int IsPopup, int IsSep, int LastItem) {
+    internal static unsafe uint mfcMenuUtilWriteItem(void* MenuTemplate, char* MenuString, ushort MenuID, int IsPopup, int IsSep, int LastItem) {
         short* item;
         char* text;
         uint headerSize;
@@ -722,7 +722,7 @@ internal partial class Module1 {
     /// matching end marker. ID 0 opens a level and ID 0xFFFFFFFF closes one. Entries are 12 bytes,
     /// and the ID sits at offset 4.
     /// </summary>
-    internal static unsafe uint cce(mfcMenuUtilStructR* pItems, uint nItems) {
+    internal static unsafe uint mfcMenuUtilPopupLength(mfcMenuUtilStructR* pItems, uint nItems) {
         uint depth;
         uint index;
 
@@ -756,7 +756,7 @@ internal partial class Module1 {
     /// Returns 0 as soon as an entry at this level passes the option test, or 1 when none does. The
     /// scan ends at the first end marker or after nItems entries.
     /// </summary>
-    internal static unsafe int ccf(mfcMenuUtilStructR* pItems, uint nItems, uint options) {
+    internal static unsafe int mfcMenuUtilNoneIncluded(mfcMenuUtilStructR* pItems, uint nItems, uint options) {
         mfcMenuUtilStructR *item;
         uint index;
         uint flags;
@@ -782,10 +782,10 @@ internal partial class Module1 {
     }
 
     /// <summary>
-    /// Like the flat check, but it descends into nested popups through cch. Only entries at depth 0
+    /// Like the flat check, but it descends into nested popups through mfcMenuUtilPopupAnyIncluded. Only entries at depth 0
     /// are tested directly.
     /// </summary>
-    internal static unsafe int ccg(mfcMenuUtilStructR* pItems, uint nItems, uint options) {
+    internal static unsafe int mfcMenuUtilTreeNoneIncluded(mfcMenuUtilStructR* pItems, uint nItems, uint options) {
         uint depth;
         mfcMenuUtilStructR *item;
         uint index;
@@ -806,7 +806,7 @@ internal partial class Module1 {
                     depth--;
                 }
                 else if (id == 0u) {
-                    if (0u == depth && cch((mfcMenuUtilStructR*)((nint)item - 4), nItems - index, options) != 0) {
+                    if (0u == depth && mfcMenuUtilPopupAnyIncluded((mfcMenuUtilStructR*)((nint)item - 4), nItems - index, options) != 0) {
                         return 0;
                     }
                     depth++;
@@ -832,7 +832,7 @@ internal partial class Module1 {
     /// Returns 1 if any entry inside this popup, at any depth, passes the option test. It stops at
     /// the popup's closing marker or after nItems entries.
     /// </summary>
-    internal static unsafe int cch(mfcMenuUtilStructR* pItems, uint nItems, uint options) {
+    internal static unsafe int mfcMenuUtilPopupAnyIncluded(mfcMenuUtilStructR* pItems, uint nItems, uint options) {
         uint depth;
         mfcMenuUtilStructR *item;
         uint flags;

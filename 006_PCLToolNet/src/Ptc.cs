@@ -11,16 +11,16 @@ internal static unsafe partial class Module1
     /// feed, and at a page eject (ESC&amp;l0H) or reset (ESC E) when something was put on it; what is left
     /// at the end is the last page. Binary data of ESC...#W and ESC&amp;p#X, and HP-GL/2, are skipped.
     /// </summary>
-    internal static int cee(sbyte* file)
+    internal static int ptcPclFilePages(sbyte* file)
     {
         int w, h;
         return pclScanPages(file, -1, &w, &h);
     }
 
     /// <summary>
-    /// The page count (as cee), and the size of page want in 1/100 inch as its page size (ESC&amp;l#A:
-    /// 1 executive, 2 letter, 3 legal, 26 A4) and orientation (ESC&amp;l#O) give it; letter portrait
-    /// by default and after a reset.
+    /// The page count (as ptcPclFilePages), and the size of page want in 1/100 inch as its page size
+    /// (ESC&amp;l#A: 1 executive, 2 letter, 3 legal, 26 A4) and orientation (ESC&amp;l#O) give it;
+    /// letter portrait by default and after a reset.
     /// </summary>
     private static int pclScanPages(sbyte* file, int want, int* rw, int* rh)
     {
@@ -194,7 +194,7 @@ internal static unsafe partial class Module1
     /// <summary>
     /// The view of a page of an image document: the image (the document's name) is opened through the
     /// app's image manager, the page selected, its size taken from the bitmap, and the view turned to
-    /// the page rotation (cef).
+    /// the page rotation (ptcRotateImgView).
     /// </summary>
     internal static void* ptcGetImgView(void* pDoc, void* pLastView, viewPageR* pPg, int* rErr, int bPrint)
     {
@@ -240,7 +240,7 @@ internal static unsafe partial class Module1
         *(int*)((nint)pV + 16) = 0;
         *(int*)((nint)pV + 160) = (int)hImage;
         *(int*)((nint)pV + 168) = 0;
-        cef(pV, pPg, pIM);
+        ptcRotateImgView(pV, pPg, pIM);
         return pV;
     }
 
@@ -256,7 +256,7 @@ internal static unsafe partial class Module1
             if (null != rErr) { *rErr = 1; }
             return 0;
         }
-        int known = cek((privDocR*)pDoc, bPrint);
+        int known = ptcDocPagesKnown((privDocR*)pDoc, bPrint);
         if (null != prDocInfo)
         {
             *(int*)prDocInfo = (0 != known) ? *(int*)((nint)pDoc + 12) : 0;
@@ -301,7 +301,7 @@ internal static unsafe partial class Module1
     {
         if (0 != inst)
         {
-            cdu((ptcInstR*)inst);
+            ptcinstPassPdfSettings((ptcInstR*)inst);
         }
     }
 

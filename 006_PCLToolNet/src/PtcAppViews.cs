@@ -57,7 +57,7 @@ internal partial class Module1
     //
     // \param pI            PCL Client Toolkit library instance to read PDF settings from.
 
-    internal static unsafe  void cdu(ptcInstR* pI)
+    internal static unsafe  void ptcinstPassPdfSettings(ptcInstR* pI)
     {
         pclSetPdfInfo((pdfInfoR*) ((nint)pI+16));
         if (0 != *(int*)((nint)pI + 2716))
@@ -221,7 +221,7 @@ internal partial class Module1
 
      */
 
-    internal static unsafe  int cdx(sbyte* pszName, sbyte* pszExt)
+    internal static unsafe  int fileHasExt(sbyte* pszName, sbyte* pszExt)
     {
         sbyte* loc=pszName;
         sbyte ch;
@@ -262,7 +262,7 @@ internal partial class Module1
 
     ***********************************************************************/
 
-    internal static unsafe  void* cea(sbyte* pszName, CImgMan* pIM, CPtv* pPTV, void** pData, int* pCount)
+    internal static unsafe  void* ptcOpenImage(sbyte* pszName, CImgMan* pIM, CPtv* pPTV, void** pData, int* pCount)
     {
         void* pImg;
         int i;
@@ -278,7 +278,7 @@ internal partial class Module1
         pImg = PtvOpenImage(pPTV, pszName);
         if (null != pImg)
         {
-            rv = cqs(pPTV, pImg);
+            rv = PtvGetImageDib(pPTV, pImg);
             if (null != pCount)
             {
                 i = GetImageDataValue(pPTV, pImg);
@@ -401,7 +401,7 @@ internal partial class Module1
         // Page 0 never triggers counting. Only later pages force a count of the document.
         if (0 < iPage && 0 == *(int*) ((nint)pDoc + 4))
         {
-            if (0 == (nPages = (uint) cee((sbyte*)(nint)(*(int*)pDoc))))
+            if (0 == (nPages = (uint) ptcPclFilePages((sbyte*)(nint)(*(int*)pDoc))))
             {
                 if (null != rErr)
                 {
@@ -444,7 +444,7 @@ internal partial class Module1
                     : 0;
     }
 
-    internal static unsafe  int cef(privViewR* pV, viewPageR* pPg, CImgMan* pIM)
+    internal static unsafe  int ptcRotateImgView(privViewR* pV, viewPageR* pPg, CImgMan* pIM)
     {
         // Both rotations are reduced to quarter turns, and the difference is kept in 0..3.
         // Example: page 3 and view 1 gives (3-1+4)%4 = 2, so the image is turned by (4-2)*90 = 180
@@ -455,7 +455,7 @@ internal partial class Module1
 
         if (0 != delta)
         {
-            if (0 != cug(pIM, *(int*)((nint)pV + 160),
+            if (0 != ImgManRotatePage(pIM, *(int*)((nint)pV + 160),
                             (4 - delta) * 90, 0))
             {
                 // An odd number of quarter turns swaps the axes. Both the width and height pair
@@ -489,7 +489,7 @@ internal partial class Module1
 
     internal static unsafe  int ptcPclFileHasPages(sbyte* pFile)
     {
-        return ((0 != pclGetPreference(1059)) || (0 < cee(pFile))) ? 1 : 0;
+        return ((0 != pclGetPreference(1059)) || (0 < ptcPclFilePages(pFile))) ? 1 : 0;
     }
 
     /***********************************************************************
@@ -563,7 +563,7 @@ internal partial class Module1
             if (0 != (nint)pA->pImgMan)
             {
                 pIM = pA->pImgMan;
-                cub(pIM);
+                ImgManDestruct(pIM);
                 delete(pIM);
                 pA->pImgMan = null;
             }
@@ -596,7 +596,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe  void cej(HDC__*hDC, tagRECT*pR)
+    internal static unsafe  void ptcDrawHandles(HDC__*hDC, tagRECT*pR)
     {
         // draw eight 10x10 handles on the corners and edge midpoints of the rectangle
 
@@ -672,7 +672,7 @@ internal partial class Module1
                     // Bit 0 of the flags asks for resize handles.
                     if (0 != ((*(int*) ((nint)pH + 4) & 1)))
                     {
-                        cej(hDC, (tagRECT *) ((nint)pH - 16));
+                        ptcDrawHandles(hDC, (tagRECT *) ((nint)pH - 16));
                     }
                     pH = (HLiteR *) ((nint)pH + 44);
                     --i;
@@ -687,7 +687,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe  int cek(privDocR* pD, int bIndexIfNeeded)
+    internal static unsafe  int ptcDocPagesKnown(privDocR* pD, int bIndexIfNeeded)
     {
         int i;
         int j;
@@ -699,7 +699,7 @@ internal partial class Module1
             // Count only when asked to, or when preference 1059 is off.
             if (0 != bIndexIfNeeded || 0 == (i = pclGetPreference(1059)))
             {
-                if (0 < (nPages = (uint) cee((sbyte*)(nint)(*(int*)pD))))
+                if (0 < (nPages = (uint) ptcPclFilePages((sbyte*)(nint)(*(int*)pD))))
                 {
                     j = (int) nPages;
                     pI = getPtcInst();
@@ -745,11 +745,11 @@ internal partial class Module1
         if (0 == (nint)pDoc)
             return 0;
 
-        // Unlike cek, this counts without applying the instance page limit.
+        // Unlike ptcDocPagesKnown, this counts without applying the instance page limit.
         i = *(int*)((nint)pDoc + 4);
         if (0 == i)
         {
-            if (0 < (nPages = (uint) cee((sbyte*)(nint)(*(int*)pDoc))))
+            if (0 < (nPages = (uint) ptcPclFilePages((sbyte*)(nint)(*(int*)pDoc))))
                 i = 1;
             else
                 return 0;
@@ -779,7 +779,7 @@ internal partial class Module1
 
     // Request that a conversion in progress be aborted.
 
-    internal static void cel()
+    internal static void ptcAbortConvert()
     {
         pclAbortConvert();
     }

@@ -2,7 +2,7 @@ extern alias P008;
 
     partial class Module1
     {
-        internal static unsafe int cwa(CTifDil* dil, tagFileStruct* fs, byte* lpBuf) {
+        internal static unsafe int TifDILReadPlanarRow(CTifDil* dil, tagFileStruct* fs, byte* lpBuf) {
             int size;
             byte* buf_ptr;
             byte* planeptr;
@@ -137,7 +137,7 @@ extern alias P008;
             return (count < 0 ? 10 : 1);
         }
 
-        internal static unsafe int cwd(CBmpDil* dil, byte* lpVerfBuf, int fHand) {
+        internal static unsafe int BmpVerification(CBmpDil* dil, byte* lpVerfBuf, int fHand) {
             if (*lpVerfBuf == (int)'B' && *(lpVerfBuf + 1) == (int)'M')
             {
                 return (1);
@@ -145,11 +145,11 @@ extern alias P008;
             else return (0);
         }
 
-        internal static unsafe int cwf(CBmpDil* dil, void* hFile, byte* ext) {
+        internal static unsafe int BmpDILSetExt(CBmpDil* dil, void* hFile, byte* ext) {
             return (1);
         }
 
-        internal static unsafe int cwg(CBmpDil* dil, void* hFile) {
+        internal static unsafe int BmpDILClose(CBmpDil* dil, void* hFile) {
             tagBmpFileStruct* bfs = (tagBmpFileStruct*)GlobalLock(hFile);
             uint hnd;
             int fHand;
@@ -173,7 +173,7 @@ extern alias P008;
             return (1);
         }
 
-        internal static unsafe int cwh(CBmpDil* dil, void* hFile, void** lpHand) {
+        internal static unsafe int BmpDILGetFileHandle(CBmpDil* dil, void* hFile, void** lpHand) {
             tagBmpFileStruct* bfs = (tagBmpFileStruct*)GlobalLock(hFile);
 
             if (bfs == null)
@@ -187,7 +187,7 @@ extern alias P008;
             return (1);
         }
 
-        internal static unsafe int cwj(CBmpDil* dil, void* hFile) {
+        internal static unsafe int BmpDILReleaseFile(CBmpDil* dil, void* hFile) {
             tagBmpFileStruct* bfs = (tagBmpFileStruct*)GlobalLock(hFile);
             int hnd;
 
@@ -312,16 +312,16 @@ extern alias P008;
             }
         }
 
-        internal static unsafe int cwo(CPcxDil* dil) {
+        internal static unsafe int PcxDILInit(CPcxDil* dil) {
             return (1);
         }
 
-        internal static unsafe int cwp(CPcxDil* dil, byte* lpVerfBuf, int fHand) {
+        internal static unsafe int PcxVerification(CPcxDil* dil, byte* lpVerfBuf, int fHand) {
             if (*(sbyte*)lpVerfBuf != 10 || *(sbyte*)(lpVerfBuf + 2) != 1) { if (*(int*)lpVerfBuf != 987654321) return (0); }
             return (1);
         }
 
-        internal static unsafe int cwr(CPcxDil* dil, void* hFile, int* lpBMPtype) {
+        internal static unsafe int PcxDILGetPage(CPcxDil* dil, void* hFile, int* lpBMPtype) {
             tagPcxFileStruct* pfs = (tagPcxFileStruct*)GlobalLock(hFile);
 
             if (pfs == null)
@@ -336,11 +336,11 @@ extern alias P008;
             return (1);
         }
 
-        internal static unsafe int cwv(CPcxDil* dil, void* hFile, byte* ext) {
+        internal static unsafe int PcxDILSetExt(CPcxDil* dil, void* hFile, byte* ext) {
             return (1);
         }
 
-        internal static unsafe int cww(CPcxDil* dil, void* hFile) {
+        internal static unsafe int PcxDILClose(CPcxDil* dil, void* hFile) {
             tagPcxFileStruct* pfs = (tagPcxFileStruct*)GlobalLock(hFile);
             uint hnd;
             int fHand;
@@ -366,7 +366,7 @@ extern alias P008;
             return (1);
         }
 
-        internal static unsafe int cwx(CPcxDil* dil, void* hFile, void** lpHand) {
+        internal static unsafe int PcxDILGetFileHandle(CPcxDil* dil, void* hFile, void** lpHand) {
             tagPcxFileStruct* pfs = (tagPcxFileStruct*)GlobalLock(hFile);
 
             if (pfs == null)
@@ -380,7 +380,7 @@ extern alias P008;
             return (1);
         }
 
-        internal static unsafe int cwz(CPcxDil* dil, void* hFile) {
+        internal static unsafe int PcxDILReleaseFile(CPcxDil* dil, void* hFile) {
             tagPcxFileStruct* pfs = (tagPcxFileStruct*)GlobalLock(hFile);
             int fHand;
 
@@ -401,7 +401,7 @@ extern alias P008;
             return (1);
         }
 
-        internal static unsafe int cxd(tagPcxFileStruct* fs, byte* pbyt) {
+        internal static unsafe int PcxReadRunByte(tagPcxFileStruct* fs, byte* pbyt) {
             uint cur_off;
             byte buf;
             uint len;
@@ -462,7 +462,7 @@ extern alias P008;
             return (0);
         }
 
-        internal static unsafe int cxh(byte* hpInBuf, byte* hpOutBuf, tagScaleInfo* lpScale) {
+        internal static unsafe int DIBScaleRowAnd(byte* hpInBuf, byte* hpOutBuf, tagScaleInfo* lpScale) {
             byte* ptr;
             byte bt;
             byte m1;
@@ -562,7 +562,7 @@ extern alias P008;
             return (0);
         }
 
-        internal static unsafe int cxi(byte* hpInBuf, byte* hpOutBuf, tagScaleInfo* lpScale) {
+        internal static unsafe int DIBScaleRowOr(byte* hpInBuf, byte* hpOutBuf, tagScaleInfo* lpScale) {
             byte* ptr;
             byte bt;
             byte m1;
@@ -848,7 +848,7 @@ extern alias P008;
             return (0);
         }
 
-        internal static unsafe int cxk(tagLZWCONTEXT* pLZW, byte* lpOutBuf, int nMax, int bFlag) {
+        internal static unsafe int LZWOutString(tagLZWCONTEXT* pLZW, byte* lpOutBuf, int nMax, int bFlag) {
             byte* stacktop;
             byte* stackbottom;
             int code, stop, count, k, did;
@@ -898,7 +898,7 @@ extern alias P008;
             return (nMax < count ? nMax : count);
         }
 
-        internal static unsafe uint cxl(tagLZWCONTEXT* pLZW, void* lpData) {
+        internal static unsafe uint LZWReadCodeMSB(tagLZWCONTEXT* pLZW, void* lpData) {
             uint code, acc;
             uint data, data1;
             uint inbits;

@@ -1096,7 +1096,7 @@ unsafe internal partial class Module1
         CImgMan* imgMan = (CImgMan*)(*(int*)ptv);
         if ((imgMan != null))
         {
-            cub(imgMan);
+            ImgManDestruct(imgMan);
             delete((void*)imgMan);
         }
     }
