@@ -195,11 +195,11 @@ public unsafe class PCLToolNetTests
         *(int*)set = 2; *(int*)(set + 16) = (int)names; *(int*)(set + 20) = (int)counts;
         P006::CTestMF3SrchView* view = (P006::CTestMF3SrchView*)M6.SrchViewCreateObject();
         *(int*)((byte*)view + 640) = (int)set;
-        Assert.Equal(1, M6.cai((P006::CSearchFileSet*)set, null));
+        Assert.Equal(1, M6.SearchFileSetBegin((P006::CSearchFileSet*)set, null));
         Assert.Equal(new[] { 0, 2 }, SearchAt(set));
 
         // from the first match: no previous file or match, next moves on (each move refreshes the view)
-        Assert.Equal(0, M6.cak((P006::CSearchFileSet*)set, P006::CSearchFileSet.eSrchOp.ePrev));
+        Assert.Equal(0, M6.SearchFileSetCanMove((P006::CSearchFileSet*)set, P006::CSearchFileSet.eSrchOp.ePrev));
         M6.SearchPrevious(view);
         Assert.Equal(new[] { 0, 2 }, SearchAt(set));
         M6.SearchNext(view);
@@ -210,7 +210,7 @@ public unsafe class PCLToolNetTests
         // from the last match: no next, previous moves back
         M6.SearchLast(view);
         Assert.Equal(new[] { 1, 0 }, SearchAt(set));
-        Assert.Equal(1, M6.cak((P006::CSearchFileSet*)set, P006::CSearchFileSet.eSrchOp.ePrev));
+        Assert.Equal(1, M6.SearchFileSetCanMove((P006::CSearchFileSet*)set, P006::CSearchFileSet.eSrchOp.ePrev));
         M6.SearchNext(view);
         Assert.Equal(new[] { 1, 0 }, SearchAt(set));
         M6.SearchPrevious(view);
@@ -221,7 +221,7 @@ public unsafe class PCLToolNetTests
         Assert.Equal(new[] { 1, 0 }, SearchAt(set));
         byte* hits = Block(204);
         *(int*)(hits + 200) = (int)view;
-        M6.bxs((P006::CHitListScroll*)hits);
+        M6.HitListScrollOnSelChange((P006::CHitListScroll*)hits);
         Assert.Equal(new[] { 1, 1 }, SearchAt(set));
         M6.SearchFirst(view);
         Assert.Equal(new[] { 0, 2 }, SearchAt(set));

@@ -78,11 +78,11 @@ internal static unsafe partial class Module1
         return (AFX_MSGMAP*)slot;
     }
 
-    internal static AFX_MSGMAP* byx() { return messageMap(ref mmSearchDlg); }
-    internal static AFX_MSGMAP* cax() { return messageMap(ref mmIndexDlg); }
-    internal static AFX_MSGMAP* cbl() { return messageMap(ref mmMainFrame); }
-    internal static AFX_MSGMAP* ccp() { return messageMap(ref mmPdfPrefs); }
-    internal static AFX_MSGMAP* cfl() { return messageMap(ref mmStatusDlg); }
+    internal static AFX_MSGMAP* SearchDlgGetThisMessageMap() { return messageMap(ref mmSearchDlg); }
+    internal static AFX_MSGMAP* IndexDlgGetThisMessageMap() { return messageMap(ref mmIndexDlg); }
+    internal static AFX_MSGMAP* MainFrameGetThisMessageMap() { return messageMap(ref mmMainFrame); }
+    internal static AFX_MSGMAP* PdfPrefsGetThisMessageMap() { return messageMap(ref mmPdfPrefs); }
+    internal static AFX_MSGMAP* StatusDlgGetThisMessageMap() { return messageMap(ref mmStatusDlg); }
     internal static AFX_MSGMAP* cgb() { return messageMap(ref mmApp); }
     internal static AFX_MSGMAP* cjp() { return messageMap(ref mmPclView); }
     internal static AFX_MSGMAP* ckj() { return messageMap(ref mmSrchView); }
@@ -175,7 +175,7 @@ internal static unsafe partial class Module1
         int frame = *(int*)((nint)getApp() + 28);
         if (0 != bActivate && (CView*)view == pActivateView && 0 != frame)
         {
-            cbr((CMainFrame*)frame, viewGetPageMask(view));
+            MainFrameSetStateMask((CMainFrame*)frame, viewGetPageMask(view));
         }
     }
 
@@ -222,7 +222,7 @@ internal static unsafe partial class Module1
 
     /// <summary>Toolbar update: each button's option flags (its TBBUTTON dwData) are tested against the
     /// state mask with opt_incl, and the button is enabled accordingly (TB_ENABLEBUTTON).</summary>
-    internal static void cbr(CMainFrame* self, CToolBar* pBar, uint dwStateMask)
+    internal static void MainFrameUpdateToolBar(CMainFrame* self, CToolBar* pBar, uint dwStateMask)
     {
         int hBar = *(int*)((nint)pBar + 32);
         int n = SendMessageA(hBar, 1048u, 0u, 0);
@@ -256,13 +256,13 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>Index dialog: lets the dialog's buttons be pressed while indexing runs.</summary>
-    internal static void cbd(CIndexDlg* self)
+    internal static void IndexDlgPumpMessages(CIndexDlg* self)
     {
         pumpMessages();
     }
 
     /// <summary>Status dialog: shows the values set while it was hidden (+116), then lets it paint.</summary>
-    internal static void cfp(CStatusDlg* pDlg)
+    internal static void StatusDlgUpdate(CStatusDlg* pDlg)
     {
         if (0 != *(int*)((nint)pDlg + 116) && 0 != *(int*)((nint)pDlg + 120))
         {
@@ -288,7 +288,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>Finds a free (zeroed) slot of the lock list, growing it by its step when all are used.</summary>
-    internal static int bye(CLckList* self, int* rInx)
+    internal static int LckListFindFreeSlot(CLckList* self, int* rInx)
     {
         int n = *(int*)((nint)self + 4);
         int* block = (int*)(nint)(*(int*)self);
@@ -315,11 +315,11 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>The search dialog's file list: every path the dialog returned goes into the list.</summary>
-    internal static void bzl(CSearchDialog* self, CStringList* pList)
+    internal static void SearchDlgGetFileList(CSearchDialog* self, CStringList* pList)
     {
         __POSITION* pos = (__POSITION*)(nint)(*(int*)((nint)CFileDialogGetOFN((CFileDialog*)self) + 28));
         int s = 0;
-        while (null != pos && 0 != bzt(self, &pos, (ATL.az*)&s))
+        while (null != pos && 0 != SearchDlgNextPathName(self, &pos, (ATL.az*)&s))
         {
             CStringListAddTail(pList, (ATL.az*)&s);
             s = 0;
@@ -329,7 +329,7 @@ internal static unsafe partial class Module1
     /// <summary>GetNextPathName: the OPENFILENAME buffer holds one full path, or a folder and then
     /// names, each 0-ended, with an empty one at the end. Gives the next full path and moves on
     /// (pos becomes null after the last one).</summary>
-    internal static int bzt(CSearchDialog* self, __POSITION** pos, ATL.az* CStr)
+    internal static int SearchDlgNextPathName(CSearchDialog* self, __POSITION** pos, ATL.az* CStr)
     {
         sbyte* buf = (sbyte*)(nint)(*(int*)((nint)CFileDialogGetOFN((CFileDialog*)self) + 28));
         sbyte* p = (sbyte*)(nint)(*(int*)pos);

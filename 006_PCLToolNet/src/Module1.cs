@@ -41,11 +41,11 @@ internal partial class Module1 {
         return p;
     }
 
-    internal static unsafe CRuntimeClass* bwp() {
+    internal static unsafe CRuntimeClass* ChildFrameGetBaseClass() {
         return CMDIChildWndGetThisClass();
     }
 
-    internal static unsafe void bwu(CMDIChildWnd* self) {
+    internal static unsafe void ChildFrameDestruct(CMDIChildWnd* self) {
         CFrameWndDestruct((CFrameWnd*)self);
     }
 
@@ -53,7 +53,7 @@ internal partial class Module1 {
     /// ORs fixed style bits into the creation structure before the base frame creates the window.
     /// Removing this changes how every child frame is created.
     /// </summary>
-    internal static unsafe int bww(CChildFrame* self, tagCREATESTRUCTA* cs) {
+    internal static unsafe int ChildFramePreCreateWindow(CChildFrame* self, tagCREATESTRUCTA* cs) {
         *(int*)((nint)cs + 32) = *(int*)((nint)cs + 32) | 285212672;
         return (CMDIChildWndPreCreateWindow((CMDIChildWnd*)self, cs) != 0) ? 1 : 0;
     }
@@ -78,7 +78,7 @@ internal partial class Module1 {
     /// Sets up the highlight array with a used count of zero and room for nAlloc elements of 44
     /// bytes each. A zero or negative nAlloc gives no buffer at all.
     /// </summary>
-    internal static unsafe CHiLite* bxc(CHiLite* self, int nAlloc) {
+    internal static unsafe CHiLite* HiLiteConstruct(CHiLite* self, int nAlloc) {
         int count;
         CHiLiteElem* elems;
 
@@ -114,7 +114,7 @@ internal partial class Module1 {
     /// Frees the element buffer and zeroes the capacity and used count, so later calls see an empty
     /// array rather than a dangling one.
     /// </summary>
-    internal static unsafe void bxd(CHiLite* self) {
+    internal static unsafe void HiLiteFree(CHiLite* self) {
         uint elems;
 
         elems = (uint)*(int*)((nint)self + 8);
@@ -129,32 +129,32 @@ internal partial class Module1 {
     /// <summary>
     /// Only the used count is reset, so the buffer is kept for reuse.
     /// </summary>
-    internal static unsafe void bxe(CHiLite* self) {
+    internal static unsafe void HiLiteReset(CHiLite* self) {
         *(int*)((nint)self + 4) = 0;
     }
 
-    internal static unsafe CRuntimeClass* bxh() {
+    internal static unsafe CRuntimeClass* HitListScrollGetBaseClass() {
         return CDialogGetThisClass();
     }
 
-    internal static unsafe void bxm(CHitListScroll* self, CDataExchange* pDX) {
+    internal static unsafe void HitListScrollDoDataExchange(CHitListScroll* self, CDataExchange* pDX) {
         DDX_Control(pDX, 141, (CWnd*)((nint)self + 116));
     }
 
-    internal static unsafe void bxo(CHitListScroll* self, sbyte* pszLine) {
+    internal static unsafe void HitListScrollAddLine(CHitListScroll* self, sbyte* pszLine) {
         SendMessageA(*(int*)((nint)self + 148), 384u, 0u, (int)pszLine);
     }
 
-    internal static unsafe int bxp(CHitListScroll* self) {
+    internal static unsafe int HitListScrollGetCount(CHitListScroll* self) {
         return SendMessageA(*(int*)((nint)self + 148), 395u, 0u, 0);
     }
 
-    internal static unsafe void bxq(CHitListScroll* self, int inx) {
+    internal static unsafe void HitListScrollSetSel(CHitListScroll* self, int inx) {
         SendMessageA(*(int*)((nint)self + 148), 390u, (uint)inx, 0);
         CWndUpdateData((CWnd*)self, 0);
     }
 
-    internal static unsafe void bxs(CHitListScroll* self) {
+    internal static unsafe void HitListScrollOnSelChange(CHitListScroll* self) {
         int selection;
 
         // The notify target is optional. With none set, selection changes are not reported.
@@ -168,11 +168,11 @@ internal partial class Module1 {
         return CDialogCreate(self, (sbyte*)(ushort)nIDTemplate, pParentWnd);
     }
 
-    internal static unsafe void bxv(CWnd* self) {
+    internal static unsafe void WndDisable(CWnd* self) {
         EnableWindow(*(int*)((nint)self + 32), 0);
     }
 
-    internal static unsafe void bxw(CWnd* self) {
+    internal static unsafe void WndEnable(CWnd* self) {
         EnableWindow(*(int*)((nint)self + 32), 1);
     }
 
@@ -181,7 +181,7 @@ internal partial class Module1 {
     /// negative sizes are raised to 1, so the list always has storage. The growth step is clamped
     /// the same way.
     /// </summary>
-    internal static unsafe CLckList* bxx(CLckList* self, int nInitial, int nIncrement) {
+    internal static unsafe CLckList* LckListConstruct(CLckList* self, int nInitial, int nIncrement) {
         void* entry;
         int initial;
         uint remaining;
@@ -227,7 +227,7 @@ internal partial class Module1 {
         return self;
     }
 
-    internal static unsafe void bxy(CLckList* self) {
+    internal static unsafe void LckListDestruct(CLckList* self) {
         uint block;
 
         block = (uint)*(int*)self;
@@ -237,17 +237,17 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe int byf(CLckList* self, int* rInx) {
+    internal static unsafe int LckListGetFreeSlot(CLckList* self, int* rInx) {
         *rInx = -1;
-        return bye(self, rInx);
+        return LckListFindFreeSlot(self, rInx);
     }
 
-    internal static unsafe CStrLckList* byg(CStrLckList* self, int nInitial, int nIncrement) {
-        bxx((CLckList*)self, nInitial, nIncrement);
+    internal static unsafe CStrLckList* StrLckListConstruct(CStrLckList* self, int nInitial, int nIncrement) {
+        LckListConstruct((CLckList*)self, nInitial, nIncrement);
         return self;
     }
 
-    internal static unsafe void byh(CStrLckList* self) {
+    internal static unsafe void StrLckListDestruct(CStrLckList* self) {
         uint block;
 
         block = (uint)*(int*)self;
@@ -257,28 +257,28 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe CRuntimeClass* byk() {
+    internal static unsafe CRuntimeClass* MyPrintDialogGetBaseClass() {
         return CPrintDialogGetThisClass();
     }
 
-    internal static unsafe int byq(CMyPrintDialog* self) {
+    internal static unsafe int MyPrintDialogOnInitDialog(CMyPrintDialog* self) {
         CWndSetDlgItemText((CWnd*)self, 1199, CStringGetText((ATL.ay*)((nint)self + 188)));
         return CDialogOnInitDialog((CDialog*)self);
     }
 
-    internal static unsafe CRuntimeClass* byu() {
+    internal static unsafe CRuntimeClass* SearchDlgGetBaseClass() {
         return CFileDialogGetThisClass();
     }
 
-    internal static unsafe AFX_MSGMAP* byw(CSearchDialog* self) {
-        return byx();
+    internal static unsafe AFX_MSGMAP* SearchDlgGetMessageMap(CSearchDialog* self) {
+        return SearchDlgGetThisMessageMap();
     }
 
     /// <summary>
     /// The field exchange runs only once the flag at offset 10516 is set. Until then, control
     /// values are neither read nor written.
     /// </summary>
-    internal static unsafe void bzk(CSearchDialog* self, CDataExchange* pDX) {
+    internal static unsafe void SearchDlgDoDataExchange(CSearchDialog* self, CDataExchange* pDX) {
         if (0 != *(int*)((nint)self + 10516)) {
             DDX_Check(pDX, 1210, (int*)((nint)self + 10524));
             DDX_Check(pDX, 1212, (int*)((nint)self + 10532));
@@ -290,50 +290,50 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe int bzm(CSearchDialog* self) {
+    internal static unsafe int SearchDlgOnFileNameOK(CSearchDialog* self) {
         CWndUpdateData((CWnd*)self, 1);
         // The string list is filled only when the flag at offset 10568 is clear.
         if (0 == *(int*)((nint)self + 10568)) {
-            bzl(self, (CStringList*)((nint)self + 480));
+            SearchDlgGetFileList(self, (CStringList*)((nint)self + 480));
         }
         return 0;
     }
 
-    internal static unsafe void bzq(CSearchDialog* self) {
+    internal static unsafe void SearchDlgOnHelp(CSearchDialog* self) {
         ptcinstShowHelp(null, 1023);
     }
 
-    internal static unsafe int bzr(CSearchDialog* self) {
+    internal static unsafe int SearchDlgOnInitDialog(CSearchDialog* self) {
         CDialogOnInitDialog((CDialog*)self);
-        bzx(self);
+        SearchDlgEnableControls(self);
         return 1;
     }
 
-    internal static unsafe int bzs(CSearchDialog* self, __POSITION** pos, ATL.az* CStr) {
+    internal static unsafe int SearchDlgFirstPathName(CSearchDialog* self, __POSITION** pos, ATL.az* CStr) {
         *(int*)pos = *(int*)((nint)CFileDialogGetOFN((CFileDialog*)self) + 28);
-        return bzt(self, pos, CStr);
+        return SearchDlgNextPathName(self, pos, CStr);
     }
 
     internal static unsafe void bzu(CSearchDialog* self) {
         CWndUpdateData((CWnd*)self, 1);
-        bzx(self);
+        SearchDlgEnableControls(self);
     }
 
     internal static unsafe void bzv(CSearchDialog* self) {
         CWndUpdateData((CWnd*)self, 1);
-        bzx(self);
+        SearchDlgEnableControls(self);
     }
 
     internal static unsafe void bzw(CSearchDialog* self) {
         CWndUpdateData((CWnd*)self, 1);
-        bzx(self);
+        SearchDlgEnableControls(self);
     }
 
     /// <summary>
     /// Enables the controls in a chain. The second field needs text in the first, and the third
     /// needs text in both the first and second, so emptying the first disables both dependents.
     /// </summary>
-    internal static unsafe void bzx(CSearchDialog* self) {
+    internal static unsafe void SearchDlgEnableControls(CSearchDialog* self) {
         int enable;
         int hasText;
         ATL.ay* findText;
@@ -354,7 +354,7 @@ internal partial class Module1 {
     /// Resets the hit list. The buffer at offset 12 is always freed. The one at offset 4 is freed
     /// only when the flag at offset 16 marks it as owned, so a borrowed buffer is just dropped.
     /// </summary>
-    internal static unsafe void bzy(CHitList* self) {
+    internal static unsafe void HitListReset(CHitList* self) {
         uint ptr;
 
         *(int*)self = 0;
@@ -376,7 +376,7 @@ internal partial class Module1 {
     /// Indexes each file that lacks valid indexes, or every file when bRegenAll is set. It stops at
     /// the first failure and returns 0. With nothing to index, it returns 1.
     /// </summary>
-    internal static unsafe int cag(CSearchFileSet* self, int bNeedTnx, int bNeedHix, int bRegenAll) {
+    internal static unsafe int SearchFileSetIndex(CSearchFileSet* self, int bNeedTnx, int bNeedHix, int bRegenAll) {
         uint index;
         int needTnx;
         int needHix;
@@ -385,10 +385,10 @@ internal partial class Module1 {
         index = 0u;
         result = 1;
         while (index < (uint)*(int*)self) {
-            needTnx = (0 != bNeedTnx && (0 != bRegenAll || 0 == ptcinstVfyTnx(caf(self, index)))) ? 1 : 0;
-            needHix = (0 != bNeedHix && (0 != bRegenAll || 0 == ptcinstVfyHix(caf(self, index)))) ? 1 : 0;
+            needTnx = (0 != bNeedTnx && (0 != bRegenAll || 0 == ptcinstVfyTnx(SearchFileSetFileName(self, index)))) ? 1 : 0;
+            needHix = (0 != bNeedHix && (0 != bRegenAll || 0 == ptcinstVfyHix(SearchFileSetFileName(self, index)))) ? 1 : 0;
             if (0 != needTnx || 0 != needHix) {
-                result = ptcinstIndex(caf(self, index), needTnx, needHix);
+                result = ptcinstIndex(SearchFileSetFileName(self, index), needTnx, needHix);
             }
             index++;
             if (0 == result) {
@@ -402,11 +402,11 @@ internal partial class Module1 {
     /// Binds the instance and rewinds both cursors before the first search. It returns 1 only if
     /// that search found at least one match.
     /// </summary>
-    internal static unsafe int cai(CSearchFileSet* self, ptcInstR* pInst) {
+    internal static unsafe int SearchFileSetBegin(CSearchFileSet* self, ptcInstR* pInst) {
         *(int*)((nint)self + 80) = (int)(nint)pInst;
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 8) = 0;
-        caj(self, CSearchFileSet.eSrchOp.eBeg, 0);
+        SearchFileSetMove(self, CSearchFileSet.eSrchOp.eBeg, 0);
         if (0u != *(int*)((nint)self + 28)) {
             return 1;
         }
@@ -419,7 +419,7 @@ internal partial class Module1 {
     /// Tells whether the given move is still possible from the current position. eRandom is always
     /// allowed, and an unknown op is never allowed.
     /// </summary>
-    internal static unsafe int cak(CSearchFileSet* self, CSearchFileSet.eSrchOp op) {
+    internal static unsafe int SearchFileSetCanMove(CSearchFileSet* self, CSearchFileSet.eSrchOp op) {
         int result;
 
         switch (op) {
@@ -501,17 +501,17 @@ internal partial class Module1 {
         return count;
     }
 
-    internal static unsafe CRuntimeClass* caq() {
+    internal static unsafe CRuntimeClass* IndexDlgGetBaseClass() {
         return CDialogGetThisClass();
     }
 
-    internal static unsafe void cav(CIndexDlg* self, CDataExchange* pDX) {
+    internal static unsafe void IndexDlgDoDataExchange(CIndexDlg* self, CDataExchange* pDX) {
         DDX_Text(pDX, 1220, (ATL.az*)((nint)self + 120));
         DDX_Control(pDX, 1219, (CWnd*)((nint)self + 124));
     }
 
-    internal static unsafe AFX_MSGMAP* caw(CIndexDlg* self) {
-        return cax();
+    internal static unsafe AFX_MSGMAP* IndexDlgGetMessageMap(CIndexDlg* self) {
+        return IndexDlgGetThisMessageMap();
     }
 
     /// <summary>
@@ -542,10 +542,10 @@ internal partial class Module1 {
     /// clears the flag, so each request is seen only once. The code is written only when rpId is
     /// non-null.
     /// </summary>
-    internal static unsafe int cbe(CIndexDlg* self, uint* rpId) {
+    internal static unsafe int IndexDlgTakeRequest(CIndexDlg* self, uint* rpId) {
         int pending;
 
-        cbd(self);
+        IndexDlgPumpMessages(self);
         pending = *(int*)((nint)self + 208);
         if (0 != pending) {
             if (0 != (nint)rpId) {
@@ -556,13 +556,13 @@ internal partial class Module1 {
         return pending;
     }
 
-    internal static unsafe void cbf(CIndexDlg* self, uint pct) {
+    internal static unsafe void IndexDlgSetProgress(CIndexDlg* self, uint pct) {
         SendMessageA(*(int*)((nint)self + 156), 1026u, pct, 0);
         CWndUpdateData((CWnd*)self, 0);
-        cbd(self);
+        IndexDlgPumpMessages(self);
     }
 
-    internal static unsafe int cbg(CIndexDlg* self) {
+    internal static unsafe int IndexDlgOnInitDialog(CIndexDlg* self) {
         CDialogOnInitDialog((CDialog*)self);
         // 6553600 is 100 shifted left by 16 bits: high word 100, low word 0. This gives a 0..100
         // range, matching the percent values passed in later.
@@ -570,15 +570,15 @@ internal partial class Module1 {
         return 1;
     }
 
-    internal static unsafe CRuntimeClass* cbi() {
+    internal static unsafe CRuntimeClass* MainFrameGetBaseClass() {
         return CMDIFrameWndGetThisClass();
     }
 
-    internal static unsafe AFX_MSGMAP* cbk(CMainFrame* self) {
-        return cbl();
+    internal static unsafe AFX_MSGMAP* MainFrameGetMessageMap(CMainFrame* self) {
+        return MainFrameGetThisMessageMap();
     }
 
-    internal static unsafe void cbo(CMDIFrameWnd* self) {
+    internal static unsafe void MainFrameDestruct(CMDIFrameWnd* self) {
         CFrameWndDestruct((CFrameWnd*)self);
     }
 
@@ -586,18 +586,18 @@ internal partial class Module1 {
     /// The toolbar is updated only when the mask actually changes, and the new mask is cached to
     /// skip repeat calls.
     /// </summary>
-    internal static unsafe void cbr(CMainFrame* self, uint dwStateMask) {
+    internal static unsafe void MainFrameSetStateMask(CMainFrame* self, uint dwStateMask) {
         if ((int)dwStateMask != *(int*)((nint)self + 596)) {
-            cbr(self, (CToolBar*)((nint)self + 392), dwStateMask);
+            MainFrameUpdateToolBar(self, (CToolBar*)((nint)self + 392), dwStateMask);
             *(int*)((nint)self + 596) = (int)dwStateMask;
         }
     }
 
-    internal static unsafe int cbv(CMainFrame* self, tagCREATESTRUCTA* cs) {
+    internal static unsafe int MainFramePreCreateWindow(CMainFrame* self, tagCREATESTRUCTA* cs) {
         return (CMDIFrameWndPreCreateWindow((CMDIFrameWnd*)self, cs) != 0) ? 1 : 0;
     }
 
-    internal static unsafe void cby(CMainFrame* self, sbyte* pszText, int iPaneInx) {
+    internal static unsafe void MainFrameSetPaneText(CMainFrame* self, sbyte* pszText, int iPaneInx) {
         CStatusBarSetPaneText((CStatusBar*)((nint)self + 236), iPaneInx, pszText, 1);
     }
 
@@ -1001,7 +1001,7 @@ internal partial class Module1 {
     /// Writes one preference per entry. Entries are 16 bytes: control ID, preference ID and an
     /// extra value. Preference 1014 is set to 1 around the batch and back to 0 afterwards.
     /// </summary>
-    internal static unsafe void ccj(CPdfPrefs* self, pclidR* pvals, int nlist) {
+    internal static unsafe void PdfPrefsSaveChecks(CPdfPrefs* self, pclidR* pvals, int nlist) {
         pclidR *entry;
         int remaining, controlId;
         int value, isChecked;
@@ -1034,11 +1034,11 @@ internal partial class Module1 {
         ptcinstSetPreference(1014, 0);
     }
 
-    internal static unsafe void ccm(CPdfPrefs* self) {
+    internal static unsafe void PdfPrefsOnOK(CPdfPrefs* self) {
         CDialogOnOK((CDialog*)self);
     }
 
-    internal static unsafe void ccn(CPdfPrefs* self, CDataExchange* pDX) {
+    internal static unsafe void PdfPrefsDoDataExchange(CPdfPrefs* self, CDataExchange* pDX) {
         uint* firstValue;
         uint* secondValue;
 
@@ -1051,15 +1051,15 @@ internal partial class Module1 {
         DDV_MinMaxUInt(pDX, *secondValue, 1u, 1000000000u);
     }
 
-    internal static unsafe AFX_MSGMAP* cco(CPdfPrefs* self) {
-        return ccp();
+    internal static unsafe AFX_MSGMAP* PdfPrefsGetMessageMap(CPdfPrefs* self) {
+        return PdfPrefsGetThisMessageMap();
     }
 
     /// <summary>
     /// Enables the block of dependent controls according to checkbox 32862. The two numeric fields
     /// follow their own checkboxes instead.
     /// </summary>
-    internal static unsafe void ccq(CPdfPrefs* self) {
+    internal static unsafe void PdfPrefsEnableControls(CPdfPrefs* self) {
         int enabled;
         CWnd* wnd = (CWnd*)self;
 
@@ -1082,31 +1082,31 @@ internal partial class Module1 {
     }
 
     internal static unsafe void ccs(CPdfPrefs* self) {
-        ccq(self);
+        PdfPrefsEnableControls(self);
     }
 
     internal static unsafe void cct(CPdfPrefs* self) {
-        ccq(self);
+        PdfPrefsEnableControls(self);
     }
 
     internal static unsafe void ccu(CPdfPrefs* self) {
-        ccq(self);
+        PdfPrefsEnableControls(self);
     }
 
     internal static unsafe void ccv(CPdfPrefs* self) {
-        ccq(self);
+        PdfPrefsEnableControls(self);
     }
 
     internal static unsafe void ccw(CPdfPrefs* self) {
-        ccq(self);
+        PdfPrefsEnableControls(self);
     }
 
     internal static unsafe void ccx(CPdfPrefs* self) {
-        ccq(self);
+        PdfPrefsEnableControls(self);
     }
 
     internal static unsafe void ccy(CPdfPrefs* self) {
-        ccq(self);
+        PdfPrefsEnableControls(self);
     }
 
     /// <summary>
@@ -1137,11 +1137,11 @@ internal partial class Module1 {
         }
     }
 
-    internal static unsafe void cdf(CPdfPrefs* self) {
+    internal static unsafe void PdfPrefsOnHelp(CPdfPrefs* self) {
         ptcinstShowHelp(null, 1052);
     }
 
-    internal static unsafe CRuntimeClass* cdg() {
+    internal static unsafe CRuntimeClass* PrintCalibGetBaseClass() {
         return CDialogGetThisClass();
     }
 
@@ -1149,7 +1149,7 @@ internal partial class Module1 {
     /// The percents are limited to 0..100 and the offsets to 0..15. Out-of-range input fails
     /// validation on save.
     /// </summary>
-    internal static unsafe void cdl(CPrintCalib* self, CDataExchange* pDX) {
+    internal static unsafe void PrintCalibDoDataExchange(CPrintCalib* self, CDataExchange* pDX) {
         uint* percentA;
         uint* percentB;
         uint* percentC;
@@ -1177,7 +1177,7 @@ internal partial class Module1 {
         DDV_MinMaxUInt(pDX, *offsetC, 0u, 15u);
     }
 
-    internal static unsafe void cdn(CPrintCalib* self) {
+    internal static unsafe void PrintCalibOnHelp(CPrintCalib* self) {
         ptcinstShowHelp(null, 1011);
     }
 

@@ -336,7 +336,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>Name of file i of the set (names at +16, an array of 32-bit pointers).</summary>
-    internal static sbyte* caf(CSearchFileSet* self, uint i)
+    internal static sbyte* SearchFileSetFileName(CSearchFileSet* self, uint i)
     {
         return (sbyte*)(nint)(*(int*)((nint)(*(int*)((nint)self + 16)) + (int)i * 4));
     }
@@ -352,9 +352,9 @@ internal static unsafe partial class Module1
     /// last file, eNext/ePrev to the next/previous file, eNextMatch/ePrevMatch to the next/previous
     /// match (on into the next/previous file with matches), eRandom to match inx of the current
     /// file. +28 is the current file's match count (from the per-file counts at +20), +12 the
-    /// matches still ahead in it (as cak reads it), +8 the files visited.
+    /// matches still ahead in it (as SearchFileSetCanMove reads it), +8 the files visited.
     /// </summary>
-    internal static void caj(CSearchFileSet* self, CSearchFileSet.eSrchOp op, int inx)
+    internal static void SearchFileSetMove(CSearchFileSet* self, CSearchFileSet.eSrchOp op, int inx)
     {
         int nFiles = *(int*)self;
         int file = *(int*)((nint)self + 4);
@@ -390,14 +390,14 @@ internal static unsafe partial class Module1
         }
     }
 
-    /// <summary>Search navigation of the view: the move is made when still possible (cak) on the
-    /// view's file set (+640), then the view is redrawn.</summary>
+    /// <summary>Search navigation of the view: the move is made when still possible
+    /// (SearchFileSetCanMove) on the view's file set (+640), then the view is redrawn.</summary>
     internal static void ckt(CTestMF3SrchView* view, CSearchFileSet.eSrchOp op, int inx)
     {
         CSearchFileSet* set = (CSearchFileSet*)(nint)(*(int*)((nint)view + 640));
-        if (null != set && 0 != cak(set, op))
+        if (null != set && 0 != SearchFileSetCanMove(set, op))
         {
-            caj(set, op, inx);
+            SearchFileSetMove(set, op, inx);
             TestViewRefresh((CTestMF3View*)view);
         }
     }

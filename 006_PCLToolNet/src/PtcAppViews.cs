@@ -181,7 +181,7 @@ internal partial class Module1
         bool bxx_ctor_ok = false;
         try {
             if (pLock != null) {
-                bxx_result = bxx(pLock, 64, 32);
+                bxx_result = LckListConstruct(pLock, 64, 32);
                 bxx_ctor_ok = true;
             } else {
                 bxx_result = null;
@@ -196,7 +196,7 @@ internal partial class Module1
         bool byg_ctor_ok = false;
         try {
             if (pLock2 != null) {
-                byg_result = byg(pLock2, 64, 32);
+                byg_result = StrLckListConstruct(pLock2, 64, 32);
                 byg_ctor_ok = true;
             } else {
                 byg_result = null;
@@ -577,14 +577,14 @@ internal partial class Module1
             if (0 != (nint)pA->pNativeReg)
             {
                 pLock = (CLckList*) pA->pNativeReg;
-                bxy(pLock);
+                LckListDestruct(pLock);
                 delete(pLock);
                 pA->pNativeReg = null;
             }
             if (0 != (nint)pA->pCCC)
             {
                 pLock2 = (CStrLckList*) pA->pCCC;
-                byh(pLock2);
+                StrLckListDestruct(pLock2);
                 delete(pLock2);
                 pA->pCCC = null;
             }
@@ -1000,12 +1000,12 @@ internal partial class Module1
         pclSetPreference(1059, (short) bJIT);
     }
 
-    internal static unsafe  CRuntimeClass* ceo()
+    internal static unsafe  CRuntimeClass* SetPageGetBaseClass()
     {
         return CDialogGetThisClass();
     }
 
-    internal static unsafe  void cet(CSetPage* pPage, CDataExchange*pDX)
+    internal static unsafe  void SetPageDoDataExchange(CSetPage* pPage, CDataExchange*pDX)
     {
         DDX_Text(pDX, 1007, (ATL.az*)((nint)pPage + 124));
         var p=(CSetPage*)((nint)pPage+128);
@@ -1014,17 +1014,17 @@ internal partial class Module1
         DDV_MinMaxUInt(pDX, *(uint*) p, 1, *(uint*) ((nint) pPage + 120));
     }
 
-    internal static unsafe  void cev(CSetPage* _)
+    internal static unsafe  void SetPageOnHelp(CSetPage* _)
     {
         ptcinstShowHelp(null, 1053);
     }
 
-    internal static unsafe  CRuntimeClass* cew()
+    internal static unsafe  CRuntimeClass* SetZoomPctGetBaseClass()
     {
         return CDialogGetThisClass();
     }
 
-    internal static unsafe  void cfb(CSetZoomPct* pDlg, CDataExchange*pDX)
+    internal static unsafe  void SetZoomPctDoDataExchange(CSetZoomPct* pDlg, CDataExchange*pDX)
     {
         CSetZoomPct* p=(CSetZoomPct *)((nint)pDlg+116);
 
@@ -1033,17 +1033,17 @@ internal partial class Module1
         DDV_MinMaxUInt(pDX, *(uint*) p, 10, 800);
     }
 
-    internal static unsafe  void cfd(CSetZoomPct* _)
+    internal static unsafe  void SetZoomPctOnHelp(CSetZoomPct* _)
     {
         ptcinstShowHelp(null, 1025);
     }
 
-    internal static unsafe  CRuntimeClass* cfe()
+    internal static unsafe  CRuntimeClass* StatusDlgGetBaseClass()
     {
         return CDialogGetThisClass();
     }
 
-    internal static unsafe  void cfj(CStatusDlg* pDlg, CDataExchange* pDX)
+    internal static unsafe  void StatusDlgDoDataExchange(CStatusDlg* pDlg, CDataExchange* pDX)
     {
         DDX_Text(pDX, 1015, (uint*) ((nint)pDlg + 140));
         DDX_Text(pDX, 1013, (uint*) ((nint)pDlg + 144));
@@ -1053,16 +1053,16 @@ internal partial class Module1
         DDX_Control(pDX, 1017, (CWnd*)((nint)pDlg + 240));
     }
 
-        internal static unsafe AFX_MSGMAP*cfk(CStatusDlg* pDlg)
+        internal static unsafe AFX_MSGMAP*StatusDlgGetMessageMap(CStatusDlg* pDlg)
         {
-            return cfl();
+            return StatusDlgGetThisMessageMap();
         }
 
         internal static unsafe  void cfs(CStatusDlg*pDlg, uint iPage)
         {
             *(int*)((nint)pDlg + 140) = (int) iPage;
             // When the flag at offset 120 is set, CWndUpdateData is called and the flag at 116 is cleared.
-            // Otherwise 116 is set. cfp is called in both cases.
+            // Otherwise 116 is set. StatusDlgUpdate is called in both cases.
             if (0 != (*(int*) ((nint)pDlg + 120)))
             {
                 CWndUpdateData((CWnd *) pDlg, 0);
@@ -1072,7 +1072,7 @@ internal partial class Module1
             {
                 *(int*) ((nint)pDlg + 116) = 1;
             }
-            cfp(pDlg);
+            StatusDlgUpdate(pDlg);
         }
 
         internal static unsafe  void cft(CStatusDlg*pDlg, uint iPage)
@@ -1087,7 +1087,7 @@ internal partial class Module1
             {
                 *(int*) ((nint)pDlg + 116) = 1;
             }
-            cfp(pDlg);
+            StatusDlgUpdate(pDlg);
         }
 
         internal static unsafe  void cfu(CStatusDlg*pDlg, uint iPct)
@@ -1102,7 +1102,7 @@ internal partial class Module1
             {
                 *(int*) ((nint)pDlg + 116) = 1;
             }
-            cfp(pDlg);
+            StatusDlgUpdate(pDlg);
         }
 
         internal static unsafe  void cfv(CStatusDlg*pDlg, uint iPct)
@@ -1117,7 +1117,7 @@ internal partial class Module1
             {
                 *(int*) ((nint)pDlg + 116) = 1;
             }
-            cfp(pDlg);
+            StatusDlgUpdate(pDlg);
         }
 
         internal static unsafe  void cfy()
