@@ -71,36 +71,36 @@ public unsafe class PCLToolNetTests
             Assert.Equal(1, M6.TestAppInitInstance(app));
             Assert.Equal(1, PclEngine.libInit);
             Assert.Equal(0, PclEngine.pclGetPreference(1080)); // the start-up challenge: no key made
-            P006::CTestMF3Doc* doc = (P006::CTestMF3Doc*)M6.chs();
-            Assert.Equal(1, M6.cie(doc, Str(path)));
+            P006::CTestMF3Doc* doc = (P006::CTestMF3Doc*)M6.TestDocCreateObject();
+            Assert.Equal(1, M6.TestDocOnOpenDocument(doc, Str(path)));
             void* pDoc = (void*)*(int*)((byte*)doc + 84);
             P006::CTestMF3PclView* view = (P006::CTestMF3PclView*)M6.PclViewCreateObject();
             Assert.Equal(300, *(int*)((byte*)view + 304));
             // activated, the view sets the main frame's toolbar to the PCL view's page mask
             byte* frame = Block(600);
             *(int*)((byte*)app + 28) = (int)frame;
-            M6.ckc(view, 1, (P006::CView*)view, null);
+            M6.PclViewOnActivateView(view, 1, (P006::CView*)view, null);
             *(int*)((byte*)app + 28) = 0;
             Assert.Equal(131072, *(int*)(frame + 596));
 
             byte* info = Block(16);
             int err;
-            Assert.Equal(1, M6.cka(view, pDoc, (P006::docInfoR*)info, &err, 0));
+            Assert.Equal(1, M6.PclViewGetDocPages(view, pDoc, (P006::docInfoR*)info, &err, 0));
             Assert.Equal(2, *(int*)info);
-            Assert.Equal(1, M6.cjz(view, pDoc, 1, &err));
-            Assert.Equal(0, M6.cjz(view, pDoc, 2, &err));
+            Assert.Equal(1, M6.PclViewPageInRange(view, pDoc, 1, &err));
+            Assert.Equal(0, M6.PclViewPageInRange(view, pDoc, 2, &err));
 
             byte* pg = Block(20);
             *(int*)pg = 1;
             *(int*)(pg + 16) = 1;
-            byte* pv = (byte*)M6.cjy(view, pDoc, null, (P006::viewPageR*)pg, &err);
+            byte* pv = (byte*)M6.PclViewOpenPage(view, pDoc, null, (P006::viewPageR*)pg, &err);
             Assert.True(pv != null);
             Assert.Equal(0, err);
             Assert.Equal(1, *(int*)pv);
             Assert.Equal(new[] { 2481, 3507, 1 }, new[] { *(int*)(pv + 4), *(int*)(pv + 8), *(int*)(pv + 16) });
 
             *(int*)pg = 2;
-            Assert.True(M6.cjy(view, pDoc, null, (P006::viewPageR*)pg, &err) == null);
+            Assert.True(M6.PclViewOpenPage(view, pDoc, null, (P006::viewPageR*)pg, &err) == null);
             Assert.Equal(3, err);
 
             // the page's highlights: a selected red rectangle with handles, drawn with the mix mode
@@ -120,11 +120,11 @@ public unsafe class PCLToolNetTests
 
             // with JIT on the pages are counted later, and the first page is in range at once
             M6.ptcinstSetPreference(1059, 1);
-            doc = (P006::CTestMF3Doc*)M6.chs();
-            Assert.Equal(1, M6.cie(doc, Str(path)));
-            Assert.Equal(1, M6.cjz(view, (void*)*(int*)((byte*)doc + 84), 0, &err));
+            doc = (P006::CTestMF3Doc*)M6.TestDocCreateObject();
+            Assert.Equal(1, M6.TestDocOnOpenDocument(doc, Str(path)));
+            Assert.Equal(1, M6.PclViewPageInRange(view, (void*)*(int*)((byte*)doc + 84), 0, &err));
             M6.ptcinstSetPreference(1059, 0);
-            Assert.Equal(0, M6.cgi(app));
+            Assert.Equal(0, M6.TestAppExitInstance(app));
             Assert.Equal(0, *(int*)((byte*)app + 168));
             Assert.Equal(0, PclEngine.libInit);
         }
@@ -144,19 +144,19 @@ public unsafe class PCLToolNetTests
         {
             P006::CTestMF3App* app = M6.getApp();
             Assert.Equal(1, M6.TestAppInitInstance(app));
-            P006::CTestMF3ImgDoc* doc = (P006::CTestMF3ImgDoc*)M6.cij();
+            P006::CTestMF3ImgDoc* doc = (P006::CTestMF3ImgDoc*)M6.ImgDocCreateObject();
             Assert.Equal(1, M6.ImgDocOnOpenDocument(doc, Str(path)));
             void* d = (void*)*(int*)((byte*)doc + 84);
             P006::CTestMF3ImgView* view = (P006::CTestMF3ImgView*)M6.ImgViewCreateObject();
             byte* info = Block(16);
             int err;
-            Assert.Equal(1, M6.cji(view, d, (P006::docInfoR*)info, &err, 0));
+            Assert.Equal(1, M6.ImgViewGetDocPages(view, d, (P006::docInfoR*)info, &err, 0));
             Assert.Equal(new[] { 2, 1 }, new[] { *(int*)info, *(int*)(info + 4) });
-            Assert.Equal(1, M6.cjh(view, d, 1, &err));
-            Assert.Equal(0, M6.cjh(view, d, 2, &err));
+            Assert.Equal(1, M6.ImgViewPageInRange(view, d, 1, &err));
+            Assert.Equal(0, M6.ImgViewPageInRange(view, d, 2, &err));
             byte* pg = Block(20);
             *(int*)(pg + 16) = 3;
-            byte* pv = (byte*)M6.cjg(view, d, null, (P006::viewPageR*)pg, &err);
+            byte* pv = (byte*)M6.ImgViewOpenPage(view, d, null, (P006::viewPageR*)pg, &err);
             Assert.Equal(0, err);
             Assert.True(pv != null);
             Assert.Equal(new[] { 20, 30, 3 }, new[] { *(int*)(pv + 4), *(int*)(pv + 8), *(int*)(pv + 16) });
@@ -171,13 +171,13 @@ public unsafe class PCLToolNetTests
             // the second page, unturned, in the same view
             *(int*)pg = 1;
             *(int*)(pg + 16) = 0;
-            Assert.True(pv == M6.cjg(view, d, pv, (P006::viewPageR*)pg, &err));
+            Assert.True(pv == M6.ImgViewOpenPage(view, d, pv, (P006::viewPageR*)pg, &err));
             Assert.Equal(new[] { 16, 8, 0 }, new[] { *(int*)(pv + 4), *(int*)(pv + 8), *(int*)(pv + 16) });
             *(int*)pg = 2;
-            Assert.True(M6.cjg(view, d, null, (P006::viewPageR*)pg, &err) == null);
+            Assert.True(M6.ImgViewOpenPage(view, d, null, (P006::viewPageR*)pg, &err) == null);
             Assert.Equal(3, err);
             M6.ptcCloseView((uint)pv);
-            M6.cgi(app);
+            M6.TestAppExitInstance(app);
         }
         finally { File.Delete(path); }
     }

@@ -14,19 +14,20 @@ internal static unsafe partial class Module1
     [DllImport("user32.dll"), SuppressUnmanagedCodeSecurity]
     internal static extern int DispatchMessageA(tagMSG* lpMsg);
 
-    /// <summary>theApp (made on first use; its destructor is registered by cfy).</summary>
+    /// <summary>theApp (made on first use; its destructor is registered by theAppRegisterExit).</summary>
     internal static CTestMF3App* getApp()
     {
         if (null == theApp)
         {
             theApp = (CTestMF3App*)@new((uint)sizeof(CTestMF3App));
-            cfy();
+            theAppRegisterExit();
         }
         return theApp;
     }
 
-    /// <summary>The destructor of theApp that cfy registers (CWinApp::~CWinApp: the block goes).</summary>
-    internal static void cfz()
+    /// <summary>The destructor of theApp that theAppRegisterExit registers (CWinApp::~CWinApp: the block
+    /// goes).</summary>
+    internal static void theAppDestruct()
     {
         if (null != theApp)
         {
@@ -36,7 +37,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>CTestMF3App::InitInstance: starts the PCL library through ptcBeginApp and keeps the
-    /// instance at +168 (ExitInstance, cgi, disposes it). 0 when the library does not start.</summary>
+    /// instance at +168 (TestAppExitInstance disposes it). 0 when the library does not start.</summary>
     internal static int TestAppInitInstance(CTestMF3App* pApp)
     {
         int err;
@@ -83,26 +84,27 @@ internal static unsafe partial class Module1
     internal static AFX_MSGMAP* MainFrameGetThisMessageMap() { return messageMap(ref mmMainFrame); }
     internal static AFX_MSGMAP* PdfPrefsGetThisMessageMap() { return messageMap(ref mmPdfPrefs); }
     internal static AFX_MSGMAP* StatusDlgGetThisMessageMap() { return messageMap(ref mmStatusDlg); }
-    internal static AFX_MSGMAP* cgb() { return messageMap(ref mmApp); }
-    internal static AFX_MSGMAP* cjp() { return messageMap(ref mmPclView); }
-    internal static AFX_MSGMAP* ckj() { return messageMap(ref mmSrchView); }
-    internal static AFX_MSGMAP* clq() { return messageMap(ref mmView); }
-    internal static AFX_MSGMAP* cnw() { return messageMap(ref mmViewPrefs); }
+    internal static AFX_MSGMAP* TestAppGetThisMessageMap() { return messageMap(ref mmApp); }
+    internal static AFX_MSGMAP* PclViewGetThisMessageMap() { return messageMap(ref mmPclView); }
+    internal static AFX_MSGMAP* SearchViewGetThisMessageMap() { return messageMap(ref mmSrchView); }
+    internal static AFX_MSGMAP* TestViewGetThisMessageMap() { return messageMap(ref mmView); }
+    internal static AFX_MSGMAP* ViewPrefsGetThisMessageMap() { return messageMap(ref mmViewPrefs); }
 
     private static int rcTestView;
 
     /// <summary>CTestMF3View::GetThisClass (the base of the Img, Pcl and Srch views).</summary>
-    internal static CRuntimeClass* cln() { return runtimeClass(ref rcTestView, "CTestMF3View", 664); }
+    internal static CRuntimeClass* TestViewGetThisClass() { return runtimeClass(ref rcTestView, "CTestMF3View", 664); }
 
-    /// <summary>CTestMF3Doc constructor: the PTC document (+84) is opened later, by cic.</summary>
-    internal static CTestMF3Doc* chx(CTestMF3Doc* pDoc)
+    /// <summary>CTestMF3Doc constructor: the PTC document (+84) is opened later, by
+    /// TestDocOpenPtcDoc.</summary>
+    internal static CTestMF3Doc* TestDocConstruct(CTestMF3Doc* pDoc)
     {
         *(int*)((nint)pDoc + 72) = 0;
         *(int*)((nint)pDoc + 84) = 0;
         return pDoc;
     }
 
-    internal static CTestMF3ImgDoc* cio(CTestMF3ImgDoc* pDoc)
+    internal static CTestMF3ImgDoc* ImgDocConstruct(CTestMF3ImgDoc* pDoc)
     {
         *(int*)((nint)pDoc + 72) = 0;
         *(int*)((nint)pDoc + 84) = 0;
@@ -112,7 +114,7 @@ internal static unsafe partial class Module1
     /// <summary>Before CDocument::OnOpenDocument: the PCL file must have pages (or JIT be on); the
     /// PTC document (name, pages not yet known) is kept at +84. Until the pages are counted (from
     /// page 1 on, by ptcPageInRange) the first page is in range.</summary>
-    internal static int cic(CTestMF3Doc* pDoc, sbyte* lpszPathName)
+    internal static int TestDocOpenPtcDoc(CTestMF3Doc* pDoc, sbyte* lpszPathName)
     {
         if (0 == ptcPclFileHasPages(lpszPathName))
         {
@@ -157,7 +159,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>CTestMF3View constructor: no print view yet, 300 dpi, normal (not search) mode.</summary>
-    internal static CTestMF3View* clr(CTestMF3View* view)
+    internal static CTestMF3View* TestViewConstruct(CTestMF3View* view)
     {
         *(int*)((nint)view + 296) = 0;
         *(int*)((nint)view + 300) = 0;
@@ -170,7 +172,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>OnActivateView: the activated view sets the main frame's toolbar to its page mask.</summary>
-    internal static void clw(CTestMF3View* view, int bActivate, CView* pActivateView, CView* pDeactiveView)
+    internal static void TestViewOnActivateView(CTestMF3View* view, int bActivate, CView* pActivateView, CView* pDeactiveView)
     {
         int frame = *(int*)((nint)getApp() + 28);
         if (0 != bActivate && (CView*)view == pActivateView && 0 != frame)
@@ -197,25 +199,26 @@ internal static unsafe partial class Module1
     internal static CObject* PclViewCreateObject() { return viewCreateObject(runtimeClass(ref rcPclView, "CTestMF3PclView", 664)); }
     internal static CObject* SrchViewCreateObject() { return viewCreateObject(runtimeClass(ref rcSrchView, "CTestMF3SrchView", 664)); }
 
-    /// <summary>GetPageMask of the view's own class (cix, cjj, ckd), else the base's.</summary>
+    /// <summary>GetPageMask of the view's own class (ImgViewGetPageMask, PclViewGetPageMask,
+    /// SearchViewGetPageMask), else the base's.</summary>
     internal static uint viewGetPageMask(CTestMF3View* view)
     {
         int rc = *(int*)view;
-        if (0 != rc && rcImgView == rc) { return cix((CTestMF3ImgView*)view); }
-        if (0 != rc && rcPclView == rc) { return cjj((CTestMF3PclView*)view); }
-        if (0 != rc && rcSrchView == rc) { return ckd((CTestMF3SrchView*)view); }
+        if (0 != rc && rcImgView == rc) { return ImgViewGetPageMask((CTestMF3ImgView*)view); }
+        if (0 != rc && rcPclView == rc) { return PclViewGetPageMask((CTestMF3PclView*)view); }
+        if (0 != rc && rcSrchView == rc) { return SearchViewGetPageMask((CTestMF3SrchView*)view); }
         return TestViewGetPageMask(view);
     }
 
     /// <summary>After the page count for printing: printing starts at the first page again.</summary>
-    internal static void cly(CTestMF3View* view)
+    internal static void TestViewRestartPrint(CTestMF3View* view)
     {
         *(int*)((nint)view + 300) = 0;
         *(int*)((nint)view + 316) = 0;
     }
 
     /// <summary>OnUpdate command UI: a page command is enabled while the view has a print DC or a view.</summary>
-    internal static void cnb(CTestMF3View* view, CCmdUI* pCmdUI)
+    internal static void TestViewOnUpdatePageCmd(CTestMF3View* view, CCmdUI* pCmdUI)
     {
         CCmdUIEnable(pCmdUI, (0 != *(int*)((nint)view + 296) || 0 == *(int*)((nint)view + 636)) ? 1 : 0);
     }
@@ -273,13 +276,13 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>The app's File Open, run by cgs with the open filter at +248.</summary>
-    internal static void cgt(CTestMF3App* pApp)
+    internal static void TestAppFileOpen(CTestMF3App* pApp)
     {
         CWinAppOnFileOpen((CWinApp*)pApp);
     }
 
     /// <summary>The hit list tells the search view (its notify target) which hit was chosen.</summary>
-    internal static void clj(int target, int sel)
+    internal static void HitListScrollNotify(int target, int sel)
     {
         if (0 <= sel)
         {

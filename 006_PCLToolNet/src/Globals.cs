@@ -14,6 +14,7 @@ internal static unsafe partial class Module1
     internal static int vg, vh, vi, vk;
     internal static HDC__* vj;
     internal static HFONT__* vl;
-    /// <summary>theApp, the program's CTestMF3App block (getApp makes it; cfy registers its destructor cfz).</summary>
+    /// <summary>theApp, the program's CTestMF3App block (getApp makes it; theAppRegisterExit registers its
+    /// destructor theAppDestruct).</summary>
     internal static CTestMF3App* theApp;
 }

@@ -160,7 +160,7 @@ internal partial class Module1 {
         // The notify target is optional. With none set, selection changes are not reported.
         if (*(int*)((nint)self + 200) != 0) {
             selection = SendMessageA(*(int*)((nint)self + 148), 392u, 0u, 0);
-            clj(*(int*)((nint)self + 200), selection);
+            HitListScrollNotify(*(int*)((nint)self + 200), selection);
         }
     }
 

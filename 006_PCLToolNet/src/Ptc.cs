@@ -392,7 +392,7 @@ internal static unsafe partial class Module1
 
     /// <summary>Search navigation of the view: the move is made when still possible
     /// (SearchFileSetCanMove) on the view's file set (+640), then the view is redrawn.</summary>
-    internal static void ckt(CTestMF3SrchView* view, CSearchFileSet.eSrchOp op, int inx)
+    internal static void SearchViewMove(CTestMF3SrchView* view, CSearchFileSet.eSrchOp op, int inx)
     {
         CSearchFileSet* set = (CSearchFileSet*)(nint)(*(int*)((nint)view + 640));
         if (null != set && 0 != SearchFileSetCanMove(set, op))

@@ -1120,14 +1120,14 @@ internal partial class Module1
             StatusDlgUpdate(pDlg);
         }
 
-        internal static unsafe  void cfy()
+        internal static unsafe  void theAppRegisterExit()
         {
-            _atexit_m(&cfz);
+            _atexit_m(&theAppDestruct);
         }
 
-        internal static unsafe AFX_MSGMAP*cga(CTestMF3App* _)
+        internal static unsafe AFX_MSGMAP*TestAppGetMessageMap(CTestMF3App* _)
         {
-            return cgb();
+            return TestAppGetThisMessageMap();
         }
 
         internal static unsafe  void get_dir_from_path(sbyte* pPath)
@@ -1148,7 +1148,7 @@ internal partial class Module1
             *ptrToLastSlash = (sbyte) '\0';
         }
 
-        internal static unsafe  int cgi(CTestMF3App*pApp)
+        internal static unsafe  int TestAppExitInstance(CTestMF3App*pApp)
         {
             CWinAppExitInstance((CWinApp *) pApp);
             uint inst=*(uint*) ((nint)pApp + 168);
@@ -1160,7 +1160,7 @@ internal partial class Module1
             return 0;
         }
 
-        internal static unsafe  void cgm(CAboutDlg*pDlg, CDataExchange*pDX)
+        internal static unsafe  void AboutDlgDoDataExchange(CAboutDlg*pDlg, CDataExchange*pDX)
         {
             DDX_Text(pDX, 114, (ATL.az*)((nint)pDlg + 116));
             DDX_Text(pDX, 113, (ATL.az*)((nint)pDlg + 120));
@@ -1171,7 +1171,7 @@ internal partial class Module1
         internal static unsafe  void cgs(CTestMF3App*pApp)
         {
             *(int*)((nint)pApp + 248) = *(int*)((nint)pApp + 260);
-            cgt(pApp);
+            TestAppFileOpen(pApp);
             *(int*)((nint)pApp + 248) = 0;
         }
 
@@ -1183,22 +1183,22 @@ internal partial class Module1
         {
         }
 
-        internal static unsafe  void chg(CTestMF3App*pApp)
+        internal static unsafe  void TestAppOnViewPrefs(CTestMF3App*pApp)
         {
             ptcinstViewPrefs(*(int*)((nint)pApp + 168));
         }
 
-        internal static unsafe  void chi(CTestMF3App*pApp)
+        internal static unsafe  void TestAppOnPdfPrefs(CTestMF3App*pApp)
         {
             ptcinstPdfPrefs(*(int*)((nint)pApp + 168));
         }
 
-        internal static unsafe  void chm(CTestMF3App*pApp)
+        internal static unsafe  void TestAppOnCloseAll(CTestMF3App*pApp)
         {
             CWinAppCloseAllDocuments((CWinApp *) pApp, 0);
         }
 
-        internal static unsafe  void cho(CTestMF3App*pApp)
+        internal static unsafe  void TestAppOnHelp(CTestMF3App*pApp)
         {
             uint whichInstance=*(uint*)((nint)pApp + 168);
             if (0 != whichInstance)
@@ -1207,14 +1207,14 @@ internal partial class Module1
             }
         }
 
-        internal static unsafe CObject*chs()
+        internal static unsafe CObject*TestDocCreateObject()
         {
             CTestMF3Doc* rv=(CTestMF3Doc*) @new(0x5cu);
             CTestMF3Doc* doc;
             bool constructed = false;
             try
             {
-                doc = (0!=(nint)rv) ? chx(rv) : null;
+                doc = (0!=(nint)rv) ? TestDocConstruct(rv) : null;
                 constructed = true;
             }
             finally
@@ -1227,48 +1227,48 @@ internal partial class Module1
             return (CObject*) doc;
         }
 
-        internal static unsafe CRuntimeClass*cht()
+        internal static unsafe CRuntimeClass*TestDocGetBaseClass()
         {
             return CDocumentGetThisClass();
         }
 
-        internal static unsafe  void chz(streamDocR*doc)
+        internal static unsafe  void streamDocDestruct(streamDocR*doc)
         {
             CStringDestruct((ATL.az*) doc);
         }
 
-        internal static unsafe  int cib(CTestMF3Doc*pDoc)
+        internal static unsafe  int TestDocOnNewDocument(CTestMF3Doc*pDoc)
         {
             return (0 != CDocumentOnNewDocument((CDocument *) pDoc)) ? 1 : 0;
         }
 
-        internal static unsafe  int cie(CTestMF3Doc*doc, sbyte*lpszPathName)
+        internal static unsafe  int TestDocOnOpenDocument(CTestMF3Doc*doc, sbyte*lpszPathName)
         {
-            return (0 != cic(doc, lpszPathName)) ? CDocumentOnOpenDocument((CDocument *) doc, lpszPathName) : 0;
+            return (0 != TestDocOpenPtcDoc(doc, lpszPathName)) ? CDocumentOnOpenDocument((CDocument *) doc, lpszPathName) : 0;
         }
 
-        internal static unsafe  void cig(CTestMF3Doc*aDoc, CArchive* ar)
+        internal static unsafe  void TestDocSerialize(CTestMF3Doc*aDoc, CArchive* ar)
         {
         }
 
-        internal static unsafe  int cih(CDocument*doc)
+        internal static unsafe  int DocIsModified(CDocument*doc)
         {
             return *(int*)((nint)doc + 72);
         }
 
-        internal static unsafe  void cii(CDocument*doc, int bModified)
+        internal static unsafe  void DocSetModifiedFlag(CDocument*doc, int bModified)
         {
             *(int*)((nint)doc + 72) = bModified;
         }
 
-            internal static unsafe CObject*cij()
+            internal static unsafe CObject*ImgDocCreateObject()
             {
                 CTestMF3ImgDoc* rv=(CTestMF3ImgDoc*) @new(0x5cu);
                 CTestMF3ImgDoc* doc;
                 bool constructed = false;
                 try
                 {
-                    doc = (0 != (nint)rv) ? cio(rv) : null;
+                    doc = (0 != (nint)rv) ? ImgDocConstruct(rv) : null;
                     constructed = true;
                 }
                 finally
@@ -1281,25 +1281,25 @@ internal partial class Module1
                 return (CObject*) doc;
             }
 
-            internal static unsafe CRuntimeClass*cik()
+            internal static unsafe CRuntimeClass*ImgDocGetBaseClass()
             {
                 return CDocumentGetThisClass();
             }
 
-            internal static unsafe  int cir(CTestMF3ImgDoc* pDoc)
+            internal static unsafe  int ImgDocOnNewDocument(CTestMF3ImgDoc* pDoc)
             {
                 return (0 != CDocumentOnNewDocument((CDocument *) pDoc)) ? 1 : 0;
             }
 
-            internal static unsafe  void cis(CTestMF3ImgDoc* aDoc, CArchive* ar)
+            internal static unsafe  void ImgDocSerialize(CTestMF3ImgDoc* aDoc, CArchive* ar)
             {
             }
 
-            internal static unsafe  void ciu(CTestMF3View*_, CView* pSender, int lHint, CObject*pHint)
+            internal static unsafe  void TestViewOnUpdate(CTestMF3View*_, CView* pSender, int lHint, CObject*pHint)
             {
             }
 
-            internal static unsafe  int civ(CTestMF3View*_, void* pDoc, uint nPages, int bKnowNow)
+            internal static unsafe  int TestViewSetKnownPages(CTestMF3View*_, void* pDoc, uint nPages, int bKnowNow)
             {
                 return 0;
             }
@@ -1308,22 +1308,22 @@ internal partial class Module1
         {
         }
 
-        internal static unsafe uint cix(CTestMF3ImgView* _)
+        internal static unsafe uint ImgViewGetPageMask(CTestMF3ImgView* _)
         {
             return 262144;
         }
 
-        internal static unsafe CRuntimeClass*ciz()
+        internal static unsafe CRuntimeClass*ImgViewGetBaseClass()
         {
-            return cln();
+            return TestViewGetThisClass();
         }
 
-        internal static unsafe void*cjg(CTestMF3ImgView*_, void* pDoc, void* pLastView, viewPageR* pPg, int* rErr)
+        internal static unsafe void*ImgViewOpenPage(CTestMF3ImgView*_, void* pDoc, void* pLastView, viewPageR* pPg, int* rErr)
         {
             return ptcGetImgView(pDoc, pLastView, pPg, rErr, 0);
         }
 
-        internal static unsafe  int cjh(CTestMF3ImgView*_, void* pDoc, uint iPage, int* rErr)
+        internal static unsafe  int ImgViewPageInRange(CTestMF3ImgView*_, void* pDoc, uint iPage, int* rErr)
         {
             // ptcImgPageInRange reports no error, so rErr is cleared here.
             if (0 != (nint)rErr)
@@ -1333,27 +1333,27 @@ internal partial class Module1
             return ptcImgPageInRange(pDoc, iPage);
         }
 
-            internal static unsafe  int cji(CTestMF3ImgView*_, void* pDoc, docInfoR* prDocInfo, int* rErr, int bPrint)
+            internal static unsafe  int ImgViewGetDocPages(CTestMF3ImgView*_, void* pDoc, docInfoR* prDocInfo, int* rErr, int bPrint)
             {
                 return ptcGetDocPages(pDoc, prDocInfo, rErr, 0);
             }
 
-            internal static unsafe uint cjj(CTestMF3PclView*_)
+            internal static unsafe uint PclViewGetPageMask(CTestMF3PclView*_)
             {
                 return 131072;
             }
 
-            internal static unsafe CRuntimeClass*cjl()
+            internal static unsafe CRuntimeClass*PclViewGetBaseClass()
             {
-                return cln();
+                return TestViewGetThisClass();
             }
 
-            internal static unsafe AFX_MSGMAP*cjo(CTestMF3PclView*_)
+            internal static unsafe AFX_MSGMAP*PclViewGetMessageMap(CTestMF3PclView*_)
             {
-                return cjp();
+                return PclViewGetThisMessageMap();
             }
 
-            internal static unsafe  void cjt(CTestMF3PclView*pView, CDC* pDC, CPrintInfo*pInfo)
+            internal static unsafe  void PclViewOnPrepareDC(CTestMF3PclView*pView, CDC* pDC, CPrintInfo*pInfo)
             {
                 TestViewOnPrepareDC((CTestMF3View *) pView, pDC, pInfo);
                 // When both the DC field at 12 and the view flag at 636 are set, the field at 16
@@ -1362,66 +1362,66 @@ internal partial class Module1
                     *(int*)((nint)pInfo + 16) = 0;
             }
 
-            internal static unsafe  void cjw(CTestMF3PclView*pView)
+            internal static unsafe  void PclViewSetModeOff(CTestMF3PclView*pView)
             {
                 *(int*)((nint)pView + 636) = 0;
                 TestViewRefresh((CTestMF3View *) pView);
             }
 
-            internal static unsafe  void cjx(CTestMF3PclView*pView)
+            internal static unsafe  void PclViewSetModeOn(CTestMF3PclView*pView)
             {
                 *(int*)((nint)pView + 636) = 1;
                 TestViewRefresh((CTestMF3View *) pView);
             }
 
-        internal static unsafe void*cjy(CTestMF3PclView*_, void* pDoc, void* pLastView, viewPageR* pPg, int* rErr)
+        internal static unsafe void*PclViewOpenPage(CTestMF3PclView*_, void* pDoc, void* pLastView, viewPageR* pPg, int* rErr)
         {
             return ptcGetView(pDoc, pLastView, pPg, rErr);
         }
 
-        internal static unsafe  int cjz(CTestMF3PclView*_, void* pDoc, uint iPage, int* rErr)
+        internal static unsafe  int PclViewPageInRange(CTestMF3PclView*_, void* pDoc, uint iPage, int* rErr)
         {
             return ptcPageInRange(pDoc, iPage, rErr);
         }
 
-        internal static unsafe  int cka(CTestMF3PclView*pView, void* pDoc, docInfoR* prDocInfo, int* rErr, int bPrint)
+        internal static unsafe  int PclViewGetDocPages(CTestMF3PclView*pView, void* pDoc, docInfoR* prDocInfo, int* rErr, int bPrint)
         {
             int rc=ptcGetDocPages(pDoc, prDocInfo, rErr, bPrint);
 
-            // cly runs only after a successful count for printing.
+            // TestViewRestartPrint runs only after a successful count for printing.
             if ((0!=rc) && (0 != bPrint))
             {
-                cly((CTestMF3View *) pView);
+                TestViewRestartPrint((CTestMF3View *) pView);
             }
             return rc;
         }
 
-        internal static unsafe  int ckb(CTestMF3PclView*_, void* pDoc, uint nPages, int bKnowNow)
+        internal static unsafe  int PclViewSetKnownPages(CTestMF3PclView*_, void* pDoc, uint nPages, int bKnowNow)
         {
             return ptcSetKnownPages(pDoc, nPages, bKnowNow);
         }
 
-        internal static unsafe  void ckc(CTestMF3PclView*pView, int bActivate, CView* pActivateView, CView *pDeactiveView)
+        internal static unsafe  void PclViewOnActivateView(CTestMF3PclView*pView, int bActivate, CView* pActivateView, CView *pDeactiveView)
         {
-            clw((CTestMF3View *) pView, bActivate, pActivateView, pDeactiveView);
+            TestViewOnActivateView((CTestMF3View *) pView, bActivate, pActivateView, pDeactiveView);
         }
 
-        internal static unsafe uint ckd(CTestMF3SrchView*_)
+        internal static unsafe uint SearchViewGetPageMask(CTestMF3SrchView*_)
         {
             return 524288;
         }
 
-        internal static unsafe CRuntimeClass*ckf()
+        internal static unsafe CRuntimeClass*SearchViewGetBaseClass()
         {
-            return cln();
+            return TestViewGetThisClass();
         }
 
-        internal static unsafe AFX_MSGMAP*cki(CTestMF3SrchView*_)
+        internal static unsafe AFX_MSGMAP*SearchViewGetMessageMap(CTestMF3SrchView*_)
         {
-            return ckj();
+            return SearchViewGetThisMessageMap();
         }
 
-        internal static unsafe  void cko(CTestMF3SrchView*pView, CDC* pDC, CPrintInfo*pInfo)
+        internal static unsafe  void SearchViewOnPrepareDC(CTestMF3SrchView*pView, CDC* pDC, CPrintInfo*pInfo)
         {
             TestViewOnPrepareDC((CTestMF3View *) pView, pDC, pInfo);
             if ((0 != *(int*)((nint)pDC + 12)) && (0 != *(int*)((nint)pView + 636)))

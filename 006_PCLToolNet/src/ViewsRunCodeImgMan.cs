@@ -18,24 +18,24 @@ unsafe internal partial class Module1
 
     internal static void SearchFirst(CTestMF3SrchView* view)
     {
-        // Every navigation helper calls ckt with the operation; the index argument is used only by
+        // Every navigation helper calls SearchViewMove with the operation; the index argument is used only by
         // GoTo and is 0 here.
-        ckt(view, CSearchFileSet.eSrchOp.eBeg, 0);
+        SearchViewMove(view, CSearchFileSet.eSrchOp.eBeg, 0);
     }
 
     internal static void SearchNext(CTestMF3SrchView* view)
     {
-        ckt(view, CSearchFileSet.eSrchOp.eNextMatch, 0);
+        SearchViewMove(view, CSearchFileSet.eSrchOp.eNextMatch, 0);
     }
 
     internal static void SearchPrevious(CTestMF3SrchView* view)
     {
-        ckt(view, CSearchFileSet.eSrchOp.ePrevMatch, 0);
+        SearchViewMove(view, CSearchFileSet.eSrchOp.ePrevMatch, 0);
     }
 
     internal static void SearchLast(CTestMF3SrchView* view)
     {
-        ckt(view, CSearchFileSet.eSrchOp.eEnd, 0);
+        SearchViewMove(view, CSearchFileSet.eSrchOp.eEnd, 0);
     }
 
     internal static void SearchViewClose(CTestMF3SrchView* view)
@@ -58,7 +58,7 @@ unsafe internal partial class Module1
 
     internal static void SearchGoTo(CTestMF3SrchView* view, int inx)
     {
-        ckt(view, CSearchFileSet.eSrchOp.eRandom, inx);
+        SearchViewMove(view, CSearchFileSet.eSrchOp.eRandom, inx);
     }
 
     internal static uint TestViewGetPageMask(CTestMF3View* view)
@@ -79,7 +79,7 @@ unsafe internal partial class Module1
         {
             if (memory != null)
             {
-                view = clr(memory);
+                view = TestViewConstruct(memory);
             }
             else
             {
@@ -104,7 +104,7 @@ unsafe internal partial class Module1
 
     internal static AFX_MSGMAP* TestViewGetMessageMap(CTestMF3View* view)
     {
-        return clq();
+        return TestViewGetThisMessageMap();
     }
 
     internal static int TestViewPreCreateWindow(CTestMF3View* view, tagCREATESTRUCTA* cs)
@@ -153,7 +153,7 @@ unsafe internal partial class Module1
 
     internal static void TestViewOnUpdateCommand(CTestMF3View* view, CCmdUI* pCmdUI)
     {
-        cnb(view, pCmdUI);
+        TestViewOnUpdatePageCmd(view, pCmdUI);
     }
 
     internal static void TestViewRefresh(CTestMF3View* view)
@@ -193,7 +193,7 @@ unsafe internal partial class Module1
 
     internal static AFX_MSGMAP* ViewPrefsGetMessageMap(CViewPrefs* prefs)
     {
-        return cnw();
+        return ViewPrefsGetThisMessageMap();
     }
 
     internal static void ViewPrefsOnHelp(CViewPrefs* prefs)
