@@ -70,7 +70,7 @@ internal partial class Module1 {
     internal static unsafe void bxa(CObject* self, CArchive* ar) {
     }
 
-    internal static unsafe void bxb(void* p) {
+    internal static unsafe void operatorDelete(void* p) {
         delete(p);
     }
 
@@ -614,18 +614,18 @@ internal partial class Module1 {
         HENHMETAFILE__ *meta;
         HFONT__ *oldFont;
 
-        if (0 == (nint)vj) {
+        if (0 == (nint)emfDC) {
             return 0;
         }
-        if (null != vl) {
-            oldFont = (HFONT__*)SelectObject(vj, (void*)vl);
-            vl = null;
+        if (null != emfFont) {
+            oldFont = (HFONT__*)SelectObject(emfDC, (void*)emfFont);
+            emfFont = null;
             if (null != oldFont) {
                 DeleteObject((void*)oldFont);
             }
         }
-        meta = CloseEnhMetaFile(vj);
-        vj = null;
+        meta = CloseEnhMetaFile(emfDC);
+        emfDC = null;
         if (0 == (nint)meta) {
             return 0;
         }
@@ -644,9 +644,9 @@ internal partial class Module1 {
 
         // Scales from input units to device units, multiplying before dividing to keep precision.
         // For example, 600 * 36 / 72 = 300.
-        x = vg * iXPos / vi;
-        y = vk * iYPos / vh;
-        ExtTextOutA(vj, x, y, 0u, 0, pText, (uint)lstrlenA(pText), 0);
+        x = emfXNum * iXPos / emfXDen;
+        y = emfYNum * iYPos / emfYDen;
+        ExtTextOutA(emfDC, x, y, 0u, 0, pText, (uint)lstrlenA(pText), 0);
         return 1;
     }
 
@@ -1181,16 +1181,16 @@ internal partial class Module1 {
         ptcinstShowHelp(null, 1011);
     }
 
-    internal static unsafe void* cdp(HINSTANCE__* hD, sbyte* pszFxnName) {
+    internal static unsafe void* ptcGetProcAddress(HINSTANCE__* hD, sbyte* pszFxnName) {
         return (void*)GetProcAddress(hD, pszFxnName);
     }
 
-    internal static unsafe void* cdr(void* hDib, int xoset, int yoset) {
+    internal static unsafe void* ptcDibOffset(void* hDib, int xoset, int yoset) {
         return (void*)0;
     }
 
     internal static unsafe int PtcHasHtmlHelp() {
-        return (int)aeg != 0 ? 1 : 0;
+        return (int)pfnHtmlHelp != 0 ? 1 : 0;
     }
 
     /// <summary>

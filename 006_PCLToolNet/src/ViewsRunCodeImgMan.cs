@@ -91,7 +91,7 @@ unsafe internal partial class Module1
         finally
         {
             if (!constructed)
-                ___CxxCallUnwindDelDtor((delegate* <void*, void>)(&bxb), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate* <void*, void>)(&operatorDelete), (void*)memory);
         }
 
         return (CObject*)view;
