@@ -322,9 +322,9 @@ internal static unsafe partial class Module1
     {
         __POSITION* pos = (__POSITION*)(nint)(*(int*)((nint)CFileDialogGetOFN((CFileDialog*)self) + 28));
         int s = 0;
-        while (null != pos && 0 != SearchDlgNextPathName(self, &pos, (ATL.az*)&s))
+        while (null != pos && 0 != SearchDlgNextPathName(self, &pos, (ATL.CStringT*)&s))
         {
-            CStringListAddTail(pList, (ATL.az*)&s);
+            CStringListAddTail(pList, (ATL.CStringT*)&s);
             s = 0;
         }
     }
@@ -332,7 +332,7 @@ internal static unsafe partial class Module1
     /// <summary>GetNextPathName: the OPENFILENAME buffer holds one full path, or a folder and then
     /// names, each 0-ended, with an empty one at the end. Gives the next full path and moves on
     /// (pos becomes null after the last one).</summary>
-    internal static int SearchDlgNextPathName(CSearchDialog* self, __POSITION** pos, ATL.az* CStr)
+    internal static int SearchDlgNextPathName(CSearchDialog* self, __POSITION** pos, ATL.CStringT* CStr)
     {
         sbyte* buf = (sbyte*)(nint)(*(int*)((nint)CFileDialogGetOFN((CFileDialog*)self) + 28));
         sbyte* p = (sbyte*)(nint)(*(int*)pos);

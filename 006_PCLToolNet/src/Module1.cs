@@ -262,7 +262,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe int MyPrintDialogOnInitDialog(CMyPrintDialog* self) {
-        CWndSetDlgItemText((CWnd*)self, 1199, CStringGetText((ATL.ay*)((nint)self + 188)));
+        CWndSetDlgItemText((CWnd*)self, 1199, CStringGetText((ATL.CSimpleStringT*)((nint)self + 188)));
         return CDialogOnInitDialog((CDialog*)self);
     }
 
@@ -284,9 +284,9 @@ internal partial class Module1 {
             DDX_Check(pDX, 1212, (int*)((nint)self + 10532));
             DDX_Radio(pDX, 1209, (int*)((nint)self + 10552));
             DDX_Check(pDX, 1215, (int*)((nint)self + 10536));
-            DDX_Text(pDX, 1206, (ATL.az*)((nint)self + 10556));
-            DDX_Text(pDX, 1207, (ATL.az*)((nint)self + 10560));
-            DDX_Text(pDX, 1208, (ATL.az*)((nint)self + 10564));
+            DDX_Text(pDX, 1206, (ATL.CStringT*)((nint)self + 10556));
+            DDX_Text(pDX, 1207, (ATL.CStringT*)((nint)self + 10560));
+            DDX_Text(pDX, 1208, (ATL.CStringT*)((nint)self + 10564));
         }
     }
 
@@ -309,7 +309,7 @@ internal partial class Module1 {
         return 1;
     }
 
-    internal static unsafe int SearchDlgFirstPathName(CSearchDialog* self, __POSITION** pos, ATL.az* CStr) {
+    internal static unsafe int SearchDlgFirstPathName(CSearchDialog* self, __POSITION** pos, ATL.CStringT* CStr) {
         *(int*)pos = *(int*)((nint)CFileDialogGetOFN((CFileDialog*)self) + 28);
         return SearchDlgNextPathName(self, pos, CStr);
     }
@@ -336,12 +336,12 @@ internal partial class Module1 {
     internal static unsafe void SearchDlgEnableControls(CSearchDialog* self) {
         int enable;
         int hasText;
-        ATL.ay* findText;
+        ATL.CSimpleStringT* findText;
 
-        findText = (ATL.ay*)((nint)self + 10556);
+        findText = (ATL.CSimpleStringT*)((nint)self + 10556);
         hasText = !CStringIsEmpty(findText) ? 1 : 0;
         CWndEnableWindow(CWndGetDlgItem((CWnd*)self, 1207), hasText);
-        if (!CStringIsEmpty(findText) && !CStringIsEmpty((ATL.ay*)((nint)self + 10560))) {
+        if (!CStringIsEmpty(findText) && !CStringIsEmpty((ATL.CSimpleStringT*)((nint)self + 10560))) {
             enable = 1;
         }
         else {
@@ -506,7 +506,7 @@ internal partial class Module1 {
     }
 
     internal static unsafe void IndexDlgDoDataExchange(CIndexDlg* self, CDataExchange* pDX) {
-        DDX_Text(pDX, 1220, (ATL.az*)((nint)self + 120));
+        DDX_Text(pDX, 1220, (ATL.CStringT*)((nint)self + 120));
         DDX_Control(pDX, 1219, (CWnd*)((nint)self + 124));
     }
 

@@ -1007,7 +1007,7 @@ internal partial class Module1
 
     internal static unsafe  void SetPageDoDataExchange(CSetPage* pPage, CDataExchange*pDX)
     {
-        DDX_Text(pDX, 1007, (ATL.az*)((nint)pPage + 124));
+        DDX_Text(pDX, 1007, (ATL.CStringT*)((nint)pPage + 124));
         var p=(CSetPage*)((nint)pPage+128);
         DDX_Text(pDX, 1008, (uint *) p);
         // The page number must lie between 1 and the value at offset 120.
@@ -1047,8 +1047,8 @@ internal partial class Module1
     {
         DDX_Text(pDX, 1015, (uint*) ((nint)pDlg + 140));
         DDX_Text(pDX, 1013, (uint*) ((nint)pDlg + 144));
-        DDX_Text(pDX, 1012, (ATL.az*)((nint)pDlg + 148));
-        DDX_Text(pDX, 1014, (ATL.az*)((nint)pDlg + 152));
+        DDX_Text(pDX, 1012, (ATL.CStringT*)((nint)pDlg + 148));
+        DDX_Text(pDX, 1014, (ATL.CStringT*)((nint)pDlg + 152));
         DDX_Control(pDX, 1016, (CWnd*)((nint)pDlg + 156));
         DDX_Control(pDX, 1017, (CWnd*)((nint)pDlg + 240));
     }
@@ -1162,10 +1162,10 @@ internal partial class Module1
 
         internal static unsafe  void AboutDlgDoDataExchange(CAboutDlg*pDlg, CDataExchange*pDX)
         {
-            DDX_Text(pDX, 114, (ATL.az*)((nint)pDlg + 116));
-            DDX_Text(pDX, 113, (ATL.az*)((nint)pDlg + 120));
-            DDX_Text(pDX, 116, (ATL.az*)((nint)pDlg + 124));
-            DDX_Text(pDX, 112, (ATL.az*)((nint)pDlg + 128));
+            DDX_Text(pDX, 114, (ATL.CStringT*)((nint)pDlg + 116));
+            DDX_Text(pDX, 113, (ATL.CStringT*)((nint)pDlg + 120));
+            DDX_Text(pDX, 116, (ATL.CStringT*)((nint)pDlg + 124));
+            DDX_Text(pDX, 112, (ATL.CStringT*)((nint)pDlg + 128));
         }
 
         internal static unsafe  void cgs(CTestMF3App*pApp)
@@ -1234,7 +1234,7 @@ internal partial class Module1
 
         internal static unsafe  void streamDocDestruct(streamDocR*doc)
         {
-            CStringDestruct((ATL.az*) doc);
+            CStringDestruct((ATL.CStringT*) doc);
         }
 
         internal static unsafe  int TestDocOnNewDocument(CTestMF3Doc*pDoc)

@@ -12,7 +12,7 @@ using System.Runtime.InteropServices;
 [StructLayout(LayoutKind.Sequential, Size = 664)] internal struct CTestMF3PclView { }
 [StructLayout(LayoutKind.Sequential, Size = 664)] internal struct CTestMF3ImgView { }
 [StructLayout(LayoutKind.Sequential, Size = 664)] internal struct CTestMF3SrchView { }
-[StructLayout(LayoutKind.Sequential)] internal struct streamDocR { public ATL.az name; }
+[StructLayout(LayoutKind.Sequential)] internal struct streamDocR { public ATL.CStringT name; }
 
 // Dialogs (fields from +116, after the CDialog part).
 [StructLayout(LayoutKind.Sequential, Size = 132)] internal struct CAboutDlg { }       // four CString at +116..+128

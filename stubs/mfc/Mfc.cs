@@ -35,9 +35,9 @@ using System.Runtime.InteropServices;
 internal static class ATL
 {
     /// <summary>CString: one pointer to its 0-ended text (0 = empty).</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct az { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CStringT { }
     /// <summary>CSimpleString view of the same pointer.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ay { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CSimpleStringT { }
 }
 
 /// <summary>MFC's validation failure (CUserException): UpdateData catches it and returns 0.</summary>
@@ -98,7 +98,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>CString -> LPCTSTR (never null).</summary>
-    internal static sbyte* CStringGetText(ATL.ay* s)
+    internal static sbyte* CStringGetText(ATL.CSimpleStringT* s)
     {
         sbyte* p = (sbyte*)(nint)(*(int*)s);
         return (null != p) ? p : (sbyte*)emptyString;
@@ -108,7 +108,7 @@ internal static unsafe partial class Module1
     internal static void CWndSetDlgItemText(CWnd* self, int nID, sbyte* text) { SetDlgItemTextA(hwndOf(self), nID, text); }
 
     /// <summary>CString::~CString.</summary>
-    internal static void CStringDestruct(ATL.az* s)
+    internal static void CStringDestruct(ATL.CStringT* s)
     {
         int p = *(int*)s;
         if (0 != p) { delete((uint)p); }
@@ -116,7 +116,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>CString::IsEmpty.</summary>
-    internal static bool CStringIsEmpty(ATL.ay* s)
+    internal static bool CStringIsEmpty(ATL.CSimpleStringT* s)
     {
         sbyte* p = (sbyte*)(nint)(*(int*)s);
         return null == p || 0 == *p;
@@ -219,7 +219,7 @@ internal static unsafe partial class Module1
         else { SetDlgItemInt(dxDlg(pDX), nIDC, *value, 0); }
     }
 
-    internal static void DDX_Text(CDataExchange* pDX, int nIDC, ATL.az* value)
+    internal static void DDX_Text(CDataExchange* pDX, int nIDC, ATL.CStringT* value)
     {
         if (0 != dxSave(pDX))
         {
@@ -230,7 +230,7 @@ internal static unsafe partial class Module1
             CStringDestruct(value);
             *(int*)value = (int)(nint)p;
         }
-        else { SetDlgItemTextA(dxDlg(pDX), nIDC, CStringGetText((ATL.ay*)value)); }
+        else { SetDlgItemTextA(dxDlg(pDX), nIDC, CStringGetText((ATL.CSimpleStringT*)value)); }
     }
 
     internal static void DDX_Check(CDataExchange* pDX, int nIDC, int* value)
@@ -280,7 +280,7 @@ internal static unsafe partial class Module1
 
     /// <summary>CStringList::AddTail: a node {next, prev, CString} after the tail (+8), count at +12;
     /// the list takes the string.</summary>
-    internal static void CStringListAddTail(CStringList* pList, ATL.az* s)
+    internal static void CStringListAddTail(CStringList* pList, ATL.CStringT* s)
     {
         int* node = (int*)@new(12u);
         node[1] = *(int*)((nint)pList + 8);
