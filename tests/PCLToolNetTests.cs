@@ -406,16 +406,16 @@ public unsafe class PCLToolNetTests
 
             Assert.Equal(1, M6.TifDILSelectRow((P008::CTifDil*)dil, fs, 3));
             Assert.Equal(3, *(int*)(fs + 176));
-            Assert.Equal(1, M6.TifDILDecodeStrip((P008::CTifDil*)dil, (P008::tagFileStruct*)fs, row));
+            Assert.Equal(1, M6.TifDILDecodeRow((P008::CTifDil*)dil, (P008::tagFileStruct*)fs, row));
             Assert.Equal(new byte[] { 0x0F, 0xF0, 0x00, 0xFF }, Bytes(row, 4));
             Assert.Equal(1, M6.TifDILSelectRow((P008::CTifDil*)dil, fs, 0));
             *(int*)(fs + 60) = 0;
-            Assert.Equal(1, M6.TifDILDecodeStrip((P008::CTifDil*)dil, (P008::tagFileStruct*)fs, row));
+            Assert.Equal(1, M6.TifDILDecodeRow((P008::CTifDil*)dil, (P008::tagFileStruct*)fs, row));
             Assert.Equal(new byte[] { 0xFE, 0xFD, 0xFC, 0xFB }, Bytes(row, 4));
             // a short read is a read error
             Assert.Equal(1, M6.TifDILSelectRow((P008::CTifDil*)dil, fs, 1));
             *(int*)(fs + 144) = 8;
-            Assert.Equal(3, M6.TifDILDecodeStrip((P008::CTifDil*)dil, (P008::tagFileStruct*)fs, row));
+            Assert.Equal(3, M6.TifDILDecodeRow((P008::CTifDil*)dil, (P008::tagFileStruct*)fs, row));
             Assert.Equal(2, *(int*)(dil + 4));
             // no rows per strip: bad page
             *(int*)(fs + 48) = 0;

@@ -3,7 +3,7 @@ using System;
 
 internal partial class Module1
 {
-	internal static unsafe int JpgReadImage(CImgMan* imgMan, void* hImage)
+	internal static unsafe int ImgManCloseImage(CImgMan* imgMan, void* hImage)
 	{
 		int* info = (int*)ImgManLockInfo(imgMan, hImage);
 		if (info == null)
@@ -88,7 +88,7 @@ internal partial class Module1
 		return (tagBITMAPINFO*)info[1];
 	}
 
-	internal static unsafe void ExtToUpper(byte* extBuf, sbyte* file)
+	internal static unsafe void CopyFileExtension(byte* extBuf, sbyte* file)
 	{
 		sbyte* dot = strrchr(file, '.');
 		if (dot != null)
@@ -125,16 +125,16 @@ internal partial class Module1
 		return found;
 	}
 
-	internal static unsafe byte* Rotate4bitImage(tagBITMAPINFOHEADER* lpbi, byte* lpInBits, byte* lpOutBits, uint Width, uint Height, int percent)
+	internal static unsafe byte* Rotate4bitImage(tagBITMAPINFOHEADER* lpbi, byte* lpInBits, byte* lpOutBits, uint Width, uint Height, int angle)
 	{
 		int outWidthBytes = (int)(((Width * 4u + 31u) >> 5) << 2);
 		int inbits = ((int*)lpbi)[1] * 4;
 		uint inWidthBytes = (uint)(((inbits + 31) / 32 << 2) - (inbits + 7) / 8);
 		byte* lpInscan = lpInBits;
 
-		if (percent != 90 && percent != 270)
+		if (angle != 90 && angle != 270)
 		{
-			if (percent != 180)
+			if (angle != 180)
 			{
 				return lpOutBits;
 			}
@@ -189,7 +189,7 @@ internal partial class Module1
 			byte val;
 			int column;
 			int flipdir;
-			if (percent == 90)
+			if (angle == 90)
 			{
 				val = (byte)((Width & 1u) << 2);
 				column = (int)Width - 1;
@@ -250,14 +250,14 @@ internal partial class Module1
 		return lpOutBits;
 	}
 
-	internal static unsafe byte* Rotate8bitImage(tagBITMAPINFOHEADER* lpbi, byte* lpInBits, byte* lpOutBits, uint Width, uint Height, int percent)
+	internal static unsafe byte* Rotate8bitImage(tagBITMAPINFOHEADER* lpbi, byte* lpInBits, byte* lpOutBits, uint Width, uint Height, int angle)
 	{
 		int widthByte = (int)(((Width * 8u + 31u) >> 5) << 2);
 		int biWidth = ((int*)lpbi)[1];
 		uint inWidthByte = (uint)(((biWidth * 8 + 31) / 32 << 2) - biWidth);
 		uint inBytes = (uint)widthByte - Width;
 
-		if (percent == 90)
+		if (angle == 90)
 		{
 			byte* lpInscan = lpInBits;
 			for (int col = (int)Width - 1; col >= 0; --col)
@@ -272,7 +272,7 @@ internal partial class Module1
 				lpInscan = lpInscan + inWidthByte;
 			}
 		}
-		else if (percent == 180)
+		else if (angle == 180)
 		{
 			byte* lpInscan = lpInBits;
 			byte* outPos = lpOutBits + (int)(Height - 1u) * widthByte + (int)Width - 1;
@@ -288,7 +288,7 @@ internal partial class Module1
 				lpInscan = lpInscan + inWidthByte;
 			}
 		}
-		else if (percent == 270)
+		else if (angle == 270)
 		{
 			byte* lpInscan = lpInBits;
 			byte* outBase = lpOutBits + (int)(Height - 1u) * widthByte;
@@ -307,7 +307,7 @@ internal partial class Module1
 		return lpOutBits;
 	}
 
-	internal static unsafe byte* Rotate24bitImage(tagBITMAPINFOHEADER* lpbi, byte* lpInBits, byte* lpOutBits, uint Width, uint Height, int percent)
+	internal static unsafe byte* Rotate24bitImage(tagBITMAPINFOHEADER* lpbi, byte* lpInBits, byte* lpOutBits, uint Width, uint Height, int angle)
 	{
 		uint outBits = Width * 24u;
 		int widthByte = (int)(((outBits + 31u) >> 5) << 2);
@@ -315,7 +315,7 @@ internal partial class Module1
 		uint inWidthBytes = (uint)(((inbits + 31) / 32 << 2) - inbits / 8);
 		uint outSkipBytes = (uint)widthByte - (outBits >> 3);
 
-		if (percent == 90)
+		if (angle == 90)
 		{
 			byte* lpInscan = lpInBits;
 			int nextRow = widthByte - 2;
@@ -337,7 +337,7 @@ internal partial class Module1
 				lpInscan = lpInscan + inWidthBytes;
 			}
 		}
-		else if (percent == 180)
+		else if (angle == 180)
 		{
 			byte* lpInscan = lpInBits;
 			byte* outPos = lpOutBits + (int)(Height - 1u) * widthByte + (int)(Width * 3u) - 1;
@@ -361,7 +361,7 @@ internal partial class Module1
 				lpInscan = lpInscan + inWidthBytes;
 			}
 		}
-		else if (percent == 270)
+		else if (angle == 270)
 		{
 			byte* lpInscan = lpInBits;
 			byte* outBase = lpOutBits + (int)(Height - 1u) * widthByte;
@@ -399,7 +399,7 @@ internal partial class Module1
 		return lpOutBits;
 	}
 
-	internal static unsafe int JpgDILOpen(CJpgDil* jpgDil, void* hFile, byte* ext)
+	internal static unsafe int JpgDILSetExt(CJpgDil* jpgDil, void* hFile, byte* ext)
 	{
 		return 1;
 	}
@@ -463,7 +463,7 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe int JpgDILFlush(CJpgDil* jpgDil, void* hFile)
+	internal static unsafe int JpgDILReleaseFile(CJpgDil* jpgDil, void* hFile)
 	{
 		return 1;
 	}
@@ -488,7 +488,7 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe int TifDILOpen(CTifDil* tifDil)
+	internal static unsafe int TifDILInit(CTifDil* tifDil)
 	{
 		return 1;
 	}
@@ -507,7 +507,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe int TifDILSelectStrip(CTifDil* tifDil, void* hFile, int strip)
+	internal static unsafe int TifDILSelectPage(CTifDil* tifDil, void* hFile, int page)
 	{
 		int* fields = (int*)GlobalLock(hFile);
 		if (fields == null)
@@ -517,10 +517,10 @@ internal partial class Module1
 		}
 
 		int result;
-		if (strip >= 0 && (uint)strip < (uint)fields[39])
+		if (page >= 0 && (uint)page < (uint)fields[39])
 		{
-			fields[45] = strip;
-			result = TifSeekDirectory(tifDil, fields[1], fields[2], strip, (ushort*)(fields + 3));
+			fields[45] = page;
+			result = TifSeekDirectory(tifDil, fields[1], fields[2], page, (ushort*)(fields + 3));
 			if (result == 1)
 			{
 				result = TifReadDirectory(tifDil, fields[1], (tagTiffStruct*)(fields + 3), fields[2]);
@@ -543,7 +543,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe int TifDILGetFileStrip(CTifDil* tifDil, void* hFile, int* fStrip)
+	internal static unsafe int TifDILGetPage(CTifDil* tifDil, void* hFile, int* rPage)
 	{
 		int* fields = (int*)GlobalLock(hFile);
 		if (fields == null)
@@ -552,17 +552,17 @@ internal partial class Module1
 			return 8;
 		}
 
-		*fStrip = fields[45];
+		*rPage = fields[45];
 		GlobalUnlock(hFile);
 		return 1;
 	}
 
-	internal static unsafe int TifDILClose(CTifDil* tifDil, void* hFile, byte* ext)
+	internal static unsafe int TifDILSetExt(CTifDil* tifDil, void* hFile, byte* ext)
 	{
 		return 1;
 	}
 
-	internal static unsafe int TifDILFlush(CTifDil* tifDil, void* hFile)
+	internal static unsafe int TifDILClose(CTifDil* tifDil, void* hFile)
 	{
 		int* fields = (int*)GlobalLock(hFile);
 		if (fields == null)
@@ -647,12 +647,12 @@ internal partial class Module1
 			return 8;
 		}
 
-		int result = TifDILStripToRowSelect(tifDil, fs, row);
+		int result = TifDILSeekRow(tifDil, fs, row);
 		GlobalUnlock(hFile);
 		return result;
 	}
 
-	internal static unsafe int TifDILStripToRowSelect(CTifDil* tifDil, tagFileStruct* fs, uint row)
+	internal static unsafe int TifDILSeekRow(CTifDil* tifDil, tagFileStruct* fs, uint row)
 	{
 		int* fields = (int*)fs;
 		int stripIndex = 0;
@@ -694,7 +694,7 @@ internal partial class Module1
 			while (rowPosInStrip != 0 && result == 1)
 			{
 				--rowPosInStrip;
-				result = TifDILDecodeStrip(tifDil, fs, scratch);
+				result = TifDILDecodeRow(tifDil, fs, scratch);
 			}
 
 			GlobalUnlock(GlobalHandle((void*)scratch));
@@ -709,7 +709,7 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe int TifDILRowSelect(CTifDil* tifDil, tagFileStruct* fs, byte* buf, byte* scratch, uint start, uint len)
+	internal static unsafe int TifDILReadRow(CTifDil* tifDil, tagFileStruct* fs, byte* buf, byte* scratch, uint start, uint len)
 	{
 		int* fields = (int*)fs;
 		int needScratch;
@@ -724,11 +724,11 @@ internal partial class Module1
 			needScratch = 0;
 			if ((int)len >= fields[47])
 			{
-				return TifDILDecodeStrip(tifDil, fs, buf);
+				return TifDILDecodeRow(tifDil, fs, buf);
 			}
 		}
 
-		result = TifDILDecodeStrip(tifDil, fs, scratch);
+		result = TifDILDecodeRow(tifDil, fs, scratch);
 		if (result != 1)
 		{
 			return result;
@@ -755,7 +755,7 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe int TifDILDecodeStrip(CTifDil* tifDil, tagFileStruct* fs, byte* scratch)
+	internal static unsafe int TifDILDecodeRow(CTifDil* tifDil, tagFileStruct* fs, byte* scratch)
 	{
 		int* fields = (int*)fs;
 		int result = 1;
@@ -795,7 +795,7 @@ internal partial class Module1
 				}
 				else if (photometric == 2u)
 				{
-					UncompressYCbCr(scratch, (int)stripBytes, fields[32] * fields[7]);
+					SwapRedBlueBytes(scratch, (int)stripBytes, fields[32] * fields[7]);
 				}
 				break;
 			}
@@ -845,7 +845,7 @@ internal partial class Module1
 				}
 				else if (photometric == 2u)
 				{
-					UncompressYCbCr(scratch, fields[36], fields[32] * fields[7]);
+					SwapRedBlueBytes(scratch, fields[36], fields[32] * fields[7]);
 				}
 
 				if (fields[42] == 2)
@@ -879,7 +879,7 @@ internal partial class Module1
 				result = unPackBits(fs, scratch, fields[36]);
 				if (1 == result && fields[15] == 2)
 				{
-					UncompressYCbCr(scratch, fields[36], fields[32] * fields[7]);
+					SwapRedBlueBytes(scratch, fields[36], fields[32] * fields[7]);
 				}
 				break;
 			default:
@@ -1019,7 +1019,7 @@ internal partial class Module1
 		return fields[2] + result;
 	}
 
-	internal static unsafe void UncompressYCbCr(byte* lpBuf, int nLen, int nBits)
+	internal static unsafe void SwapRedBlueBytes(byte* lpBuf, int nLen, int nBits)
 	{
 		if (nBits == 24 && nLen > 0)
 		{

@@ -216,13 +216,13 @@ internal static unsafe partial class Module1
         privViewR* pV = (privViewR*)pLastView;
         if (null != pV && 0 != *(int*)((nint)pV + 160))
         {
-            JpgReadImage(pIM, (void*)(nint)(*(int*)((nint)pV + 160)));
+            ImgManCloseImage(pIM, (void*)(nint)(*(int*)((nint)pV + 160)));
             *(int*)((nint)pV + 160) = 0;
         }
         void* hImage = ImgManOpen(pIM, (sbyte*)(nint)(*(int*)pDoc), null);
         if (null == hImage || 1 != ImgManSelectPage(pIM, hImage, (int)page))
         {
-            if (null != hImage) { JpgReadImage(pIM, hImage); }
+            if (null != hImage) { ImgManCloseImage(pIM, hImage); }
             if (null != rErr) { *rErr = 2; }
             return null;
         }
@@ -281,7 +281,7 @@ internal static unsafe partial class Module1
         ptcInstR* pI = getPtcInst();
         if (0 != hImage && null != pI && 0 != *(int*)pI)
         {
-            JpgReadImage(((privAppR*)(nint)(*(int*)pI))->pImgMan, (void*)(nint)hImage);
+            ImgManCloseImage(((privAppR*)(nint)(*(int*)pI))->pImgMan, (void*)(nint)hImage);
         }
         delete(view);
     }

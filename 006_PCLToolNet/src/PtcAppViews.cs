@@ -281,7 +281,7 @@ internal partial class Module1
             rv = PtvGetImageDib(pPTV, pImg);
             if (null != pCount)
             {
-                i = GetImageDataValue(pPTV, pImg);
+                i = GetImagePageCount(pPTV, pImg);
                 pI = getPtcInst();
                 // A non-zero page limit at offset 5404 caps the count, but only when it is
                 // smaller. Zero means no limit.
@@ -296,7 +296,7 @@ internal partial class Module1
             if (null != pData)
                 *pData = pImg;
             else
-                ProcessImageData(pPTV, pImg);
+                CloseImageData(pPTV, pImg);
         }
         else if (null != pData)
         {

@@ -993,7 +993,7 @@ unsafe internal partial class Module1
         return (uint)signature;
     }
 
-    internal static int ProcessImageData(CPtv* ptv, void* hData)
+    internal static int CloseImageData(CPtv* ptv, void* hData)
     {
         if ((hData == null))
         {
@@ -1041,7 +1041,7 @@ unsafe internal partial class Module1
         return (void*)buffer;
     }
 
-    internal static int GetImageDataValue(CPtv* ptv, void* hData)
+    internal static int GetImagePageCount(CPtv* ptv, void* hData)
     {
         if ((hData == null))
         {
@@ -1255,7 +1255,7 @@ unsafe internal partial class Module1
         return (*(int*)((nint)io + 12) - *(int*)((nint)io + 8));
     }
 
-    internal static int DilCheck(CImgDil* dil, void* handle, byte* data)
+    internal static int DilSetExtension(CImgDil* dil, void* handle, byte* ext)
     {
         return 1;
     }
@@ -1275,12 +1275,12 @@ unsafe internal partial class Module1
         return 0;
     }
 
-    internal static int DilSetPage(CImgDil* dil, void* handle, int page)
+    internal static int DilSetFileHandle(CImgDil* dil, void* handle, int fHand)
     {
         return 0;
     }
 
-    internal static int DilFree(CImgDil* dil, void* handle)
+    internal static int DilReleaseFile(CImgDil* dil, void* handle)
     {
         return 0;
     }
@@ -1290,7 +1290,7 @@ unsafe internal partial class Module1
         return 0;
     }
 
-    internal static int DilSetOption(CImgDil* dil, void* handle, uint option)
+    internal static int DilSelectRow(CImgDil* dil, void* handle, uint row)
     {
         return 0;
     }
@@ -1315,22 +1315,22 @@ unsafe internal partial class Module1
         return 0;
     }
 
-    internal static int DilLoadFromMemory(CImgDil* dil, byte* buffer, int size)
+    internal static int DilVerification(CImgDil* dil, byte* lpVerfBuf, int fHand)
     {
         return 0;
     }
 
-    internal static int DilSetValue(CImgDil* dil, void* handle, int value)
+    internal static int DilSelectPage(CImgDil* dil, void* handle, int page)
     {
         return 0;
     }
 
-    internal static int DilGetValue(CImgDil* dil, void* handle, int* value)
+    internal static int DilGetPageNumber(CImgDil* dil, void* handle, int* rPage)
     {
         return 0;
     }
 
-    internal static int DilSaveToMemory(CImgDil* dil, byte* buffer, int size)
+    internal static int DilExtVerification(CImgDil* dil, byte* ext, int fHand)
     {
         return 0;
     }
@@ -1340,12 +1340,12 @@ unsafe internal partial class Module1
         return 9;
     }
 
-    internal static int DilGetLastError(CImgDil* dil)
+    internal static int DilCanDraw(CImgDil* dil)
     {
         return 0;
     }
 
-    internal static int DilReset(CImgDil* dil)
+    internal static int DilCanPrint(CImgDil* dil)
     {
         return 0;
     }
@@ -1374,7 +1374,7 @@ unsafe internal partial class Module1
         }
 
         *pageCount = *(int*)((nint)info + 76);
-        // cty returns the info locked through the handle, so every path that gets info must unlock
+        // xp returns the info locked through the handle, so every path that gets info must unlock
         // it.
         GlobalUnlock(handle);
         *(int*)((nint)imgMan + 8) = 1;
@@ -1390,7 +1390,7 @@ unsafe internal partial class Module1
         }
 
         int status;
-        // Valid pages are 0 to count-1. Anything else reports status 16 through ctl and leaves the
+        // Valid pages are 0 to count-1. Anything else reports status 16 through xc and leaves the
         // current page unchanged.
         if (((page >= 0) && (page < *(int*)((nint)info + 76))))
         {
@@ -1404,7 +1404,7 @@ unsafe internal partial class Module1
                     ImgManDilGetInfo(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), info);
                 }
 
-                // Runs whenever cto succeeded, even if ctv failed. The page index is recorded in
+                // Runs whenever xf succeeded, even if xm failed. The page index is recorded in
                 // either case.
                 ImgManDilCloseFile(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20));
                 *(int*)((nint)info + 80) = page;
