@@ -145,67 +145,67 @@ internal partial class Module1
         pApp->allocted = 1;
         pApp->bLibInit = 1;
         CImgMan* pIM = (CImgMan*) @new(216u);
-        CImgMan* cua_result;
-        bool cua_ctor_ok = false;
+        CImgMan* imgMan;
+        bool imgManConstructed = false;
         try {
             if (pIM != null) {
-                cua_result = ImgManConstruct(pIM);
-                cua_ctor_ok = true;
+                imgMan = ImgManConstruct(pIM);
+                imgManConstructed = true;
             } else {
-                cua_result = null;
-                cua_ctor_ok = true;
+                imgMan = null;
+                imgManConstructed = true;
             }
         } finally {
             // Free the raw block only when its constructor threw. On success the constructed
             // object now owns it.
-            if (!cua_ctor_ok) { delete(pIM); }
+            if (!imgManConstructed) { delete(pIM); }
         }
-        pApp->pImgMan = cua_result;
+        pApp->pImgMan = imgMan;
         CPtv* pPTV = (CPtv*) @new(8u);
-        CPtv* cqy_result;
-        bool cqy_ctor_ok = false;
+        CPtv* ptv;
+        bool ptvConstructed = false;
         try {
             if (pPTV != null) {
-                cqy_result = PtvConstruct(pPTV);
-                cqy_ctor_ok = true;
+                ptv = PtvConstruct(pPTV);
+                ptvConstructed = true;
             } else {
-                cqy_result = null;
-                cqy_ctor_ok = true;
+                ptv = null;
+                ptvConstructed = true;
             }
         } finally {
-            if (!cqy_ctor_ok) { delete(pPTV); }
+            if (!ptvConstructed) { delete(pPTV); }
         }
-        pApp->pPTV = cqy_result;
+        pApp->pPTV = ptv;
         CLckList* pLock = (CLckList*) @new(12u);
-        CLckList* bxx_result;
-        bool bxx_ctor_ok = false;
+        CLckList* lockList;
+        bool lockListConstructed = false;
         try {
             if (pLock != null) {
-                bxx_result = LckListConstruct(pLock, 64, 32);
-                bxx_ctor_ok = true;
+                lockList = LckListConstruct(pLock, 64, 32);
+                lockListConstructed = true;
             } else {
-                bxx_result = null;
-                bxx_ctor_ok = true;
+                lockList = null;
+                lockListConstructed = true;
             }
         } finally {
-            if (!bxx_ctor_ok) { delete(pLock); }
+            if (!lockListConstructed) { delete(pLock); }
         }
-        pApp->pNativeReg = bxx_result;
+        pApp->pNativeReg = lockList;
         CStrLckList* pLock2 = (CStrLckList*) @new(12u);
-        CStrLckList* byg_result;
-        bool byg_ctor_ok = false;
+        CStrLckList* strLockList;
+        bool strLockListConstructed = false;
         try {
             if (pLock2 != null) {
-                byg_result = StrLckListConstruct(pLock2, 64, 32);
-                byg_ctor_ok = true;
+                strLockList = StrLckListConstruct(pLock2, 64, 32);
+                strLockListConstructed = true;
             } else {
-                byg_result = null;
-                byg_ctor_ok = true;
+                strLockList = null;
+                strLockListConstructed = true;
             }
         } finally {
-            if (!byg_ctor_ok) { delete(pLock2); }
+            if (!strLockListConstructed) { delete(pLock2); }
         }
-        pApp->pCCC = byg_result;
+        pApp->pCCC = strLockList;
         return pApp;
     }
 

@@ -1107,7 +1107,7 @@ unsafe internal partial class Module1
         while ((page > 0))
         {
             // pnum points inside szName, so each sprintf rewrites the page number in the file name
-            // before crk checks it. The result is 1 only if pages 1 to frompage-1 all pass;
+            // before vb checks it. The result is 1 only if pages 1 to frompage-1 all pass;
             // frompage of 1 or less gives 1.
             sprintf(pnum, szFmt, page);
             if ((FileExists(szName) == 0))
@@ -1123,7 +1123,7 @@ unsafe internal partial class Module1
 
     internal static int FindLastPage(sbyte* szName, sbyte* szFmt, sbyte* pnum, int frompage)
     {
-        // Probes upward until crk fails or the counter overflows to a negative value. The result
+        // Probes upward until vb fails or the counter overflows to a negative value. The result
         // is the last page that passed, or frompage when the next page fails.
         int page = (frompage + 1);
         if ((page > 0))
