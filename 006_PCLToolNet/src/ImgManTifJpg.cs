@@ -697,8 +697,8 @@ internal partial class Module1
 				result = TifDILDecodeRow(tifDil, fs, scratch);
 			}
 
-			GlobalUnlock(GlobalHandle((void*)scratch));
-			GlobalFree(GlobalHandle((void*)scratch));
+			GlobalUnlock(GlobalHandle(scratch));
+			GlobalFree(GlobalHandle(scratch));
 			if (result != 1)
 			{
 				return result;
@@ -750,7 +750,7 @@ internal partial class Module1
 		}
 		else
 		{
-			memmove((void*)buf, (void*)(scratch + start), len);
+			memmove(buf, scratch + start, len);
 		}
 		return 1;
 	}
@@ -775,7 +775,7 @@ internal partial class Module1
 				}
 
 				uint stripBytes = (uint)fields[36];
-				if (_lread(fields[1], (void*)scratch, (uint)fields[36]) != stripBytes)
+				if (_lread(fields[1], scratch, (uint)fields[36]) != stripBytes)
 				{
 					((int*)tifDil)[1] = 2;
 					return 3;

@@ -618,10 +618,10 @@ internal partial class Module1 {
             return 0;
         }
         if (null != emfFont) {
-            oldFont = (HFONT__*)SelectObject(emfDC, (void*)emfFont);
+            oldFont = (HFONT__*)SelectObject(emfDC, emfFont);
             emfFont = null;
             if (null != oldFont) {
-                DeleteObject((void*)oldFont);
+                DeleteObject(oldFont);
             }
         }
         meta = CloseEnhMetaFile(emfDC);
@@ -1182,11 +1182,11 @@ internal partial class Module1 {
     }
 
     internal static unsafe void* ptcGetProcAddress(HINSTANCE__* hD, sbyte* pszFxnName) {
-        return (void*)GetProcAddress(hD, pszFxnName);
+        return GetProcAddress(hD, pszFxnName);
     }
 
     internal static unsafe void* ptcDibOffset(void* hDib, int xoset, int yoset) {
-        return (void*)0;
+        return null;
     }
 
     internal static unsafe int PtcHasHtmlHelp() {

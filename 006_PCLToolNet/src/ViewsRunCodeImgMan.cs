@@ -91,7 +91,7 @@ unsafe internal partial class Module1
         finally
         {
             if (!constructed)
-                ___CxxCallUnwindDelDtor((delegate* <void*, void>)(&operatorDelete), (void*)memory);
+                ___CxxCallUnwindDelDtor((delegate* <void*, void>)(&operatorDelete), memory);
         }
 
         return (CObject*)view;
@@ -1071,7 +1071,7 @@ unsafe internal partial class Module1
         {
             if ((memory != null))
             {
-                imgMan = (CImgMan*)ImgManConstruct(memory);
+                imgMan = ImgManConstruct(memory);
             }
             else
             {
@@ -1083,7 +1083,7 @@ unsafe internal partial class Module1
         finally
         {
             if (!constructed)
-                delete((void*)memory);
+                delete(memory);
         }
 
         *(int*)ptv = (int)imgMan;
@@ -1097,7 +1097,7 @@ unsafe internal partial class Module1
         if ((imgMan != null))
         {
             ImgManDestruct(imgMan);
-            delete((void*)imgMan);
+            delete(imgMan);
         }
     }
 
