@@ -1107,7 +1107,7 @@ unsafe internal partial class Module1
         while ((page > 0))
         {
             // pnum points inside szName, so each sprintf rewrites the page number in the file name
-            // before vb checks it. The result is 1 only if pages 1 to frompage-1 all pass;
+            // before FileExists checks it. The result is 1 only if pages 1 to frompage-1 all pass;
             // frompage of 1 or less gives 1.
             sprintf(pnum, szFmt, page);
             if ((FileExists(szName) == 0))
@@ -1123,7 +1123,7 @@ unsafe internal partial class Module1
 
     internal static int FindLastPage(sbyte* szName, sbyte* szFmt, sbyte* pnum, int frompage)
     {
-        // Probes upward until vb fails or the counter overflows to a negative value. The result
+        // Probes upward until FileExists fails or the counter overflows to a negative value. The result
         // is the last page that passed, or frompage when the next page fails.
         int page = (frompage + 1);
         if ((page > 0))
@@ -1374,7 +1374,7 @@ unsafe internal partial class Module1
         }
 
         *pageCount = *(int*)((nint)info + 76);
-        // xp returns the info locked through the handle, so every path that gets info must unlock
+        // ImgManLockInfo returns the info locked through the handle, so every path that gets info must unlock
         // it.
         GlobalUnlock(handle);
         *(int*)((nint)imgMan + 8) = 1;
@@ -1390,7 +1390,7 @@ unsafe internal partial class Module1
         }
 
         int status;
-        // Valid pages are 0 to count-1. Anything else reports status 16 through xc and leaves the
+        // Valid pages are 0 to count-1. Anything else reports status 16 through ImgManSetError and leaves the
         // current page unchanged.
         if (((page >= 0) && (page < *(int*)((nint)info + 76))))
         {
@@ -1404,7 +1404,7 @@ unsafe internal partial class Module1
                     ImgManDilGetInfo(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20), info);
                 }
 
-                // Runs whenever xf succeeded, even if xm failed. The page index is recorded in
+                // Runs whenever ImgManDilReopen succeeded, even if ImgManDilSetPage failed. The page index is recorded in
                 // either case.
                 ImgManDilCloseFile(imgMan, *(int*)((nint)info + 24), *(int*)((nint)info + 20));
                 *(int*)((nint)info + 80) = page;
