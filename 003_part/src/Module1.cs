@@ -2397,7 +2397,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool isInitPending()
     {
-        return (Module1.hasPerProcess() && !Module1.perProcessInitialized) || (Module1.hasNative() && !Module1.nativeInitialized && 0 == (int)Module1.__native_startup_state);
+        return (Module1.hasPerProcess() && !Module1.defaultInitializedPerProcess) || (Module1.hasNative() && !Module1.defaultInitializedNative && 0 == (int)Module1.__native_startup_state);
     }
     
     internal static void resetAppDomainInitialized()
@@ -2445,7 +2445,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     internal static unsafe void initializeDefaultDomain(CrtImplementationDetails.LanguageSupport* a)
     {
         Module1.handleSet(((GcrootString*)(a)), "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        Module1.ajs();
+        Module1.defaultDomainInitialize();
         return;
     }
 
@@ -2466,20 +2466,20 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     }
     
     /// <summary>
-    /// _cexit and the startup-state reset run only when nativeFromCctorInitialized is set, so native
+    /// _cexit and the startup-state reset run only when initializedNativeFromCctor is set, so native
     /// termination is not repeated. The flags are cleared so a later initialisation starts fresh.
     /// </summary>
     internal static unsafe int uninitializeDefaultDomain(void* cookie)
     {
         Module1._exit_callback();
-        Module1.perProcessInitialized = false;
-        if (Module1.nativeFromCctorInitialized)
+        Module1.defaultInitializedPerProcess = false;
+        if (Module1.initializedNativeFromCctor)
         {
             Module1._cexit();
             Module1.__native_startup_state = default(__enative_startup_state);
-            Module1.nativeFromCctorInitialized = false;
+            Module1.initializedNativeFromCctor = false;
         }
-        Module1.nativeInitialized = false;
+        Module1.defaultInitializedNative = false;
         return 0;
     }
 
@@ -2488,14 +2488,14 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     internal static void domainUnload(object source, EventArgs arguments)
     {
         // Interlocked.Exchange lets only the first unload of an initialised domain run the exit
-        // callbacks. Only the domain that brings domainCount to zero runs akj.
+        // callbacks. Only the domain that brings domainCount to zero runs defaultDomainUninitialize.
         if (0 != Module1.appDomainInitialized && Interlocked.Exchange(ref Module1.appDomainUninitialized, 1) == 0)
         {
             bool lastDomain = Interlocked.Decrement(ref Module1.domainCount) == 0;
             Module1._app_exit_callback();
             if (lastDomain)
             {
-                Module1.akj();
+                Module1.defaultDomainUninitialize();
             }
         }
         return;
@@ -2513,7 +2513,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
             Module1.uninitializeAppDomain();
             if (lastDomain)
             {
-                Module1.akj();
+                Module1.defaultDomainUninitialize();
             }
         }
         catch (System.Exception ex)
@@ -2547,7 +2547,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
                 Interlocked.Increment(ref Module1.domainCount);
                 n9 = true;
             }
-            Module1.akg(a);
+            Module1.initializeModule(a);
         }
         catch (System.Exception ex)
         {
@@ -2635,7 +2635,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static bool isLockCreated()
     {
-        return Module1.getLock() != null;
+        return Module1.getModuleCookieObject() != null;
     }
 
     /// <summary>
@@ -2649,7 +2649,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
         {
             object cookie = new object();
             Module1.lockHandle = null;
-            Module1.constructLock(cookie);
+            Module1.setModuleCookieObject(cookie);
             Module1.lockRefCount = 0;
         }
         Module1.lockRefCount = Module1.lockRefCount + 1;
@@ -2665,7 +2665,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
     }
 
     /// <summary>
-    /// destructLock runs when the count drops to zero.
+    /// clearModuleCookieObject runs when the count drops to zero.
     /// </summary>
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static void releaseLockRef()
@@ -2673,7 +2673,7 @@ public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
         Module1.lockRefCount = Module1.lockRefCount - 1;
         if (Module1.lockRefCount == 0)
         {
-            Module1.destructLock();
+            Module1.clearModuleCookieObject();
         }
         return;
     }

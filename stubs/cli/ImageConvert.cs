@@ -1,6 +1,6 @@
-// Stand-in for the C++/CLI runtime pieces that ImageConvert's module start-up code names under this part's own
-// names (<CrtImplementationDetails>: Progress, LanguageSupport, ThisModule, gcroot<String^>, the start-up
-// flags and the default-domain helpers); what ImageConvert and Part003 share stands in stubs/cli/CrtStartup.cs.
+// Stand-in for the C++/CLI runtime types that ImageConvert's module start-up code lays out for this part
+// (<CrtImplementationDetails>: Progress, LanguageSupport, ThisModule, and gcroot<String^>); the start-up
+// state and helpers that ImageConvert and Part003 share stand in stubs/cli/CrtStartup.cs.
 // Plain: the start-up code is never run here.
 using System;
 
@@ -24,52 +24,4 @@ namespace CrtImplementationDetails
 internal struct GcrootString
 {
     internal IntPtr handle;
-}
-
-internal partial class Module1
-{
-    internal static bool defaultInitializedPerProcess;
-    internal static bool defaultInitializedNative;
-    internal static bool initializedNativeFromCctor;
-    internal static int domainCount;
-    internal static uint __exit_list_size;
-    internal static unsafe delegate*<void>* __onexitbegin_m;
-    internal static unsafe delegate*<void>* __onexitend_m;
-
-    internal static bool hasPerProcess()
-    {
-        return false;
-    }
-
-    internal static bool hasNative()
-    {
-        return false;
-    }
-
-    internal static void defaultDomainInitialize()
-    {
-    }
-
-    internal static unsafe void initializeModule(CrtImplementationDetails.LanguageSupport* a)
-    {
-    }
-
-    internal static void defaultDomainUninitialize()
-    {
-    }
-
-    internal static void setModuleCookieObject(object o)
-    {
-        moduleCookieObject = o;
-    }
-
-    internal static object getModuleCookieObject()
-    {
-        return moduleCookieObject;
-    }
-
-    internal static void clearModuleCookieObject()
-    {
-        moduleCookieObject = null;
-    }
 }
